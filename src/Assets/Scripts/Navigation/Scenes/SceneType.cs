@@ -1,0 +1,14 @@
+namespace Assets.Scripts.Navigation.Scenes
+{
+    /// <summary>
+    /// Undefined is the default zero value, so an unset SceneType never silently means Splash.
+    /// </summary>
+    public enum SceneType
+    {
+        Undefined,
+        Splash,
+        Lobby,
+        Menu,
+        Game
+    }
+}

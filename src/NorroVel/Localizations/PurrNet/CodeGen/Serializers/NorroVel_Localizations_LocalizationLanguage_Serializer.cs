@@ -1,0 +1,38 @@
+using System.Runtime.CompilerServices;
+using PurrNet.Packing;
+using NorroVel.Localizations;
+using PurrNet;
+using PurrNet.Pooling;
+using PurrNet.Logging;
+using PurrNet.CodeGen;
+using PurrNet.Utils;
+using PurrNet.Packing;
+using UnityEngine;
+using UnityEngine.Scripting;
+#pragma warning disable CS0109 // Disable warning about redundant 'new' keyword
+namespace NorroVel.Localizations.PurrNet.CodeGen.Serializers
+{
+    [UnityEngine.Scripting.Preserve, GeneratedByIL]
+    public static partial class NorroVel_Localizations_LocalizationLanguage_Serializer
+    {
+        /// <summary>
+        /// Wires Write, Read and the delta pair, defined in another part of this partial class,
+        /// into the full and delta packers. Unlike the other types, no equality override is
+        /// registered here.
+        /// </summary>
+        [RegisterPackers(-1)]
+        internal static void Register_Type_Generated_PurrNet()
+        {
+            Packer<LocalizationLanguage>.RegisterWriter(Write);
+            DeltaWriteFunc<LocalizationLanguage> deltaWrite = WriteDelta;
+            DeltaPacker<LocalizationLanguage>.RegisterWriter(deltaWrite);
+            // The same delta writer serves both the managed and native delta packers.
+            NativeDeltaPacker<LocalizationLanguage>.RegisterWriter(deltaWrite);
+            Packer<LocalizationLanguage>.RegisterReader(Read);
+            DeltaReadFunc<LocalizationLanguage> deltaRead = ReadDelta;
+            DeltaPacker<LocalizationLanguage>.RegisterReader(deltaRead);
+            NativeDeltaPacker<LocalizationLanguage>.RegisterReader(deltaRead);
+        }
+    }
+}
+#pragma warning restore CS0109

@@ -1,0 +1,9 @@
+namespace NorroVel.Store
+{
+    public enum StoreInitializationFailureReason
+    {
+        PurchasingUnavailable,
+        NoProductsAvailable,
+        AppNotKnown,
+    }
+}

@@ -1,0 +1,9 @@
+namespace NorroVel.Store
+{
+    public enum StoreProductType
+    {
+        Consumable,
+        NonConsumable,
+        Subscription
+    }
+}

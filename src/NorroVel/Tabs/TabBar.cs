@@ -1,0 +1,10 @@
+namespace NorroVel.Tabs
+{
+    /// <summary>
+    /// Backed by a byte, so at most 256 tabs fit.
+    /// </summary>
+    public enum TabBar : byte
+    {
+        Home,
+    }
+}

@@ -1,0 +1,6 @@
+using Define.RootDataClasses;
+using SaveData.DataStorage;
+
+namespace Server.Persistence
+{
+}

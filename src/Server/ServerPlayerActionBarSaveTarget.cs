@@ -1,0 +1,15 @@
+using PurrNet;
+using Server.Persistence;
+using UnityEngine;
+
+namespace Server
+{
+    /// <summary>
+    /// Chooses where action bar data is written.
+    /// </summary>
+    internal enum ServerPlayerActionBarSaveTarget
+    {
+        Runtime,
+        Cloud
+    }
+}

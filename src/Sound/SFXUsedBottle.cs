@@ -1,0 +1,12 @@
+namespace Sound
+{
+    public enum SFXUsedBottle
+    {
+        /// <summary>
+        /// Sizes in ascending order.
+        /// </summary>
+        BottleSmall,
+        BottleMedium,
+        BottleBig
+    }
+}

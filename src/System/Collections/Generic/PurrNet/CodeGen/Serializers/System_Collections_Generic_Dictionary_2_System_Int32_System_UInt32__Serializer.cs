@@ -1,0 +1,30 @@
+using System.Runtime.CompilerServices;
+using PurrNet.Utils;
+using PurrNet.Packing;
+using PurrNet.CodeGen;
+using UnityEngine.Scripting;
+using PurrNet.Pooling;
+
+namespace System.Collections.Generic.PurrNet.CodeGen.Serializers {
+    #pragma warning disable CS0472
+    #pragma warning disable CS0652
+
+    // Kept from stripping; the registration is reached only through its attribute.
+    [UnityEngine.Scripting.Preserve]
+    [GeneratedByIL]
+    #pragma warning disable CS0169
+    #pragma warning disable CS0414
+    public static class System_Collections_Generic_Dictionary_2_System_Int32_System_UInt32__Serializer {
+        [RegisterPackers(-1)]
+        internal static void Register() {
+            // Dictionary packing for int keys and uint values; both sides must register the same
+            // key and value types or reads fall out of step.
+            PackCollections.RegisterDictionary<int, uint>();
+        }
+    }
+
+    #pragma warning restore CS0414
+    #pragma warning restore CS0169
+    #pragma warning restore CS0652
+    #pragma warning restore CS0472
+}
