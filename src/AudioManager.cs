@@ -2,10 +2,8 @@ using System;
 using System.Linq;
 using DG.Tweening;
 using NorroVel.Ads;
-using NorroVel.Network;
 using NorroVel.Tools;
 using NorroVel.Tools.Extensions;
-using Save;
 using UnityEngine;
 
 /// <summary>

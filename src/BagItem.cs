@@ -1,13 +1,10 @@
 using System;
 using Game.Bag;
-using Game.Core.Enum;
 using Game.Core.Interface;
-using Game.PotionEffect;
 using Game.Slot;
 using Game.Slot.Enum;
 using Helpers;
 using SaveData;
-using UI.Button;
 using UI.Popups;
 using UnityEngine;
 using UnityEngine.UI;

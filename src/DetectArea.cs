@@ -1,4 +1,3 @@
-using Attack;
 using UnityEngine;
 
 /// <summary>

@@ -18,7 +18,7 @@ using System.Threading;
 using Assets.Script.Enemy;
 using Menu;
 using Enemy;
-using static Enemy.EnemyHelper;
+using Enemy.EnemyHelper;
 
 
 [RequireComponent(typeof(AnimationManagerEnemy))]

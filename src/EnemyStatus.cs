@@ -2,8 +2,8 @@ using NorroVel.Tools;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using static Enemy.EnemyHelper;
-using static Game.Skill.Enum;
+using Enemy.EnemyHelper;
+using Game.Skill.Enum;
 
 /// <summary>
 /// Holds base stats cached at Awake plus an additive modifier layer; effective stats in status are

@@ -2,7 +2,7 @@ using Game.Skill;
 using Game.StatusEffects;
 using HeroIdentity = Server.HeroIdentity;
 using UnityEngine;
-using static Game.Skill.Enum;
+using Game.Skill.Enum;
 
 /// <summary>
 /// Casts support or debuff skills on itself or on a player, only on the server or when offline.

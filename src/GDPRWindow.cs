@@ -1,7 +1,6 @@
 using System;
 using DG.Tweening;
 using NorroVel.Analytics;
-using UI.Windows;
 using UnityEngine;
 using UnityEngine.UI;
 using NorroVel.Tools;

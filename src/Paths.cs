@@ -1,6 +1,4 @@
 using System.IO;
-using Client.Data;
-using Client.DataManger;
 using PurrNet.Packing;
 
 /// <summary>

@@ -3,8 +3,6 @@ using System.Threading;
 using Client.VContainer;
 using NorroVel.Localizations;
 using Assets.Script.Game;
-using Assets.Scripts.Enums;
-using Assets.Scripts.Lib;
 using Assets.Scripts.Navigation;
 using Assets.Scripts.Navigation.Scenes;
 using Cysharp.Threading.Tasks;

@@ -1,5 +1,4 @@
 using System;
-using Game.Localize;
 using NorroVel.Localizations;
 using NorroVel.Windows;
 using Server.Trade;

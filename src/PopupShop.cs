@@ -5,7 +5,6 @@ using Game;
 using Helpers;
 using Menu;
 using TMPro;
-using UI.Common;
 using UnityEngine;
 using UnityEngine.UI;
 using Windows;

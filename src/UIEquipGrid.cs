@@ -6,7 +6,6 @@ using Client.VContainer;
 using Cysharp.Threading.Tasks;
 using Game.Bag;
 using Game.Craft;
-using LunarConsolePluginInternal;
 using Menu;
 using SaveData;
 using Newtonsoft.Json;
@@ -14,7 +13,6 @@ using UI.Message;
 using Assets.Script.UI.Popups;
 using UI.Popups;
 using NorroVel.Localizations;
-using UI.Items.Equipment;
 
 /// <summary>
 /// Both methods are empty, so this component has no behaviour.

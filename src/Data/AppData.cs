@@ -3,28 +3,19 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Assets.Script.RemoteConfig;
-using Client.DataManger;
-using Client.Gsheet;
 using Cysharp.Threading.Tasks;
-using Event;
-using GameData;
 using Game.Bag;
-using GameSelect.Select;
 using NorroVel.DataManager;
-using NorroVel.DataManager.Addressable;
 using NorroVel.Localizations;
-using NPConfig;
 using LunarConsolePlugin;
 using NorroVel.RemoteConfig;
 using NorroVel.Session;
-using NorroVel.SheetDataManager;
 using NorroVel.Tools;
 using NorroVel.Tools.Extensions;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using VContainer.Unity;
 using PlayerOwnedScriptable = Client.DataManger.PlayerOwnedScriptable;
-using Service.Server;
 using Server.LoadTesting;
 
 namespace Data

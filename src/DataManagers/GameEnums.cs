@@ -1,5 +1,3 @@
-using GameSelect;
-using QuestSystem;
 using UnityEngine;
 
 namespace DataManagers

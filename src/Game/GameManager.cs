@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Behavior.Inventory;
 using Client.VContainer;
 using VContainer;
 using Sound;
@@ -21,15 +20,12 @@ using SaveData.DataStorage;
 using Server;
 using UI.Message;
 using UI.Popups;
-using Monster;
 using Unity.VisualScripting;
 using UnityEngine;
 
 using Player.Camera;
 using Player.Controller.HeroController;
 using Player.Controller.PlayerSkill;
-using Server.Utility;
-using Trade;
 
 namespace Game
 {

@@ -5,7 +5,6 @@ using Game.Skill;
 using Game.Skill.Enum;
 using Game.Slot.Enum;
 using Menu;
-using Player.Controller.PlayerControl;
 using Player.Controller.PlayerSkill;
 using PurrNet;
 using SaveData.DataStorage;

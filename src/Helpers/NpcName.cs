@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Assets.Script.Common.Token;
 using Assets.Script.Game;
-using Assets.Script.Game.Core.Const;
-using Assets.Script.Shared.Network;
 using Game;
 using Game.Controller;
-using Game.Core.Const;
 using Helpers;
 using Cysharp.Threading.Tasks;
 using UnityEngine;

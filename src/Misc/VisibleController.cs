@@ -1,7 +1,5 @@
 using Game;
-using Game.Controllers.Enemy;
 using Game.Misc.NameView;
-using Instance.AnimationManager;
 using PurrNet;
 using UnityEngine;
 

@@ -6,7 +6,6 @@ using Game;
 using Game.Controller;
 using Game.Locations;
 using Game.Quest;
-using Game.View;
 using Player.Controller.HeroController;
 using Player.Controller.PlayerSkill;
 using PurrNet.Packing;
@@ -14,7 +13,6 @@ using Sound;
 using UnityEngine;
 using VContainer;
 using VContainer.Unity;
-using Quest;
 
 
 namespace Npc

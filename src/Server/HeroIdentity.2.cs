@@ -1,7 +1,6 @@
 using Cysharp.Threading.Tasks;
 using DG.Tweening;
 using Helpers;
-using Managers.Enums;
 using Newtonsoft.Json;
 using PurrNet;
 using SaveData;
@@ -10,7 +9,6 @@ using Server.Diagnostics;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using View.Dialogs;
 
 namespace Server
 {

@@ -1,11 +1,5 @@
 using System;
-using Config;
 using Cysharp.Threading.Tasks;
-using Common.Proto;
-using Core;
-using Cfg.Enum;
-using Game.Http;
-using Pb3;
 using PurrNet;
 using PurrNet.Transports;
 

@@ -1,7 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Assets.Script.UserFileSystem;
-using UserFileSystem.ImplementationPlatforms;
 
 namespace UserFileSystem
 {

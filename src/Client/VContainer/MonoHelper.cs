@@ -1,14 +1,9 @@
 using Cysharp.Threading.Tasks;
 using Game.Core;
-using Game.Core.Base;
 using Game.Core.Classes;
-using Game.Core.Data;
-using Game.DataBase;
-using Game.Enemy.Base;
 using Game.EventSystem;
 using Game.Slot;
 using Game.Slot.Enum;
-using Game.Tabs;
 using NorroVel.Windows;
 using Newtonsoft.Json;
 using System;

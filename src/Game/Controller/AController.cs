@@ -1,12 +1,10 @@
 using System;
 using Client.VContainer;
-using Core.Interface;
 using Cysharp.Threading.Tasks;
 using DG.Tweening;
 using Server;
 using System.Collections.Generic;
 using System.Threading;
-using Game.Core.Skills;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

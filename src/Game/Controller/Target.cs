@@ -1,7 +1,6 @@
 using Game.Combat;
 using PurrNet;
 using Server;
-using Server.Dto;
 using System;
 using System.Linq;
 using Newtonsoft.Json;

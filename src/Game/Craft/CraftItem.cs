@@ -1,7 +1,6 @@
 using System;
 using Assets.Script.UI.Popups;
 using TMPro;
-using UI.InventoryMenu;
 using UnityEngine;
 using UnityEngine.UI;
 

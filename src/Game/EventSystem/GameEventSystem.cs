@@ -2,10 +2,8 @@ using System;
 using Data;
 using Game.Bag;
 using Google.Protobuf;
-using Model;
 using PurrNet.Packing;
-using Game.Server;
-using UI.Bag;
+using Server;
 using UnityEngine;
 
 namespace Game.EventSystem

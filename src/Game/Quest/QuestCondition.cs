@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using PurrNet;
-using Ixmezo.Game.Core;
 using UnityEngine;
 
 namespace Game.Quest

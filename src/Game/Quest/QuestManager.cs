@@ -5,7 +5,6 @@ using NorroVel.Localizations;
 using NorroVel.Tools;
 using PurrNet;
 using UI.Message;
-using UI.Popup;
 using UnityEngine;
 using VContainer;
 

@@ -1,4 +1,3 @@
-using NorroVel.Datas;
 using Game.StatusEffects;
 using Game.Skill.Enum;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System;
 using Game.Skill.Enum;
 using UnityEngine;
-using NorroVel.Datas;
 using Game.StatusEffects;
 using Sound;
 

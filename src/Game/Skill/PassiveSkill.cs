@@ -1,4 +1,3 @@
-using NorroVel.Datas;
 using Game.Skill.Enum;
 using UnityEngine;
 using UnityEngine.Serialization;

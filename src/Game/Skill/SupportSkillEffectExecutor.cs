@@ -1,4 +1,3 @@
-using Game.Skill.SkillState;
 using PurrNet;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using Game.Slot;
-using Game.Equip;
 using PurrNet;
 using System;
 using UnityEngine;

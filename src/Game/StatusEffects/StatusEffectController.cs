@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Game.StatusEffects;
-using Game.Stats;
 using PurrNet;
 using Server;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System;
 using Game.Skill.Enum;
-using Game.Stats;
 using UnityEngine;
 using PurrNet;
 using PurrNet.Packing;

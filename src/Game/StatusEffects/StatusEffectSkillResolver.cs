@@ -1,4 +1,3 @@
-using NorroVel.Datas;
 using Game.Skill;
 using Player.Controller;
 using UnityEngine;

@@ -1,6 +1,4 @@
 using System;
-using NorroVel.Constants;
-using NorroVel.Logging;
 using PurrNet;
 using UnityEngine;
 

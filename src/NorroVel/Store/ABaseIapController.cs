@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using NorroVel.Analytics;
-using NorroVel.Services;
 using NorroVel.Tools;
 using NorroVel.Tools.Extensions;
 using UnityEngine;

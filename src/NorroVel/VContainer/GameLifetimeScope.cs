@@ -1,7 +1,6 @@
 using NorroVel.Screen;
 using NorroVel.Tools;
 using NorroVel.Windows;
-using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using VContainer;

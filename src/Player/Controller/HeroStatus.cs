@@ -5,7 +5,6 @@ using Client.VContainer;
 using Cysharp.Threading.Tasks;
 using Game;
 using Game.Combat;
-using Game.Models;
 using Game.Skill;
 using Game.Slot.Enum;
 using Game.StatusEffects;

@@ -1,6 +1,4 @@
-using Characters.Player.Enums;
 using Player.Controller.PlayerAnimation;
-using UI.Widgets.Meter;
 using UnityEngine;
 using VContainer;
 using Player.Controller.PlayerAnimation.Command;

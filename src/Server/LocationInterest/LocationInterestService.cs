@@ -5,7 +5,6 @@ using Game.Locations;
 using PurrNet;
 using PurrNet.Modules;
 using PurrNet.Packets;
-using Shared;
 using UnityEngine;
 using SceneState = PurrNet.Modules.SceneState;
 

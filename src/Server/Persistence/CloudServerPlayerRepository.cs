@@ -6,7 +6,6 @@ using Game.Bag;
 using Game.Slot.Enum;
 using SaveData.DataStorage;
 using Server.Diagnostics;
-using Server.Item;
 using Server.LoadTesting;
 using UnityEngine;
 

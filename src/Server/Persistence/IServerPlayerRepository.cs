@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using Game.Bag;
 using Game.Slot.Enum;
-using Game.Skills;
 using PurrNet.Packing;
 using SaveData.DataStorage;
-using Server.PlayerData;
 
 namespace Server.Persistence
 {

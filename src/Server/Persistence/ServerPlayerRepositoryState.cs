@@ -1,4 +1,3 @@
-using Define.RootDataClasses;
 using SaveData.DataStorage;
 
 namespace Server.Persistence

@@ -7,7 +7,6 @@ using PurrNet;
 using PurrNet.Packing;
 using PurrNet.Transports;
 using SaveData;
-using Server.Authentication;
 using UnityEngine;
 using VContainer;
 using VContainer.Unity;

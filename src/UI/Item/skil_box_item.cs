@@ -7,7 +7,6 @@ using Cysharp.Threading.Tasks;
 using Game;
 using Game.EventSystem;
 using Player.Controller;
-using Game.Character;
 using Game.Skill;
 using Player.Controller.HeroController;
 using Player.Controller.PlayerSkill;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Game;
-using Game.CommonClient;
 using NorroVel.Localizations;
 using PurrNet;
 using TMPro;

@@ -1,5 +1,4 @@
 using Game.Craft;
-using Game.PotionEffect;
 using Game.Slot;
 using UnityEngine;
 using UnityEngine.UI;

@@ -3,7 +3,6 @@ using NorroVel.Windows;
 using Menu;
 using TMPro;
 using UI.UIControll;
-using UI.Scripts.UI.Windows.Inventory;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -12,7 +12,6 @@ using SaveData;
 using SaveData.DataStorage;
 using Server;
 using TMPro;
-using UI.PlayerMenu;
 using UnityEngine;
 using UnityEngine.UI;
 using VContainer;

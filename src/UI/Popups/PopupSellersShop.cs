@@ -11,7 +11,6 @@ using Game.Core.Interface;
 using NorroVel.Localizations;
 using NorroVel.Tools.Extensions;
 using Helpers;
-using LockIt;
 using Menu;
 using Server.Trade;
 using UnityEngine;

@@ -10,7 +10,6 @@ using Windows;
 using Game.Skill;
 using Game.Skill.Enum;
 using NorroVel.Localizations;
-using UI.Components.SkillProgress;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,14 +1,12 @@
 using System.Linq;
 using DG.Tweening;
 using Game;
-using Game.Items;
 using Game.Slot;
 using Game.Slot.Enum;
 using NorroVel.Localizations;
 using Helpers;
 using Server;
 using TMPro;
-using UI.Tooltip;
 using UnityEngine;
 using UnityEngine.UI;
 using Windows;

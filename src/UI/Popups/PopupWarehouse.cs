@@ -12,7 +12,6 @@ using Helpers;
 using Menu;
 using PurrNet;
 using TMPro;
-using UI.Widgets;
 using UnityEngine;
 using UnityEngine.UI;
 using VContainer;

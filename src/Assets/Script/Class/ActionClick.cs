@@ -1,4 +1,3 @@
-using NorroVel.UI;
 using System;
 
 namespace Assets.Script.Class

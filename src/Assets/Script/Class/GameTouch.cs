@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Assets.Scripts.Class;
 using Cysharp.Threading.Tasks;
 using Game;
-using Game.Core.Manager;
 using Game.Slot;
 using NorroVel.Windows;
 using Navigation;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Bratalix.Tcf.Models.Components.VendorList;
-using Bratalix.Tcf.Serialization;
 using NorroVel.Tcf.Models;
 using NorroVel.Tools.Extensions;
 using Newtonsoft.Json;

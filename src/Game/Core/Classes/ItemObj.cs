@@ -5,7 +5,6 @@ using UnityEngine;
 using PurrNet;
 using PurrNet.Transports;
 using System;
-using Core.Interface;
 using PurrNet.Utils;
 
 namespace Game.Core.Classes

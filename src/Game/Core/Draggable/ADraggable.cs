@@ -3,7 +3,6 @@ using Game.Core.Interface;
 using NorroVel.Tools;
 using NorroVel.Windows;
 using PurrNet;
-using UI.Inventory;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

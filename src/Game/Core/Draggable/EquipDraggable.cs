@@ -1,8 +1,6 @@
-using Game.Equip;
 using NorroVel.Tools;
 using NorroVel.Windows;
 using PurrNet;
-using UI.Inventory;
 using UI.Popups;
 using UI.Utils;
 using UnityEngine;

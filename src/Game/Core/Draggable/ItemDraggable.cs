@@ -3,7 +3,6 @@ using Game.Slot.Enum;
 using NorroVel.Tools;
 using NorroVel.Windows;
 using PurrNet;
-using UI.Inventory;
 using UI.Popups;
 using UI.Utils;
 using UnityEngine;

@@ -2,8 +2,6 @@ using DG.Tweening;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Lobby.UI.Skill;
-using Skill;
 using VContainer;
 using VContainer.Unity;
 using Client.VContainer;

@@ -1,5 +1,5 @@
-using Game.Server;
-using Game.Server.Trade;
+using Server;
+using Server.Trade;
 using NorroVel.Localizations;
 using UnityEngine;
 

@@ -7,29 +7,15 @@ using Assets.Script.Navigation.Scenes.Lobby;
 using Cysharp.Threading.Tasks;
 using DG.Tweening;
 using Game;
-using Game.Abilities;
-using Game.Combat.Infrastructure;
 using Game.Content;
-using Game.GameEvents;
-using Game.Health;
-using Game.Items;
 using Game.Locations;
-using Game.Stats;
 using NorroVel.Tools;
-using Loading;
 using Player.Controller;
 using PurrNet;
 using SaveData;
 using Server;
 using Server.LoadTesting;
 using TMPro;
-using UI.Actions;
-using UI.HUD;
-using UI.HUD.AbilityBar;
-using UI.HUD.Buffs;
-using UI.HUD.QuestMarker;
-using UI.HUD.UI_ProcentHPHexagon;
-using UI.HUD.UI_ProcentHPHexagon.Images;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
@@ -37,7 +23,6 @@ using UnityEngine.Serialization;
 using UnityEngine.UI;
 using VContainer;
 using Debug = UnityEngine.Debug;
-using Engine.Runtime.Input;
 
 namespace Navigation.Scenes.Game
 {

@@ -1,8 +1,6 @@
 using System.Xml.Schema;
 using Cysharp.Threading.Tasks;
-using DataManager.Runtime.Utils;
 using NorroVel.DataManager.Order.Tasks;
-using NorroVel.Logger;
 using Google.Protobuf;
 using UnityEngine;
 using UnityEngine.Networking;

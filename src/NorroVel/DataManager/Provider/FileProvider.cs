@@ -1,12 +1,10 @@
 using Google.Protobuf;
-using NorroVel.DataManager.Factory;
 using Newtonsoft.Json;
 using System;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading.Tasks;
 using Cysharp.Threading.Tasks;
-using DataManager;
 
 namespace NorroVel.DataManager.Provider
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
-using DataManager.Runtime.Utils;
-using NorroVel.Logger;
 using Google.Protobuf;
 using UnityEngine;
 using UnityEngine.Networking;

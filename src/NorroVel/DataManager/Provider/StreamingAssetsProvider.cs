@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
-using NorroVel.Logger;
 using Google.Protobuf;
 using UnityEngine;
 

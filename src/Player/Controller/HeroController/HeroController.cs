@@ -1,4 +1,3 @@
-using Client_GameServer.Services;
 using Cysharp.Threading.Tasks;
 using Game;
 using Game.Chat;

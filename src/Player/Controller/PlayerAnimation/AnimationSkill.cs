@@ -1,5 +1,4 @@
 using System;
-using Global;
 using UnityEngine;
 
 namespace Player.Controller.PlayerAnimation

@@ -1,6 +1,5 @@
 using System.Runtime.CompilerServices;
 using PurrNet.Packing;
-using Client.DataManger;
 using PurrNet;
 using PurrNet.Pooling;
 using PurrNet.Logging;

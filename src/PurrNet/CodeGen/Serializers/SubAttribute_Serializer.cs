@@ -9,7 +9,6 @@ using PurrNet.Utils;
 using PurrNet.Packing;
 using UnityEngine;
 using UnityEngine.Scripting;
-using JetBrains.Annotations;
 
 #pragma warning disable CS0109 // Disable warning about redundant 'new' keyword
 namespace PurrNet.CodeGen.Serializers

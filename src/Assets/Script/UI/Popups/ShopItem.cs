@@ -3,7 +3,6 @@ using Game.Core;
 using NorroVel.Localizations;
 using NorroVel.Windows;
 using Menu;
-using Player.Skill;
 using UI.Message;
 using UI.Popups;
 using UnityEngine;

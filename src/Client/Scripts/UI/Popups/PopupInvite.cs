@@ -1,6 +1,4 @@
 using Cysharp.Threading.Tasks;
-using NorroVel.UI;
-using NorroVel.WindowSystem.UI;
 using NorroVel.Windows;
 using PurrNet;
 using Server.Party;

@@ -1,7 +1,6 @@
 using System;
 using Cysharp.Threading.Tasks;
 using NorroVel.DataManager.Order;
-using NorroVel.Logger;
 
 namespace NorroVel.DataManager.Order.Tasks
 {

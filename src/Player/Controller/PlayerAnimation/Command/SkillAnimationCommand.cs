@@ -1,4 +1,3 @@
-using Global;
 using Player.Controller.PlayerSkill;
 using UnityEngine;
 

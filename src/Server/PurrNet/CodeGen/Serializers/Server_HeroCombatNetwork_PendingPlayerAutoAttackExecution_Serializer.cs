@@ -8,13 +8,6 @@ using PurrNet.CodeGen;
 using UnityEngine.Scripting;
 using PurrNet.Pooling;
 using Game.Skill;
-using Game.Skill.Actions;
-using Game.Skill.Conditions;
-using Game.Skill.Effects;
-using Player.Motor;
-using Game.Skill.Movement;
-using Game.Monster;
-using Game.Monster.SystemLogi;
 using PurrNet;
 
 namespace Server.PurrNet.CodeGen.Serializers {

@@ -1,4 +1,3 @@
-using Bratalix.Tcf.Exceptions;
 using Bratalix.Tcf.Models.Components.VendorList;
 
 namespace Bratalix.Tcf.Models.Components.ConsentString

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Bratalix.Tcf.Serialization;
 using Newtonsoft.Json;
 
 namespace Bratalix.Tcf.Models.Components.VendorList

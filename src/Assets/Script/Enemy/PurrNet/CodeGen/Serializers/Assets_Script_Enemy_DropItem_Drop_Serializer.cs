@@ -1,6 +1,5 @@
 using System.Runtime.CompilerServices;
 using PurrNet.Utils;
-using Assets.Script.Enemy.DropItem;
 using PurrNet.Packing;
 using PurrNet.CodeGen;
 using UnityEngine.Scripting;
