@@ -5,6 +5,7 @@ using Game.Slot;
 using Game.Slot.Enum;
 using Helpers;
 using SaveData;
+using DataStorage = SaveData.DataStorage;
 using UI.Popups;
 using UnityEngine;
 using UnityEngine.UI;

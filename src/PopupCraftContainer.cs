@@ -7,6 +7,7 @@ using Game.Craft;
 using Game.Slot;
 using Menu;
 using SaveData;
+using DataStorage = SaveData.DataStorage;
 using UI.Message;
 using UnityEngine;
 using UnityEngine.UI;

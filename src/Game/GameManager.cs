@@ -20,7 +20,6 @@ using SaveData.DataStorage;
 using Server;
 using UI.Message;
 using UI.Popups;
-using Unity.VisualScripting;
 using UnityEngine;
 
 using Player.Camera;

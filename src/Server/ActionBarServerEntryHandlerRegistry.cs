@@ -1,4 +1,5 @@
 using SaveData;
+using DataStorage = SaveData.DataStorage;
 
 namespace Server
 {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Game.Bag;
 using SaveData;
+using DataStorage = SaveData.DataStorage;
 
 namespace Server
 {

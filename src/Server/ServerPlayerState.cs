@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using PurrNet.Packing;
 using SaveData;
+using DataStorage = SaveData.DataStorage;
 using Server.Persistence;
 
 namespace Server

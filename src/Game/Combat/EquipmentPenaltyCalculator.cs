@@ -265,7 +265,7 @@ namespace Game.Combat
             // never cause this penalty.
             return item.weaponType switch
             {
-                WeaponType.Sword => heroClass != ClassType.Warrior,
+                WeaponType.Sword => heroClass != ClassType.Swordman,
                 WeaponType.Staff => heroClass != ClassType.Mage && heroClass != ClassType.Monk,
                 WeaponType.Dagger => heroClass != ClassType.Thief,
                 WeaponType.Bow => heroClass != ClassType.Archer,

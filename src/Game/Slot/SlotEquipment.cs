@@ -11,7 +11,7 @@ namespace Game.Slot
         /// <summary>
         /// Defaults to an empty slot with item id 0 until a value is assigned.
         /// </summary>
-        public Game.Slot.Enum.EquipmentType equipmentType = Game.Slot.Enum.EquipmentType.Nothing;
+        public Game.Slot.Enum.EquipmentType equipmentType = Game.Slot.Enum.EquipmentType.Null;
         public int item_id = 0;
     }
 }

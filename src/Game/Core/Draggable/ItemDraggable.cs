@@ -193,7 +193,7 @@ public class ItemDraggable : ADraggable
 			}
 
 			//장비가 아닌 경우
-			if (item.item.equipmentType == (byte)EquipmentType.Nothing)
+			if (item.item.equipmentType == (byte)EquipmentType.Null)
 				return false;
 
 			return true;

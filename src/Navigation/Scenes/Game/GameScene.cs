@@ -13,6 +13,7 @@ using NorroVel.Tools;
 using Player.Controller;
 using PurrNet;
 using SaveData;
+using DataStorage = SaveData.DataStorage;
 using Server;
 using Server.LoadTesting;
 using TMPro;

@@ -10,7 +10,6 @@ using PurrNet.Logging;
 using PurrNet.Modules;
 using UnityEngine;
 using UnityEngine.Scripting;
-using Unity.Collections.LowLevel.Unsafe;
 
 namespace Game.PurrNet.CodeGen.Manifest
 {

@@ -1,0 +1,5 @@
+// TEMP skeleton
+namespace UnityEngine
+{
+    public static class GeometryUtility { }
+}
