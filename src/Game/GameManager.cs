@@ -29,7 +29,7 @@ using Player.Controller.PlayerSkill;
 namespace Game
 {
     [UnityEngine.Scripting.Preserve]
-    public class GameManager : PurrNet.NetworkBehaviour
+    public class GameManager : global::PurrNet.NetworkBehaviour
     {
         [Inject] public AppData AppData;
         [Inject] public GameEventSystem E { get; set; }
@@ -620,8 +620,8 @@ namespace Game
             return true;
         }
 
-        [PurrNet.ServerRpc(requireOwnership: true)]
-        private void RequestBuyItemServerRpc(int itemId, int amount, PurrNet.RPCInfo info = default)
+        [global::PurrNet.ServerRpc(requireOwnership: true)]
+        private void RequestBuyItemServerRpc(int itemId, int amount, global::PurrNet.RPCInfo info = default)
         {
             if (!IsAuthorizedSender(info.sender))
             {
@@ -631,8 +631,8 @@ namespace Game
             ApplyBuyOnServer(info.sender, itemId, amount);
         }
 
-        [PurrNet.ServerRpc(requireOwnership: true)]
-        private void RequestSellItemServerRpc(int itemId, int amount, float percentSell, PurrNet.RPCInfo info = default)
+        [global::PurrNet.ServerRpc(requireOwnership: true)]
+        private void RequestSellItemServerRpc(int itemId, int amount, float percentSell, global::PurrNet.RPCInfo info = default)
         {
             if (!IsAuthorizedSender(info.sender))
             {
@@ -642,8 +642,8 @@ namespace Game
             ApplySellOnServer(info.sender, itemId, amount, percentSell);
         }
 
-        [PurrNet.ServerRpc(requireOwnership: true)]
-        private void RequestUseItemServerRpc(int itemId, bool isNeedEffect, PurrNet.RPCInfo info = default)
+        [global::PurrNet.ServerRpc(requireOwnership: true)]
+        private void RequestUseItemServerRpc(int itemId, bool isNeedEffect, global::PurrNet.RPCInfo info = default)
         {
             if (!IsAuthorizedSender(info.sender))
             {
@@ -653,8 +653,8 @@ namespace Game
             ApplyUseItemOnServer(info.sender, itemId, isNeedEffect);
         }
 
-        [PurrNet.ServerRpc(requireOwnership: true)]
-        private void RequestMoveToWarehouseServerRpc(int itemId, int amount, PurrNet.RPCInfo info = default)
+        [global::PurrNet.ServerRpc(requireOwnership: true)]
+        private void RequestMoveToWarehouseServerRpc(int itemId, int amount, global::PurrNet.RPCInfo info = default)
         {
             if (!IsAuthorizedSender(info.sender))
             {
@@ -664,8 +664,8 @@ namespace Game
             ApplyMoveToWarehouseOnServer(info.sender, itemId, amount);
         }
 
-        [PurrNet.ServerRpc(requireOwnership: true)]
-        private void RequestTakeFromWarehouseServerRpc(int itemId, int amount, PurrNet.RPCInfo info = default)
+        [global::PurrNet.ServerRpc(requireOwnership: true)]
+        private void RequestTakeFromWarehouseServerRpc(int itemId, int amount, global::PurrNet.RPCInfo info = default)
         {
             if (!IsAuthorizedSender(info.sender))
             {
@@ -675,8 +675,8 @@ namespace Game
             ApplyTakeFromWarehouseOnServer(info.sender, itemId, amount);
         }
 
-        [PurrNet.ServerRpc(requireOwnership: true)]
-        private void RequestSetWarehouseStackAmountServerRpc(int itemId, int desiredAmount, uint requestId, PurrNet.RPCInfo info = default)
+        [global::PurrNet.ServerRpc(requireOwnership: true)]
+        private void RequestSetWarehouseStackAmountServerRpc(int itemId, int desiredAmount, uint requestId, global::PurrNet.RPCInfo info = default)
         {
             if (!IsAuthorizedSender(info.sender))
             {
@@ -686,26 +686,26 @@ namespace Game
             ApplySetWarehouseStackAmountOnServer(info.sender, itemId, desiredAmount, requestId);
         }
 
-        private bool IsAuthorizedSender(PurrNet.PlayerID sender)
+        private bool IsAuthorizedSender(global::PurrNet.PlayerID sender)
         {
             return isServer && owner is not null && owner == sender;
         }
 
-        private void ApplyBuyOnServer(PurrNet.PlayerID player, int itemId, int amount)
+        private void ApplyBuyOnServer(global::PurrNet.PlayerID player, int itemId, int amount)
         {
             var item = ItemsData.Get_Item(itemId);
             var accepted = ServerInventoryService.Current is not null && ServerInventoryService.Current.TryBuy(player, item, amount);
             SendInventoryResult(player, accepted, itemId, amount, InventoryOperation.Buy, true, true);
         }
 
-        private void ApplySellOnServer(PurrNet.PlayerID player, int itemId, int amount, float percentSell)
+        private void ApplySellOnServer(global::PurrNet.PlayerID player, int itemId, int amount, float percentSell)
         {
             var item = ItemsData.Get_Item(itemId);
             var accepted = ServerInventoryService.Current is not null && ServerInventoryService.Current.TrySell(player, item, amount, percentSell, out _);
             SendInventoryResult(player, accepted, itemId, amount, InventoryOperation.Sell, true, true);
         }
 
-        private void ApplyUseItemOnServer(PurrNet.PlayerID player, int itemId, bool isNeedEffect)
+        private void ApplyUseItemOnServer(global::PurrNet.PlayerID player, int itemId, bool isNeedEffect)
         {
             var item = ItemsData.Get_Item(itemId);
             if (item != null && item.bottle_Type.GetCleansedEffectId() != null)
@@ -724,7 +724,7 @@ namespace Game
             SendInventoryResult(player, usedInventoryItem, itemId, 1, isNeedEffect ? InventoryOperation.UseWithEffect : InventoryOperation.Use, false, true);
         }
 
-        public bool TryConsumeValidatedBottleOnServer(PurrNet.PlayerID player, int itemId, BottleType bottleType)
+        public bool TryConsumeValidatedBottleOnServer(global::PurrNet.PlayerID player, int itemId, BottleType bottleType)
         {
             if (!isServer || itemId <= 0 || bottleType == BottleType.Null)
             {
@@ -743,7 +743,7 @@ namespace Game
             return accepted;
         }
 
-        private void ApplyMoveToWarehouseOnServer(PurrNet.PlayerID player, int itemId, int amount)
+        private void ApplyMoveToWarehouseOnServer(global::PurrNet.PlayerID player, int itemId, int amount)
         {
             var item = ItemsData.Get_Item(itemId);
             if (item is not null && item.equipment_Type is EquipmentType.Null)
@@ -756,7 +756,7 @@ namespace Game
             SendInventoryResult(player, accepted, itemId, amount, InventoryOperation.MoveToWarehouse, changeMoney: false, changeBag: true, changeWarehouse: true);
         }
 
-        private void ApplyTakeFromWarehouseOnServer(PurrNet.PlayerID player, int itemId, int amount)
+        private void ApplyTakeFromWarehouseOnServer(global::PurrNet.PlayerID player, int itemId, int amount)
         {
             var item = ItemsData.Get_Item(itemId);
             if (item is not null && item.equipment_Type is EquipmentType.Null)
@@ -769,7 +769,7 @@ namespace Game
             SendInventoryResult(player, accepted, itemId, amount, InventoryOperation.TakeFromWarehouse, changeMoney: false, changeBag: true, changeWarehouse: true);
         }
 
-        private void ApplySetWarehouseStackAmountOnServer(PurrNet.PlayerID player, int itemId, int desiredAmount, uint requestId)
+        private void ApplySetWarehouseStackAmountOnServer(global::PurrNet.PlayerID player, int itemId, int desiredAmount, uint requestId)
         {
             if (IsDuplicateWarehouseStackRequest(itemId, requestId))
             {
@@ -808,7 +808,7 @@ namespace Game
         }
 
         private void SendInventoryResult(
-            PurrNet.PlayerID player,
+            global::PurrNet.PlayerID player,
             bool accepted,
             int itemId,
             int amount,
@@ -833,8 +833,8 @@ namespace Game
             }
         }
 
-        [PurrNet.TargetRpc]
-        private void InventorySnapshotTargetRpc(PurrNet.PlayerID target, InventorySnapshot snapshot, int itemId, int amount, InventoryOperation operation, bool changeMoney, bool changeBag, bool changeWarehouse)
+        [global::PurrNet.TargetRpc]
+        private void InventorySnapshotTargetRpc(global::PurrNet.PlayerID target, InventorySnapshot snapshot, int itemId, int amount, InventoryOperation operation, bool changeMoney, bool changeBag, bool changeWarehouse)
         {
             if (isServer && !isClient)
             {
@@ -847,8 +847,8 @@ namespace Game
             }
         }
 
-        [PurrNet.TargetRpc]
-        private void InventoryRejectedTargetRpc(PurrNet.PlayerID target, InventoryOperation operation, int itemId, bool blockedByKarma)
+        [global::PurrNet.TargetRpc]
+        private void InventoryRejectedTargetRpc(global::PurrNet.PlayerID target, InventoryOperation operation, int itemId, bool blockedByKarma)
         {
             if (isServer && !isClient)
             {

@@ -9,6 +9,7 @@ using UnityEngine;
 using DG.Tweening;
 using TMPro;
 using Server;
+using EnemyHelper = Enemy.EnemyHelper;
 using Object = UnityEngine.Object;
 using Enemy;
 using NorroVel.Localizations;

@@ -5,7 +5,7 @@ namespace Server
 {
     internal readonly struct ActionBarServerUseContext
     {
-        public ActionBarServerUseContext(PurrNet.PlayerID player,
+        public ActionBarServerUseContext(global::PurrNet.PlayerID player,
                                          ServerPlayerState state,
                                          DataStorage.ActionBarSlot slot,
                                          HeroSkillEffectNetwork skillEffectNetwork)
@@ -16,7 +16,7 @@ namespace Server
             SkillEffectNetwork = skillEffectNetwork;
         }
 
-        public PurrNet.PlayerID Player { get; }
+        public global::PurrNet.PlayerID Player { get; }
         public ServerPlayerState State { get; }
         public DataStorage.ActionBarSlot Slot { get; }
         public HeroSkillEffectNetwork SkillEffectNetwork { get; }

@@ -18,7 +18,7 @@ namespace Server
         /// is a single forward-only stream.
         /// </summary>
         [UnityEngine.Scripting.PreserveAttribute]
-        public void HandleRPCGenerated_20(PurrNet.RPCPacket packet, PurrNet.RPCInfo info, bool asServer)
+        public void HandleRPCGenerated_20(global::PurrNet.RPCPacket packet, global::PurrNet.RPCInfo info, bool asServer)
         {
             // The signature is rebuilt on every receive so that ValidateReceivingRPC can compare
             // the incoming packet with what this method declares. Here that is a reliable-ordered
@@ -61,7 +61,7 @@ namespace Server
         /// tick, so how often it may be called depends on the method it invokes.
         /// </summary>
         [UnityEngine.Scripting.PreserveAttribute]
-        public void HandleRPCGenerated_21(PurrNet.RPCPacket packet, PurrNet.RPCInfo info, bool asServer)
+        public void HandleRPCGenerated_21(global::PurrNet.RPCPacket packet, global::PurrNet.RPCInfo info, bool asServer)
         {
             // The first flag after the channel differs from the debug and skill handlers below.
             // Regen, consumable and level-up requests share one flag pattern, and the debug, skill
@@ -84,7 +84,7 @@ namespace Server
         /// here.
         /// </summary>
         [UnityEngine.Scripting.PreserveAttribute]
-        public void HandleRPCGenerated_22(PurrNet.RPCPacket packet, PurrNet.RPCInfo info, bool asServer)
+        public void HandleRPCGenerated_22(global::PurrNet.RPCPacket packet, global::PurrNet.RPCInfo info, bool asServer)
         {
             info.compileTimeSignature = PurrNet.RPCSignature.Make(PurrNet.RPCType.ServerRPC, PurrNet.Transports.Channel.ReliableOrdered, false, true, false, false, false, "RequestUseConsumableServerRpc", false, 5f, default(PurrNet.CompressionLevel), false, false, default(PurrNet.Transports.MTUBehaviour));
             var data = packet.data;
@@ -104,7 +104,7 @@ namespace Server
         /// pending level-up.
         /// </summary>
         [UnityEngine.Scripting.PreserveAttribute]
-        public void HandleRPCGenerated_23(PurrNet.RPCPacket packet, PurrNet.RPCInfo info, bool asServer)
+        public void HandleRPCGenerated_23(global::PurrNet.RPCPacket packet, global::PurrNet.RPCInfo info, bool asServer)
         {
             info.compileTimeSignature = PurrNet.RPCSignature.Make(PurrNet.RPCType.ServerRPC, PurrNet.Transports.Channel.ReliableOrdered, false, true, false, false, false, "RequestLevelUpApplyServerRpc", false, 5f, default(PurrNet.CompressionLevel), false, false, default(PurrNet.Transports.MTUBehaviour));
             var data = packet.data;
@@ -123,7 +123,7 @@ namespace Server
         /// the invoked method can see the sender.
         /// </summary>
         [UnityEngine.Scripting.PreserveAttribute]
-        public void HandleRPCGenerated_24(PurrNet.RPCPacket packet, PurrNet.RPCInfo info, bool asServer)
+        public void HandleRPCGenerated_24(global::PurrNet.RPCPacket packet, global::PurrNet.RPCInfo info, bool asServer)
         {
             info.compileTimeSignature = PurrNet.RPCSignature.Make(PurrNet.RPCType.ServerRPC, PurrNet.Transports.Channel.ReliableOrdered, false, false, false, false, false, "RequestDebugProgressGrantServerRpc", false, 5f, default(PurrNet.CompressionLevel), false, false, default(PurrNet.Transports.MTUBehaviour));
             var data = packet.data;
@@ -148,7 +148,7 @@ namespace Server
         /// the client unchecked at this layer.
         /// </summary>
         [UnityEngine.Scripting.PreserveAttribute]
-        public void HandleRPCGenerated_25(PurrNet.RPCPacket packet, PurrNet.RPCInfo info, bool asServer)
+        public void HandleRPCGenerated_25(global::PurrNet.RPCPacket packet, global::PurrNet.RPCInfo info, bool asServer)
         {
             info.compileTimeSignature = PurrNet.RPCSignature.Make(PurrNet.RPCType.ServerRPC, PurrNet.Transports.Channel.ReliableOrdered, false, false, false, false, false, "RequestDebugInventoryGrantServerRpc", false, 5f, default(PurrNet.CompressionLevel), false, false, default(PurrNet.Transports.MTUBehaviour));
             var data = packet.data;
@@ -172,7 +172,7 @@ namespace Server
         /// same enum definition.
         /// </summary>
         [UnityEngine.Scripting.PreserveAttribute]
-        public void HandleRPCGenerated_26(PurrNet.RPCPacket packet, PurrNet.RPCInfo info, bool asServer)
+        public void HandleRPCGenerated_26(global::PurrNet.RPCPacket packet, global::PurrNet.RPCInfo info, bool asServer)
         {
             info.compileTimeSignature = PurrNet.RPCSignature.Make(PurrNet.RPCType.ServerRPC, PurrNet.Transports.Channel.ReliableOrdered, false, false, false, false, false, "RequestDebugTeleportServerRpc", false, 5f, default(PurrNet.CompressionLevel), false, false, default(PurrNet.Transports.MTUBehaviour));
             var data = packet.data;
@@ -192,7 +192,7 @@ namespace Server
         /// Handler for RPC id 27. It reads one skill id and forwards the sender info.
         /// </summary>
         [UnityEngine.Scripting.PreserveAttribute]
-        public void HandleRPCGenerated_27(PurrNet.RPCPacket packet, PurrNet.RPCInfo info, bool asServer)
+        public void HandleRPCGenerated_27(global::PurrNet.RPCPacket packet, global::PurrNet.RPCInfo info, bool asServer)
         {
             info.compileTimeSignature = PurrNet.RPCSignature.Make(PurrNet.RPCType.ServerRPC, PurrNet.Transports.Channel.ReliableOrdered, false, false, false, false, false, "RequestLearnSkillServerRpc", false, 5f, default(PurrNet.CompressionLevel), false, false, default(PurrNet.Transports.MTUBehaviour));
             var data = packet.data;
@@ -213,7 +213,7 @@ namespace Server
         /// but the target method differs, so the two ids must never be swapped in the dispatch.
         /// </summary>
         [UnityEngine.Scripting.PreserveAttribute]
-        public void HandleRPCGenerated_28(PurrNet.RPCPacket packet, PurrNet.RPCInfo info, bool asServer)
+        public void HandleRPCGenerated_28(global::PurrNet.RPCPacket packet, global::PurrNet.RPCInfo info, bool asServer)
         {
             info.compileTimeSignature = PurrNet.RPCSignature.Make(PurrNet.RPCType.ServerRPC, PurrNet.Transports.Channel.ReliableOrdered, false, false, false, false, false, "RequestUpgradeSkillServerRpc", false, 5f, default(PurrNet.CompressionLevel), false, false, default(PurrNet.Transports.MTUBehaviour));
             var data = packet.data;
@@ -235,7 +235,7 @@ namespace Server
         /// stat count is left to the invoked method.
         /// </summary>
         [UnityEngine.Scripting.PreserveAttribute]
-        public void HandleRPCGenerated_29(PurrNet.RPCPacket packet, PurrNet.RPCInfo info, bool asServer)
+        public void HandleRPCGenerated_29(global::PurrNet.RPCPacket packet, global::PurrNet.RPCInfo info, bool asServer)
         {
             info.compileTimeSignature = PurrNet.RPCSignature.Make(PurrNet.RPCType.ServerRPC, PurrNet.Transports.Channel.ReliableOrdered, false, false, false, false, false, "RequestUpgradeBaseStatServerRpc", false, 5f, default(PurrNet.CompressionLevel), false, false, default(PurrNet.Transports.MTUBehaviour));
             var data = packet.data;
@@ -260,7 +260,7 @@ namespace Server
         /// other than in matching positions on both sides shifts every later value.
         /// </summary>
         [UnityEngine.Scripting.PreserveAttribute]
-        public void HandleRPCGenerated_30(PurrNet.RPCPacket packet, PurrNet.RPCInfo info, bool asServer)
+        public void HandleRPCGenerated_30(global::PurrNet.RPCPacket packet, global::PurrNet.RPCInfo info, bool asServer)
         {
             info.compileTimeSignature = PurrNet.RPCSignature.MakeWithTarget(PurrNet.RPCType.TargetRPC, PurrNet.Transports.Channel.ReliableOrdered, false, false, false, true, false, "ApplyProgressRewardTargetRpc", false, 5f, default(PurrNet.CompressionLevel), false, false, default(PurrNet.Transports.MTUBehaviour), PurrNet.PlayerID.GetNullable(base.localPlayerForced), (System.Collections.Generic.IEnumerable<PurrNet.PlayerID>)null, (System.Collections.Generic.IList<PurrNet.PlayerID>)null);
             var data = packet.data;
@@ -301,7 +301,7 @@ namespace Server
         /// int quest id, a bool hasQuest and a string of quest objectives.
         /// </summary>
         [UnityEngine.Scripting.PreserveAttribute]
-        public void HandleRPCGenerated_31(PurrNet.RPCPacket packet, PurrNet.RPCInfo info, bool asServer)
+        public void HandleRPCGenerated_31(global::PurrNet.RPCPacket packet, global::PurrNet.RPCInfo info, bool asServer)
         {
             info.compileTimeSignature = PurrNet.RPCSignature.MakeWithTarget(PurrNet.RPCType.TargetRPC, PurrNet.Transports.Channel.ReliableOrdered, false, false, false, true, false, "ApplyProgressionSnapshotTargetRpc", false, 5f, default(PurrNet.CompressionLevel), false, false, default(PurrNet.Transports.MTUBehaviour), PurrNet.PlayerID.GetNullable(base.localPlayerForced), (System.Collections.Generic.IEnumerable<PurrNet.PlayerID>)null, (System.Collections.Generic.IList<PurrNet.PlayerID>)null);
             var data = packet.data;
@@ -349,7 +349,7 @@ namespace Server
         /// after so that only one handler runs. The ids are positional and have to line up with the
         /// sender's numbering: 0 to 31 here, where 20 to 31 are the handlers in this file.
         /// </summary>
-        public override void OnReceivedRpc(int id, PurrNet.RPCPacket packet, PurrNet.RPCInfo info, bool asServer)
+        public override void OnReceivedRpc(int id, global::PurrNet.RPCPacket packet, global::PurrNet.RPCInfo info, bool asServer)
         {
             if (id == 0)
             {

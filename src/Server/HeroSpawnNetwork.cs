@@ -6,6 +6,7 @@ using Game.Locations;
 using Game.Slot.Enum;
 using Newtonsoft.Json;
 using PurrNet;
+using PurrNet.Transports;
 using Player.Controller.HeroController;
 using Player.Controller;
 using SaveData;
@@ -111,7 +112,7 @@ namespace Server
             }
 
             [Rpc(
-                RpcType.ServerRpc,
+                RPCType.ServerRPC,
                 channel: Channel.ReliableOrdered,
                 gatherStats: true,
                 requireServer: true)]

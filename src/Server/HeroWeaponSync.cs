@@ -8,7 +8,7 @@ using UnityEngine;
 namespace Server
 {
     [UnityEngine.Scripting.Preserve]
-    public class HeroWeaponSync : PurrNet.NetworkBehaviour
+    public class HeroWeaponSync : global::PurrNet.NetworkBehaviour
     {
         /// <summary>
         /// Every live instance registered for the shared driver tick. Instances are added on spawn
@@ -94,8 +94,8 @@ namespace Server
         /// equipped. Any other request is answered with a rollback to the current authoritative
         /// snapshot.
         /// </summary>
-        [PurrNet.ServerRpc]
-        public void SetWeaponServerRpc(int itemId, PurrNet.RPCInfo info = default(PurrNet.RPCInfo))
+        [global::PurrNet.ServerRpc]
+        public void SetWeaponServerRpc(int itemId, global::PurrNet.RPCInfo info = default(global::PurrNet.RPCInfo))
         {
             this.CachePenaltyReferences();
             // Owner check first, so a non-owner's item id is never looked up or validated.
@@ -190,8 +190,8 @@ namespace Server
         /// with the request id. This lets the client clear its pending state and roll back on
         /// rejection.
         /// </summary>
-        [PurrNet.ServerRpc]
-        private void SetEquipmentSnapshotServerRpc(int requestId, int[] equippedItemIds, PurrNet.RPCInfo info = default(PurrNet.RPCInfo))
+        [global::PurrNet.ServerRpc]
+        private void SetEquipmentSnapshotServerRpc(int requestId, int[] equippedItemIds, global::PurrNet.RPCInfo info = default(global::PurrNet.RPCInfo))
         {
             if (!this.IsOwnerRequest(info))
             {
@@ -221,8 +221,8 @@ namespace Server
         /// Skipped on the server, which already set these penalty states in
         /// ApplyEquipmentPenaltyState.
         /// </summary>
-        [PurrNet.TargetRpc]
-        private void ApplyEquipmentPenaltyTargetRpc(PurrNet.PlayerID target, bool weaponTypePenalty, int gradePenaltyLevel)
+        [global::PurrNet.TargetRpc]
+        private void ApplyEquipmentPenaltyTargetRpc(global::PurrNet.PlayerID target, bool weaponTypePenalty, int gradePenaltyLevel)
         {
             if (base.isServer)
             {
@@ -238,8 +238,8 @@ namespace Server
             this._playerStatus.SetPenaltyStates(weaponTypePenalty, gradePenaltyLevel, true);
         }
 
-        [PurrNet.TargetRpc]
-        private void EquipmentSnapshotValidationResultTargetRpc(PurrNet.PlayerID target, int requestId, bool accepted, int[] authoritativeItemIds)
+        [global::PurrNet.TargetRpc]
+        private void EquipmentSnapshotValidationResultTargetRpc(global::PurrNet.PlayerID target, int requestId, bool accepted, int[] authoritativeItemIds)
         {
             if (base.isServer)
             {
@@ -267,8 +267,8 @@ namespace Server
             this.RejectPendingEquipmentSnapshot(authoritativeItemIds);
         }
 
-        [PurrNet.TargetRpc]
-        private void RejectWeaponTargetRpc(PurrNet.PlayerID target, int[] authoritativeItemIds)
+        [global::PurrNet.TargetRpc]
+        private void RejectWeaponTargetRpc(global::PurrNet.PlayerID target, int[] authoritativeItemIds)
         {
             if (base.isServer)
             {
@@ -366,7 +366,7 @@ namespace Server
         /// Also sets _lastWeaponId, so the periodic TryApplyWeaponIfChanged sees no change and does
         /// not reapply the weapon.
         /// </summary>
-        [PurrNet.ObserversRpc(runLocally: true, bufferLast: true)]
+        [global::PurrNet.ObserversRpc(runLocally: true, bufferLast: true)]
         private void ApplyWeaponObserversRpc(int itemId)
         {
             this.WeaponItemId = itemId;
@@ -374,7 +374,7 @@ namespace Server
             this.ApplyWeapon(itemId);
         }
 
-        private bool IsValidWeaponItem(int itemId, PurrNet.PlayerID player)
+        private bool IsValidWeaponItem(int itemId, global::PurrNet.PlayerID player)
         {
             if (itemId == 0)
             {
@@ -413,7 +413,7 @@ namespace Server
         /// entries, an item whose type does not match its slot, a one-hand weapon together with a
         /// two-hand weapon, or a bag-service veto.
         /// </summary>
-        private bool TryBuildValidatedEquipmentSnapshot(int[] sourceItemIds, PurrNet.PlayerID player, out int[] validatedItemIds)
+        private bool TryBuildValidatedEquipmentSnapshot(int[] sourceItemIds, global::PurrNet.PlayerID player, out int[] validatedItemIds)
         {
             validatedItemIds = null;
             this.CachePenaltyReferences();
@@ -472,7 +472,7 @@ namespace Server
             return true;
         }
 
-        private bool IsOwnerRequest(PurrNet.RPCInfo info)
+        private bool IsOwnerRequest(global::PurrNet.RPCInfo info)
         {
             this.CachePenaltyReferences();
             HeroIdentity heroIdentity = this._heroIdentity;
@@ -499,7 +499,7 @@ namespace Server
             return this._pendingEquipmentSnapshotRequestId;
         }
 
-        private void SendEquipmentSnapshotValidationResult(PurrNet.PlayerID target, int requestId, bool accepted)
+        private void SendEquipmentSnapshotValidationResult(global::PurrNet.PlayerID target, int requestId, bool accepted)
         {
             this.EquipmentSnapshotValidationResultTargetRpc(target, requestId, accepted, this._equippedItemIds);
         }

@@ -14,7 +14,7 @@ namespace Server
     public sealed class ServerPlayerState : IPurrEquatable<ServerPlayerState>
     {
         private const int MaxBufferedSuspiciousEvents = 64;
-        private readonly PurrNet.PlayerID _player;
+        private readonly global::PurrNet.PlayerID _player;
         private readonly long _accountId;
         private readonly int _heroId;
         private DataStorage.PlayerStatusProgress _status;
@@ -34,7 +34,7 @@ namespace Server
         private bool _hasPendingStatistics;
 
         public ServerPlayerState(
-            PurrNet.PlayerID player,
+            global::PurrNet.PlayerID player,
             long accountId,
             int heroId,
             DataStorage.PlayerStatusProgress status,
@@ -61,7 +61,7 @@ namespace Server
             _sessionStartedAtUnixSeconds = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         }
 
-        public PurrNet.PlayerID Player => _player;
+        public global::PurrNet.PlayerID Player => _player;
         public long AccountId => _accountId;
         public int HeroId => _heroId;
 

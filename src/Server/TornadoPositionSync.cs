@@ -1,6 +1,7 @@
 using Assets.Script.Environment;
 using Game.Locations;
 using PurrNet;
+using PurrNet.Transports;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Scripting;

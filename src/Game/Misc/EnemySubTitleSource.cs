@@ -1,4 +1,5 @@
 using Enemy;
+using EnemyHelper = Enemy.EnemyHelper;
 using UnityEngine;
 
 namespace Game.Misc

@@ -303,12 +303,12 @@ namespace NorroVel.Ads
         /// Always null, so callers must handle missing ad info. global:: picks the global-namespace
         /// AdInfo over any same-named type in scope.
         /// </summary>
-        public global::AdInfo GetInterAdInfo()
+        public AdInfo GetInterAdInfo()
         {
             return null;
         }
 
-        public global::AdInfo GetRewardedAdInfo()
+        public AdInfo GetRewardedAdInfo()
         {
             return null;
         }

@@ -24,7 +24,7 @@ namespace NorroVel.Localizations
 		}
 
 		[Serializable] 
-		public class LocalizationDictionary : SerializableDictionary<LocalizationLanguage, LocalizationParams>
+		public class LocalizationDictionary : global::Tools.ClientSerializableDictionary<LocalizationLanguage, LocalizationParams>
 		{
 		}
 

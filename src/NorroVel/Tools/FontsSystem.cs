@@ -93,7 +93,7 @@ namespace NorroVel.Tools
         }
 
         [Serializable]
-        public class FontsByLanguage : SerializableDictionary<LocalizationLanguage, FontsList>
+        public class FontsByLanguage : global::Tools.ClientSerializableDictionary<LocalizationLanguage, FontsList>
         {
         }
 

@@ -7,7 +7,7 @@ namespace Server.Chat
     public sealed class ChatRateLimiter
     {
         private readonly IServerChatSettings _settings;
-        private readonly Dictionary<PurrNet.PlayerID, PlayerRateState> _players
+        private readonly Dictionary<global::PurrNet.PlayerID, PlayerRateState> _players
             = new Dictionary<PurrNet.PlayerID, PlayerRateState>(128);
         private TokenBucket _global;
         private bool _globalInitialized;
@@ -17,7 +17,7 @@ namespace Server.Chat
             _settings = settings;
         }
 
-        public bool TryConsume(PurrNet.PlayerID player, ChatChannel channel, uint sessionId,
+        public bool TryConsume(global::PurrNet.PlayerID player, ChatChannel channel, uint sessionId,
             uint sequence, double now, out ChatRejectReason rejection)
         {
             // The default rejection is RateLimited, so a failed bucket check below needs no
@@ -76,12 +76,12 @@ namespace Server.Chat
             return true;
         }
 
-        public void Remove(PurrNet.PlayerID player)
+        public void Remove(global::PurrNet.PlayerID player)
         {
             _players.Remove(player);
         }
 
-        public void ResetSequence(PurrNet.PlayerID player)
+        public void ResetSequence(global::PurrNet.PlayerID player)
         {
             if (!_players.TryGetValue(player, out PlayerRateState state))
                 return;
@@ -168,12 +168,12 @@ namespace Server.Chat
 
     public readonly struct ChatPlayerRecord
     {
-        public readonly PurrNet.PlayerID Player;
+        public readonly global::PurrNet.PlayerID Player;
         public readonly int HeroId;
         public readonly string Name;
         public readonly HeroIdentity Identity;
 
-        public ChatPlayerRecord(PurrNet.PlayerID player, int heroId, string name,
+        public ChatPlayerRecord(global::PurrNet.PlayerID player, int heroId, string name,
             HeroIdentity identity)
         {
             Player = player;

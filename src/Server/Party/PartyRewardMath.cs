@@ -99,7 +99,7 @@ namespace Server.Party
         }
 
         public static long CalculateTotalValidDamage(
-            IReadOnlyDictionary<PurrNet.PlayerID, MobDamageContribution> contributions,
+            IReadOnlyDictionary<global::PurrNet.PlayerID, MobDamageContribution> contributions,
             float now,
             float validitySeconds)
         {

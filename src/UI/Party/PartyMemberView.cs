@@ -2,6 +2,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using PurrNet;
 using Server;
 using Game.Slot.Enum;
 using Server.Party;

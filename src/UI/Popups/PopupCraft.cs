@@ -12,6 +12,7 @@ using Object = UnityEngine.Object;
 
 namespace UI.Popups
 {
+    using Item = Menu.Item;
     /// <summary>
     /// Crafting window with a recipe grid over a grid of empty cells, a detail view for one recipe,
     /// and a help panel that slides in from the right.

@@ -7,6 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 namespace UI.Popups {
+using Item = Menu.Item;
 /// <summary>
 /// Quantity popup with two modes: sale/drop, where the OK callback gets the count and the item, and
 /// plain number entry, where it gets only the count.

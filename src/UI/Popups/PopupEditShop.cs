@@ -8,6 +8,7 @@ using UnityEngine.UI;
 
 namespace UI.Popups
 {
+    using Item = Menu.Item;
     /// <summary>
     /// Popup that sets both a quantity and a unit price for a shop listing; count is capped by
     /// stock and by a total budget.

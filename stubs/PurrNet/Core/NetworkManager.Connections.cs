@@ -138,7 +138,7 @@ namespace PurrNet
 
         private void ConnectNow(int attempt)
         {
-            if (attempt != _connectAttempt || _clientState != ConnectionState.Connecting || this == null)
+            if (this == null || attempt != _connectAttempt || _clientState != ConnectionState.Connecting)
                 return;
             NetworkManager server = isServer ? this : LocalNetwork.Find(transport != null ? transport.connectionPort : (ushort)0);
             if (server == null)
@@ -290,6 +290,8 @@ namespace PurrNet
                     return;
                 PlayerLoadedScene(player, scene);
             }
+            if (!link.closed)
+                RefreshVisibilityForPlayer(player);
         }
 
         private PlayerID NextPlayerId()

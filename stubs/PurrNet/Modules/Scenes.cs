@@ -111,13 +111,18 @@ namespace PurrNet.Modules
 
         private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
         {
-            if (!_manager.isServer || _byHandle.ContainsKey(scene.handle))
+            if (!_manager.isServer)
                 return;
             int index = _pendingLoads.IndexOf(scene.name);
             if (index < 0)
                 return;
             _pendingLoads.RemoveAt(index);
-            AddScene(scene, spawnSceneObjects: true);
+            // A scene whose building code spawned objects is already a network scene; its other
+            // objects are spawned now.
+            if (_byHandle.ContainsKey(scene.handle))
+                _manager.SpawnSceneObjects(scene.GetRootGameObjects());
+            else
+                AddScene(scene, spawnSceneObjects: true);
         }
 
         private void OnSceneUnloaded(Scene scene)

@@ -18,11 +18,7 @@ namespace UnityEngine
         }
 
         [JsonIgnore]
-        public Vector3 size
-        {
-            get => extents * 2f;
-            set => extents = value * 0.5f;
-        }
+        public Vector3 size => extents * 2f;
 
         [JsonIgnore]
         public Vector3 min => center - extents;
@@ -48,9 +44,6 @@ namespace UnityEngine
                 Mathf.Clamp(point.y, lo.y, hi.y),
                 Mathf.Clamp(point.z, lo.z, hi.z));
         }
-
-        public static bool operator ==(Bounds a, Bounds b) => a.center == b.center && a.extents == b.extents;
-        public static bool operator !=(Bounds a, Bounds b) => !(a == b);
 
         public bool Equals(Bounds other) => center.Equals(other.center) && extents.Equals(other.extents);
         public override bool Equals(object obj) => obj is Bounds other && Equals(other);

@@ -24,17 +24,10 @@ namespace UnityEngine
             _distance = d;
         }
 
-        public Vector3 normal
-        {
-            get => _normal;
-            set => _normal = value;
-        }
+        public Vector3 normal => _normal;
 
-        public float distance
-        {
-            get => _distance;
-            set => _distance = value;
-        }
+        /// <summary>The plane's signed offset from the origin along the normal.</summary>
+        public float distance => _distance;
 
         /// <summary>Signed distance of point from the plane, positive on the side the normal faces.</summary>
         public float GetDistanceToPoint(Vector3 point) => Vector3.Dot(_normal, point) + _distance;

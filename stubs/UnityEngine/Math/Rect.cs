@@ -26,68 +26,22 @@ namespace UnityEngine
         }
 
         [JsonIgnore]
-        public Vector2 position
-        {
-            get => new Vector2(x, y);
-            set
-            {
-                x = value.x;
-                y = value.y;
-            }
-        }
+        public Vector2 position => new Vector2(x, y);
 
         [JsonIgnore]
-        public Vector2 size
-        {
-            get => new Vector2(width, height);
-            set
-            {
-                width = value.x;
-                height = value.y;
-            }
-        }
+        public Vector2 size => new Vector2(width, height);
 
         [JsonIgnore]
-        public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
-
-        /// <summary>The left edge; setting it moves the edge and keeps the right edge in place.</summary>
-        [JsonIgnore]
-        public float xMin
-        {
-            get => Math.Min(x, x + width);
-            set
-            {
-                float right = xMax;
-                x = value;
-                width = right - value;
-            }
-        }
+        public float xMin => x;
 
         [JsonIgnore]
-        public float xMax
-        {
-            get => Math.Max(x, x + width);
-            set => width = value - x;
-        }
+        public float xMax => x + width;
 
         [JsonIgnore]
-        public float yMin
-        {
-            get => Math.Min(y, y + height);
-            set
-            {
-                float top = yMax;
-                y = value;
-                height = top - value;
-            }
-        }
+        public float yMin => y;
 
         [JsonIgnore]
-        public float yMax
-        {
-            get => Math.Max(y, y + height);
-            set => height = value - y;
-        }
+        public float yMax => y + height;
 
         public static bool operator ==(Rect a, Rect b) =>
             a.x == b.x && a.y == b.y && a.width == b.width && a.height == b.height;

@@ -26,16 +26,6 @@ namespace UnityEngine
         [JsonIgnore]
         public float magnitude => (float)Math.Sqrt(x * x + y * y);
 
-        [JsonIgnore]
-        public Vector2 normalized
-        {
-            get
-            {
-                float length = magnitude;
-                return length > 1e-5f ? this / length : zero;
-            }
-        }
-
         public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
 
         public static Vector2 Scale(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);

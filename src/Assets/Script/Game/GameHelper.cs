@@ -1,5 +1,6 @@
 using System;
 using Enemy;
+using EnemyHelper = Enemy.EnemyHelper;
 using NorroVel.Localizations;
 using UnityEngine;
 using Random = UnityEngine.Random;

@@ -1,5 +1,6 @@
 using Assets.Script.Navigation.Scenes.Lobby;
 using Assets.Script.UI.Popups;
+using Assets.Scripts.Navigation.Scenes;
 using CharacterCreation;
 using Cysharp.Threading.Tasks;
 using DG.Tweening;

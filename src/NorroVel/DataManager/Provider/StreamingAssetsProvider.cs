@@ -10,7 +10,7 @@ namespace NorroVel.DataManager.Provider
 	public class StreamingConfig : ScriptableObject
 	{
 		[Serializable]
-		public class StreamingEmbeddedDictionary : SerializableDictionary<string, byte>
+		public class StreamingEmbeddedDictionary : global::Tools.ClientSerializableDictionary<string, byte>
 		{
 		}
 

@@ -19,7 +19,7 @@ namespace PurrNet.CodeGen.Serializers
     public static class Paths_Serializer
     {
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static void Write(PurrNet.Packing.BitPacker stream, Paths value)
+        public static void Write(global::PurrNet.Packing.BitPacker stream, Paths value)
         {
             // The body runs only for a non-null value, so a null Paths costs just the flag written
             // here.
@@ -45,7 +45,7 @@ namespace PurrNet.CodeGen.Serializers
         /// accessor-backed fields at the end.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static void Read(PurrNet.Packing.BitPacker stream, ref Paths value)
+        public static void Read(global::PurrNet.Packing.BitPacker stream, ref Paths value)
         {
             // Locals are needed because the accessor-backed fields cannot be passed by ref; each
             // is read into a local and then pushed through its setter.
@@ -76,7 +76,7 @@ namespace PurrNet.CodeGen.Serializers
         /// value.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static bool WriteDelta(PurrNet.Packing.BitPacker stream, Paths oldValue, Paths value)
+        public static bool WriteDelta(global::PurrNet.Packing.BitPacker stream, Paths oldValue, Paths value)
         {
             // Reserves one change bit up front; it stays set unless every field turns out
             // unchanged.
@@ -116,7 +116,7 @@ namespace PurrNet.CodeGen.Serializers
         /// the same order as the writer.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static void ReadDelta(PurrNet.Packing.BitPacker stream, Paths oldValue, ref Paths value)
+        public static void ReadDelta(global::PurrNet.Packing.BitPacker stream, Paths oldValue, ref Paths value)
         {
             string __savesPath = default (string);
             ScriptablePaths __filePaths = default (ScriptablePaths);

@@ -1,5 +1,0 @@
-// TEMP skeleton
-namespace UnityEngine
-{
-    public static class GeometryUtility { }
-}
