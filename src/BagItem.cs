@@ -158,7 +158,7 @@ public class BagItem : Client.VContainer.MonoHelper, IPurchasable, IHint, Helper
                     }
                     else
                         E.OnDropItem();
-                }, this, showSlider: true, showHeader: true, onClosePopupEditEmptyAction: () =>
+                }, this, isDrop: true, onCancel: () =>
                 {
                     _wasDragging = false;
                 });
@@ -167,7 +167,7 @@ public class BagItem : Client.VContainer.MonoHelper, IPurchasable, IHint, Helper
         {
             global::Game.GameManager.I?.DropService.Drop_Item(item,
                 transform.position + (Vector3.up * 1.5f),
-                item.item_amount.ClampToInt());
+                BagInventoryHelper.ClampToInt(item.item_amount));
         }
 
 

@@ -38,10 +38,10 @@ public class BottleItem : Client.VContainer.MonoHelper
             "[ACTION_BAR_TRACE] side=client stage=ui.click entryType=Consumable " +
             "itemId=" + (_item?.item_id ?? 0) +
             " amount=" + (_item?.item_amount ?? 0) +
-            " bottleType=" + (_item != null ? _item.typeBottle : BottleType.Empty), this);
+            " bottleType=" + (_item != null ? _item.typeBottle : BottleType.Null), this);
 
         // Nothing is dispatched for a missing, unset, empty or zero-count entry.
-        if (_item == null || _item.item_id <= 0 || _item.item_amount <= 0 || _item.typeBottle == BottleType.Empty)
+        if (_item == null || _item.item_id <= 0 || _item.item_amount <= 0 || _item.typeBottle == BottleType.Null)
         {
             Debug.LogWarning("[ACTION_BAR_TRACE] side=client stage=ui.rejected entryType=Consumable reason=invalid_item", this);
             return;
@@ -59,7 +59,7 @@ public class BottleItem : Client.VContainer.MonoHelper
 
         // The same Bag is checked again after use, and the view refreshes only while it still
         // holds a usable count.
-        if (_item != null && _item.item_id > 0 && _item.item_amount > 0 && _item.typeBottle != BottleType.Empty)
+        if (_item != null && _item.item_id > 0 && _item.item_amount > 0 && _item.typeBottle != BottleType.Null)
         {
             RefreshView();
         }
@@ -70,7 +70,7 @@ public class BottleItem : Client.VContainer.MonoHelper
     /// </summary>
     public bool TryRefreshFromInventory()
     {
-        if (_item == null || _item.item_id <= 0 || _item.item_amount <= 0 || _item.typeBottle == BottleType.Empty)
+        if (_item == null || _item.item_id <= 0 || _item.item_amount <= 0 || _item.typeBottle == BottleType.Null)
         {
             return false;
         }
@@ -107,7 +107,7 @@ public class BottleItem : Client.VContainer.MonoHelper
                 continue;
             }
 
-            if (candidate.item_id != itemId || candidate.item_amount <= 0 || candidate.typeBottle == BottleType.Empty)
+            if (candidate.item_id != itemId || candidate.item_amount <= 0 || candidate.typeBottle == BottleType.Null)
             {
                 continue;
             }

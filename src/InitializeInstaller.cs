@@ -22,6 +22,7 @@ using NorroVel.RemoteConfig;
 using NorroVel.Session;
 using NorroVel.Store;
 using NorroVel.Tools;
+using NorroVel.Vibration;
 using NorroVel.Versions;
 using NorroVel.Windows;
 using NorroVel.Wrappers.StatusBar;

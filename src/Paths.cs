@@ -44,7 +44,7 @@ public class Paths : IPurrEquatable<Paths> {
         ProgressSaveQuestNpcMarkerPath = Path.Combine(_savesPath, _filePaths.ProgressSaveQuestNpcMarkerPath);
         ProgressSaveSkillPath = Path.Combine(_savesPath, _filePaths.ProgressSaveSkillPath);
         ProgressSaveActionBarPath = Path.Combine(_savesPath, _filePaths.ProgressSaveActionBarPath);
-        ProgressSaveStatusPath = Path.Combine(_savesPath, _filePaths.ProgressStatusSkillPath);
+        ProgressSaveStatusPath = Path.Combine(_savesPath, _filePaths.ProgressSaveStatusPath);
     }
 
     /// <summary>

@@ -228,7 +228,7 @@ public class PopupCraftContainer : Client.VContainer.MonoHelper
             go.Initialized(item, OnCraftItemClicked);
             var bagItem = BagProgress.GetBag(item.item_ID);
             // A resource the player does not hold shows 0 owned.
-            go.SetCount(index.amount, bagItem?.item_amount.ClampToInt() ?? 0);
+            go.SetCount(index.amount, BagInventoryHelper.ClampToInt(bagItem?.item_amount ?? 0));
             _currentResourcesItems.Add(go);
         }
     }
@@ -252,7 +252,7 @@ public class PopupCraftContainer : Client.VContainer.MonoHelper
             }
 
             var bagItem = BagProgress.GetBag(item.Item.item_ID);
-            item.UpdateCount(bagItem?.item_amount.ClampToInt() ?? 0);
+            item.UpdateCount(BagInventoryHelper.ClampToInt(bagItem?.item_amount ?? 0));
         }
     }
 

@@ -73,7 +73,7 @@ public class RuntimeLocalizationTool
     /// </summary>
     private async UniTask<string> GetJsonStringByUrl(string url)
     {
-        var requestParams = new ServerRequestParams(url);
+        var requestParams = new ServerRequestParams(url, ServerPathType.Clear);
         var requestControl = new ServerRequestControl();
         bool waitRequest = true;
         string result = string.Empty;

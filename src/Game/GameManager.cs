@@ -338,7 +338,7 @@ namespace Game
 
         public void ToSellItemInShop(SaleItem item, float percentSell)
         {
-            if (PurrNet.NetworkManager.main != null && PurrNet.NetworkManager.main.isClient)
+            if (global::PurrNet.NetworkManager.main != null && global::PurrNet.NetworkManager.main.isClient)
             {
                 RequestSellItem(item.ItemId, item.ItemAmount, percentSell);
                 return;
@@ -394,7 +394,7 @@ namespace Game
 
         public void Use_Item(int itemID, bool isNeedEffect = false)
         {
-            if (PurrNet.NetworkManager.main != null && PurrNet.NetworkManager.main.isClient)
+            if (global::PurrNet.NetworkManager.main != null && global::PurrNet.NetworkManager.main.isClient)
             {
                 RequestUseItem(itemID, isNeedEffect);
                 return;
@@ -821,7 +821,7 @@ namespace Game
                 && ServerBagSnapshotService.Current is not null
                 && ServerBagSnapshotService.Current.TryBuildInventorySnapshot(player, HeroIdentity.NextOwnerStateSequence(player), out var snapshot))
             {
-                ServerBagSnapshotService.Current.TrySaveSnapshot(player);
+                ServerBagSnapshotService.Current.TrySaveSnapshot(player, null);
                 InventorySnapshotTargetRpc(player, snapshot, itemId, amount, operation, changeMoney, changeBag, changeWarehouse);
             }
             else
@@ -858,7 +858,7 @@ namespace Game
             GLog.I?.AddPersonalMessages(
                 this,
                 GLogMessageType.Validation,
-                LocalizationManager.TranslateKey(blockedByKarma ? LockitKey.validate_action_blocked_by_karma : LockitKey.validate_inventory_full),
+                LocalizationManager.TranslateKey(blockedByKarma ? LockitKey.log_mess_npc_shop_karma_rejected : LockitKey.not_enough_space_in_bag_desc),
                 Color.yellow);
         }
 
@@ -949,7 +949,7 @@ namespace Game
                 return;
             }
 
-            if (PurrNet.NetworkManager.main != null && PurrNet.NetworkManager.main.isClient && !PurrNet.NetworkManager.main.isServer)
+            if (global::PurrNet.NetworkManager.main != null && global::PurrNet.NetworkManager.main.isClient && !global::PurrNet.NetworkManager.main.isServer)
             {
                 PlayerStatus?.HeroIdentity?.RequestUseConsumable(item.ItemId);
             }

@@ -528,7 +528,7 @@ namespace Game
             // this.
             if (base.isServer && !base.isClient) return;
 
-            GameManager.I?.ApplyInventorySnapshot(payload, moneyShopChanged: itemId == 4001);
+            GameManager.I?.ApplyInventorySnapshot(payload, changeMoney: itemId == 4001, changeBag: false, changeWarehouse: false);
             if (logDrop)
                 LogItemDrop(itemId, amount, GLogMessageType.Drop);
             QuestManager.ChangeQuestItem(true, itemId, amount);

@@ -282,7 +282,7 @@ namespace Game
             if (isServer && !isClient)
                 return;
 
-            GameManager.I?.ApplyInventorySnapshot(inventoryPayload, requestServerSave: false, notifyQuestChanged: true, addPickHistory: false);
+            GameManager.I?.ApplyInventorySnapshot(inventoryPayload, changeMoney: false, changeBag: true, changeWarehouse: false);
             ApplyEquipmentSnapshot(equipmentPayload, (EquipmentCommand)commandValue);
         }
 

@@ -280,7 +280,7 @@ namespace Game
                     LockitKey.not_enough_space_in_bag_desc.Translate(),
                     LockitKey.not_enough_space_in_bag_title.Translate());
                 GLog.I?.AddPersonalMessages(this, GLogMessageType.Validation,
-                    LockitKey.log_mess_pickup_rejected.TranslateKey(),
+                    LockitKey.log_mess_pickup_rejected.Translate(),
                     UnityEngine.Color.yellow);
                 return false;
             }
@@ -491,14 +491,14 @@ namespace Game
             if (identity != null && identity.owner == recipient)
             {
                 GLog.I?.AddPersonalMessages(identity, GLogMessageType.Pickup,
-                    LockitKey.log_mess_pickup_item.TranslateKey(),
+                    LockitKey.log_mess_pickup_item.Translate(),
                     CreatePickupLogParameters(itemId, pickupAmount),
                     UnityEngine.Color.green);
             }
 
             // The server snapshot replaces local bag contents instead of adding the item again.
             // The flag is set only for item id 4001.
-            GameManager.I?.ApplyInventorySnapshot(payload, itemId == 4001, true);
+            GameManager.I?.ApplyInventorySnapshot(payload, itemId == 4001, true, false);
             QuestManager.ChangeQuestItem(false, itemId, pickupAmount);
         }
 
@@ -513,13 +513,13 @@ namespace Game
                     LockitKey.not_enough_space_in_bag_desc.Translate(),
                     LockitKey.not_enough_space_in_bag_title.Translate());
                 GLog.I?.AddPersonalMessages(this, GLogMessageType.Validation,
-                    LockitKey.log_mess_pickup_rejected.TranslateKey(),
+                    LockitKey.log_mess_pickup_rejected.Translate(),
                     UnityEngine.Color.yellow);
                 return;
             }
 
             GLog.I.AddPersonalMessages(this, GLogMessageType.Pickup,
-                LockitKey.log_mess_pickup_item.TranslateKey(),
+                LockitKey.log_mess_pickup_item.Translate(),
                 CreatePickupLogParameters(itemId, receivedAmount),
                 UnityEngine.Color.green);
 
@@ -541,7 +541,7 @@ namespace Game
         {
             // The name is looked up by a key derived from the id. A blank result falls back to the
             // unknown-item text.
-            var itemName = $"item_{itemId}_name".TranslateKey(true);
+            var itemName = LocalizationManager.TranslateKey($"item_{itemId}_name", true);
             if (string.IsNullOrWhiteSpace(itemName))
                 itemName = LockitKey.chat_unknown_item.Translate();
 
@@ -576,7 +576,7 @@ namespace Game
             float distance = item != null && requester != null ? Vector3.Distance(requesterPosition, itemPosition) : 0f;
 
             GLog.I?.AddPersonalMessages(this, GLogMessageType.Validation,
-                LockitKey.log_mess_pickup_rejected.TranslateKey(),
+                LockitKey.log_mess_pickup_rejected.Translate(),
                 UnityEngine.Color.yellow);
         }
 
@@ -588,7 +588,7 @@ namespace Game
                 return;
 
             GLog.I?.AddPersonalMessages(this, GLogMessageType.Validation,
-                messageKey.TranslateKey(),
+                messageKey.Translate(),
                 UnityEngine.Color.yellow);
         }
 

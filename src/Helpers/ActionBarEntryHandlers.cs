@@ -206,7 +206,7 @@ namespace Helpers
         {
             // Only bag entries with a positive amount and a bottle type can be placed.
             return source is BagItem { item: { item_amount: > 0 } item } &&
-                   item.typeBottle != BottleType.None;
+                   item.typeBottle != BottleType.Null;
         }
 
         public bool IsValid(ActionBarSlot slot)
@@ -542,7 +542,7 @@ namespace Helpers
             for (var i = 0; i < bagItems.Count; i++)
             {
                 var item = bagItems[i];
-                if (item is { item_id: > 0, item_amount: > 0, typeBottle: not BottleType.None } &&
+                if (item is { item_id: > 0, item_amount: > 0, typeBottle: not BottleType.Null } &&
                     item.item_id == itemId)
                 {
                     return item;

@@ -149,7 +149,7 @@ namespace Helpers
                 Menu.Item item = Menu.ItemData.instance.item_usable_set[i];
                 // Only potions and bottles get a button. Null entries and ids of zero or below are
                 // skipped without using up a grid index.
-                if (item == null || (!item.potion && item.bottle_Type == Menu.ItemBase.BottleType.None))
+                if (item == null || (!item.potion && item.bottle_Type == Game.Slot.Enum.BottleType.Null))
                     continue;
 
                 if (item.item_ID <= 0)

@@ -305,7 +305,7 @@ namespace Navigation
 				return;
 			}
 
-			_popupLoading = WindowsManager?.Open<PopupShadow>(isOnFront: false);
+			_popupLoading = WindowsManager?.Open<PopupShadow>();
 			if (_popupLoading == null)
 			{
 				return;

@@ -157,7 +157,7 @@ namespace Npc
                     animator.enabled = false;
             }
 
-            var networkAnimators = GetComponentsInChildren<PurrNet.NetworkAnimator>(true);
+            var networkAnimators = GetComponentsInChildren<global::PurrNet.NetworkAnimator>(true);
             foreach (var networkAnimator in networkAnimators)
             {
                 if (networkAnimator != null)

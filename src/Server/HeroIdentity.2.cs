@@ -221,7 +221,7 @@ namespace Server
             foreach (var item in state.Bag.bagItem)
             {
                 if (item == null || item.item_id != itemId || item.item_amount <= 0 ||
-                    item.typeBottle == TypeBottle.None) continue;
+                    item.typeBottle == Game.Slot.Enum.BottleType.Null) continue;
                 potionType = (int)item.typeBottle;
                 break;
             }

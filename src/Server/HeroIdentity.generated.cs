@@ -24,15 +24,15 @@ namespace Server
             // the incoming packet with what this method declares. Here that is a reliable-ordered
             // TargetRPC aimed at the local player. The string name has to match the target method
             // for the check to line up.
-            info.compileTimeSignature = PurrNet.RPCSignature.MakeWithTarget(PurrNet.RPCType.TargetRPC, PurrNet.Transports.Channel.ReliableOrdered, true, false, false, true, false, "ApplyOwnerStateSnapshotTargetRpc", false, 5f, default(PurrNet.CompressionLevel), false, false, default(PurrNet.Transports.MTUBehaviour), PurrNet.PlayerID.GetNullable(base.localPlayerForced), (System.Collections.Generic.IEnumerable<PurrNet.PlayerID>)null, (System.Collections.Generic.IList<PurrNet.PlayerID>)null);
+            info.compileTimeSignature = global::PurrNet.RPCSignature.MakeWithTarget(global::PurrNet.RPCType.TargetRPC, global::PurrNet.Transports.Channel.ReliableOrdered, true, false, false, true, false, "ApplyOwnerStateSnapshotTargetRpc", false, 5f, default(global::PurrNet.CompressionLevel), false, false, default(global::PurrNet.Transports.MTUBehaviour), global::PurrNet.PlayerID.GetNullable(base.localPlayerForced), (System.Collections.Generic.IEnumerable<global::PurrNet.PlayerID>)null, (System.Collections.Generic.IList<global::PurrNet.PlayerID>)null);
             var data = packet.data;
             // Post-processing runs before any read, because it may replace the data buffer (for
             // example by decompressing it). Reading from packet.data directly would then parse the
             // wrong bytes.
-            PurrNet.Modules.RPCModule.PostProcessRpc(info, ref data);
+            global::PurrNet.Modules.RPCModule.PostProcessRpc(info, ref data);
             var packer = data.packer;
             
-            PurrNet.PlayerID targetLocalPlayerId_local;
+            global::PurrNet.PlayerID targetLocalPlayerId_local;
             HeroIdentity p_0_local = default;
             InventorySnapshot p_1_local = default;
             EquipmentSnapshot p_2_local = default;
@@ -41,7 +41,7 @@ namespace Server
             BuffSnapshot p_5_local = default;
             // Parameters are read only after validation passes. A rejected packet is dropped
             // without being parsed, so the locals keep their default values and are never used.
-            if (ValidateReceivingRPC<PurrNet.RPCPacket>(info, info.compileTimeSignature, packet, asServer, 0u, false))
+            if (ValidateReceivingRPC<global::PurrNet.RPCPacket>(info, info.compileTimeSignature, packet, asServer, 0u, false))
             {
                 // For a TargetRPC the target is the forced local player, not a value read from the
                 // stream. So this field takes up no bytes in the payload.
@@ -67,12 +67,12 @@ namespace Server
             // Regen, consumable and level-up requests share one flag pattern, and the debug, skill
             // and stat requests share another. Keep each signature as it is declared on its
             // method, or validation will reject or accept the wrong callers.
-            info.compileTimeSignature = PurrNet.RPCSignature.Make(PurrNet.RPCType.ServerRPC, PurrNet.Transports.Channel.ReliableOrdered, false, true, false, false, false, "RequestRegenTickServerRpc", false, 5f, default(PurrNet.CompressionLevel), false, false, default(PurrNet.Transports.MTUBehaviour));
+            info.compileTimeSignature = global::PurrNet.RPCSignature.Make(global::PurrNet.RPCType.ServerRPC, global::PurrNet.Transports.Channel.ReliableOrdered, false, true, false, false, false, "RequestRegenTickServerRpc", false, 5f, default(global::PurrNet.CompressionLevel), false, false, default(global::PurrNet.Transports.MTUBehaviour));
             var data = packet.data;
-            PurrNet.Modules.RPCModule.PostProcessRpc(info, ref data);
+            global::PurrNet.Modules.RPCModule.PostProcessRpc(info, ref data);
             var packer = data.packer;
             
-            if (ValidateReceivingRPC<PurrNet.RPCPacket>(info, info.compileTimeSignature, packet, asServer, 0u, false))
+            if (ValidateReceivingRPC<global::PurrNet.RPCPacket>(info, info.compileTimeSignature, packet, asServer, 0u, false))
             {
                 RequestRegenTickServerRpc_Original_21();
             }
@@ -86,13 +86,13 @@ namespace Server
         [UnityEngine.Scripting.PreserveAttribute]
         public void HandleRPCGenerated_22(global::PurrNet.RPCPacket packet, global::PurrNet.RPCInfo info, bool asServer)
         {
-            info.compileTimeSignature = PurrNet.RPCSignature.Make(PurrNet.RPCType.ServerRPC, PurrNet.Transports.Channel.ReliableOrdered, false, true, false, false, false, "RequestUseConsumableServerRpc", false, 5f, default(PurrNet.CompressionLevel), false, false, default(PurrNet.Transports.MTUBehaviour));
+            info.compileTimeSignature = global::PurrNet.RPCSignature.Make(global::PurrNet.RPCType.ServerRPC, global::PurrNet.Transports.Channel.ReliableOrdered, false, true, false, false, false, "RequestUseConsumableServerRpc", false, 5f, default(global::PurrNet.CompressionLevel), false, false, default(global::PurrNet.Transports.MTUBehaviour));
             var data = packet.data;
-            PurrNet.Modules.RPCModule.PostProcessRpc(info, ref data);
+            global::PurrNet.Modules.RPCModule.PostProcessRpc(info, ref data);
             var packer = data.packer;
             
             int slotIndex_local = default;
-            if (ValidateReceivingRPC<PurrNet.RPCPacket>(info, info.compileTimeSignature, packet, asServer, 0u, false))
+            if (ValidateReceivingRPC<global::PurrNet.RPCPacket>(info, info.compileTimeSignature, packet, asServer, 0u, false))
             {
                 global::PurrNet.Packing.Packer<int>.Read(packer, ref slotIndex_local);
                 RequestUseConsumableServerRpc_Original_22(slotIndex_local);
@@ -106,12 +106,12 @@ namespace Server
         [UnityEngine.Scripting.PreserveAttribute]
         public void HandleRPCGenerated_23(global::PurrNet.RPCPacket packet, global::PurrNet.RPCInfo info, bool asServer)
         {
-            info.compileTimeSignature = PurrNet.RPCSignature.Make(PurrNet.RPCType.ServerRPC, PurrNet.Transports.Channel.ReliableOrdered, false, true, false, false, false, "RequestLevelUpApplyServerRpc", false, 5f, default(PurrNet.CompressionLevel), false, false, default(PurrNet.Transports.MTUBehaviour));
+            info.compileTimeSignature = global::PurrNet.RPCSignature.Make(global::PurrNet.RPCType.ServerRPC, global::PurrNet.Transports.Channel.ReliableOrdered, false, true, false, false, false, "RequestLevelUpApplyServerRpc", false, 5f, default(global::PurrNet.CompressionLevel), false, false, default(global::PurrNet.Transports.MTUBehaviour));
             var data = packet.data;
-            PurrNet.Modules.RPCModule.PostProcessRpc(info, ref data);
+            global::PurrNet.Modules.RPCModule.PostProcessRpc(info, ref data);
             var packer = data.packer;
             
-            if (ValidateReceivingRPC<PurrNet.RPCPacket>(info, info.compileTimeSignature, packet, asServer, 0u, false))
+            if (ValidateReceivingRPC<global::PurrNet.RPCPacket>(info, info.compileTimeSignature, packet, asServer, 0u, false))
             {
                 RequestLevelUpApplyServerRpc_Original_23();
             }
@@ -125,14 +125,14 @@ namespace Server
         [UnityEngine.Scripting.PreserveAttribute]
         public void HandleRPCGenerated_24(global::PurrNet.RPCPacket packet, global::PurrNet.RPCInfo info, bool asServer)
         {
-            info.compileTimeSignature = PurrNet.RPCSignature.Make(PurrNet.RPCType.ServerRPC, PurrNet.Transports.Channel.ReliableOrdered, false, false, false, false, false, "RequestDebugProgressGrantServerRpc", false, 5f, default(PurrNet.CompressionLevel), false, false, default(PurrNet.Transports.MTUBehaviour));
+            info.compileTimeSignature = global::PurrNet.RPCSignature.Make(global::PurrNet.RPCType.ServerRPC, global::PurrNet.Transports.Channel.ReliableOrdered, false, false, false, false, false, "RequestDebugProgressGrantServerRpc", false, 5f, default(global::PurrNet.CompressionLevel), false, false, default(global::PurrNet.Transports.MTUBehaviour));
             var data = packet.data;
-            PurrNet.Modules.RPCModule.PostProcessRpc(info, ref data);
+            global::PurrNet.Modules.RPCModule.PostProcessRpc(info, ref data);
             var packer = data.packer;
             
             int copies_local = default;
             int xpMultiplier_local = default;
-            if (ValidateReceivingRPC<PurrNet.RPCPacket>(info, info.compileTimeSignature, packet, asServer, 0u, false))
+            if (ValidateReceivingRPC<global::PurrNet.RPCPacket>(info, info.compileTimeSignature, packet, asServer, 0u, false))
             {
                 global::PurrNet.Packing.Packer<int>.Read(packer, ref copies_local);
                 global::PurrNet.Packing.Packer<int>.Read(packer, ref xpMultiplier_local);
@@ -150,14 +150,14 @@ namespace Server
         [UnityEngine.Scripting.PreserveAttribute]
         public void HandleRPCGenerated_25(global::PurrNet.RPCPacket packet, global::PurrNet.RPCInfo info, bool asServer)
         {
-            info.compileTimeSignature = PurrNet.RPCSignature.Make(PurrNet.RPCType.ServerRPC, PurrNet.Transports.Channel.ReliableOrdered, false, false, false, false, false, "RequestDebugInventoryGrantServerRpc", false, 5f, default(PurrNet.CompressionLevel), false, false, default(PurrNet.Transports.MTUBehaviour));
+            info.compileTimeSignature = global::PurrNet.RPCSignature.Make(global::PurrNet.RPCType.ServerRPC, global::PurrNet.Transports.Channel.ReliableOrdered, false, false, false, false, false, "RequestDebugInventoryGrantServerRpc", false, 5f, default(global::PurrNet.CompressionLevel), false, false, default(global::PurrNet.Transports.MTUBehaviour));
             var data = packet.data;
-            PurrNet.Modules.RPCModule.PostProcessRpc(info, ref data);
+            global::PurrNet.Modules.RPCModule.PostProcessRpc(info, ref data);
             var packer = data.packer;
             
             int itemId_local = default;
             int copies_local = default;
-            if (ValidateReceivingRPC<PurrNet.RPCPacket>(info, info.compileTimeSignature, packet, asServer, 0u, false))
+            if (ValidateReceivingRPC<global::PurrNet.RPCPacket>(info, info.compileTimeSignature, packet, asServer, 0u, false))
             {
                 global::PurrNet.Packing.Packer<int>.Read(packer, ref itemId_local);
                 global::PurrNet.Packing.Packer<int>.Read(packer, ref copies_local);
@@ -174,13 +174,13 @@ namespace Server
         [UnityEngine.Scripting.PreserveAttribute]
         public void HandleRPCGenerated_26(global::PurrNet.RPCPacket packet, global::PurrNet.RPCInfo info, bool asServer)
         {
-            info.compileTimeSignature = PurrNet.RPCSignature.Make(PurrNet.RPCType.ServerRPC, PurrNet.Transports.Channel.ReliableOrdered, false, false, false, false, false, "RequestDebugTeleportServerRpc", false, 5f, default(PurrNet.CompressionLevel), false, false, default(PurrNet.Transports.MTUBehaviour));
+            info.compileTimeSignature = global::PurrNet.RPCSignature.Make(global::PurrNet.RPCType.ServerRPC, global::PurrNet.Transports.Channel.ReliableOrdered, false, false, false, false, false, "RequestDebugTeleportServerRpc", false, 5f, default(global::PurrNet.CompressionLevel), false, false, default(global::PurrNet.Transports.MTUBehaviour));
             var data = packet.data;
-            PurrNet.Modules.RPCModule.PostProcessRpc(info, ref data);
+            global::PurrNet.Modules.RPCModule.PostProcessRpc(info, ref data);
             var packer = data.packer;
             
             global::Game.Locations.TeleportType teleportType_local = default;
-            if (ValidateReceivingRPC<PurrNet.RPCPacket>(info, info.compileTimeSignature, packet, asServer, 0u, false))
+            if (ValidateReceivingRPC<global::PurrNet.RPCPacket>(info, info.compileTimeSignature, packet, asServer, 0u, false))
             {
                 global::PurrNet.Packing.Packer<global::Game.Locations.TeleportType>.Read(packer, ref teleportType_local);
                 var info_local = info;
@@ -194,13 +194,13 @@ namespace Server
         [UnityEngine.Scripting.PreserveAttribute]
         public void HandleRPCGenerated_27(global::PurrNet.RPCPacket packet, global::PurrNet.RPCInfo info, bool asServer)
         {
-            info.compileTimeSignature = PurrNet.RPCSignature.Make(PurrNet.RPCType.ServerRPC, PurrNet.Transports.Channel.ReliableOrdered, false, false, false, false, false, "RequestLearnSkillServerRpc", false, 5f, default(PurrNet.CompressionLevel), false, false, default(PurrNet.Transports.MTUBehaviour));
+            info.compileTimeSignature = global::PurrNet.RPCSignature.Make(global::PurrNet.RPCType.ServerRPC, global::PurrNet.Transports.Channel.ReliableOrdered, false, false, false, false, false, "RequestLearnSkillServerRpc", false, 5f, default(global::PurrNet.CompressionLevel), false, false, default(global::PurrNet.Transports.MTUBehaviour));
             var data = packet.data;
-            PurrNet.Modules.RPCModule.PostProcessRpc(info, ref data);
+            global::PurrNet.Modules.RPCModule.PostProcessRpc(info, ref data);
             var packer = data.packer;
             
             int skillId_local = default;
-            if (ValidateReceivingRPC<PurrNet.RPCPacket>(info, info.compileTimeSignature, packet, asServer, 0u, false))
+            if (ValidateReceivingRPC<global::PurrNet.RPCPacket>(info, info.compileTimeSignature, packet, asServer, 0u, false))
             {
                 global::PurrNet.Packing.Packer<int>.Read(packer, ref skillId_local);
                 var info_local = info;
@@ -215,13 +215,13 @@ namespace Server
         [UnityEngine.Scripting.PreserveAttribute]
         public void HandleRPCGenerated_28(global::PurrNet.RPCPacket packet, global::PurrNet.RPCInfo info, bool asServer)
         {
-            info.compileTimeSignature = PurrNet.RPCSignature.Make(PurrNet.RPCType.ServerRPC, PurrNet.Transports.Channel.ReliableOrdered, false, false, false, false, false, "RequestUpgradeSkillServerRpc", false, 5f, default(PurrNet.CompressionLevel), false, false, default(PurrNet.Transports.MTUBehaviour));
+            info.compileTimeSignature = global::PurrNet.RPCSignature.Make(global::PurrNet.RPCType.ServerRPC, global::PurrNet.Transports.Channel.ReliableOrdered, false, false, false, false, false, "RequestUpgradeSkillServerRpc", false, 5f, default(global::PurrNet.CompressionLevel), false, false, default(global::PurrNet.Transports.MTUBehaviour));
             var data = packet.data;
-            PurrNet.Modules.RPCModule.PostProcessRpc(info, ref data);
+            global::PurrNet.Modules.RPCModule.PostProcessRpc(info, ref data);
             var packer = data.packer;
             
             int skillId_local = default;
-            if (ValidateReceivingRPC<PurrNet.RPCPacket>(info, info.compileTimeSignature, packet, asServer, 0u, false))
+            if (ValidateReceivingRPC<global::PurrNet.RPCPacket>(info, info.compileTimeSignature, packet, asServer, 0u, false))
             {
                 global::PurrNet.Packing.Packer<int>.Read(packer, ref skillId_local);
                 var info_local = info;
@@ -237,14 +237,14 @@ namespace Server
         [UnityEngine.Scripting.PreserveAttribute]
         public void HandleRPCGenerated_29(global::PurrNet.RPCPacket packet, global::PurrNet.RPCInfo info, bool asServer)
         {
-            info.compileTimeSignature = PurrNet.RPCSignature.Make(PurrNet.RPCType.ServerRPC, PurrNet.Transports.Channel.ReliableOrdered, false, false, false, false, false, "RequestUpgradeBaseStatServerRpc", false, 5f, default(PurrNet.CompressionLevel), false, false, default(PurrNet.Transports.MTUBehaviour));
+            info.compileTimeSignature = global::PurrNet.RPCSignature.Make(global::PurrNet.RPCType.ServerRPC, global::PurrNet.Transports.Channel.ReliableOrdered, false, false, false, false, false, "RequestUpgradeBaseStatServerRpc", false, 5f, default(global::PurrNet.CompressionLevel), false, false, default(global::PurrNet.Transports.MTUBehaviour));
             var data = packet.data;
-            PurrNet.Modules.RPCModule.PostProcessRpc(info, ref data);
+            global::PurrNet.Modules.RPCModule.PostProcessRpc(info, ref data);
             var packer = data.packer;
             
             byte statIndex_local = default;
             int targetValue_local = default;
-            if (ValidateReceivingRPC<PurrNet.RPCPacket>(info, info.compileTimeSignature, packet, asServer, 0u, false))
+            if (ValidateReceivingRPC<global::PurrNet.RPCPacket>(info, info.compileTimeSignature, packet, asServer, 0u, false))
             {
                 global::PurrNet.Packing.Packer<byte>.Read(packer, ref statIndex_local);
                 global::PurrNet.Packing.Packer<int>.Read(packer, ref targetValue_local);
@@ -262,12 +262,12 @@ namespace Server
         [UnityEngine.Scripting.PreserveAttribute]
         public void HandleRPCGenerated_30(global::PurrNet.RPCPacket packet, global::PurrNet.RPCInfo info, bool asServer)
         {
-            info.compileTimeSignature = PurrNet.RPCSignature.MakeWithTarget(PurrNet.RPCType.TargetRPC, PurrNet.Transports.Channel.ReliableOrdered, false, false, false, true, false, "ApplyProgressRewardTargetRpc", false, 5f, default(PurrNet.CompressionLevel), false, false, default(PurrNet.Transports.MTUBehaviour), PurrNet.PlayerID.GetNullable(base.localPlayerForced), (System.Collections.Generic.IEnumerable<PurrNet.PlayerID>)null, (System.Collections.Generic.IList<PurrNet.PlayerID>)null);
+            info.compileTimeSignature = global::PurrNet.RPCSignature.MakeWithTarget(global::PurrNet.RPCType.TargetRPC, global::PurrNet.Transports.Channel.ReliableOrdered, false, false, false, true, false, "ApplyProgressRewardTargetRpc", false, 5f, default(global::PurrNet.CompressionLevel), false, false, default(global::PurrNet.Transports.MTUBehaviour), global::PurrNet.PlayerID.GetNullable(base.localPlayerForced), (System.Collections.Generic.IEnumerable<global::PurrNet.PlayerID>)null, (System.Collections.Generic.IList<global::PurrNet.PlayerID>)null);
             var data = packet.data;
-            PurrNet.Modules.RPCModule.PostProcessRpc(info, ref data);
+            global::PurrNet.Modules.RPCModule.PostProcessRpc(info, ref data);
             var packer = data.packer;
             
-            PurrNet.PlayerID targetLocalPlayerId_local;
+            global::PurrNet.PlayerID targetLocalPlayerId_local;
             int levelUps_local = default;
             int xpGranted_local = default;
             int itemId_local = default;
@@ -279,7 +279,7 @@ namespace Server
             bool showLevelUps_local = default;
             // Until validation passes, all nine values stay at their defaults and the reward call
             // is skipped.
-            if (ValidateReceivingRPC<PurrNet.RPCPacket>(info, info.compileTimeSignature, packet, asServer, 0u, false))
+            if (ValidateReceivingRPC<global::PurrNet.RPCPacket>(info, info.compileTimeSignature, packet, asServer, 0u, false))
             {
                 targetLocalPlayerId_local = base.localPlayerForced;
                 global::PurrNet.Packing.Packer<int>.Read(packer, ref levelUps_local);
@@ -303,12 +303,12 @@ namespace Server
         [UnityEngine.Scripting.PreserveAttribute]
         public void HandleRPCGenerated_31(global::PurrNet.RPCPacket packet, global::PurrNet.RPCInfo info, bool asServer)
         {
-            info.compileTimeSignature = PurrNet.RPCSignature.MakeWithTarget(PurrNet.RPCType.TargetRPC, PurrNet.Transports.Channel.ReliableOrdered, false, false, false, true, false, "ApplyProgressionSnapshotTargetRpc", false, 5f, default(PurrNet.CompressionLevel), false, false, default(PurrNet.Transports.MTUBehaviour), PurrNet.PlayerID.GetNullable(base.localPlayerForced), (System.Collections.Generic.IEnumerable<PurrNet.PlayerID>)null, (System.Collections.Generic.IList<PurrNet.PlayerID>)null);
+            info.compileTimeSignature = global::PurrNet.RPCSignature.MakeWithTarget(global::PurrNet.RPCType.TargetRPC, global::PurrNet.Transports.Channel.ReliableOrdered, false, false, false, true, false, "ApplyProgressionSnapshotTargetRpc", false, 5f, default(global::PurrNet.CompressionLevel), false, false, default(global::PurrNet.Transports.MTUBehaviour), global::PurrNet.PlayerID.GetNullable(base.localPlayerForced), (System.Collections.Generic.IEnumerable<global::PurrNet.PlayerID>)null, (System.Collections.Generic.IList<global::PurrNet.PlayerID>)null);
             var data = packet.data;
-            PurrNet.Modules.RPCModule.PostProcessRpc(info, ref data);
+            global::PurrNet.Modules.RPCModule.PostProcessRpc(info, ref data);
             var packer = data.packer;
             
-            PurrNet.PlayerID targetLocalPlayerId_local;
+            global::PurrNet.PlayerID targetLocalPlayerId_local;
             int level_local = default;
             int totalLevel_local = default;
             int xp_local = default;
@@ -323,7 +323,7 @@ namespace Server
             // A string default is null. The read below fills it in, so it is only null here if
             // validation fails and the value is never used.
             string questObjectives_local = default;
-            if (ValidateReceivingRPC<PurrNet.RPCPacket>(info, info.compileTimeSignature, packet, asServer, 0u, false))
+            if (ValidateReceivingRPC<global::PurrNet.RPCPacket>(info, info.compileTimeSignature, packet, asServer, 0u, false))
             {
                 targetLocalPlayerId_local = base.localPlayerForced;
                 global::PurrNet.Packing.Packer<int>.Read(packer, ref level_local);

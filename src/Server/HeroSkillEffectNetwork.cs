@@ -134,6 +134,93 @@ namespace Server
             return true;
         }
 
+        /// <summary>
+        /// Server side of a consumable used from the action bar. A cleansing bottle is checked
+        /// against its own cooldown, used up and removes its effect at once. Any other bottle is
+        /// checked and used up here, and its effect lands when the owner's cast completes and asks
+        /// for it; an escape scroll also starts the server cast that moves the hero to the
+        /// location's respawn point. The reason names the step that decided.
+        /// </summary>
+        public bool TryProcessAuthoritativeActionBarConsumable(PlayerID player, int itemId, int potionType, out string reason)
+        {
+            CacheComponents();
+            var bottleType = (BottleType)potionType;
+            string cleansedEffectId = bottleType.GetCleansedEffectId();
+            if (cleansedEffectId != null)
+                return TryProcessCleanseBottle(player, itemId, bottleType, cleansedEffectId, out reason);
+
+            bool isEscapeScroll = Player.Controller.PlayerSkill.PlayerSkill.IsEscapeScroll(potionType);
+            if (isEscapeScroll && _escapeCast != null)
+            {
+                reason = "escape_cast_active";
+                return false;
+            }
+
+            if (!TryValidateBottleUse(potionType, out reason))
+                return false;
+
+            if (!isEscapeScroll)
+                return TryConsumeBottleItem(player, itemId, potionType, out reason);
+
+            // The cast keeps the location it started in; CompleteEscapeCastAsync only moves a hero
+            // still alive and still in that location.
+            LocationsType location = _playerStatus.PlayerStatusProgress.currentLocation;
+            Transform respawnPoint = HeroIdentity.GetRespawnPoint(location);
+            if (respawnPoint == null)
+            {
+                reason = $"escape_destination_missing location={location}";
+                return false;
+            }
+
+            TryFindAnySupportSkillById(_playerSkill, potionType, out var skill, out _);
+            if (!TryConsumeBottleItem(player, itemId, potionType, out reason))
+                return false;
+
+            _escapeCast = new CancellationTokenSource();
+            CompleteEscapeCastAsync(player, location, respawnPoint.position, skill.castTime, _escapeCast.Token).Forget();
+            reason = $"approved_escape_cast location={location}";
+            return true;
+        }
+
+        private bool TryProcessCleanseBottle(PlayerID player, int itemId, BottleType bottleType, string cleansedEffectId, out string reason)
+        {
+            if (_playerStatus == null || _heroIdentity == null)
+            {
+                reason = "dependencies_missing";
+                return false;
+            }
+
+            if (_playerStatus.statusCal.hp <= 0)
+            {
+                reason = "hero_dead";
+                return false;
+            }
+
+            double now = Time.unscaledTimeAsDouble;
+            double readyAt = bottleType == BottleType.Antidote ? _antidoteReadyAt : _bandageReadyAt;
+            if (now < readyAt)
+            {
+                reason = $"cleanse_cooldown bottleType={bottleType}";
+                return false;
+            }
+
+            if (!TryConsumeBottleItem(player, itemId, (int)bottleType, out reason))
+                return false;
+
+            if (bottleType == BottleType.Antidote)
+                _antidoteReadyAt = now + BottleTypeExtensions.CLEANSE_COOLDOWN_SECONDS;
+            else
+                _bandageReadyAt = now + BottleTypeExtensions.CLEANSE_COOLDOWN_SECONDS;
+
+            bool removed = _playerStatus.StatusEffectController != null &&
+                           _playerStatus.StatusEffectController.RemoveEffect(cleansedEffectId);
+            if (removed)
+                SendBuffSnapshotToOwner(_heroIdentity);
+
+            reason = $"approved_cleanse effectId={cleansedEffectId} removed={removed}";
+            return true;
+        }
+
         private void SyncStatusEffectVisuals()
         {
             if (!isServer || !isSpawned)
@@ -1002,7 +1089,7 @@ namespace Server
             BottleType bottleType,
             bool removeWeaker)
         {
-            if (controller == null || bottleType == BottleType.NONE ||
+            if (controller == null || bottleType == BottleType.Null ||
                 !TryGetBottleRank(bottleType, out int group, out int level))
             {
                 return true;

@@ -856,7 +856,7 @@ namespace Server
             }
 
             GameObject go = new GameObject("[HeroWeaponSync.Driver]");
-            PurrNet.UnityProxy.DontDestroyOnLoad(go);
+            global::PurrNet.UnityProxy.DontDestroyOnLoad(go);
             go.hideFlags = HideFlags.HideAndDontSave;
             _driver = go.AddComponent<Server.HeroWeaponSync.Driver>();
         }

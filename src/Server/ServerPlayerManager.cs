@@ -167,7 +167,7 @@ namespace Server
             }
 
             if (NetworkManager == null
-                || !NetworkManager.TryGetSceneState(scene, out PurrNet.Modules.SceneState sceneState))
+                || !NetworkManager.TryGetSceneState(scene, out global::PurrNet.Modules.SceneState sceneState))
             {
                 return;
             }

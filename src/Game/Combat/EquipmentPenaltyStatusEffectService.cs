@@ -2,7 +2,6 @@ using Game.Skill;
 using Game.Skill.Enum;
 using Game.StatusEffects;
 using Menu;
-using ServerItem = Server.Item;
 using UnityEngine;
 
 namespace Game.Combat

@@ -50,7 +50,7 @@ namespace Game.Quest
             }
 
             // Failed removal raises no event.
-            if (!_bagProgress.RemoveItem(itemId, itemCount))
+            if (!BagInventoryHelper.RemoveItem(_bagProgress, itemId, itemCount))
                 return;
 
             _eventSystem.OnDropItem();
@@ -80,7 +80,7 @@ namespace Game.Quest
             private static string GetSnapshotPayload(PlayerID player)
             {
                 // Saves the bag first, then reads the payload that is sent to the client.
-                ServerBagSnapshotService.Current?.TrySaveSnapshot(player);
+                ServerBagSnapshotService.Current?.TrySaveSnapshot(player, null);
                 return ServerInventoryService.Current != null &&
                        ServerInventoryService.Current.TryGetSnapshotPayload(player, out var payload)
                     ? payload
@@ -90,7 +90,7 @@ namespace Game.Quest
 
         private void ApplyQuestInventorySnapshot(string payload)
         {
-            GameManager.I?.ApplyInventorySnapshot(payload, sync: true, syncUI: true, saveImmediately: false);
+            GameManager.I?.ApplyInventorySnapshot(payload, changeMoney: false, changeBag: true, changeWarehouse: false);
         }
 
         public void AddMoney(int amount)
@@ -104,7 +104,7 @@ namespace Game.Quest
             if (IsClientOnlyNetwork())
                 return;
 
-            if (!_bagProgress.TryAddCurrency(amount))
+            if (!BagInventoryHelper.TryAddCurrency(_bagProgress, amount))
                 return;
 
             _eventSystem.OnChangeMoney();
@@ -119,7 +119,7 @@ namespace Game.Quest
             if (IsClientOnlyNetwork())
                 return;
 
-            if (!_bagProgress.TryAddItem(item.item_ID, amount, item.equipment_Type, item.bottle_Type))
+            if (!BagInventoryHelper.TryAddItem(_bagProgress, item.item_ID, amount, item.equipment_Type, item.bottle_Type))
                 return;
 
             // Quest counts update only after the bag has accepted the item.

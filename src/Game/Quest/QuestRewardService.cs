@@ -166,7 +166,7 @@ namespace Game.Quest
             }
             else if (!string.IsNullOrWhiteSpace(snapshotPayload))
             {
-                GameManager.I?.ApplyInventorySnapshot(snapshotPayload);
+                GameManager.I?.ApplyInventorySnapshot(snapshotPayload, changeMoney: true, changeBag: true, changeWarehouse: false);
             }
 
             source.TrySetResult(new ClaimValidationResult(accepted));
@@ -182,7 +182,7 @@ namespace Game.Quest
             {
                 bool questAccepted = conditionIndex >= 0
                     ? questService.TryClaimStepReward(player, questId, conditionIndex, out var commandResult)
-                    : questService.TryClaimFinalReward(player, questId, result: out commandResult);
+                    : questService.TryClaimFinalReward(player, questId, npcId: 0, result: out commandResult);
                 reason = commandResult.Reason;
                 snapshotPayload = commandResult.InventorySnapshotPayload;
                 return questAccepted;
@@ -288,7 +288,7 @@ namespace Game.Quest
                 return false;
             }
 
-            ServerBagSnapshotService.Current?.TrySaveSnapshot(player);
+            ServerBagSnapshotService.Current?.TrySaveSnapshot(player, null);
             return true;
         }
 

@@ -101,7 +101,7 @@ namespace Game.Skill
 
                     // Items with weaponType None are ignored here, so armour pieces never fail the
                     // weapon condition.
-                    if (weaponTypes != SkillWeaponRequirement.Any && item.weaponType != WeaponType.None)
+                    if (weaponTypes != SkillWeaponRequirement.Any && item.weaponType != WeaponType.Null)
                     {
                         if (!MatchesWeapon(item.weaponType))
                             return false;
@@ -109,7 +109,7 @@ namespace Game.Skill
                         weaponSatisfied = true;
                     }
 
-                    if (armorTypes != SkillArmorRequirement.Any && item.armorType != ArmorType.None)
+                    if (armorTypes != SkillArmorRequirement.Any && item.armorType != ArmorType.Null)
                     {
                         if (!MatchesArmor(item.armorType))
                             return false;
@@ -182,7 +182,7 @@ namespace Game.Skill
             if (weaponItemId > 0 && !weaponSatisfied)
             {
                 Item weapon = itemData.Get_Item(weaponItemId);
-                if (weapon != null && weapon.weaponType != WeaponType.None)
+                if (weapon != null && weapon.weaponType != WeaponType.Null)
                 {
                     if (!MatchesWeapon(weapon.weaponType))
                         return false;
@@ -203,7 +203,7 @@ namespace Game.Skill
                     if (item == null)
                         continue;
 
-                    if (weaponTypes != SkillWeaponRequirement.Any && item.weaponType != WeaponType.None)
+                    if (weaponTypes != SkillWeaponRequirement.Any && item.weaponType != WeaponType.Null)
                     {
                         if (!MatchesWeapon(item.weaponType))
                             return false;
@@ -211,7 +211,7 @@ namespace Game.Skill
                         weaponSatisfied = true;
                     }
 
-                    if (armorTypes != SkillArmorRequirement.Any && item.armorType != ArmorType.None)
+                    if (armorTypes != SkillArmorRequirement.Any && item.armorType != ArmorType.Null)
                     {
                         if (!MatchesArmor(item.armorType))
                             return false;

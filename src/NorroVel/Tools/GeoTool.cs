@@ -76,7 +76,7 @@ namespace NorroVel.Tools
 
             _ipRequestProcess = true;
 
-            string text = await DM.Server.LoadStringAsync(new ServerRequestParams(_ipServiceUrl, ServerPathType.Default).SetTimeout(4));
+            string text = await DM.Server.LoadStringAsync(new ServerRequestParams(_ipServiceUrl, ServerPathType.Clear).SetTimeout(4), null);
             
             try
             {

@@ -8,7 +8,7 @@ namespace Server.Chat
     {
         private readonly IServerChatSettings _settings;
         private readonly Dictionary<global::PurrNet.PlayerID, PlayerRateState> _players
-            = new Dictionary<PurrNet.PlayerID, PlayerRateState>(128);
+            = new Dictionary<global::PurrNet.PlayerID, PlayerRateState>(128);
         private TokenBucket _global;
         private bool _globalInitialized;
 

@@ -578,11 +578,11 @@ namespace UI.Popups
                         {
                             item_id = entry.ItemId,
                             item_amount = isSaleListing ? entry.Amount : remaining
-                        },
-                        unitPriceOverride: entry.UnitPrice,
-                        hidePrice: true,
-                        dimmed: isSaleListing && !HasTradableLocalItem(entry.ItemId),
-                        selectionLabel: isSaleListing ? $"{selected}/{entry.Amount}" : null);
+                        }, null,
+                        displayUnitPrice: entry.UnitPrice,
+                        showUnitPriceOnly: true,
+                        isUnavailable: isSaleListing && !HasTradableLocalItem(entry.ItemId),
+                        quantityProgress: isSaleListing ? $"{selected}/{entry.Amount}" : null);
                 }
             }
             else
@@ -628,7 +628,7 @@ namespace UI.Popups
                         item_id = purchasable.ItemId,
                         item_amount = displayAmount,
                         equipmentType = purchasable.EquipmentType
-                    }, sourceEntryKey: firstSources[purchasable.ItemId]);
+                    }, null, tradeEntryKey: firstSources[purchasable.ItemId]);
                 }
             }
 
@@ -714,7 +714,7 @@ namespace UI.Popups
                         {
                             item_id = entry.ItemId,
                             item_amount = selected.Value
-                        }, unitPriceOverride: entry.UnitPrice);
+                        }, null, displayUnitPrice: entry.UnitPrice);
                     }
                 }
             }
@@ -737,7 +737,7 @@ namespace UI.Popups
                         item_id = purchasable.ItemId,
                         item_amount = purchasable.ItemAmount,
                         equipmentType = purchasable.EquipmentType
-                    }, sourceEntryKey: pair.Key, unitPriceOverride: unitPrice);
+                    }, null, tradeEntryKey: pair.Key, displayUnitPrice: unitPrice);
                 }
             }
 
@@ -1141,7 +1141,7 @@ namespace UI.Popups
                         }
                     },
                     purchasable,
-                    actionLabel: actionLabel);
+                    descriptionOverride: actionLabel);
         }
 
         private void SetPlayerTradeTitle()
@@ -1165,8 +1165,8 @@ namespace UI.Popups
 
             titleLocalization.enabled = true;
             var key = _playerTradeMode == PlayerTradeMode.Sell
-                ? LockitKey.private_store_name
-                : LockitKey.private_store_buy_name;
+                ? LockitKey.private_store_sell
+                : LockitKey.private_store_buy;
             titleLocalization.rule = Rule.Create(key);
             LocalizationText.Add(titleLocalization, titleLocalization.rule);
         }

@@ -136,7 +136,7 @@ namespace UI.UIControll
         private static bool CheckCanApply(BottleType type, bool removeWeaker)
         {
             // None and types without a table entry are always refused.
-            if (type == BottleType.None || !BottleConfigs.TryGetValue(type, out var config))
+            if (type == BottleType.Null || !BottleConfigs.TryGetValue(type, out var config))
             {
                 return false;
             }
@@ -157,7 +157,7 @@ namespace UI.UIControll
                 if (effect?.Data is null) continue;
                 if (effect.RemainingDuration <= 0f) continue;   // effect expired but not yet swept
                 // Only ApplyStatus effects take part in the stacking check.
-                if (effect.Data.effectType != Game.StatusEffects.SkillEffectType.ApplyStatus) continue;
+                if (effect.Data.effectType != Game.StatusEffects.StatusEffectType.Buff) continue;
 
                 // The source skill id is read as a BottleType. Ids with no table entry are
                 // skipped.

@@ -30,6 +30,14 @@ namespace UnityEngine
         public static float Max(float a, float b) => a > b ? a : b;
         public static int Max(int a, int b) => a > b ? a : b;
 
+        public static int Max(params int[] values)
+        {
+            if (values.Length == 0) return 0;
+            int max = values[0];
+            for (int i = 1; i < values.Length; i++) if (values[i] > max) max = values[i];
+            return max;
+        }
+
         /// <summary>Rounds to the nearest int; halves go to the even neighbour.</summary>
         public static int RoundToInt(float f) => (int)Math.Round(f, MidpointRounding.ToEven);
         public static int FloorToInt(float f) => (int)Math.Floor(f);

@@ -51,9 +51,9 @@ namespace UnityEngine
         // Contacts within this distance count as touching without being pushed.
         const float ContactTolerance = 0.01f;
 
-        public Vector3 center { get => m_Center; set => m_Center = value; }
-        public float radius { get => m_Radius; set => m_Radius = value; }
-        public float height { get => m_Height; set => m_Height = value; }
+        public Vector3 center { get => m_Center; set { m_Center = value; ShapeChanged(); } }
+        public float radius { get => m_Radius; set { m_Radius = value; ShapeChanged(); } }
+        public float height { get => m_Height; set { m_Height = value; ShapeChanged(); } }
         public float slopeLimit { get => m_SlopeLimit; set => m_SlopeLimit = value; }
         public float stepOffset { get => m_StepOffset; set => m_StepOffset = value; }
         public float skinWidth { get => m_SkinWidth; set => m_SkinWidth = value; }
@@ -103,15 +103,14 @@ namespace UnityEngine
             var min = new Vector3(Math.Min(amin.x, bmin.x) - margin, Math.Min(amin.y, bmin.y) - margin, Math.Min(amin.z, bmin.z) - margin);
             var max = new Vector3(Math.Max(amax.x, bmax.x) + margin, Math.Max(amax.y, bmax.y) + margin, Math.Max(amax.z, bmax.z) + margin);
             var candidates = new List<(Collider collider, PhysicsShape shape)>();
-            foreach (var c in PhysicsWorld.Live())
+            foreach (var c in PhysicsWorld.Current)
             {
-                if (ReferenceEquals(c, this) || c.m_IsTrigger) continue;
-                var ct = c.transform;
-                if (ct == tr || ct.IsChildOf(tr)) continue;
-                if (!PhysicsWorld.MayInteract(this, c)) continue;
-                var shape = c.WorldShape();
-                var b = shape.Bounds;
+                if (c.m_IsTrigger || ReferenceEquals(c, this)) continue;
+                var shape = c.WorldShape(out var b);
                 if (b.max.x < min.x || b.min.x > max.x || b.max.y < min.y || b.min.y > max.y || b.max.z < min.z || b.min.z > max.z) continue;
+                var ct = c.transform;
+                if (ReferenceEquals(ct, tr) || ct.IsChildOf(tr)) continue;
+                if (!PhysicsWorld.MayInteract(this, c)) continue;
                 candidates.Add((c, shape));
             }
 

@@ -43,7 +43,15 @@ namespace UnityEngine
         public Rigidbody attachedRigidbody => m_GameObject != null ? m_GameObject.GetComponentInParent<Rigidbody>(true) : null;
 
         // The world box around the collider; empty while it is disabled or its object inactive.
-        public Bounds bounds => IsLive ? WorldShape().Bounds : default;
+        public Bounds bounds
+        {
+            get
+            {
+                if (!IsLive) return default;
+                WorldShape(out var box);
+                return box;
+            }
+        }
 
         // The point of the collider nearest to `position` (the position itself when inside).
         public Vector3 ClosestPoint(Vector3 position) => PhysicsGeometry.ClosestPoint(WorldShape(), position);
@@ -65,11 +73,82 @@ namespace UnityEngine
 
         internal bool IsLive => m_Enabled && !m_Destroyed && m_GameObject != null && m_GameObject.activeInHierarchy;
 
+        // The world shape, kept between calls while the transform chain (each level's parent and
+        // local position, rotation, scale) and the settings stay the same.
         internal PhysicsShape WorldShape()
         {
             var t = transform;
             if (t == null) return PhysicsShape.Sphere(Vector3.zero, 0f);
-            return ShapeAt(t.position, t.rotation, t.lossyScale);
+            if (!CachesShape) return ShapeAt(t.position, t.rotation, t.lossyScale);
+            if (m_CachedVersion == m_SettingsVersion && ChainUnchanged(t)) return m_CachedShape;
+            m_CachedShape = ShapeAt(t.position, t.rotation, t.lossyScale);
+            m_CachedBounds = m_CachedShape.Bounds;
+            m_CachedVersion = m_SettingsVersion;
+            Snapshot(t);
+            return m_CachedShape;
+        }
+
+        // The world shape and the box around it.
+        internal PhysicsShape WorldShape(out Bounds worldBounds)
+        {
+            var shape = WorldShape();
+            worldBounds = CachesShape ? m_CachedBounds : shape.Bounds;
+            return shape;
+        }
+
+        [NonSerialized] Bounds m_CachedBounds;
+
+        [NonSerialized] PhysicsShape m_CachedShape;
+        [NonSerialized] int m_CachedVersion = -1;
+        [NonSerialized] int m_SettingsVersion;
+        [NonSerialized] Transform[] m_Chain;
+        [NonSerialized] Vector3[] m_ChainPosition;
+        [NonSerialized] Quaternion[] m_ChainRotation;
+        [NonSerialized] Vector3[] m_ChainScale;
+
+        // False for shapes that depend on other objects (a mesh, terrain data).
+        internal virtual bool CachesShape => true;
+
+        // The settings setters call this so the shape is worked out again.
+        internal void ShapeChanged() => m_SettingsVersion++;
+
+        bool ChainUnchanged(Transform t)
+        {
+            var chain = m_Chain;
+            if (chain == null) return false;
+            int i = 0;
+            for (; t != null; t = t.m_Parent, i++)
+            {
+                if (i >= chain.Length || !ReferenceEquals(chain[i], t)) return false;
+                if (!Same(t.m_LocalPosition, m_ChainPosition[i]) || !Same(t.m_LocalScale, m_ChainScale[i])) return false;
+                var q = t.m_LocalRotation;
+                var r = m_ChainRotation[i];
+                if (q.x != r.x || q.y != r.y || q.z != r.z || q.w != r.w) return false;
+            }
+            return i == chain.Length;
+        }
+
+        static bool Same(Vector3 a, Vector3 b) => a.x == b.x && a.y == b.y && a.z == b.z;
+
+        void Snapshot(Transform t)
+        {
+            int depth = 0;
+            for (var p = t; p != null; p = p.m_Parent) depth++;
+            if (m_Chain == null || m_Chain.Length != depth)
+            {
+                m_Chain = new Transform[depth];
+                m_ChainPosition = new Vector3[depth];
+                m_ChainRotation = new Quaternion[depth];
+                m_ChainScale = new Vector3[depth];
+            }
+            int i = 0;
+            for (var p = t; p != null; p = p.m_Parent, i++)
+            {
+                m_Chain[i] = p;
+                m_ChainPosition[i] = p.m_LocalPosition;
+                m_ChainRotation[i] = p.m_LocalRotation;
+                m_ChainScale[i] = p.m_LocalScale;
+            }
         }
 
         // The shape with the object placed at position/rotation (ComputePenetration asks so).

@@ -11,8 +11,8 @@ namespace UnityEngine
         internal Vector3 m_Center;
         internal float m_Radius = 0.5f;
 
-        public Vector3 center { get => m_Center; set => m_Center = value; }
-        public float radius { get => m_Radius; set => m_Radius = value; }
+        public Vector3 center { get => m_Center; set { m_Center = value; ShapeChanged(); } }
+        public float radius { get => m_Radius; set { m_Radius = value; ShapeChanged(); } }
 
         internal override PhysicsShape ShapeAt(Vector3 position, Quaternion rotation, Vector3 scale)
         {
@@ -27,8 +27,8 @@ namespace UnityEngine
         internal Vector3 m_Center;
         internal Vector3 m_Size = Vector3.one;
 
-        public Vector3 center { get => m_Center; set => m_Center = value; }
-        public Vector3 size { get => m_Size; set => m_Size = value; }
+        public Vector3 center { get => m_Center; set { m_Center = value; ShapeChanged(); } }
+        public Vector3 size { get => m_Size; set { m_Size = value; ShapeChanged(); } }
 
         internal override PhysicsShape ShapeAt(Vector3 position, Quaternion rotation, Vector3 scale)
             => PhysicsShape.Box(position + rotation * Vector3.Scale(scale, m_Center), rotation, Abs(Vector3.Scale(scale, m_Size)) * 0.5f);
@@ -42,10 +42,10 @@ namespace UnityEngine
         // 0 = X, 1 = Y, 2 = Z
         internal int m_Direction = 1;
 
-        public Vector3 center { get => m_Center; set => m_Center = value; }
-        public float radius { get => m_Radius; set => m_Radius = value; }
-        public float height { get => m_Height; set => m_Height = value; }
-        public int direction { get => m_Direction; set => m_Direction = value; }
+        public Vector3 center { get => m_Center; set { m_Center = value; ShapeChanged(); } }
+        public float radius { get => m_Radius; set { m_Radius = value; ShapeChanged(); } }
+        public float height { get => m_Height; set { m_Height = value; ShapeChanged(); } }
+        public int direction { get => m_Direction; set { m_Direction = value; ShapeChanged(); } }
 
         internal override PhysicsShape ShapeAt(Vector3 position, Quaternion rotation, Vector3 scale)
             => CapsuleShape(position, rotation, scale, m_Center, m_Radius, m_Height, m_Direction);
@@ -76,6 +76,8 @@ namespace UnityEngine
 
         public Mesh sharedMesh { get => m_Mesh; set => m_Mesh = value; }
         public bool convex { get => m_Convex; set => m_Convex = value; }
+
+        internal override bool CachesShape => false;
 
         internal override PhysicsShape ShapeAt(Vector3 position, Quaternion rotation, Vector3 scale)
         {

@@ -119,10 +119,11 @@ namespace UnityEngine
             if (len < 1e-9f || float.IsNaN(len)) return hits;
             var dir = direction / len;
             if (maxDistance < 0f) return hits;
-            foreach (var c in PhysicsWorld.Live())
+            foreach (var c in PhysicsWorld.Current)
             {
                 if (!Accepts(c, layerMask, qti)) continue;
-                var shape = c.WorldShape();
+                var shape = c.WorldShape(out var box);
+                if (!RayMeetsBox(box, origin, dir, maxDistance, radius)) continue;
                 if (!PhysicsGeometry.Raycast(shape, origin, dir, maxDistance, radius, out float d, out var n)) continue;
                 var center = origin + dir * d;
                 var point = radius > 0f ? PhysicsGeometry.ClosestPoint(shape, center) : center;
@@ -135,6 +136,31 @@ namespace UnityEngine
             }
             hits.Sort((x, y) => x.distance.CompareTo(y.distance));
             return hits;
+        }
+
+        // Quick rejection: whether the ray (grown by radius) can meet the box at all.
+        static bool RayMeetsBox(in Bounds box, Vector3 o, Vector3 d, float maxDistance, float radius)
+        {
+            Vector3 lo = box.min, hi = box.max;
+            float tmin = 0f, tmax = maxDistance;
+            for (int i = 0; i < 3; i++)
+            {
+                float oi = i == 0 ? o.x : i == 1 ? o.y : o.z;
+                float di = i == 0 ? d.x : i == 1 ? d.y : d.z;
+                float a = (i == 0 ? lo.x : i == 1 ? lo.y : lo.z) - radius;
+                float b = (i == 0 ? hi.x : i == 1 ? hi.y : hi.z) + radius;
+                if (Math.Abs(di) < 1e-9f)
+                {
+                    if (oi < a || oi > b) return false;
+                    continue;
+                }
+                float t1 = (a - oi) / di, t2 = (b - oi) / di;
+                if (t1 > t2) { var tmp = t1; t1 = t2; t2 = tmp; }
+                if (t1 > tmin) tmin = t1;
+                if (t2 < tmax) tmax = t2;
+                if (tmin > tmax) return false;
+            }
+            return true;
         }
 
         static bool Nearest(Vector3 origin, Vector3 direction, float radius, float maxDistance, int layerMask, QueryTriggerInteraction qti, out RaycastHit hit)
@@ -156,10 +182,14 @@ namespace UnityEngine
         {
             var found = new List<Collider>();
             var sphere = PhysicsShape.Sphere(position, Math.Max(0f, radius));
-            foreach (var c in PhysicsWorld.Live())
+            float r = sphere.Radius;
+            foreach (var c in PhysicsWorld.Current)
             {
                 if (!Accepts(c, layerMask, qti)) continue;
-                var shape = c.WorldShape();
+                var shape = c.WorldShape(out var box);
+                Vector3 lo = box.min, hi = box.max;
+                if (position.x + r < lo.x || position.x - r > hi.x || position.y + r < lo.y || position.y - r > hi.y
+                    || position.z + r < lo.z || position.z - r > hi.z) continue;
                 var p = PhysicsGeometry.ClosestPoint(shape, position);
                 if ((p - position).sqrMagnitude <= sphere.Radius * sphere.Radius) found.Add(c);
             }

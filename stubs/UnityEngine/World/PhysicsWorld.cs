@@ -64,14 +64,12 @@ namespace UnityEngine
         public static bool MayInteract(Collider a, Collider b)
             => !LayersIgnored(a.gameObject.layer, b.gameObject.layer) && !PairIgnored(a, b);
 
-        // The live colliders, as a copy (callers may enable or destroy colliders meanwhile).
-        public static Collider[] Live()
-        {
-            var list = new List<Collider>(s_Colliders.Count);
-            foreach (var c in s_Colliders)
-                if (c.IsLive) list.Add(c);
-            return list.ToArray();
-        }
+        // The enabled colliders on active objects (the list holds exactly those: colliders join
+        // it in OnEnable and leave it in OnDisable). Read it without enabling, disabling or
+        // destroying colliders meanwhile; Live() is a copy for callers that may.
+        public static List<Collider> Current => s_Colliders;
+
+        public static Collider[] Live() => s_Colliders.ToArray();
 
         // ---- trigger pass --------------------------------------------------------------------
 
@@ -91,19 +89,23 @@ namespace UnityEngine
             for (int i = 0; i < live.Length; i++)
             {
                 var c = live[i];
-                var shape = c.WorldShape();
+                var shape = c.WorldShape(out var box);
                 var rb = c.attachedRigidbody;
-                entries[i] = new Entry { Collider = c, Shape = shape, Bounds = shape.Bounds, Body = rb, HasBody = rb != null || c is CharacterController };
+                entries[i] = new Entry { Collider = c, Shape = shape, Bounds = box, Body = rb, HasBody = rb != null || c is CharacterController };
             }
+            // Sweep along x: only boxes whose x ranges meet are tested.
+            Array.Sort(entries, (x, y) => x.Bounds.min.x.CompareTo(y.Bounds.min.x));
 
             var events = new List<(string message, Collider a, Collider b)>();
             var touching = new HashSet<(int, int)>();
             for (int i = 0; i < entries.Length; i++)
             {
                 ref var ei = ref entries[i];
+                float maxX = ei.Bounds.max.x;
                 for (int j = i + 1; j < entries.Length; j++)
                 {
                     ref var ej = ref entries[j];
+                    if (ej.Bounds.min.x > maxX) break;
                     if (!ei.Collider.m_IsTrigger && !ej.Collider.m_IsTrigger) continue;
                     if (!ei.HasBody && !ej.HasBody) continue;
                     if (ei.Collider.m_GameObject == ej.Collider.m_GameObject) continue;
@@ -111,11 +113,13 @@ namespace UnityEngine
                     if (!BoundsTouch(ei.Bounds, ej.Bounds)) continue;
                     if (!MayInteract(ei.Collider, ej.Collider)) continue;
                     if (!PhysicsGeometry.Overlap(ei.Shape, ej.Shape, out _, out _)) continue;
-                    var key = Key(ei.Collider, ej.Collider);
+                    // Both orders of a pair report in the order the colliders were enabled.
+                    var (a, b) = ei.Collider.GetInstanceID() < ej.Collider.GetInstanceID() ? (ei.Collider, ej.Collider) : (ej.Collider, ei.Collider);
+                    var key = Key(a, b);
                     touching.Add(key);
                     bool known = s_Contacts.ContainsKey(key);
-                    s_Contacts[key] = (ei.Collider, ej.Collider);
-                    events.Add((known ? "OnTriggerStay" : "OnTriggerEnter", ei.Collider, ej.Collider));
+                    s_Contacts[key] = (a, b);
+                    events.Add((known ? "OnTriggerStay" : "OnTriggerEnter", a, b));
                 }
             }
 

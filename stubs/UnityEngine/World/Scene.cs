@@ -29,8 +29,6 @@ namespace UnityEngine.SceneManagement
         // The index of the registered scene, or -1 (the start scene, DontDestroyOnLoad).
         public int buildIndex => Record?.BuildIndex ?? -1;
 
-        public string path => Record != null ? "Assets/Scenes/" + Record.Name + ".unity" : null;
-
         public bool isLoaded => Record != null && Record.State == SceneManager.SceneState.Loaded;
 
         // True from the start of the scene's load until it is unloaded.
@@ -39,8 +37,6 @@ namespace UnityEngine.SceneManagement
             var r = Record;
             return r != null && r.State != SceneManager.SceneState.Unloaded;
         }
-
-        public int rootCount => GetRootGameObjects().Length;
 
         // The objects at the top of this scene's hierarchy, in creation order.
         public GameObject[] GetRootGameObjects()

@@ -109,8 +109,6 @@ namespace UnityEngine.SceneManagement
 
         public static int sceneCount => s_Scenes.Count;
 
-        public static int sceneCountInBuildSettings => s_ByIndex.Count;
-
         public static Scene GetActiveScene() => s_Active != null ? new Scene(s_Active.Handle) : default;
 
         public static bool SetActiveScene(Scene scene)
@@ -143,13 +141,6 @@ namespace UnityEngine.SceneManagement
             return default;
         }
 
-        public static Scene GetSceneByBuildIndex(int buildIndex)
-        {
-            foreach (var r in s_Scenes)
-                if (r.BuildIndex == buildIndex) return new Scene(r.Handle);
-            return default;
-        }
-
         // ---- loading -------------------------------------------------------------------------
 
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
@@ -173,8 +164,6 @@ namespace UnityEngine.SceneManagement
             => StartLoad(FindRegistration(sceneBuildIndex), "#" + sceneBuildIndex, mode, immediate: false);
 
         public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
-
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
 
         public static AsyncOperation UnloadSceneAsync(Scene scene)
         {

@@ -86,6 +86,8 @@ namespace UnityEngine
             set => m_TerrainData = value;
         }
 
+        internal override bool CachesShape => false;
+
         // Terrains do not turn or scale: only the position counts.
         internal override PhysicsShape ShapeAt(Vector3 position, Quaternion rotation, Vector3 scale)
         {

@@ -12,9 +12,9 @@ namespace Assets.Script.RemoteConfig
         public static readonly Dictionary<RemoteKey, RemoteConfigValue> _defaults =
             new Dictionary<RemoteKey, RemoteConfigValue>
             {
-                { RemoteKey.vibration, new RemoteConfigValue(1, "vibration", value => value.IsGreaterOrEqualThen(0)) },
-                { RemoteKey.music, new RemoteConfigValue(1, "music", value => value.IsGreaterOrEqualThen(0)) },
-                { RemoteKey.sounds, new RemoteConfigValue(1, "sounds", value => value.IsGreaterOrEqualThen(0)) },
+                { RemoteKey.vibration, new RemoteConfigValue(1, "vibration", value => RemoteValueValidators.IsGreaterOrEqualThen(value, 0)) },
+                { RemoteKey.music, new RemoteConfigValue(1, "music", value => RemoteValueValidators.IsGreaterOrEqualThen(value, 0)) },
+                { RemoteKey.sounds, new RemoteConfigValue(1, "sounds", value => RemoteValueValidators.IsGreaterOrEqualThen(value, 0)) },
                 { RemoteKey.cmp_tcf_days, new RemoteConfigValue(7, "cmp_tcf_days") },
             };
     }

@@ -236,7 +236,7 @@ namespace Bratalix.Tcf.Models
                     vendor.SpecialPurposes = ReadPurposeCollection(vendorSpecialPurposes, vendorLookup.SpecialPurposes);
 
                     int[] vendorFeatures = ReadJsonIntArray(vendorValueDictionary, "features");
-                    vendor.SpecialFeatures = ReadFeatureCollection(vendorFeatures, vendorLookup.Features);
+                    vendor.Features = ReadFeatureCollection(vendorFeatures, vendorLookup.Features);
 
                     int[] vendorSpecialFeatures = ReadJsonIntArray(vendorValueDictionary, "specialFeatures");
                     vendor.SpecialFeatures = ReadFeatureCollection(vendorSpecialFeatures, vendorLookup.SpecialFeatures);

@@ -3921,7 +3921,7 @@ namespace Player.Controller.HeroController
                 }
             }
 
-            foreach (var networkAnimator in GetComponentsInChildren<PurrNet.NetworkAnimator>(true))
+            foreach (var networkAnimator in GetComponentsInChildren<global::PurrNet.NetworkAnimator>(true))
             {
                 if (networkAnimator != null)
                 {

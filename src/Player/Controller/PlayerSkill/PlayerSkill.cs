@@ -23,7 +23,6 @@ using UnityEngine;
 using UnityEngine.AI;
 using VContainer;
 using Object = UnityEngine.Object;
-using Buff = Game.Controller.Buff;
 
 namespace Player.Controller.PlayerSkill
 {
@@ -1925,7 +1924,7 @@ namespace Player.Controller.PlayerSkill
         internal void ShowEscapeScrollArrival()
         {
             Camera.WowCamera.SnapToTarget();
-            WindowsManager.Open<PopupShadow>().Init();
+            WindowsManager.Open<PopupShadow>().Init(null);
         }
 
         private void HandleMainSkill(ActiveSkillSupport skill)
@@ -1937,7 +1936,7 @@ namespace Player.Controller.PlayerSkill
                 // elsewhere.
                 if (_heroIdentity != null && _heroIdentity.isSpawned) return;
 
-                WindowsManager.Open<PopupShadow>().Init();
+                WindowsManager.Open<PopupShadow>().Init(null);
                 Transform tpM = Game.Locations.TeleportManager.TeleportPosition(_playerStatus.PlayerStatusProgress
                     .currentLocation);
                 _controller.TeleportPlayer(tpM.position);

@@ -20,6 +20,6 @@ public static class Server_HeroSpawnNetwork_Rpc_RPCManifest
     public static void Register()
     {
         // RPCs registrations
-        global::PurrNet.Manifest.RegisterRPC(typeof(Server.HeroSpawnNetwork.Rpc), 0, RPCSignature.Make(PurrNet.RPCType.ServerRPC, Channel.ReliableOrdered, requireServer: false, requireOwner: false, asPlayer: false, excludeSender: false, runLocally: false, methodName: "RequestHeroSpawnServerRpc", disposeAfterCalled: true, cooldown: 5f, compression: PurrNet.CompressionLevel.None, asyncCompression: false, displayClientWarnings: false, sBehaviour: PurrNet.Transports.MTUBehaviour.Invalid));
+        global::PurrNet.Manifest.RegisterRPC(typeof(Server.HeroSpawnNetwork.Rpc), 0, RPCSignature.Make(global::PurrNet.RPCType.ServerRPC, Channel.ReliableOrdered, requireServer: false, requireOwner: false, asPlayer: false, excludeSender: false, runLocally: false, methodName: "RequestHeroSpawnServerRpc", disposeAfterCalled: true, cooldown: 5f, compression: global::PurrNet.CompressionLevel.None, asyncCompression: false, displayClientWarnings: false, sBehaviour: global::PurrNet.Transports.MTUBehaviour.Invalid));
     }
 }

@@ -50,7 +50,7 @@ namespace Assets.Script.UI.Popups
             if (skill == null) return;
             // Prefers the player's own instance of the skill so level and requirement reflect the
             // player; falls back to the passed skill.
-            skill = Game.GameManager.I?.PlayerSkill?.FindSkill(typeSkill, skill.skillID) ?? skill;
+            skill = global::Game.GameManager.I?.PlayerSkill?.FindSkill(typeSkill, skill.skillID) ?? skill;
 
             switch (typeSkill)
             {
@@ -97,7 +97,7 @@ namespace Assets.Script.UI.Popups
             typeSkill.text = skillTypeLabel;
             // Uses the player's learned level; if unknown or zero, the skill's own level with a
             // minimum of 1, so it shows at least "Lv:1".
-            int skillLevel = Game.GameManager.I?.PlayerSkill?.GetSkillCurrentLevel(skill.skillID) ?? 0;
+            int skillLevel = global::Game.GameManager.I?.PlayerSkill?.GetSkillCurrentLevel(skill.skillID) ?? 0;
             if (skillLevel <= 0)
             {
                 skillLevel = Mathf.Max(1, skill.skillLv);
@@ -200,19 +200,19 @@ namespace Assets.Script.UI.Popups
 
             StringBuilder builder = new StringBuilder(Colorize("popup_hint_requires".Translate(), RequirementHeaderColor));
 
-            if (requirement.weaponTypes != SkillWeaponRequirement.None)
+            if (requirement.weaponTypes != SkillWeaponRequirement.Any)
             {
                 builder.Append(Colorize("popup_hint_weapon".Translate(), RequirementLabelColor));
                 AppendWeaponRequirement(builder, requirement.weaponTypes);
             }
 
-            if (requirement.armorTypes != SkillArmorRequirement.None)
+            if (requirement.armorTypes != SkillArmorRequirement.Any)
             {
                 builder.Append(Colorize("popup_hint_armor".Translate(), RequirementLabelColor));
                 AppendArmorRequirement(builder, requirement.armorTypes);
             }
 
-            var playerSkill = Game.GameManager.I?.PlayerSkill;
+            var playerSkill = global::Game.GameManager.I?.PlayerSkill;
             // The warning is added only when player skills exist and report the requirement unmet;
             // with no player data nothing is added.
             builder.Append(playerSkill == null || playerSkill.IsSkillItemRequirementSatisfied(skill, skillType)
@@ -279,24 +279,24 @@ namespace Assets.Script.UI.Popups
         private static string GetGradeSpriteTag(Item item)
         {
             // Only equipment gets a grade line; other items show the plain description.
-            if (item.equipment_Type == Game.Slot.Enum.EquipmentType.None)
+            if (item.equipment_Type == global::Game.Slot.Enum.EquipmentType.Null)
             {
                 return string.Empty;
             }
 
             switch (item.grade)
             {
-                case Game.Slot.Enum.ItemGrade.NoGrade:
+                case global::Game.Slot.Enum.ItemGrade.NoGrade:
                     // Sprite indexes refer to the TextMeshPro sprite asset used by the description
                     // text, in grade order.
                     return "<sprite=0>";
-                case Game.Slot.Enum.ItemGrade.DGrade:
+                case global::Game.Slot.Enum.ItemGrade.DGrade:
                     return "<sprite=1>";
-                case Game.Slot.Enum.ItemGrade.CGrade:
+                case global::Game.Slot.Enum.ItemGrade.CGrade:
                     return "<sprite=2>";
-                case Game.Slot.Enum.ItemGrade.BGrade:
+                case global::Game.Slot.Enum.ItemGrade.BGrade:
                     return "<sprite=3>";
-                case Game.Slot.Enum.ItemGrade.AGrade:
+                case global::Game.Slot.Enum.ItemGrade.AGrade:
                     return "<sprite=4>";
                 default:
                     return string.Empty;

@@ -68,7 +68,7 @@ namespace Assets.Script.UI.Popups
         /// Checks run in order count, bag space, then funds; the first failure shows its error and
         /// stops, so no request goes out.
         /// </summary>
-        private void OnItemTryToBuy(int count, Game.Core.Interface.IPurchasable item)
+        private void OnItemTryToBuy(int count, global::Game.Core.Interface.IPurchasable item)
         {
             if (count <= 0)
             {
@@ -76,7 +76,7 @@ namespace Assets.Script.UI.Popups
                 return;
             }
             
-            if(!Game.GameManager.I.DropService.CheckFreeBagItem(_item.item_ID, count))
+            if(!global::Game.GameManager.I.DropService.CheckFreeBagItem(_item.item_ID, count))
             {
                 GLog.I.ShowErrorPopup(LockitKey.not_enough_space_in_bag_desc.Translate(), LockitKey.not_enough_space_in_bag_title.Translate());
                 return;
@@ -88,7 +88,7 @@ namespace Assets.Script.UI.Popups
                 GLog.I.ShowErrorPopup(ConstantsMess.MessNotEnoughMoney);
                 return;
             }
-            Game.GameManager.I.RequestBuyItem(_item.item_ID, count);
+            global::Game.GameManager.I.RequestBuyItem(_item.item_ID, count);
         }
     }
 }

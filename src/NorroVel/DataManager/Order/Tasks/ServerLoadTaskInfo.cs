@@ -23,7 +23,7 @@ namespace NorroVel.DataManager.Order.Tasks
         protected void PrepareServerStart()
         {
             // Defaults to a path relative to the default service address.
-            ServerRequestParams ??= new ServerRequestParams(_path, ServerPathType.RELATE_WITH_DEFAULT_SERVICE_ADDRESS, "Default Service");
+            ServerRequestParams ??= new ServerRequestParams(_path, ServerPathType.AllHosts, "Default Service");
             ServerRequestControl ??= new ServerRequestControl();
         }
 

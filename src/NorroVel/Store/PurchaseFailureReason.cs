@@ -1,0 +1,10 @@
+namespace NorroVel.Store
+{
+    /// <summary>
+    /// Why a purchase failed, after Unity IAP's reasons.
+    /// </summary>
+    public enum PurchaseFailureReason
+    {
+        PurchasingUnavailable,
+    }
+}
