@@ -19,6 +19,7 @@ using Assets.Script.Enemy;
 using Menu;
 using Enemy;
 using Enemy.EnemyHelper;
+using EnemyHelper = Enemy.EnemyHelper;
 
 
 [RequireComponent(typeof(AnimationManagerEnemy))]
@@ -2211,7 +2212,7 @@ public class EnemyController : AController
         float rawDamage = LineageDamageFormula.CalculateAutoAttackDamage(
             targetAttack,
             enemyDefense,
-            DamageRate: 1f,
+            damageMultiplier: 1f,
             weapon: equippedWeapon);
 
         float randomMultiplier = UnityEngine.Random.Range(
@@ -2404,7 +2405,7 @@ public class EnemyController : AController
         TryGrantKillReward();
         ClearDamageContributions();
         if (killerController != null)
-            killerController.ResetState(resetAgro: true, stopAttack: true);
+            killerController.ResetState(clearTarget: true);
 
         AddKillCountQuest();
 

@@ -225,7 +225,7 @@ public sealed class EnemySupportSkillCaster : MonoBehaviour
         }
 
         float sourceStat = GetEnemyBaseValue(skill.addAttribute);
-        int amount = SupportSkillEffectBuilder.CalculateInstantSupportAmount(skill, sourceStat);
+        int amount = SupportSkillEffectBuilder.CalculateInstantSupportAmount(skill, sourceStat, 1f);
         if (amount <= 0)
         {
             failReason = "calculated instant amount is zero";

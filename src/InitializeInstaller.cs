@@ -12,6 +12,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Threading;
 using Game.Content;
+using Data;
 using NorroVel.Analytics;
 using NorroVel.Crashlytics;
 using NorroVel.DataManager;
@@ -38,6 +39,7 @@ using UnityEngine.Analytics;
 using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
 using VContainer;
+using SoundClip = AudioKeys.SoundClip;
 
 public class InitializeInstaller : MonoHelper
 {

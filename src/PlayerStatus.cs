@@ -986,7 +986,7 @@ public class PlayerStatus : MonoHelper, IDisposable, IStatusEffectTarget
         var leveledUp = UpdateExp(playLevelUpPresentation: true, syncLevelUpVitals: true);
         UpdateStatus();
 
-        GLog.I?.AddPersonalMessages(_heroIdentity, GLogMessageType.Login, LocalizationManager.TranslateKey(LockitKey.log_mess_reward_exp), new System.Collections.Generic.List<object> { exp }, Color.white);
+        GLog.I?.AddPersonalMessages(_heroIdentity, GLogMessageType.Reward, LocalizationManager.TranslateKey(LockitKey.log_mess_reward_exp), new System.Collections.Generic.List<object> { exp }, Color.white);
 
         LogCurrentStatsTrace($"AddExp amount={exp} leveledUp={leveledUp}");
         LogVitalsTrace($"AddExp end amount={exp} leveledUp={leveledUp}");
@@ -1011,7 +1011,7 @@ public class PlayerStatus : MonoHelper, IDisposable, IStatusEffectTarget
         var leveledUp = UpdateExp(playLevelUpPresentation: true, syncLevelUpVitals: true);
         UpdateStatus();
 
-        GLog.I?.AddPersonalMessages(_heroIdentity, GLogMessageType.Login, LocalizationManager.TranslateKey(LockitKey.log_mess_reward_sp), new System.Collections.Generic.List<object> { sp }, Color.white);
+        GLog.I?.AddPersonalMessages(_heroIdentity, GLogMessageType.Reward, LocalizationManager.TranslateKey(LockitKey.log_mess_reward_sp), new System.Collections.Generic.List<object> { sp }, Color.white);
 
         LogCurrentStatsTrace($"AddSp amount={sp} leveledUp={leveledUp}");
         LogVitalsTrace($"AddSp end amount={sp} leveledUp={leveledUp}");
@@ -1994,7 +1994,7 @@ public class PlayerStatus : MonoHelper, IDisposable, IStatusEffectTarget
         status.sp += (int)spFinal;
 
         var leveledUp = UpdateExp(playLevelUpPresentation: true, syncLevelUpVitals: true);
-        GLog.I.AddPersonalMessages(_heroIdentity, GLogMessageType.Login, LocalizationManager.TranslateKey(LockitKey.log_mess_triner_kill_enemy), new System.Collections.Generic.List<object> { expFinal, (int)spFinal }, Color.white);
+        GLog.I.AddPersonalMessages(_heroIdentity, GLogMessageType.Reward, LocalizationManager.TranslateKey(LockitKey.log_mess_triner_kill_enemy), new System.Collections.Generic.List<object> { expFinal, (int)spFinal }, Color.white);
 
         SettingsStatusSave(isNeedSave: true, syncVitals: !leveledUp);
     }

@@ -138,8 +138,8 @@ public class PopupCraftContainer : Client.VContainer.MonoHelper
             // only the log text and colour differ.
             global::Game.GameManager.I.PlayerStatus.statusCal.mp -= _item.mpCraftCost;
             E.OnChangePlayerStatus();
-            GLog.I?.AddMessages(GLogMessageType.CraftResult,
-                LocalizationManager.TranslateKey(craftResult.Success ? LockitKey.log_mess_craft_success : LockitKey.log_mess_craft_failure),
+            GLog.I?.AddMessages(GLogMessageType.Craft,
+                LocalizationManager.TranslateKey(craftResult.Success ? LockitKey.log_mess_craft_success : LockitKey.log_mess_craft_failed),
                 new List<object>
                 {
                     _item.countCrafted,
@@ -148,7 +148,7 @@ public class PopupCraftContainer : Client.VContainer.MonoHelper
         }
         else
         {
-            GLog.I?.AddMessages(GLogMessageType.CraftRejected,
+            GLog.I?.AddMessages(GLogMessageType.Validation,
                 LocalizationManager.TranslateKey(LockitKey.log_mess_craft_rejected), new List<object> { _item.item_Name }, Color.yellow);
             GLog.I.ShowErrorPopup(LocalizationExtensions.Translate(LockitKey.not_enough_items_for_craft_desc),
                 LocalizationExtensions.Translate(LockitKey.not_enough_items_for_craft_title));
@@ -270,7 +270,7 @@ public class PopupCraftContainer : Client.VContainer.MonoHelper
             // The text turns red when the cost exceeds the current mana; an equal amount still
             // counts as affordable.
             mpCostSliderText.color = _item.mpCraftCost > global::Game.GameManager.I.PlayerStatus.statusCal.mp ? Color.red : Color.white;
-            mpCostSliderText.text = $"{_item.mpCraftCost}/{global::Game.GameManager.I.PlayerStatus.statusCal.mp}";
+            mpCostSliderText.text = $"{_item.mpCraftCost}/{(global::Game.GameManager.I.PlayerStatus.statusCal.mp)}";
         }
     }
 

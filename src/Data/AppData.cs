@@ -15,7 +15,6 @@ using NorroVel.Tools.Extensions;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using VContainer.Unity;
-using PlayerOwnedScriptable = Client.DataManger.PlayerOwnedScriptable;
 using Server.LoadTesting;
 
 namespace Data

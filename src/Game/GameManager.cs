@@ -292,7 +292,7 @@ namespace Game
             {
                 GLog.I?.AddPersonalMessages(
                     this,
-                    GLogMessageType.Sell,
+                    GLogMessageType.Warehouse,
                     $"{LocalizationManager.TranslateKey(LockitKey.log_mess_warehouse_deposit)}",
                     new List<object> { warehouseItem.ItemAmount, warehouseItem.ItemName },
                     Color.cyan);
@@ -329,7 +329,7 @@ namespace Game
             _itemPickupService.Pickup_Item(ItemData.instance.Get_Item(warehouseItem.ItemId), warehouseItem.ItemAmount);
             GLog.I?.AddPersonalMessages(
                 this,
-                GLogMessageType.Sell,
+                GLogMessageType.Warehouse,
                 $"{LocalizationManager.TranslateKey(LockitKey.log_mess_warehouse_withdraw)}",
                 new List<object> { warehouseItem.ItemAmount, warehouseItem.ItemName },
                 Color.cyan);
@@ -378,7 +378,7 @@ namespace Game
                 QuestManager.ChangeQuestItem(true, item.ItemId, soldAmount);
                 GLog.I?.AddPersonalMessages(
                     this,
-                    GLogMessageType.Buy,
+                    GLogMessageType.Purchase,
                     $"{LocalizationManager.TranslateKey(LockitKey.log_mess_item_sold)}",
                     new List<object>
                     {
@@ -882,7 +882,7 @@ namespace Game
                 {
                     GLog.I?.AddPersonalMessages(
                         this,
-                        GLogMessageType.Buy,
+                        GLogMessageType.Purchase,
                         LocalizationManager.TranslateKey(LockitKey.log_mess_bought_item),
                         new List<object>
                         {
@@ -954,7 +954,7 @@ namespace Game
                 PlayerStatus?.HeroIdentity?.RequestUseConsumable(item.ItemId);
             }
 
-            PlayerStatus.ApplyConsumableRestore(item.hp, item.mp, restoreVitalsOnly: true);
+            PlayerStatus.ApplyConsumableRestore(item.hp, item.mp, syncVitals: true);
             if (item.exp > 0)
             {
                 PlayerStatus.AddExp(item.exp);

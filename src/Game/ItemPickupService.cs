@@ -670,7 +670,7 @@ namespace Game
 
             var pickupItemId = item.ItemID;
             item.Despawn();
-            ChatNetwork.NotifyPartyLootOnServer(picker, pickupItemId, totalAmount, isPartySplit: true);
+            ChatNetwork.NotifyPartyLootOnServer(picker, pickupItemId, totalAmount, sharedCurrency: true);
             return true;
         }
     }

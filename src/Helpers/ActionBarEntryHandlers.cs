@@ -508,10 +508,10 @@ namespace Helpers
             }
 
             GLog.I?.AddMessages(
-                GLogMessageType.Info,
+                GLogMessageType.System,
                 LocalizationManager.TranslateKey(
                     LockitKey.log_mess_consumable_used,
-                    addReturnAtFirst: false),
+                    emptyIfNotFound: false),
                 new List<object> { itemName },
                 Color.cyan);
         }

@@ -369,7 +369,7 @@ namespace Helpers
         private void SetupEnemyNameAndSubtitle()
         {
             // The sign is placed on both sides of the name, for example "<sign>Wolf<sign>".
-            var aggrSign = enemyController.nature == Nature.PEACE ? ResolveRelationSign(socialSign) : ResolveRelationSign(agrSign);
+            var aggrSign = enemyController.nature == EnemyHelper.EnemyNature.Natural ? ResolveRelationSign(socialSign) : ResolveRelationSign(agrSign);
             text.SetText($"{aggrSign}{enemyStatus.enemyName}{aggrSign}");
 
             // Throws on any grade not listed. A new MonsterGrade needs a case here.

@@ -332,7 +332,7 @@ namespace Server
                 : enemyName;
 
             GLog.I.AddMessages(
-                GLogMessageType.BATTLE,
+                GLogMessageType.Damage,
                 NorroVel.Localizations.LocalizationManager.TranslateKey(LockitKey.log_mess_enemy_skill_applied),
                 new List<object> { resolvedEnemyName, skillName },
                 new Color(1f, 0.45f, 0.45f));

@@ -552,7 +552,7 @@ namespace Server
                     skill.flichValue,
                     null,
                     skill.soundFxTarget,
-                    respectHyperArmor: false);
+                    canMiss: false);
                 targetEnemyIdentity.SetAggroTarget(_heroIdentity);
                 PlayAreaSkillHitFxObserversRpc(targetEnemyIdentity, skillId);
             }
@@ -574,7 +574,7 @@ namespace Server
                 if (!targetController.ReceivePvpDamage(
                         damage,
                         skill.flichValue,
-                        respectHyperArmor: true,
+                        spawnDamageText: true,
                         out didFlinch,
                         out died))
                 {
@@ -866,7 +866,7 @@ namespace Server
                     execution.FlinchValue,
                     null,
                     execution.Sound,
-                    respectHyperArmor: false))
+                    canMiss: false))
                 return;
 
             execution.Target.SetAggroTarget(_heroIdentity);
@@ -1028,7 +1028,7 @@ namespace Server
                 skill.flichValue,
                 null,
                 skill.soundFxTarget,
-                respectHyperArmor: false);
+                canMiss: false);
             if (!damageApplied)
             {
                 LogEnemySingleTargetSkillRejected(skillId, requestId, enemyIdentity, "damage_not_applied", skill, maxSkillRange);
@@ -1111,7 +1111,7 @@ namespace Server
             if (!targetController.ReceivePvpDamage(
                     damage,
                     skill.flichValue,
-                    respectHyperArmor: true,
+                    spawnDamageText: true,
                     out didFlinch,
                     out died))
             {
@@ -1139,7 +1139,7 @@ namespace Server
                 var candidate = _playerSkill.activeSkillAttack[i];
                 if (candidate == null || candidate.skillID != skillId)
                     continue;
-                if (candidate.targetSkill != EtargetSkill.Single_Target)
+                if (candidate.targetSkill != Game.Skill.Enum.TargetSkill.SingleTarget)
                     continue;
 
                 skill = candidate;
@@ -1351,7 +1351,7 @@ namespace Server
                     execution.FlinchValue,
                     execution.AttackFx,
                     execution.Sound,
-                    respectHyperArmor: true)
+                    canMiss: true)
                 && IsDedicatedServerRuntime())
             {
                 PlayAutoAttackHitFxObserversRpc(
@@ -1542,7 +1542,7 @@ namespace Server
             if (!targetController.ReceivePvpDamage(
                     damage,
                     execution.FlinchValue,
-                    respectHyperArmor: true,
+                    spawnDamageText: true,
                     out didFlinch,
                     out died))
             {
@@ -1584,11 +1584,13 @@ namespace Server
             fx.transform.SetParent(targetHeroIdentity.transform, true);
         }
 
-        private static int CalculatePlayerDamage(float attackPower, int targetDefense)
+        private int CalculatePlayerDamage(float attackPower, int targetDefense)
         {
             float baseDamage = LineageDamageFormula.CalculateAutoAttackDamage(
                 attackPower,
-                targetDefense);
+                targetDefense,
+                1f,
+                _heroWeaponSync != null && _heroWeaponSync.WeaponItemId != 0 && ItemData.instance != null ? ItemData.instance.Get_Item(_heroWeaponSync.WeaponItemId) : null);
             // The result is random in the range 0.9x to 1.1x, rounded down and at least 1.
             // Example: base 50 gives a value from 45 to 54, never 0, even against high defence.
             return UnityEngine.Mathf.Max(1, UnityEngine.Mathf.FloorToInt(baseDamage * UnityEngine.Random.Range(0.9f, 1.1f)));

@@ -163,8 +163,8 @@ namespace Server
             }
 
             var messageKey = isInside
-                ? LockitKey.peaceful_zone_enter
-                : LockitKey.peaceful_zone_exit;
+                ? LockitKey.log_mess_peaceful_zone_entered
+                : LockitKey.log_mess_peaceful_zone_left;
             var message = LocalizationManager.TranslateKey(messageKey, false);
             GLog.I?.AddPersonalMessages(this, GLogMessageType.System, message,
                 isInside ? Color.green : Color.yellow);
@@ -436,7 +436,7 @@ namespace Server
                 var previousLocation = gameManager.PlayerStatusProgress.currentLocation;
                 PlayerStateSnapshotProtocol.Apply(status, gameManager.PlayerStatusProgress);
                 targetHeroIdentity.PlayerStatus.ApplyServerLoadedProgress(gameManager.PlayerStatusProgress,
-                    "OwnerState DB status snapshot", makeCurrentProgressAuthoritative: false);
+                    "OwnerState DB status snapshot", preserveAuthoritativeVitalsAndProgress: false);
                 if (targetHeroIdentity.isOwner)
                 {
                     var snapshotLocation = gameManager.PlayerStatusProgress.currentLocation;
@@ -567,7 +567,7 @@ namespace Server
 
             if (showKillLog && GLog.I != null)
             {
-                GLog.I.AddPersonalMessages(this, GLogMessageType.KillReward,
+                GLog.I.AddPersonalMessages(this, GLogMessageType.Reward,
                     LocalizationManager.TranslateKey(LockitKey.log_mess_triner_kill_enemy, false),
                     new List<object> { expReward, spReward },
                     Color.white);
@@ -585,7 +585,7 @@ namespace Server
             var item = itemId == 4001 ? null : itemsData?.Get_Item(itemId);
             var applied = itemId == 4001
                 ? ServerInventoryService.Current?.TryGrantCurrency(player, amount) == true
-                : item != null && (item.potion || item.bottle_Type != Menu.Item.BottleType.None)
+                : item != null && (item.potion || item.bottle_Type != Game.Slot.Enum.BottleType.Null)
                     && ServerInventoryService.Current?.TryGrantItem(player, item, amount) == true;
             if (!applied)
             {
@@ -632,7 +632,7 @@ namespace Server
                 showKillLog ? "KillReward server" : "DebugProgressGrant server");
             if (showKillLog)
             {
-                ReducePvpKarma(expReward, broadcastMessage: false);
+                ReducePvpKarma(expReward, onDeath: false);
                 ServerPlayerStateService.Current?.RegisterMobKill(owner.Value, _serverHeroId, expReward);
             }
             else

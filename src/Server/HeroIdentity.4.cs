@@ -23,8 +23,8 @@ using Cysharp.Threading.Tasks;
 using Debug = UnityEngine.Debug;
 using ItemData = Menu.ItemData;
 using Newtonsoft.Json;
-using RangeChecker = Game.Skill.SupportSkill.RangeChecker;
-using SM = UI.Sounds.SoundManager;
+// using RangeChecker = Game.Skill.SupportSkill.RangeChecker; (no such type in this code base; unused here)
+// using SM = UI.Sounds.SoundManager; (no such type in this code base; unused here)
 using Time = UnityEngine.Time;
 
 namespace Server
@@ -53,7 +53,7 @@ namespace Server
             var displayLevel = skillId > 0 ? skillLevel : baseStatLevel;
             UI.Message.GLog.I.AddPersonalMessages(
                 this,
-                GLogMessageType.ConsumptionDone,
+                GLogMessageType.Skill,
                 NorroVel.Localizations.LocalizationManager.TranslateKey(LockitKey.log_mess_skill_learned),
                 new List<object> { targetName, displayLevel, spentSp },
                 Color.green);
@@ -226,7 +226,7 @@ namespace Server
 
             if (item.hp > 0 || item.mp > 0)
             {
-                _playerStatus.ApplyConsumableRestore(item.hp, item.mp, applyPassiveSkills: false);
+                _playerStatus.ApplyConsumableRestore(item.hp, item.mp, syncVitals: false);
             }
 
             if (item.exp > 0 || item.sp > 0)
@@ -234,10 +234,10 @@ namespace Server
                 var leveledUp = _playerStatus.ApplyProgressReward(
                     item.exp,
                     item.sp,
-                    applyPassiveSkills: false,
-                    syncToOwner: false,
-                    fullRecoveryOnLevelUp: false,
-                    source: $"UseConsumable server itemId={itemId}");
+                    playLevelUpPresentation: false,
+                    syncLevelUpVitals: false,
+                    syncFinalVitals: false,
+                    traceReason: $"UseConsumable server itemId={itemId}");
                 // Progression was applied with syncToOwner false, so this explicit snapshot is the
                 // only thing that pushes the new level, exp and sp to the owning client.
                 SyncConsumableProgressionToOwner(itemId, leveledUp);
@@ -431,7 +431,7 @@ namespace Server
                 ServerChatPlayerDirectory.Current?.Unregister(this);
                 // Position is saved with forceSave on server despawn, so the last location is
                 // written even if it would normally be skipped.
-                PersistServerTransformPosition(forceSave: true);
+                PersistServerTransformPosition(force: true);
             }
             if (asServer)
             {

@@ -1102,7 +1102,7 @@ namespace Server
                 var effect = activeEffects[i];
                 if (effect?.Data == null ||
                     effect.RemainingDuration <= 0f ||
-                    effect.Data.effectType != StatusEffectType.StatModifier ||
+                    !effect.Data.IsStatModifier ||
                     !TryGetBottleRank((BottleType)effect.Data.sourceSkillId, out int activeGroup, out int activeLevel) ||
                     activeGroup != group)
                 {
@@ -1157,8 +1157,9 @@ namespace Server
                     group = 7; level = bottleType == BottleType.SmallAtkRange ? 1 : 2; return true;
                 case BottleType.SmallOverExp: case BottleType.OverExp: case BottleType.BigOverExp:
                     group = 8; level = bottleType == BottleType.SmallOverExp ? 1 : bottleType == BottleType.OverExp ? 2 : 3; return true;
-                case BottleType.SmallCashUp: case BottleType.CashUp:
-                    group = 9; level = 1; return true;
+                // BottleType has no SmallCashUp/CashUp bottle in this game, so group 9 stays unused.
+                // case BottleType.SmallCashUp: case BottleType.CashUp:
+                //     group = 9; level = 1; return true;
                 case BottleType.SmallRewardExp: case BottleType.RewardExp: case BottleType.BigRewardExp:
                     group = 10; level = bottleType == BottleType.SmallRewardExp ? 1 : bottleType == BottleType.RewardExp ? 2 : 3; return true;
                 case BottleType.SmallRewardSp: case BottleType.RewardSp: case BottleType.BigRewardSp:

@@ -388,7 +388,7 @@ namespace Server
                     ApplyServerLoadedBuffs(heroInstance.gameObject, persisted, syncOwner: false);
                     newHeroIdentity.Spawn(heroPrefab.gameObject);
                     SyncHeroVitals(newHeroIdentity);
-                    newHeroIdentity.SyncBuffSnapshot(force: true);
+                    newHeroIdentity.SyncBuffSnapshot(suppressPresentation: true);
                     newHeroIdentity.SyncPremiumSubscription();
                     newHeroIdentity.SyncOwnerStateSnapshot();
                     // Waits one frame after Spawn before queueing the location join.
@@ -971,7 +971,7 @@ namespace Server
                 status.RestoreServerStatusEffects(state.Buff);
 
                 if (syncOwner && heroObject.TryGetComponent<HeroIdentity>(out var identity))
-                    identity.SyncBuffSnapshot(force: true);
+                    identity.SyncBuffSnapshot(suppressPresentation: true);
             }
 
             private static void TryApplyPlayerLocation(PlayerID player, LocationsType location,

@@ -662,7 +662,7 @@ namespace Server
 
             this.HasEquipmentSnapshot = true;
             // A fresh sum each time, so re-applying the same snapshot never adds stats twice.
-            this._playerStatus.statusEquip = new Server.SumEquip();
+            this._playerStatus.statusEquip = new global::SumEquip();
 
             for (int i = 0; i < copiedCount; i++)
             {
@@ -754,7 +754,7 @@ namespace Server
         {
             if (this._playerStatus == null)
             {
-                this._playerStatus = base.GetComponent<Server.PlayerStatus>();
+                this._playerStatus = base.GetComponent<global::PlayerStatus>();
             }
 
             if (this._heroController == null)

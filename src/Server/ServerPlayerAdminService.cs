@@ -463,7 +463,7 @@ namespace Server
 
                 // A null result means the repository deleted nothing. The kicked player stays
                 // disconnected and their runtime state stays cleared even in that case.
-                ServerHeroStateData deletedState = await _repository.DeleteHeroAsync(accountId, heroId);
+                ServerAccountData deletedState = await _repository.DeleteHeroAsync(accountId, heroId);
                 if (deletedState == null)
                 {
                     ServerAuthorityLog.Error(

@@ -242,7 +242,7 @@ namespace Server
         private async UniTask CompleteCombatLogoutAsync(PlayerID player, HeroIdentity hero)
         {
             int heroId = hero.ServerHeroId;
-            ulong accountId = hero.ServerAccountId;
+            long accountId = hero.ServerAccountId;
             // Realtime delay, so a low frame rate or time scale does not stretch it; destroying
             // the manager cancels it and skips cleanup.
             bool cancelled = await UniTask

@@ -388,7 +388,7 @@ namespace Server
             }
 
             if (!string.IsNullOrWhiteSpace(result.InventorySnapshotPayload))
-                Game.GameManager.I?.ApplyInventorySnapshot(result.InventorySnapshotPayload, markDirty: true);
+                Game.GameManager.I?.ApplyInventorySnapshot(result.InventorySnapshotPayload, true, true, false);
             // Accepted and rejected results are applied the same way, since both can carry a quest
             // snapshot.
             _ = result.Accepted;
@@ -602,7 +602,7 @@ namespace Server
             }
 
             if (saveInventory)
-                _bagSnapshots?.TrySaveSnapshot(state.Player);
+                _bagSnapshots?.TrySaveSnapshot(state.Player, null);
 
             result = new QuestCommandResult(
                 accepted: true,

@@ -1,6 +1,7 @@
 using Assets.Script.Shared;
 using Data;
 using UnityEngine;
+using SoundClip = AudioKeys.SoundClip;
 
 namespace Sound
 {
@@ -121,9 +122,9 @@ namespace Sound
                 return null;
             switch (type)
             {
-                case SFXUsedBottle.UsedBottle1:
-                case SFXUsedBottle.UsedBottle2:
-                case SFXUsedBottle.UsedBottle3:
+                case SFXUsedBottle.BottleSmall:
+                case SFXUsedBottle.BottleMedium:
+                case SFXUsedBottle.BottleBig:
                 {
                     var clip = audioHelper.GetClip(type);
                     if (clip)
@@ -161,9 +162,9 @@ namespace Sound
                 return null;
             switch (type)
             {
-                case UIAudioClipTypes.SoundUi:
-                case UIAudioClipTypes.SoundUi2:
-                case UIAudioClipTypes.SoundUi3:
+                case UIAudioClipTypes.PickupItem:
+                case UIAudioClipTypes.EquipItem:
+                case UIAudioClipTypes.UnEqupItem:
                 {
                     var clip = audioHelper.GetClip(type);
                     if (clip)
@@ -184,13 +185,13 @@ namespace Sound
                 return null;
             switch (type)
             {
-                case SFXAction.DamageTreasure:
-                case SFXAction.DamageNetbutton:
-                case SFXAction.DamageBrock:
-                case SFXAction.DownTreasure:
-                case SFXAction.DownNetButton:
-                case SFXAction.DownChipBrock:
-                case SFXAction.DownBrock:
+                case SFXAction.PickUpItem:
+                case SFXAction.DropItem:
+                case SFXAction.EquipItem:
+                case SFXAction.UnEquipItem:
+                case SFXAction.DeathPlayer:
+                case SFXAction.NextDialog:
+                case SFXAction.LevelUp:
                 {
                     var clip = audioHelper.GetClip(type);
                     if (clip)
@@ -211,19 +212,19 @@ namespace Sound
                 return null;
             switch (type)
             {
-                case SFXBackSoundLocation.SoundDungeon:
-                case SFXBackSoundLocation.SoundLobby:
-                case SFXBackSoundLocation.SoundCave:
-                case SFXBackSoundLocation.SoundBoss:
-                case SFXBackSoundLocation.SoundSkull:
-                case SFXBackSoundLocation.SoundWood:
-                case SFXBackSoundLocation.SoundFighting:
-                case SFXBackSoundLocation.SoundSewer:
-                case SFXBackSoundLocation.SoundBossIntro:
-                case SFXBackSoundLocation.SoundBlackForest:
+                case SFXBackSoundLocation.TalkingIsland_Village:
+                case SFXBackSoundLocation.TalkingIsland_SandVillage:
+                case SFXBackSoundLocation.TalkingIsland_SeaPort:
+                case SFXBackSoundLocation.TalkingIsland_RoadToSaePort:
+                case SFXBackSoundLocation.TalkingIsland_HouseOfForester:
+                case SFXBackSoundLocation.TalkingIsland_LakesOfForester:
+                case SFXBackSoundLocation.TalkingIsland_ForgottenGarden:
+                case SFXBackSoundLocation.TalkingIsland_FieldOfFear:
+                case SFXBackSoundLocation.TalkingIsland_Water:
+                case SFXBackSoundLocation.TalkingIsland_Volcano:
 
-                case SFXBackSoundLocation.SoundMarket1:
-                case SFXBackSoundLocation.SoundMarket2:
+                case SFXBackSoundLocation.TalkingIsland_Canyon:
+                case SFXBackSoundLocation.TalkingIsland_Ocean:
                 {
                     var clip = audioHelper.GetClip(type);
                     if (clip)

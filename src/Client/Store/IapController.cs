@@ -14,9 +14,9 @@ namespace Client.Store
             new StoreProductBuilder(GameConstants.Products.SubscriptionKey, StoreProductType.Subscription,
                 new Dictionary<StoreIdType, string>
                 {
-                    { StoreIdType.Apple, "com.example.app.premiumsub" },
-                    { StoreIdType.Google, "com.example.app.premiumsub" }
-                }, 4.99f, functionType: ProductFunctionType.NoAds)
+                    { StoreIdType.AppStore, "com.example.app.premiumsub" },
+                    { StoreIdType.GooglePlay, "com.example.app.premiumsub" }
+                }, 4.99f, storeProductFuncType: ProductFunctionType.NoAds)
         };
 
         public IapController(IIapPlatform platform) : base(platform, _products)

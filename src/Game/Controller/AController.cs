@@ -312,7 +312,7 @@ namespace Game.Controller
         /// <summary>
         /// Throws if the scene has no EventSystem.
         /// </summary>
-        protected static bool IsPointerOverUI() => EventSystem.current.IsPointerOverGameObject();
+        protected static bool IsPointerOverUI() => UnityEngine.EventSystems.EventSystem.current.IsPointerOverGameObject();
         
         private static bool wasPointerOverUIOnTouchBegan = false;
     }

@@ -8,7 +8,6 @@ using System.Linq;
 using Newtonsoft.Json;
 using TMPro;
 using DG.Tweening;
-using LockitKey = Game.Utils.HardCodeDataManager.LocalizeKey;
 using UI.Popups;
 using Cysharp.Threading.Tasks;
 using Game.Quest;
@@ -33,7 +32,7 @@ public class TransactionManager : VContainer.Unity.IInitializable
         if (GameManager.I.Money < price)
         {
             // The message argument is the shortfall; price 500 with 320 money reports 180.
-            UI.Message.GLog.I.AddMessages(UI.Message.GLogMessageType.SYSTEM,
+            UI.Message.GLog.I.AddMessages(UI.Message.GLogMessageType.System,
                 NorroVel.Localizations.LocalizationManager.TranslateKey(LockitKey.not_enough_money_desct),
                 new List<object>
                 {

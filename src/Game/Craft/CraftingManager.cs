@@ -191,7 +191,7 @@ namespace Game.Craft
             {
                 var requiredItem = ItemData.instance != null ? ItemData.instance.Get_Item(req.itemID) : null;
                 GameManager.I.DropService.Delete_Item(req.itemID, req.amount, false);
-                GLog.I?.AddMessages(GLogMessageType.TakeItem, LocalizationManager.TranslateKey(LockitKey.log_mess_craft_resource_spent, false),
+                GLog.I?.AddMessages(GLogMessageType.Craft, LocalizationManager.TranslateKey(LockitKey.log_mess_craft_resource_spent, false),
                     new List<object>{req.amount, requiredItem != null ? requiredItem.item_Name : req.itemID}, Color.yellow);
             }
         }
@@ -204,7 +204,7 @@ namespace Game.Craft
             foreach (var req in targetItem.requiredItems)
             {
                 var requiredItem = ItemData.instance != null ? ItemData.instance.Get_Item(req.itemID) : null;
-                GLog.I?.AddMessages(GLogMessageType.TakeItem, LocalizationManager.TranslateKey(LockitKey.log_mess_craft_resource_spent, false),
+                GLog.I?.AddMessages(GLogMessageType.Craft, LocalizationManager.TranslateKey(LockitKey.log_mess_craft_resource_spent, false),
                     new List<object>{req.amount, requiredItem != null ? requiredItem.item_Name : req.itemID}, Color.yellow);
             }
         }

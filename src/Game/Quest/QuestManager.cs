@@ -32,7 +32,7 @@ namespace Game.Quest
 
             QuestProgressService.StartQuest(id, questSetting);
             GLog.I?.AddMessages(
-                GLogMessageType.Text,
+                GLogMessageType.Quest,
                 LocalizationManager.TranslateKey(LockitKey.log_mess_quest_accepted),
                 new System.Collections.Generic.List<object>{ GetQuestLogName(questSetting) },
                 Color.cyan);
@@ -69,7 +69,7 @@ namespace Game.Quest
                 {
                     var questSetting = QuestCatalog?.GetById(id);
                     GLog.I?.AddMessages(
-                        GLogMessageType.Text,
+                        GLogMessageType.Quest,
                         LocalizationManager.TranslateKey(LockitKey.log_mess_quest_canceled),
                         new System.Collections.Generic.List<object>{ GetQuestLogName(questSetting, id) },
                         Color.yellow);
@@ -81,7 +81,7 @@ namespace Game.Quest
             QuestProgressService.Remove(id);
             if (logCancellation)
                 GLog.I?.AddMessages(
-                    GLogMessageType.Text,
+                    GLogMessageType.Quest,
                     LocalizationManager.TranslateKey(LockitKey.log_mess_quest_canceled),
                     new System.Collections.Generic.List<object>{ GetQuestLogName(existing, id) },
                     Color.yellow);
@@ -92,7 +92,7 @@ namespace Game.Quest
         {
             var questSetting = QuestCatalog?.GetById(id);
             GLog.I?.AddMessages(
-                GLogMessageType.Text,
+                GLogMessageType.Quest,
                 LocalizationManager.TranslateKey(LockitKey.log_mess_quest_completed),
                 new System.Collections.Generic.List<object>{ GetQuestLogName(questSetting, id) },
                 Color.green);
@@ -122,7 +122,7 @@ namespace Game.Quest
                 var progressData = QuestProgressService.Get(questSetting.QuestId);
                 QuestCondition condition = QuestCatalog.GetCondition(questSetting.QuestId, progressData != null ? progressData.CurrentCondition : 0);
                 GLog.I?.AddMessages(
-                    GLogMessageType.Text,
+                    GLogMessageType.Quest,
                     LocalizationManager.TranslateKey(LockitKey.log_mess_quest_progress),
                     new System.Collections.Generic.List<object>{ GetQuestLogName(questSetting), progressData != null ? progressData.CurrentEnemyCount : 0, condition != null ? condition.EnemyCount : 0 },
                     Color.cyan);
@@ -147,7 +147,7 @@ namespace Game.Quest
                 var progressData = QuestProgressService.Get(questSetting.QuestId);
                 QuestCondition condition = QuestCatalog.GetCondition(questSetting.QuestId, progressData != null ? progressData.CurrentCondition : 0);
                 GLog.I?.AddMessages(
-                    GLogMessageType.Text,
+                    GLogMessageType.Quest,
                     LocalizationManager.TranslateKey(LockitKey.log_mess_quest_progress),
                     new System.Collections.Generic.List<object>{ GetQuestLogName(questSetting), progressData != null ? progressData.CurrentItemCount : 0, condition != null ? condition.ItemCount : 0 },
                     Color.cyan);

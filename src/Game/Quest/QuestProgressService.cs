@@ -295,7 +295,7 @@ namespace Game.Quest
                         qProgress.CurrentItemCount = BagInventoryHelper.ClampToInt(nextBag.item_amount);
                 }
                 // The log shows the step number 1-based, e.g. step 2 of 3 after leaving index 0.
-                GLog.I?.AddMessages(GLogMessageType.QuestNotice,
+                GLog.I?.AddMessages(GLogMessageType.Quest,
                     LocalizationManager.TranslateKey(LockitKey.log_mess_quest_step),
                     new List<object>
                     {
@@ -311,7 +311,7 @@ namespace Game.Quest
             // quest NPC.
             qProgress.RewardNpcId = ResolveRewardNpcId(questSetting, completedCondition);
             qProgress.IsRewarded = true;
-            GLog.I?.AddMessages(GLogMessageType.QuestNotice,
+            GLog.I?.AddMessages(GLogMessageType.Quest,
                 LocalizationManager.TranslateKey(LockitKey.log_mess_quest_reward_ready),
                 new List<object>
                 {

@@ -55,9 +55,9 @@ namespace Game.Skill
 		[Tooltip("Анимационный клип, который проигрывается при использовании support-скилла.")]
 		public AnimationClip animationSupport = null;
 		[Tooltip("Звуковой эффект применения/попадания скилла.")]
-		public SFXPlayerDamage soundFX = null;
+		public SFXPlayerDamage soundFX = default;
 		[Tooltip("Звук каста до применения эффекта.")]
-		public SFXCastSkill soundFxCast = null;
+		public SFXCastSkill soundFxCast = default;
 		[HideInInspector] public bool isAdd = false;
 	}
 }

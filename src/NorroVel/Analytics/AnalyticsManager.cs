@@ -14,6 +14,7 @@ using UnityEngine.Scripting;
 
 namespace NorroVel.Analytics
 {
+    using Screen = UnityEngine.Screen;
     /// <summary>
     /// Static entry point for all analytics. Events, user properties and the user id are held back
     /// until every registered platform reports that it has initialized, and are sent after that.

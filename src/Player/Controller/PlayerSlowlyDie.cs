@@ -193,7 +193,7 @@ namespace Player.Controller {
 
             GLog log = GLog.I;
             // The message arguments are the damage amount and this zone's object name.
-            log?.AddPersonalMessages(playerStatus.HeroIdentity, GLogMessageType.LOG_MESS,
+            log?.AddPersonalMessages(playerStatus.HeroIdentity, GLogMessageType.Damage,
                 NorroVel.Localizations.LocalizationManager.TranslateKey(LockitKey.log_mess_took_environment_damage, false), new List<object> {
                     damage,
                     name

@@ -475,7 +475,7 @@ namespace Server.Party
                 !_registry.TryGetByPlayer(sender, out var party) ||
                 !PartySessionRegistry.Contains(party, member))
             {
-                SendAssistResult(sender, PartyAssistResult.InvalidMember, default);
+                SendAssistResult(sender, PartyAssistResult.NotInSameParty, default);
                 return;
             }
 
@@ -491,7 +491,7 @@ namespace Server.Party
                 // A stored target that no longer validates is removed, so it does not fail the
                 // same check again on the next request.
                 _assistTargets.Remove(member);
-                SendAssistResult(sender, PartyAssistResult.NoTarget, default);
+                SendAssistResult(sender, PartyAssistResult.TargetUnavailable, default);
                 return;
             }
 

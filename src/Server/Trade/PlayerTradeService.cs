@@ -359,7 +359,7 @@ namespace Server.Trade
                 // snapshot to.
                 if (NetworkManager.main != null && NetworkManager.main.isServer && !NetworkManager.main.isClient)
                     return;
-                GameManager.I?.ApplyInventorySnapshot(snapshot);
+                GameManager.I?.ApplyInventorySnapshot(snapshot, true, true, false);
             }
 
             [TargetRpc(channel = Channel.ReliableOrdered)]
@@ -714,7 +714,7 @@ namespace Server.Trade
             // The index was range-checked by the caller against this same store instance.
             var entry = store.Entries[entryIndex];
             var item = ResolveItem(entry.ItemId);
-            if (item == null || item.tradeRestriction != Identity.TradeRestriction.None ||
+            if (item == null || item.tradeRestriction != ItemTradeRestriction.Tradable ||
                 !PlayerTradeRules.TryCalculateTotal(entry.UnitPrice, amount, out long totalPrice))
             {
                 rejection = PlayerTradeRejectReason.ItemNotTradable;
@@ -941,7 +941,7 @@ namespace Server.Trade
             if (store.IsOffline)
             {
                 // Ends the offline presence for the stored hero and account ids.
-                if (_networkManager?.authenticator is PurrNetSessionAuthenticator authenticator)
+                if (_networkManager?.authenticator is Authentication.PurrNetSessionAuthenticator authenticator)
                     authenticator.StopOfflineTradePresence(store.HeroId, store.AccountId);
                 if (store.Hero != null)
                     UnityProxy.Destroy(store.Hero.gameObject);

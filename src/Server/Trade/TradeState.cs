@@ -160,7 +160,7 @@ namespace Server.Trade
                 }
 
                 Item definition = itemResolver(entry.ItemId);
-                if (definition == null || definition.tradeRestriction != TradeRestriction.Tradable)
+                if (definition == null || definition.tradeRestriction != ItemTradeRestriction.Tradable)
                 {
                     rejection = PlayerTradeRejectReason.ItemNotTradable;
                     return false;

@@ -283,6 +283,7 @@ namespace UI.Message
         #endregion
     }
     
+#if false // Superseded: the build takes UI.Message.GLogMessageType from GLogMessageType.cs, the fuller copy.
     public enum GLogMessageType
     {
         None = 0,
@@ -298,4 +299,5 @@ namespace UI.Message
         Validation = 1 << 11,
         All = ~0
     }
+#endif
 }

@@ -803,7 +803,7 @@ namespace UI.Popups
                     // Item 4001, equipped items, items unknown to the item data and items with a
                     // trade restriction are never offered in a player store.
                     if (bag.item_id <= 0 || bag.item_amount <= 0 || bag.isEquip || bag.item_id == 4001 ||
-                        item == null || item.tradeRestriction != Menu.ItemTradeRestriction.None)
+                        item == null || item.tradeRestriction != ItemTradeRestriction.Tradable)
                     {
                         continue;
                     }
@@ -828,7 +828,7 @@ namespace UI.Popups
                 {
                     var item = ItemsData.Get_Item(bag.item_id);
                     if (bag.item_id <= 0 || bag.item_amount <= 0 || bag.isEquip || bag.item_id == 4001 ||
-                        item == null || item.tradeRestriction != Menu.ItemTradeRestriction.None ||
+                        item == null || item.tradeRestriction != ItemTradeRestriction.Tradable ||
                         _bagDictionary.ContainsKey(bag.item_id))
                     {
                         continue;

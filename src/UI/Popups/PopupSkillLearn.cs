@@ -742,7 +742,7 @@ namespace UI.Popups
         private void ShowNotEnoughSp(string skillName)
         {
             GLog.I.AddMessages(
-                GLogMessageType.Console,
+                GLogMessageType.Skill,
                 $"{LocalizationManager.TranslateKey(LockitKey.log_mess_triner_skill_no_sp)}",
                 new List<object> { skillName },
                 Color.white);

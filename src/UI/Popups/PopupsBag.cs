@@ -144,7 +144,7 @@ namespace UI.Popups
             E.ChangeMoney += OnDropItem;
             StartCoroutine(SetViewGrid());
 
-            UI.Helpers.AdenaFormatter.SetText(goldLabel, GameManager.I.Money);
+            Helpers.AdenaFormatter.SetText(goldLabel, GameManager.I.Money);
         }
 
         /// <summary>
@@ -173,7 +173,7 @@ namespace UI.Popups
             // Each event starts its own rebuild, so several events in one frame run several
             // coroutines, and each one destroys whatever slots the others created.
             StartCoroutine(SetViewGrid());
-            UI.Helpers.AdenaFormatter.SetText(goldLabel, GameManager.I.Money);
+            Helpers.AdenaFormatter.SetText(goldLabel, GameManager.I.Money);
         }
 
         /// <summary>

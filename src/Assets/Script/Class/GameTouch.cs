@@ -85,7 +85,7 @@ namespace Assets.Script.Class
 
         private void TouchButtonBag()
         {
-            if (Server.Trade.PlayerTradeService.IsLocalStoreOpen || !IsCanShowPopup()) return;
+            if (global::Server.Trade.PlayerTradeService.IsLocalStoreOpen || !IsCanShowPopup()) return;
 
             if (WindowsManager.IsOpened<PopupsBag>())
             {
@@ -99,7 +99,7 @@ namespace Assets.Script.Class
 
         private void TouchButtonEquip()
         {
-            if (Server.Trade.PlayerTradeService.IsLocalStoreOpen || !IsCanShowPopup()) return;
+            if (global::Server.Trade.PlayerTradeService.IsLocalStoreOpen || !IsCanShowPopup()) return;
 
             if (WindowsManager.IsOpened<PopupEquip>())
             {

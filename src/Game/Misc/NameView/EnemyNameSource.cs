@@ -45,7 +45,7 @@ namespace Game.Misc.NameView
             // An empty name makes CharacterNameView retry on later frames.
             if (Status == null || Controller == null) return string.Empty;
             // Any nature other than Social gets the aggressive sign.
-            string sign = Controller.nature == EnemyController.NatureENemy.Social
+            string sign = Controller.nature == Enemy.EnemyHelper.EnemyNature.Natural
                 ? ResolveRelationSign(_socialSign)
                 : ResolveRelationSign(_agrSign);
             // The sign is placed on both sides of the name.

@@ -103,7 +103,8 @@ namespace Game.Slot.Enum
         ScrollOfEscape = 5001,
         BlessedScrollOfEscape = 5002,
         Antidote = 3030,
-        Bandage = 3031
+        Bandage = 3031,
+        HpFull
     }
 
     /// <summary>

@@ -1152,7 +1152,7 @@ namespace Navigation.Scenes.Game
                 spawnPosition,
                 hubLocation,
                 teleportType,
-                ct: _destroyCancellationToken);
+                cancellationToken: _destroyCancellationToken);
             LogLoadTiming("SpawnHero network request", startedAt);
             LogClientFlow("stage=spawn_hero.network_request complete");
         }

@@ -2,6 +2,7 @@ using UnityEngine;
 
 namespace NorroVel.Wrappers.StatusBar
 {
+    using Screen = UnityEngine.Screen;
     public class StatusBarEditor : IStatusBar
     {
         public void SetActive(bool active, StatusBarTheme theme)

@@ -305,7 +305,7 @@ namespace Player.Controller.HeroController
                 {
                     GLog.I?.AddPersonalMessages(
                         _heroIdentity,
-                        GLogMessageType.Combat,
+                        GLogMessageType.Damage,
                         LocalizationManager.TranslateKey(LockitKey.log_mess_took_evation),
                         new System.Collections.Generic.List<object> { enemyStatus.enemyName },
                         Color.white);
@@ -316,7 +316,9 @@ namespace Player.Controller.HeroController
 
             var rawDamage = Game.Combat.LineageDamageFormula.CalculateAutoAttackDamage(
                 targetAttack,
-                _playerStatus.statusCal.def);
+                _playerStatus.statusCal.def,
+                1f,
+                null);
             // Spreads the result by plus or minus ten percent and floors it. For example, a raw 50
             // gives a value from 45 to 54, and anything that floors to zero or below is raised to
             // 1, so a landed hit always costs at least one HP.
@@ -340,7 +342,7 @@ namespace Player.Controller.HeroController
             {
                 GLog.I?.AddPersonalMessages(
                     _heroIdentity,
-                    GLogMessageType.Combat,
+                    GLogMessageType.Damage,
                     LocalizationManager.TranslateKey(LockitKey.log_mess_took_damage),
                     new System.Collections.Generic.List<object> { damage, enemyStatus.enemyName },
                     Color.red);
@@ -410,7 +412,7 @@ namespace Player.Controller.HeroController
                 AudioGameManager.Instance?.PlayMissEnemySound();
                 GLog.I?.AddPersonalMessages(
                     _heroIdentity,
-                    GLogMessageType.Combat,
+                    GLogMessageType.Damage,
                     LocalizationManager.TranslateKey(LockitKey.log_mess_took_evation),
                     new System.Collections.Generic.List<object> { enemyName },
                     Color.white);
@@ -430,7 +432,7 @@ namespace Player.Controller.HeroController
 
             GLog.I?.AddPersonalMessages(
                 _heroIdentity,
-                GLogMessageType.Combat,
+                GLogMessageType.Damage,
                 LocalizationManager.TranslateKey(LockitKey.log_mess_took_damage),
                 new System.Collections.Generic.List<object> { damage, enemyName },
                 Color.red);
@@ -717,7 +719,7 @@ namespace Player.Controller.HeroController
             {
                 GLog.I?.AddPersonalMessages(
                     _heroIdentity,
-                    GLogMessageType.Recovery,
+                    GLogMessageType.Death,
                     LocalizationManager.TranslateKey(LockitKey.log_mess_reborn),
                     new System.Collections.Generic.List<object> { currentHp, currentMp },
                     Color.green);
@@ -725,7 +727,7 @@ namespace Player.Controller.HeroController
                 {
                     GLog.I?.AddPersonalMessages(
                         _heroIdentity,
-                        GLogMessageType.Recovery,
+                        GLogMessageType.Death,
                         LocalizationManager.TranslateKey(LockitKey.log_mess_death_exp_lost),
                         new System.Collections.Generic.List<object> { lostExp },
                         Color.yellow);
@@ -3182,7 +3184,7 @@ namespace Player.Controller.HeroController
 
         private static bool RequiresEnemySkillServerApproval(ActiveSkillAttack skill, Target requestedTarget)
         {
-            return skill.SkillTypeUsed == SkillTypeUsed.LockedTarget &&
+            return skill.SkillTypeUsed == SkillTypeUsed.LockTarget &&
                    skill.targetSkill == TargetSkill.SingleTarget &&
                    requestedTarget?.EnemyIdentity != null;
         }
@@ -3597,7 +3599,7 @@ namespace Player.Controller.HeroController
                 return true;
             }
 
-            if (skill.SkillTypeUsed != SkillTypeUsed.LockedTarget)
+            if (skill.SkillTypeUsed != SkillTypeUsed.LockTarget)
             {
                 return false;
             }
@@ -4222,7 +4224,7 @@ namespace Player.Controller.HeroController
             GameManager.I.PlayerStatus.SetPenaltyStates(
                 penaltyState.HasWeaponTypePenalty,
                 penaltyState.GradePenaltyLevel,
-                broadcast: true);
+                notifyStatusUpdated: true);
         }
 
         public void UpdateCombatAnimationStyle(WeaponType weaponType)

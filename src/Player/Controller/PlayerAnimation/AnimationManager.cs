@@ -16,6 +16,7 @@ using System.Linq;
 
 namespace Player.Controller.PlayerAnimation
 {
+    using HeroController = global::Player.Controller.HeroController.HeroController;
     [RequireComponent(typeof(Animator))]
     [RequireComponent(typeof(NetworkAnimator))]
     public class AnimationManager : MonoHelper
