@@ -15,7 +15,8 @@ namespace Client.Store
                 new Dictionary<StoreIdType, string>
                 {
                     { StoreIdType.AppStore, "com.example.app.premiumsub" },
-                    { StoreIdType.GooglePlay, "com.example.app.premiumsub" }
+                    { StoreIdType.GooglePlay, "com.example.app.premiumsub" },
+                    { StoreIdType.Huawei, "com.example.app.premiumsub" }
                 }, 4.99f, storeProductFuncType: ProductFunctionType.NoAds)
         };
 

@@ -113,10 +113,23 @@ namespace UnityEngine
             if (typeof(Transform).IsAssignableFrom(componentType))
                 return ReplaceTransform(componentType);
 
-            foreach (var required in RequiredComponents(componentType))
+            // Types whose requirements are being added right now: a requirement cycle (A needs B,
+            // B needs A) adds each once instead of recursing forever.
+            s_AddingRequired ??= new HashSet<Type>();
+            if (s_AddingRequired.Add(componentType))
             {
-                if (GetComponent(required) == null && !required.IsAbstract)
-                    AddComponent(required);
+                try
+                {
+                    foreach (var required in RequiredComponents(componentType))
+                    {
+                        if (GetComponent(required) == null && !required.IsAbstract && !s_AddingRequired.Contains(required))
+                            AddComponent(required);
+                    }
+                }
+                finally
+                {
+                    s_AddingRequired.Remove(componentType);
+                }
             }
 
             var component = (Component)CreateComponentInstance(componentType);
@@ -125,6 +138,8 @@ namespace UnityEngine
                 ObjectLifecycle.AwakeAndEnable(component);
             return component;
         }
+
+        [ThreadStatic] static HashSet<Type> s_AddingRequired;
 
         internal static object CreateComponentInstance(Type type)
         {
