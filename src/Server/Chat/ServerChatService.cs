@@ -107,6 +107,7 @@ namespace Server.Chat
 
             if (!TryResolveSender(sender, out var senderIdentity, out var senderName))
             {
+                rejection = ChatRejectReason.InvalidSender;
                 return false;
             }
 

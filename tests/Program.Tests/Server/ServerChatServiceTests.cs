@@ -98,9 +98,7 @@ namespace Program.Tests.Server
         [Fact]
         public void Only_a_player_with_a_named_hero_in_a_location_may_speak_and_only_sendable_text()
         {
-            // Only the refusal is checked: its reason comes back None, not InvalidSender (ServerChatService.cs:91-110).
-            Assert.False(_chat.TryBuildDispatch(new PlayerID(99), new ChatSendRequest(7, 1, ChatChannel.Local, "hi", ""),
-                new List<PlayerID>(), out _, out _));
+            Assert.Equal(ChatRejectReason.InvalidSender, Send(new PlayerID(99), ChatChannel.Local, "hi", out _));
             Assert.Equal(ChatRejectReason.InvalidText, Send(Ann, ChatChannel.Local, "a\u0007b", out _));
 
             var recipients = new List<PlayerID> { Cid };
