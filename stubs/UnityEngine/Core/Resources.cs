@@ -30,7 +30,8 @@
 // The prefab root is not live (its scripts never run, as with a prefab asset); Instantiate it.
 // When FillMissingReferences is on (default), a game component's serialized field of a
 // GameObject or concrete Component type left null gets a blank child object named after the
-// field holding that component (recursively for game types, a few levels deep).
+// field holding that component (recursively for game types, a few levels deep); an abstract
+// view type (TMP_Text, Graphic, LayoutGroup) gets its plainest concrete kind.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -403,6 +404,23 @@ namespace UnityEngine
             return null;
         }
 
+        // An abstract view type gets the plainest concrete kind of it as its placeholder.
+        static readonly Dictionary<string, string> s_AbstractPlaceholders = new Dictionary<string, string>
+        {
+            ["TMPro.TMP_Text"] = "TMPro.TextMeshProUGUI",
+            ["UnityEngine.UI.Graphic"] = "UnityEngine.UI.Image",
+            ["UnityEngine.UI.MaskableGraphic"] = "UnityEngine.UI.Image",
+            ["UnityEngine.UI.LayoutGroup"] = "UnityEngine.UI.VerticalLayoutGroup",
+            ["UnityEngine.UI.HorizontalOrVerticalLayoutGroup"] = "UnityEngine.UI.VerticalLayoutGroup",
+        };
+
+        static Type PlaceholderTypeFor(Type abstractType)
+        {
+            return s_AbstractPlaceholders.TryGetValue(abstractType.FullName ?? string.Empty, out var name)
+                ? typeof(Resources).Assembly.GetType(name)
+                : null;
+        }
+
         static void FillMissing(Component c, int depth, HashSet<Type> chain)
         {
             if (depth >= PlaceholderDepth || c is Transform || SerializationRules.IsEngineType(c.GetType())) return;
@@ -410,7 +428,8 @@ namespace UnityEngine
             {
                 var ft = f.FieldType;
                 if (ft != typeof(GameObject) && !typeof(Component).IsAssignableFrom(ft)) continue;
-                if (ft.IsAbstract || ft.IsInterface || chain.Contains(ft)) continue;
+                var placeholderType = ft.IsAbstract ? PlaceholderTypeFor(ft) : ft;
+                if (placeholderType == null || ft.IsInterface || chain.Contains(ft)) continue;
                 if (f.GetValue(c) is Object existing && existing != null) continue;
 
                 var child = new GameObject(f.Name);
@@ -419,7 +438,7 @@ namespace UnityEngine
                 if (parentTransformType != typeof(Transform)) child.AddComponent(parentTransformType);
                 Object value;
                 if (ft == typeof(GameObject)) value = child;
-                else value = child.GetComponent(ft) ?? child.AddComponent(ft);
+                else value = child.GetComponent(ft) ?? child.AddComponent(placeholderType);
                 f.SetValue(c, value);
                 if (value is Component vc && !SerializationRules.IsEngineType(ft))
                 {
