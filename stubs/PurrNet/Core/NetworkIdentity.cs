@@ -93,9 +93,19 @@ namespace PurrNet
                 _manager.EvaluateVisibility(this, player);
         }
 
-        public void GiveOwnership(PlayerID player) => _owner = player;
+        /// <summary>
+        /// Makes the player the owner of this object: every identity on it and its children, the
+        /// same set that spawning treats as one object.
+        /// </summary>
+        public void GiveOwnership(PlayerID player) => SetOwnerOfObject(player);
 
-        public void RemoveOwnership() => _owner = null;
+        public void RemoveOwnership() => SetOwnerOfObject(null);
+
+        void SetOwnerOfObject(PlayerID? player)
+        {
+            foreach (var identity in GetComponentsInChildren<NetworkIdentity>(true))
+                identity._owner = player;
+        }
 
         /// <summary>
         /// Spawns this object (every identity on it and its children) on the server: ids, OnSpawned,
