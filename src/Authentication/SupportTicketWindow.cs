@@ -203,85 +203,67 @@ namespace Authentication
             ReplyAsync(_openTicketId, _replyInput.text.Trim()).Forget();
         }
 
-        private async UniTaskVoid LoadListAsync()
+        private UniTaskVoid LoadListAsync()
         {
-            _isSubmitting = true;
             ShowStatus(LockitKey.support_ticket_status_loading_list);
-            try
+            return SubmitAsync(async () =>
             {
                 SupportTicketListResult result = await _service.LoadTicketsAsync();
                 // A missing list shows the same as an empty one.
                 SetTickets(result?.Tickets ?? Array.Empty<SupportTicketSummary>());
                 ShowStatus(LockitKey.support_ticket_status_list_loaded);
-            }
-            catch (Exception exception)
-            {
-                Debug.LogException(exception);
-                ShowStatus(GetErrorKey(exception, LockitKey.support_ticket_error_load_list));
-            }
-            finally
-            {
-                _isSubmitting = false;
-            }
+            }, LockitKey.support_ticket_error_load_list);
         }
 
-        private async UniTaskVoid LoadConversationAsync(int ticketId)
+        private UniTaskVoid LoadConversationAsync(int ticketId)
         {
-            _isSubmitting = true;
             ShowStatus(LockitKey.support_ticket_status_loading_conversation);
-            try
+            return SubmitAsync(async () =>
             {
                 SupportTicketResult result = await _service.LoadTicketAsync(ticketId);
                 ShowConversation(result);
                 ShowStatus(LockitKey.support_ticket_status_conversation_opened);
-            }
-            catch (Exception exception)
-            {
-                Debug.LogException(exception);
-                ShowStatus(GetErrorKey(exception, LockitKey.support_ticket_error_load_conversation));
-            }
-            finally
-            {
-                _isSubmitting = false;
-            }
+            }, LockitKey.support_ticket_error_load_conversation);
         }
 
-        private async UniTaskVoid CreateTicketAsync(string category, string subject, string message)
+        private UniTaskVoid CreateTicketAsync(string category, string subject, string message)
         {
-            _isSubmitting = true;
-            try
+            return SubmitAsync(async () =>
             {
                 // The new ticket opens straight into its conversation.
                 SupportTicketResult result = await _service.CreateTicketAsync(category, subject, message);
                 ShowConversation(result);
                 ShowStatus(LockitKey.support_ticket_status_ticket_created);
-            }
-            catch (Exception exception)
-            {
-                Debug.LogException(exception);
-                ShowStatus(GetErrorKey(exception, LockitKey.support_ticket_error_create));
-            }
-            finally
-            {
-                _isSubmitting = false;
-            }
+            }, LockitKey.support_ticket_error_create);
         }
 
-        private async UniTaskVoid ReplyAsync(int ticketId, string message)
+        private UniTaskVoid ReplyAsync(int ticketId, string message)
         {
-            _isSubmitting = true;
-            try
+            return SubmitAsync(async () =>
             {
                 SupportTicketResult result = await _service.ReplyAsync(ticketId, message);
                 // The typed reply is kept on failure so the player can send it again.
                 _replyInput.text = string.Empty;
                 ShowConversation(result);
                 ShowStatus(LockitKey.support_ticket_status_reply_sent);
+            }, LockitKey.support_ticket_error_reply);
+        }
+
+        /// <summary>
+        /// Runs one request to the support service; other actions are refused meanwhile, and a
+        /// failure shows its error (or the action's own one) in the status line.
+        /// </summary>
+        private async UniTaskVoid SubmitAsync(Func<UniTask> request, LockitKey errorKey)
+        {
+            _isSubmitting = true;
+            try
+            {
+                await request();
             }
             catch (Exception exception)
             {
                 Debug.LogException(exception);
-                ShowStatus(GetErrorKey(exception, LockitKey.support_ticket_error_reply));
+                ShowStatus(GetErrorKey(exception, errorKey));
             }
             finally
             {

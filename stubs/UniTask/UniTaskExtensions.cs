@@ -105,36 +105,23 @@ namespace Cysharp.Threading.Tasks
             source.OnCompletedInline(() =>
             {
                 registration.Dispose();
-                switch (source.Status)
-                {
-                    case UniTaskStatus.Succeeded:
-                        promise.TrySetResult(source.GetResult());
-                        break;
-                    case UniTaskStatus.Canceled:
-                        promise.TrySetCanceled((OperationCanceledException)source.Error);
-                        break;
-                    default:
-                        promise.TrySetException(source.Error);
-                        break;
-                }
+                if (source.Status == UniTaskStatus.Succeeded) promise.TrySetResult(source.GetResult());
+                else CopyFailure(source, promise);
             });
             return new UniTask<T>(promise);
         }
 
         private static void CopyOutcome(Promise from, VoidPromise to)
         {
-            switch (from.Status)
-            {
-                case UniTaskStatus.Succeeded:
-                    to.TrySetResult();
-                    break;
-                case UniTaskStatus.Canceled:
-                    to.TrySetCanceled((OperationCanceledException)from.Error);
-                    break;
-                default:
-                    to.TrySetException(from.Error);
-                    break;
-            }
+            if (from.Status == UniTaskStatus.Succeeded) to.TrySetResult();
+            else CopyFailure(from, to);
+        }
+
+        /// <summary>Passes a finished task's cancellation or failure on to another promise.</summary>
+        private static void CopyFailure(Promise from, Promise to)
+        {
+            if (from.Status == UniTaskStatus.Canceled) to.TrySetCanceled((OperationCanceledException)from.Error);
+            else to.TrySetException(from.Error);
         }
 
         // ---- timeouts ----
@@ -154,18 +141,8 @@ namespace Cysharp.Threading.Tasks
             var promise = new Promise<bool>();
             source.OnCompletedInline(() =>
             {
-                switch (source.Status)
-                {
-                    case UniTaskStatus.Succeeded:
-                        promise.TrySetResult(false);
-                        break;
-                    case UniTaskStatus.Canceled:
-                        promise.TrySetCanceled((OperationCanceledException)source.Error);
-                        break;
-                    default:
-                        promise.TrySetException(source.Error);
-                        break;
-                }
+                if (source.Status == UniTaskStatus.Succeeded) promise.TrySetResult(false);
+                else CopyFailure(source, promise);
             });
             if (!promise.IsCompleted)
             {
@@ -187,18 +164,8 @@ namespace Cysharp.Threading.Tasks
             var promise = new Promise<(bool, T)>();
             source.OnCompletedInline(() =>
             {
-                switch (source.Status)
-                {
-                    case UniTaskStatus.Succeeded:
-                        promise.TrySetResult((false, source.GetResult()));
-                        break;
-                    case UniTaskStatus.Canceled:
-                        promise.TrySetCanceled((OperationCanceledException)source.Error);
-                        break;
-                    default:
-                        promise.TrySetException(source.Error);
-                        break;
-                }
+                if (source.Status == UniTaskStatus.Succeeded) promise.TrySetResult((false, source.GetResult()));
+                else CopyFailure(source, promise);
             });
             if (!promise.IsCompleted)
             {
