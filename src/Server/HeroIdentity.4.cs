@@ -23,8 +23,6 @@ using Cysharp.Threading.Tasks;
 using Debug = UnityEngine.Debug;
 using ItemData = Menu.ItemData;
 using Newtonsoft.Json;
-// using RangeChecker = Game.Skill.SupportSkill.RangeChecker; (no such type in this code base; unused here)
-// using SM = UI.Sounds.SoundManager; (no such type in this code base; unused here)
 using Time = UnityEngine.Time;
 
 namespace Server

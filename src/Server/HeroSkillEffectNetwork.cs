@@ -1157,9 +1157,8 @@ namespace Server
                     group = 7; level = bottleType == BottleType.SmallAtkRange ? 1 : 2; return true;
                 case BottleType.SmallOverExp: case BottleType.OverExp: case BottleType.BigOverExp:
                     group = 8; level = bottleType == BottleType.SmallOverExp ? 1 : bottleType == BottleType.OverExp ? 2 : 3; return true;
-                // BottleType has no SmallCashUp/CashUp bottle in this game, so group 9 stays unused.
-                // case BottleType.SmallCashUp: case BottleType.CashUp:
-                //     group = 9; level = 1; return true;
+                case BottleType.SmallCashUp: case BottleType.CashUp:
+                    group = 9; level = 1; return true;
                 case BottleType.SmallRewardExp: case BottleType.RewardExp: case BottleType.BigRewardExp:
                     group = 10; level = bottleType == BottleType.SmallRewardExp ? 1 : bottleType == BottleType.RewardExp ? 2 : 3; return true;
                 case BottleType.SmallRewardSp: case BottleType.RewardSp: case BottleType.BigRewardSp:

@@ -104,7 +104,9 @@ namespace Game.Slot.Enum
         BlessedScrollOfEscape = 5002,
         Antidote = 3030,
         Bandage = 3031,
-        HpFull
+        HpFull,
+        SmallCashUp,
+        CashUp
     }
 
     /// <summary>
