@@ -267,10 +267,28 @@ namespace UnityEngine
 
         static readonly Dictionary<string, Type> s_Types = new Dictionary<string, Type>();
 
+        // As Unity loads every script assembly at start, the assemblies beside the program are
+        // loaded before a type is looked up, whether or not anything used them yet.
+        static bool s_AssembliesLoaded;
+
+        static void LoadProgramAssemblies()
+        {
+            if (s_AssembliesLoaded) return;
+            s_AssembliesLoaded = true;
+            var loaded = new HashSet<string>(AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetName().Name), StringComparer.OrdinalIgnoreCase);
+            foreach (var file in Directory.EnumerateFiles(AppContext.BaseDirectory, "*.dll"))
+            {
+                if (loaded.Contains(Path.GetFileNameWithoutExtension(file))) continue;
+                try { Assembly.Load(AssemblyName.GetAssemblyName(file)); }
+                catch (Exception) { }
+            }
+        }
+
         static Type FindType(string name)
         {
             var t = Type.GetType(name);
             if (t != null) return t;
+            LoadProgramAssemblies();
             var assemblies = AppDomain.CurrentDomain.GetAssemblies();
             foreach (var a in assemblies)
             {
@@ -324,8 +342,9 @@ namespace UnityEngine
             }
             if (Resources.FillMissingReferences)
             {
+                var named = pending.ToDictionary(p => p.component, p => p.fields);
                 foreach (var c in built)
-                    FillMissing(c, 0, new HashSet<Type> { c.GetType() });
+                    FillMissing(c, 0, new HashSet<Type> { c.GetType() }, named.TryGetValue(c, out var fields) ? fields : null);
             }
             foreach (var c in built)
                 if (c is ISerializationCallbackReceiver r)
@@ -421,13 +440,17 @@ namespace UnityEngine
                 : null;
         }
 
-        static void FillMissing(Component c, int depth, HashSet<Type> chain)
+        // A field the prefab sets (to null too) keeps its value, and an [Inject] field is the
+        // container's to fill.
+        static void FillMissing(Component c, int depth, HashSet<Type> chain, JObject setFields = null)
         {
             if (depth >= PlaceholderDepth || c is Transform || SerializationRules.IsEngineType(c.GetType())) return;
             foreach (var f in SerializationRules.GetFields(c.GetType()))
             {
                 var ft = f.FieldType;
                 if (ft != typeof(GameObject) && !typeof(Component).IsAssignableFrom(ft)) continue;
+                if (setFields != null && setFields.ContainsKey(f.Name)) continue;
+                if (f.CustomAttributes.Any(a => a.AttributeType.Name == "InjectAttribute")) continue;
                 var placeholderType = ft.IsAbstract ? PlaceholderTypeFor(ft) : ft;
                 if (placeholderType == null || ft.IsInterface || chain.Contains(ft)) continue;
                 if (f.GetValue(c) is Object existing && existing != null) continue;

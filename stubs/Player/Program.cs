@@ -1,0 +1,301 @@
+// Stand-in for the Unity player, the engine's executable: it does what the engine does to start
+// the game and nothing more. It passes its command line on (EngineLoop.CommandLineArgs, read by
+// Application and by the game through Environment.GetCommandLineArgs), registers each scene the
+// game loads by name so that loading it instantiates the root objects of its JSON prefab
+// Assets/Resources/Scenes/<name>.json (the prefab root's children, references between them kept),
+// loads the first scene (whose InitializeInstaller starts the game), and runs the player loop,
+// paced to Application.targetFrameRate, until Application.Quit; it exits with the quit code.
+// Input comes from standard input, one command a line, run between frames (see Run below); when
+// the input ends the frames go on until the game quits. Debug lines go to standard output.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+
+using System.Linq;
+using System.Threading;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace UnityPlayer
+{
+    public static class PlayerProgram
+    {
+        // The scenes of the build, the first one opened at start.
+        private static readonly string[] Scenes = { "InitializeScene", "LobbyScene", "CreateScene", "GameScene" };
+        private const int DefaultUntilFrames = 3600;
+
+        private static readonly BlockingCollection<string> _commands = new BlockingCollection<string>();
+        private static readonly List<string> _log = new List<string>();
+        private static int _waitFrames;
+        private static string _waitText;
+        private static Action _afterWait;
+        private static GameObject _marker;
+
+        public static int Main(string[] args)
+        {
+            EngineLoop.CommandLineArgs = Environment.GetCommandLineArgs();
+            EngineLoop.UseRealTime = true;
+            Application.logMessageReceived += (condition, stackTrace, type) =>
+            {
+                lock (_log)
+                {
+                    _log.Add(condition);
+                    if (_log.Count > 10000) _log.RemoveRange(0, 5000);
+                }
+            };
+            foreach (var name in Scenes)
+                SceneManager.RegisterScene(name, _ => BuildScene(name));
+            new Thread(ReadInput) { IsBackground = true }.Start();
+
+            SceneManager.LoadScene(Scenes[0]);
+            // Kept across scene loads, so its scene lists the DontDestroyOnLoad objects for `screen`.
+            _marker = new GameObject("UnityPlayer");
+            UnityEngine.Object.DontDestroyOnLoad(_marker);
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            double next = 0;
+            while (!EngineLoop.QuitRequested)
+            {
+                while (_waitFrames <= 0 && _commands.TryTake(out var line))
+                {
+                    if (line == null) break;
+                    Console.WriteLine("> " + line);
+                    try { Run(line.Trim()); }
+                    catch (Exception e) { Console.WriteLine("! " + e.Message); }
+                }
+                EngineLoop.RunFrame();
+                if (_waitFrames > 0) Waited();
+
+                int rate = Application.targetFrameRate > 0 ? Application.targetFrameRate : 60;
+                next += 1.0 / rate;
+                double ahead = next - clock.Elapsed.TotalSeconds;
+                if (ahead > 0) Thread.Sleep(TimeSpan.FromSeconds(ahead));
+                else next = clock.Elapsed.TotalSeconds;
+            }
+            EngineLoop.RunFrame();
+            Console.Out.Flush();
+            return EngineLoop.ExitCode;
+        }
+
+        // The scene's root objects: a copy of its prefab whose children become roots.
+        private static void BuildScene(string name)
+        {
+            var prefab = Resources.Load<GameObject>("Scenes/" + name);
+            if (prefab == null)
+            {
+                Debug.LogError($"Scene '{name}': no Assets/Resources/Scenes/{name}.json.");
+                return;
+            }
+            var copy = UnityEngine.Object.Instantiate(prefab);
+            foreach (var child in copy.transform.Cast<Transform>().ToList())
+                child.SetParent(null, false);
+            UnityEngine.Object.DestroyImmediate(copy);
+        }
+
+        private static void ReadInput()
+        {
+            string line;
+            while ((line = Console.ReadLine()) != null)
+                if (line.Trim().Length > 0) _commands.Add(line);
+            _commands.CompleteAdding();
+        }
+
+        // One command from the input.
+        private static void Run(string line)
+        {
+            var parts = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            switch (parts[0])
+            {
+                case "frames":
+                    _waitFrames = int.Parse(parts[1]);
+                    break;
+                case "until":
+                {
+                    var rest = line.Substring(5).Trim();
+                    int max = DefaultUntilFrames;
+                    int space = rest.LastIndexOf(' ');
+                    if (space > 0 && int.TryParse(rest.Substring(space + 1), out var n))
+                    {
+                        max = n;
+                        rest = rest.Substring(0, space);
+                    }
+                    _waitText = rest;
+                    _waitFrames = max;
+                    if (SeenInLog()) _waitFrames = 0;
+                    break;
+                }
+                case "key":
+                    Hold(ParseKey(parts[1]), 1);
+                    break;
+                case "hold":
+                    Hold(ParseKey(parts[1]), int.Parse(parts[2]));
+                    break;
+                case "click":
+                    Click(line.Substring(5).Trim());
+                    break;
+                case "type":
+                    Type(parts[1], parts.Length > 2 ? parts[2] : string.Empty);
+                    break;
+                case "screen":
+                    PrintScreen();
+                    break;
+                case "quit":
+                    Application.Quit();
+                    break;
+                default:
+                    Console.WriteLine("! unknown command: " + parts[0]);
+                    break;
+            }
+        }
+
+        // The lines logged since the last `until` matched: true and consumed when one holds the text.
+        private static bool SeenInLog()
+        {
+            lock (_log)
+            {
+                int at = _log.FindIndex(l => l.Contains(_waitText, StringComparison.Ordinal));
+                if (at < 0) return false;
+                _log.RemoveRange(0, at + 1);
+                return true;
+            }
+        }
+
+        private static void Waited()
+        {
+            _waitFrames--;
+            if (_waitText != null)
+            {
+                if (SeenInLog())
+                {
+                    _waitFrames = 0;
+                    _waitText = null;
+                }
+                else if (_waitFrames == 0)
+                {
+                    Console.WriteLine($"! until: gave up waiting for \"{_waitText}\"");
+                    _waitText = null;
+                }
+            }
+            if (_waitFrames == 0 && _afterWait != null)
+            {
+                var after = _afterWait;
+                _afterWait = null;
+                after();
+            }
+        }
+
+        private static KeyCode ParseKey(string name) => (KeyCode)Enum.Parse(typeof(KeyCode), name, true);
+
+        // Down for the given frames, up after them.
+        private static void Hold(KeyCode key, int frames)
+        {
+            Input.SetKey(key, true);
+            _waitFrames = Math.Max(1, frames);
+            _afterWait = () => Input.SetKey(key, false);
+        }
+
+        // ---- the screen ------------------------------------------------------------------------
+
+        private static IEnumerable<GameObject> Roots()
+        {
+            for (int i = 0; i < SceneManager.sceneCount; i++)
+                foreach (var go in SceneManager.GetSceneAt(i).GetRootGameObjects())
+                    yield return go;
+            foreach (var go in _marker.scene.GetRootGameObjects())
+                yield return go;
+        }
+
+        // Every active object not under a switched-off canvas, with its depth, in hierarchy order;
+        // `underCanvas` marks those below a canvas.
+        private static IEnumerable<(GameObject go, int depth, bool underCanvas)> ActiveObjects()
+        {
+            var stack = new Stack<(Transform t, int depth, bool canvas)>();
+            foreach (var root in Roots().Reverse())
+                stack.Push((root.transform, 0, false));
+            while (stack.Count > 0)
+            {
+                var (t, depth, canvas) = stack.Pop();
+                if (t == null || !t.gameObject.activeInHierarchy) continue;
+                // A window shows and hides by its canvas: what a switched-off canvas holds is not seen.
+                var own = t.GetComponent<Canvas>();
+                if (own != null && !own.enabled) continue;
+                canvas |= own != null;
+                yield return (t.gameObject, depth, canvas);
+                for (int i = t.childCount - 1; i >= 0; i--)
+                    stack.Push((t.GetChild(i), depth + 1, canvas));
+            }
+        }
+
+        private static string Path(Transform t) => t.parent == null ? t.name : Path(t.parent) + "/" + t.name;
+
+        private static bool Named(GameObject go, string name)
+            => go.name == name || ("/" + Path(go.transform)).EndsWith("/" + name, StringComparison.Ordinal);
+
+        private static string TextOf(GameObject go)
+        {
+            var input = go.GetComponent<TMP_InputField>();
+            if (input != null) return input.text;
+            var tmp = go.GetComponent<TMP_Text>();
+            if (tmp != null) return tmp.text;
+            return go.GetComponent<Text>()?.text;
+        }
+
+        private static bool Clickable(GameObject go, out bool interactable)
+        {
+            var selectable = go.GetComponent<Selectable>();
+            interactable = selectable == null || (selectable.enabled && selectable.IsInteractable());
+            return go.GetComponents<Component>().Any(c => c is IPointerClickHandler);
+        }
+
+        // Canvases (a window's root has one) by name, the objects under them with their text,
+        // and whether what can be clicked is interactable.
+        private static void PrintScreen()
+        {
+            foreach (var (go, depth, underCanvas) in ActiveObjects())
+            {
+                if (!underCanvas) continue;
+                var text = TextOf(go);
+                bool clickable = Clickable(go, out var interactable);
+                if (text == null && !clickable && go.GetComponent<Canvas>() == null) continue;
+                var line = new string(' ', depth * 2) + go.name;
+                if (text != null) line += " \"" + text.Replace("\n", "\\n") + "\"";
+                if (clickable || go.GetComponent<Selectable>() != null)
+                    line += interactable ? " [interactable]" : " [not interactable]";
+                Console.WriteLine(line);
+            }
+        }
+
+        private static void Click(string name)
+        {
+            var target = ActiveObjects().Where(x => Named(x.go, name) && Clickable(x.go, out var i) && i)
+                .Select(x => x.go).LastOrDefault();
+            if (target == null)
+            {
+                Console.WriteLine("! click: no active, interactable " + name);
+                return;
+            }
+            var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+            foreach (var handler in target.GetComponents<Component>().OfType<IPointerDownHandler>().ToList())
+                handler.OnPointerDown(data);
+            foreach (var handler in target.GetComponents<Component>().OfType<IPointerUpHandler>().ToList())
+                handler.OnPointerUp(data);
+            foreach (var handler in target.GetComponents<Component>().OfType<IPointerClickHandler>().ToList())
+                handler.OnPointerClick(data);
+        }
+
+        private static void Type(string name, string text)
+        {
+            var field = ActiveObjects().Select(x => x.go.GetComponent<TMP_InputField>())
+                .LastOrDefault(f => f != null && Named(f.gameObject, name));
+            if (field == null)
+            {
+                Console.WriteLine("! type: no active input field " + name);
+                return;
+            }
+            field.text = text;
+            field.onEndEdit.Invoke(field.text);
+        }
+    }
+}
