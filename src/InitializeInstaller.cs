@@ -282,8 +282,10 @@ public class InitializeInstaller : MonoHelper
 
     private IEnumerator StartLoadTestClientAsync()
     {
+        Debug.Log("[Startup] Load-test client: loading world content and building the scope");
         yield return InitializeScopeAsync(false).ToCoroutine();
         if (!_scopeReady) yield break;
+        Debug.Log("[Startup] Load-test client: scope built");
         yield return null;
 
         // The load-test client needs all three services; if any is missing the process exits with
@@ -304,35 +306,46 @@ public class InitializeInstaller : MonoHelper
     private IEnumerator StartDedicatedServerAsync()
     {
         // InitializeScopeAsync fails closed: any partial scope is cleaned up internally.
+        Debug.Log("[Startup] Dedicated server: loading world content and building the scope");
         yield return InitializeScopeAsync(true).ToCoroutine();
         if (!_scopeReady) yield break;
+        Debug.Log("[Startup] Dedicated server: scope built; checking the tick rate");
         // Scope must exist first because NetworkManager is injected when the scope is built.
         if (!ValidateDedicatedServerPurrNetTickRate())
         {
+            Debug.LogError("[Startup] Dedicated server: " + PURRNET_TICK_RATE_ENV + " does not match the network manager's tick rate");
             Application.Quit(1);
             yield break;
         }
 
         if (!Client.VContainer.MonoHelper.Scope.Container.TryResolve<IServerPlayerRepository>(out var repository))
         {
+            Debug.LogError("[Startup] Dedicated server: no player repository");
             Application.Quit(1);
             yield break;
         }
+        Debug.Log("[Startup] Dedicated server: initializing the player repository");
         var repositoryInitialization = repository.InitializeAsync().Preserve();
         yield return repositoryInitialization.ToCoroutine();
         // A false result from repository initialization is treated as fatal for the server.
         if (!repositoryInitialization.GetAwaiter().GetResult())
         {
+            Debug.LogError("[Startup] Dedicated server: the player repository failed to initialize");
             Application.Quit(1);
             yield break;
         }
 
         yield return null;
+        Debug.Log("[Startup] Dedicated server: starting the network server");
         yield return WaitForServerStartupAsync();
         // WaitForServerStartupAsync may time out, so the server state is checked again before
         // loading the game scene.
         if (NetworkManager == null || !NetworkManager.isServer)
+        {
+            Debug.LogError("[Startup] Dedicated server: the network server did not start");
             yield break;
+        }
+        Debug.Log("[Startup] Dedicated server: loading " + DedicatedServerSceneName);
 
         // The network scene module is preferred when present; otherwise the scene is loaded with
         // plain SceneManager.
@@ -341,6 +354,7 @@ public class InitializeInstaller : MonoHelper
             : SceneManager.LoadSceneAsync(DedicatedServerSceneName);
         if (asyncOp == null) yield break;
         while (!asyncOp.isDone) yield return null;
+        Debug.Log("[Startup] Dedicated server: " + DedicatedServerSceneName + " loaded");
         Destroy(gameObject);
     }
 

@@ -66,9 +66,11 @@ namespace Server.LoadTesting
 
             // An empty token ends the process with exit code 1, before any connection is
             // attempted.
+            Debug.Log("[LoadTest] Resolving the session");
             var sessionToken = await ResolveSessionTokenAsync(settings);
             if (string.IsNullOrWhiteSpace(sessionToken))
             {
+                Debug.LogError("[LoadTest] No session: give " + SessionTokenArg + " or " + IdentityFileArg);
                 QuitWithError();
                 return;
             }
@@ -87,18 +89,24 @@ namespace Server.LoadTesting
             // The transport is configured before the client starts, since StartClient reads the
             // address and port at connect time.
             ConfigureTransport(networkManager.transport, settings.Address, settings.Port);
+            Debug.Log("[LoadTest] Preparing the local hero");
             await heroStorage.Load();
             // The hero is created locally before connecting, so the sync step after the connect
             // has something to upload.
             await EnsureLocalHeroAsync(heroProfileService, heroProgress, settings);
 
+            Debug.Log("[LoadTest] Connecting to " + settings.Address + ":" + settings.Port);
             await ConnectClientAsync(networkManager);
 
             // The order matters: connect, then sync and select the hero, then wait for the scene,
             // then request the spawn.
+            Debug.Log("[LoadTest] Syncing and selecting the hero");
             await SyncAndSelectHeroAsync(heroProfileService, heroProgress);
+            Debug.Log("[LoadTest] Waiting for " + GameSceneName);
             await WaitForGameSceneAsync(navigationService);
+            Debug.Log("[LoadTest] Requesting the hero's spawn");
             await RequestHeroSpawnAsync(networkManager, heroProgress, settings);
+            Debug.Log("[LoadTest] Online for " + settings.DurationSeconds + " s");
             await KeepAliveAsync(networkManager, settings.DurationSeconds);
         }
 
