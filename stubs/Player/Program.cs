@@ -253,6 +253,7 @@ namespace UnityPlayer
         // and whether what can be clicked is interactable.
         private static void PrintScreen()
         {
+            var lines = new List<(int depth, string text, bool header)>();
             foreach (var (go, depth, underCanvas) in ActiveObjects())
             {
                 if (!underCanvas) continue;
@@ -263,7 +264,15 @@ namespace UnityPlayer
                 if (text != null) line += " \"" + text.Replace("\n", "\\n") + "\"";
                 if (clickable || go.GetComponent<Selectable>() != null)
                     line += interactable ? " [interactable]" : " [not interactable]";
-                Console.WriteLine(line);
+                lines.Add((depth, line, text == null && !clickable));
+            }
+            // A canvas is named only when something under it is shown.
+            for (int i = 0; i < lines.Count; i++)
+            {
+                bool shown = !lines[i].header;
+                for (int j = i + 1; !shown && j < lines.Count && lines[j].depth > lines[i].depth; j++)
+                    shown = !lines[j].header;
+                if (shown) Console.WriteLine(lines[i].text);
             }
         }
 
