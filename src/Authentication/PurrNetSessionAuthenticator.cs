@@ -1,17 +1,27 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using System.Threading.Tasks;
+using Cysharp.Threading.Tasks;
+using MySqlConnector;
 using PurrNet;
 using PurrNet.Authentication;
 using PurrNet.Modules;
 using PurrNet.Transports;
+using Server.Diagnostics;
 using UnityEngine;
 
 namespace Authentication
 {
     /// <summary>
     /// Performs PurrNet connection authentication using the client version,
-    /// content release, selected hero and session token.
+    /// content release, selected hero and session token. The token must be a live session of the
+    /// sign-in service (auth_sessions in the player store) and the hero one of its account's.
+    /// Each joined player has a presence row in the service's game_presence, refreshed while the
+    /// server keeps the hero in the world (also after the player left, for an offline store or a
+    /// combat logout) and removed when it no longer does.
     /// </summary>
     [RequireComponent(typeof(NetworkManager))]
     public sealed class PurrNetSessionAuthenticator : AuthenticationBehaviour<
@@ -33,6 +43,7 @@ namespace Authentication
         private const string REQUIRED_CLIENT_VERSION_ENV = "WOH_REQUIRED_CLIENT_VERSION";
         private const int MAX_CLIENT_VERSION_LENGTH = 32;
         private const int MAX_SESSION_TOKEN_LENGTH = 256;
+        private const float PRESENCE_HEARTBEAT_SECONDS = 30f;
 
         public static event Action<bool> OnClientAuthenticationDenied;
 
@@ -53,6 +64,7 @@ namespace Authentication
         private int _selectedClientHeroId;
         private string _contentVersion = "builtin";
         private ContentReleaseId _contentReleaseId;
+        private float _nextPresenceHeartbeatAt;
 
         internal string ContentVersion
         {
@@ -180,11 +192,54 @@ namespace Authentication
                     SessionAuthenticationDenial.Rejected);
             }
 
-            // Every payload that passes the checks above is still denied here, and no
-            // PendingSession is ever added in this method.
-            Debug.LogError("[AUTHFLOW] stage=purr_auth result=missing_server_mysql_defines");
-            return AuthenticationResponse<SessionAuthenticationDenial>.Deny(
-                SessionAuthenticationDenial.Rejected);
+            // The session must be live in the store and the hero its account's; the join handler
+            // then binds the account recorded here.
+            double startedAt = Time.realtimeSinceStartupAsDouble;
+            long accountId = await FindSessionAccountAsync(token, payload.heroId);
+            if (accountId <= 0)
+            {
+                LogValidationTiming(accountId < 0 ? "store_unavailable" : "invalid_session_or_hero", startedAt);
+                return AuthenticationResponse<SessionAuthenticationDenial>.Deny(
+                    SessionAuthenticationDenial.Rejected);
+            }
+
+            _pendingSessions[connection] = new PendingSession(accountId, payload.heroId);
+            LogValidationTiming("accepted", startedAt);
+            return AuthenticationResponse<SessionAuthenticationDenial>.Accept();
+        }
+
+        /// <summary>
+        /// The account of a live session that owns the hero; 0 when there is none, -1 when the
+        /// store cannot be asked. The store keeps only a SHA-256 of each token.
+        /// </summary>
+        private static async Task<long> FindSessionAccountAsync(string token, int heroId)
+        {
+            string connectionString = ServerMySqlConnectionSettings.ResolveConnectionString(out _);
+            if (string.IsNullOrWhiteSpace(connectionString))
+            {
+                Debug.LogError("[AUTHFLOW] stage=purr_auth result=store_not_configured");
+                return -1;
+            }
+
+            string tokenHash = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(token))).ToLowerInvariant();
+            try
+            {
+                await using var connection = new MySqlConnection(connectionString);
+                await connection.OpenAsync();
+                using var command = new MySqlCommand(
+                    "SELECT s.account_id FROM auth_sessions s JOIN game_heroes h ON h.account_id = s.account_id " +
+                    "WHERE s.token_hash = @hash AND s.revoked = 0 AND s.expires_at > UTC_TIMESTAMP() " +
+                    "AND h.id = @hero AND h.is_delete_pending = 0", connection);
+                command.Parameters.AddWithValue("@hash", tokenHash);
+                command.Parameters.AddWithValue("@hero", heroId);
+                object account = await command.ExecuteScalarAsync();
+                return account == null || account == DBNull.Value ? 0 : Convert.ToInt64(account);
+            }
+            catch (Exception exception)
+            {
+                ServerDatabaseDiagnostics.LogFailure("purr_auth.session", "find_session", exception, -1d, "query", "auth_sessions", heroId);
+                return -1;
+            }
         }
 
         protected override void OnDeniedByServer(
@@ -232,6 +287,12 @@ namespace Authentication
             }
             Debug.Log(
                 $"[AUTHFLOW] stage=purr_auth_bind result=connected accountId={metadata.AccountId} heroId={metadata.HeroId} player={player}");
+            string presenceId = Guid.NewGuid().ToString("N");
+            _presenceIds[player] = presenceId;
+            _presenceOwners[presenceId] = metadata;
+            WritePresenceAsync(
+                "INSERT INTO game_presence (presence_id, account_id, hero_id) VALUES (@id, @account, @hero)",
+                ("@id", presenceId), ("@account", metadata.AccountId), ("@hero", metadata.HeroId)).Forget();
         }
 
         private void OnPlayerLeft(PlayerID player, bool asServer)
@@ -240,14 +301,85 @@ namespace Authentication
             {
                 // Owner data is cleared only on the server side to match the binding made on join.
                 SaveData.SaveDataOwnerSession.Clear(player);
+                // A presence kept for an offline store or a combat logout outlives the connection.
+                if (_presenceIds.Remove(player, out string presenceId) && !_offlineTradePresenceIds.Contains(presenceId))
+                {
+                    ClosePresence(presenceId);
+                }
             }
         }
 
-        public void KeepPresenceForOfflineTrade(PlayerID player)
+        private void Update()
         {
+            if (_presenceOwners.Count == 0 || Time.unscaledTime < _nextPresenceHeartbeatAt) { return; }
+            _nextPresenceHeartbeatAt = Time.unscaledTime + PRESENCE_HEARTBEAT_SECONDS;
+            _heartbeatPresenceIds.Clear();
+            _heartbeatPresenceIds.AddRange(_presenceOwners.Keys);
+            WritePresenceAsync(
+                "UPDATE game_presence SET heartbeat_at = CURRENT_TIMESTAMP WHERE presence_id IN (" +
+                string.Join(", ", _heartbeatPresenceIds.Select((_, index) => "@id" + index)) + ")",
+                _heartbeatPresenceIds.Select((id, index) => ("@id" + index, (object)id)).ToArray()).Forget();
         }
 
-        public void StopOfflineTradePresence(int heroId, long accountId) { }
+        /// <summary>
+        /// Called as the player leaves while the server keeps the hero: its presence stays until
+        /// StopOfflineTradePresence.
+        /// </summary>
+        public void KeepPresenceForOfflineTrade(PlayerID player)
+        {
+            if (!_presenceIds.TryGetValue(player, out string presenceId) || !_offlineTradePresenceIds.Add(presenceId)) { return; }
+            WritePresenceAsync("UPDATE game_presence SET offline_trade = 1 WHERE presence_id = @id", ("@id", presenceId)).Forget();
+        }
+
+        public void StopOfflineTradePresence(int heroId, long accountId)
+        {
+            _offlineTradePresenceIdsToClose.Clear();
+            foreach (string presenceId in _offlineTradePresenceIds)
+            {
+                if (_presenceOwners.TryGetValue(presenceId, out PendingSession owner) &&
+                    owner.HeroId == heroId && owner.AccountId == accountId)
+                {
+                    _offlineTradePresenceIdsToClose.Add(presenceId);
+                }
+            }
+
+            foreach (string presenceId in _offlineTradePresenceIdsToClose)
+            {
+                _offlineTradePresenceIds.Remove(presenceId);
+                ClosePresence(presenceId);
+            }
+        }
+
+        private void ClosePresence(string presenceId)
+        {
+            _presenceOwners.Remove(presenceId);
+            WritePresenceAsync("DELETE FROM game_presence WHERE presence_id = @id", ("@id", presenceId)).Forget();
+        }
+
+        /// <summary>
+        /// Presence rows are a record for the store's other readers; a failed write is logged and
+        /// never holds up a join or a leave.
+        /// </summary>
+        private static async UniTaskVoid WritePresenceAsync(string sql, params (string name, object value)[] parameters)
+        {
+            string connectionString = ServerMySqlConnectionSettings.ResolveConnectionString(out _);
+            if (string.IsNullOrWhiteSpace(connectionString)) { return; }
+            try
+            {
+                await using var connection = new MySqlConnection(connectionString);
+                await connection.OpenAsync();
+                using var command = new MySqlCommand(sql, connection);
+                foreach (var (name, value) in parameters)
+                {
+                    command.Parameters.AddWithValue(name, value);
+                }
+                await command.ExecuteNonQueryAsync();
+            }
+            catch (Exception exception)
+            {
+                ServerDatabaseDiagnostics.LogFailure("purr_auth.presence", "write_presence", exception, -1d, "query", "game_presence");
+            }
+        }
 
         private static void LogValidationTiming(string result, double startedAt)
         {

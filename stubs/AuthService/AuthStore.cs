@@ -34,6 +34,11 @@ namespace AuthService
             "CREATE TABLE IF NOT EXISTS auth_sessions (token_hash CHAR(64) NOT NULL PRIMARY KEY, account_id BIGINT NOT NULL, " +
             "created_at TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP, expires_at DATETIME NOT NULL, revoked TINYINT(1) NOT NULL DEFAULT 0, " +
             "KEY account_id (account_id)) ENGINE=InnoDB",
+            // Who is in the game: the game server writes a row for each joined hero, refreshes it
+            // while it keeps the hero in the world and removes it when it no longer does.
+            "CREATE TABLE IF NOT EXISTS game_presence (presence_id CHAR(32) NOT NULL PRIMARY KEY, account_id BIGINT NOT NULL, " +
+            "hero_id INT NOT NULL, offline_trade TINYINT(1) NOT NULL DEFAULT 0, started_at TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP, " +
+            "heartbeat_at TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP, KEY hero_id (hero_id)) ENGINE=InnoDB",
             "CREATE TABLE IF NOT EXISTS auth_invites (code VARCHAR(32) NOT NULL PRIMARY KEY, expires_at DATETIME NOT NULL, used TINYINT(1) NOT NULL DEFAULT 0) ENGINE=InnoDB",
             "CREATE TABLE IF NOT EXISTS auth_password_resets (code VARCHAR(32) NOT NULL PRIMARY KEY, account_id BIGINT NOT NULL, " +
             "expires_at DATETIME NOT NULL, used TINYINT(1) NOT NULL DEFAULT 0) ENGINE=InnoDB",

@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using Authentication;
+using Game.Slot.Enum;
+using Program.Tests.Persistence;
 using PurrNet;
 using PurrNet.Transports;
 using UnityEngine;
@@ -52,8 +56,31 @@ namespace Program.Tests.Authentication
         private static void Connect(NetworkManager manager)
         {
             manager.StartClient();
-            EngineLoop.RunUntil(() => manager.clientState == ConnectionState.Disconnected || manager.isClient, 60);
+            RunUntil(() => manager.clientState == ConnectionState.Disconnected || manager.isClient);
         }
+
+        // Frames on the wall clock: the store answers between frames.
+        private static bool RunUntil(Func<bool> done)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!done() && clock.Elapsed < TimeSpan.FromSeconds(20))
+            {
+                EngineLoop.RunFrame();
+                Thread.Sleep(1);
+            }
+            return done();
+        }
+
+        // An account of the sign-in service with one hero: its session token and hero id.
+        private static (string token, int heroId) SignUpWithHero(AuthApiClient client)
+        {
+            string token = LocalAuthServer.Await(client.SignUpAsync("correct horse battery", $"player-{Guid.NewGuid():N}@example.invalid")).SessionToken;
+            var roster = LocalAuthServer.Await(client.CreateHeroAsync(token, PlayerDatabase.NewHeroName(), (int)ClassType.Mage));
+            return (token, roster.Heroes.Heroes.Single().id);
+        }
+
+        private static long Presences(int heroId) =>
+            Convert.ToInt64(PlayerDatabase.Scalar("SELECT COUNT(*) FROM game_presence WHERE hero_id = @hero", ("@hero", heroId)));
 
         [Fact]
         public void A_client_of_another_version_is_turned_away_and_told_it_is_a_version_mismatch()
@@ -83,6 +110,56 @@ namespace Program.Tests.Authentication
             Assert.Equal(new[] { false }, _denials);
             Assert.Equal(ConnectionState.Disconnected, manager.clientState);
             Assert.Empty(manager.players);
+        }
+
+        [Fact]
+        public void A_live_session_joins_bound_to_its_account_and_the_heros_presence_lasts_while_the_server_keeps_the_hero()
+        {
+            using var service = new AuthServiceProcess();
+            var (token, heroId) = SignUpWithHero(new AuthApiClient());
+            long account = Convert.ToInt64(PlayerDatabase.Scalar("SELECT account_id FROM auth_sessions WHERE token_hash = SHA2(@token, 256)", ("@token", token)));
+            new AuthSessionStore().Save(token);
+            var (manager, auth) = StartHost(null);
+            auth.BeginClientHeroSession(heroId);
+
+            Connect(manager);
+
+            Assert.Empty(_denials);
+            var player = Assert.Single(manager.players);
+            Assert.True(SaveData.SaveDataOwnerSession.TryGetAccountId(player, out long bound));
+            Assert.Equal(account, bound);
+            Assert.True(RunUntil(() => Presences(heroId) == 1));
+
+            // The player leaves with an offline store open: the presence stays until the store closes.
+            auth.KeepPresenceForOfflineTrade(player);
+            manager.StopClient();
+            Assert.True(RunUntil(() => manager.players.Count == 0));
+            EngineLoop.RunFrames(10);
+            Assert.Equal(1, Presences(heroId));
+            auth.StopOfflineTradePresence(heroId, account + 1);
+            auth.StopOfflineTradePresence(heroId, account);
+            Assert.True(RunUntil(() => Presences(heroId) == 0));
+        }
+
+        [Fact]
+        public void An_ended_session_and_another_accounts_hero_are_rejected()
+        {
+            using var service = new AuthServiceProcess();
+            var client = new AuthApiClient();
+            var (token, heroId) = SignUpWithHero(client);
+            var (_, otherHeroId) = SignUpWithHero(client);
+            new AuthSessionStore().Save(token);
+            var (manager, auth) = StartHost(null);
+
+            auth.BeginClientHeroSession(otherHeroId);
+            Connect(manager);
+            LocalAuthServer.Await(client.LogoutAsync(token));
+            auth.BeginClientHeroSession(heroId);
+            Connect(manager);
+
+            Assert.Equal(new[] { false, false }, _denials);
+            Assert.Empty(manager.players);
+            Assert.Equal(0, Presences(heroId));
         }
     }
 }
