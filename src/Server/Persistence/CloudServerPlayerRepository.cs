@@ -155,9 +155,9 @@ namespace Server.Persistence
         }
 
         /// <summary>
-        /// A null result means the hero is not the account's or the store failed. A hero of the
-        /// roster with nothing saved yet (one the sign-in service just created) gets its class's
-        /// starting state; a part that was never saved keeps its starting value.
+        /// A null result means the hero is not the account's or the store failed. A part of the
+        /// state that was never saved (all of it, for a hero the sign-in service just created)
+        /// comes back as the class's starting value.
         /// </summary>
         public UniTask<ServerHeroStateData> LoadHeroStateAsync(long accountId, int heroId)
         {
@@ -174,14 +174,14 @@ namespace Server.Persistence
                 var initial = ServerHeroStateFactory.CreateDefault(accountId, heroId, (ClassType)Convert.ToInt32(classType));
                 var hero = ("@hero", (object)heroId);
                 var statusRows = await ReadRowsAsync<PlayerStatusProgress>(connection, transaction, _tables.Status, "hero_id = @hero", "hero_id", hero);
-                if (statusRows.Count == 0)
-                    return initial;
-
-                var status = statusRows[0];
-                status.skillLevels = await ReadRowsAsync<SkillLevelProgress>(connection, transaction, _tables.StatusSkills,
-                    "hero_id = @hero AND list = @list", "ordinal", hero, ("@list", SkillLevelList));
-                status.learnedSkillIds = (await ReadRowsAsync<SkillLevelProgress>(connection, transaction, _tables.StatusSkills,
-                    "hero_id = @hero AND list = @list", "ordinal", hero, ("@list", LearnedSkillList))).Select(skill => skill.skillId).ToList();
+                var status = statusRows.Count > 0 ? statusRows[0] : initial.Status;
+                if (statusRows.Count > 0)
+                {
+                    status.skillLevels = await ReadRowsAsync<SkillLevelProgress>(connection, transaction, _tables.StatusSkills,
+                        "hero_id = @hero AND list = @list", "ordinal", hero, ("@list", SkillLevelList));
+                    status.learnedSkillIds = (await ReadRowsAsync<SkillLevelProgress>(connection, transaction, _tables.StatusSkills,
+                        "hero_id = @hero AND list = @list", "ordinal", hero, ("@list", LearnedSkillList))).Select(skill => skill.skillId).ToList();
+                }
 
                 var bag = initial.Bag;
                 var bagItems = await ReadRowsAsync<Bag>(connection, transaction, _tables.Inventory,

@@ -1,8 +1,12 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using Game.Slot.Enum;
 using MySqlConnector;
+using Program.Tests.Authentication;
 using Server.Diagnostics;
+using Server.Persistence;
 
 namespace Program.Tests.Persistence
 {
@@ -58,6 +62,14 @@ namespace Program.Tests.Persistence
 
         /// <summary>A hero name no other test run uses (names are unique across the store).</summary>
         public static string NewHeroName() => "T" + Guid.NewGuid().ToString("N").Substring(0, 7);
+
+        /// <summary>A new hero of the account in the store's roster; its id.</summary>
+        public static int CreateHero(CloudServerPlayerRepository repository, long accountId, ClassType classType = ClassType.Mage)
+        {
+            string name = NewHeroName();
+            var roster = LocalAuthServer.Await(repository.CreateHeroAsync(accountId, name, classType));
+            return roster.Heroes.Heroes.Single(hero => hero.name == name).id;
+        }
 
         private static string StartServer()
         {

@@ -1,6 +1,9 @@
+using Program.Tests.Authentication;
+using Program.Tests.Persistence;
 using PurrNet;
 using SaveData.DataStorage;
 using Server;
+using Server.Persistence;
 using UnityEngine;
 using Xunit;
 
@@ -13,13 +16,18 @@ namespace Program.Tests.Server
         private const int Potion = 3001;
         private static readonly PlayerID Ann = new PlayerID(10);
         private readonly ServerWorld _world;
+        private readonly CloudServerPlayerRepository _store;
+        private readonly int _heroId;
         private readonly HeroIdentity _hero;
         private readonly ServerPlayerState _state;
 
         public ActionBarSaveTests()
         {
-            _world = new ServerWorld();
-            _hero = _world.Spawn(Ann, 1, "Ann");
+            _ = PlayerDatabase.ConnectionString;
+            _store = new CloudServerPlayerRepository();
+            _world = new ServerWorld(store: _store);
+            _heroId = PlayerDatabase.CreateHero(_store, ServerWorld.Account);
+            _hero = _world.Spawn(Ann, _heroId, "Ann");
             Assert.True(_world.States.TryGet(Ann, out _state));
         }
 
@@ -42,8 +50,12 @@ namespace Program.Tests.Server
 
             Assert.Equal((ActionBarEntryType.Consumable, Potion, 2u), (Saved.entryType, Saved.entryId, _state.ActionBar.revision));
             EngineLoop.RunFrames(60 * 20 + 10);
-            var stored = _world.Repository.Stored(1).ActionBar;
-            Assert.Equal((Potion, 2u), (stored.pages[1].slots[3].entryId, stored.revision));
+            // The write goes to MariaDB as the twentieth second passes; it is read back once done.
+            ActionBarProgress Stored() => LocalAuthServer.Await(_store.LoadHeroStateAsync(ServerWorld.Account, _heroId)).ActionBar;
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (Stored().revision != 2 && clock.Elapsed.TotalSeconds < 10)
+                EngineLoop.RunFrame();
+            Assert.Equal((Potion, 2u), (Stored().pages[1].slots[3].entryId, Stored().revision));
         }
 
         [Fact]

@@ -5,7 +5,9 @@ using Cysharp.Threading.Tasks;
 using Game.Bag;
 using Game.Slot.Enum;
 using Menu;
+using Program.Tests.Authentication;
 using Program.Tests.Game;
+using Program.Tests.Persistence;
 using PurrNet;
 using SaveData.DataStorage;
 using Server;
@@ -18,20 +20,27 @@ using Xunit;
 
 namespace Program.Tests.Server
 {
-    // The shared MemoryPlayerRepository refuses trade writes; this one writes both bags of a trade, or fails on demand.
+    // The MariaDB store, counting the trades it writes and failing them on demand.
     internal sealed class TradeWritingRepository : IServerPlayerRepository
     {
-        public MemoryPlayerRepository Inner;
+        public IServerPlayerRepository Inner;
         public bool FailTrades;
-        public int Trades;
+        public int Trades, Writing;
 
         public async UniTask<bool> SavePlayerTradeAsync(ServerPlayerTradeSaveData trade)
         {
             if (FailTrades)
                 return false;
             Trades++;
-            return await Inner.SaveHeroCurrencyAsync(trade.FirstAccountId, trade.FirstHeroId, trade.FirstBag) &&
-                   await Inner.SaveHeroCurrencyAsync(trade.SecondAccountId, trade.SecondHeroId, trade.SecondBag);
+            Writing++;
+            try
+            {
+                return await Inner.SavePlayerTradeAsync(trade);
+            }
+            finally
+            {
+                Writing--;
+            }
         }
 
         public UniTask<bool> InitializeAsync() => Inner.InitializeAsync();
@@ -58,7 +67,9 @@ namespace Program.Tests.Server
         private const long StartMoney = 1_000_000;
         private static readonly PlayerID Ann = new PlayerID(10), Bob = new PlayerID(11);
         private readonly ServerWorld _world;
-        private readonly TradeWritingRepository _repository = new TradeWritingRepository();
+        private readonly CloudServerPlayerRepository _store;
+        private readonly TradeWritingRepository _repository;
+        private readonly int _annId, _bobId;
         private readonly PlayerTradeService _trade;
         private readonly ServerInventoryService _inventory;
         private readonly HeroIdentity _ann, _bob;
@@ -67,19 +78,20 @@ namespace Program.Tests.Server
 
         public PlayerTradeExchangeTests()
         {
-            _world = new ServerWorld(hostClient: true, register: b =>
-            {
-                b.RegisterEntryPoint<PlayerTradeService>(Lifetime.Singleton).AsSelf();
-                b.RegisterInstance<IServerPlayerRepository>(_repository);
-            });
-            _repository.Inner = _world.Repository;
+            _ = PlayerDatabase.ConnectionString;
+            _store = new CloudServerPlayerRepository();
+            _repository = new TradeWritingRepository { Inner = _store };
+            _world = new ServerWorld(hostClient: true, store: _repository, register: b =>
+                b.RegisterEntryPoint<PlayerTradeService>(Lifetime.Singleton).AsSelf());
+            _annId = PlayerDatabase.CreateHero(_store, ServerWorld.Account);
+            _bobId = PlayerDatabase.CreateHero(_store, ServerWorld.Account);
             _trade = _world.Container.Resolve<PlayerTradeService>();
             _inventory = _world.Container.Resolve<ServerInventoryService>();
             _items = GameTestItems.Catalog(
                 new Item { item_ID = Potion, price = 10 },
                 new Item { item_ID = Sword, equipment_Type = EquipmentType.Right_Hand });
-            _ann = _world.Spawn(Ann, 1, "Ann");
-            _bob = _world.Spawn(Bob, 2, "Bob", new Vector3(2, 0, 0));
+            _ann = _world.Spawn(Ann, _annId, "Ann");
+            _bob = _world.Spawn(Bob, _bobId, "Bob", new Vector3(2, 0, 0));
             Assert.True(_inventory.TryGrantItem(Ann, _items.Get_Item(Potion), 5));
             Assert.True(_inventory.TryGrantItem(Ann, _items.Get_Item(Sword), 1));
             PlayerTradeService.OnCommandRejected += _rejections.Add;
@@ -104,8 +116,21 @@ namespace Program.Tests.Server
             _rejections.Clear();
             using (RPCContext.As(Bob))
                 Assert.True(_trade.RequestTrade(Ann, revision ?? _ann.TradeRevision, entry, amount));
-            EngineLoop.RunFrame();
+            Settle();
             return _rejections.Count == 0 ? null : Assert.Single(_rejections);
+        }
+
+        // Frames until the trade's write to the store is done, then a few for its outcome to be applied.
+        private void Settle()
+        {
+            EngineLoop.RunFrame();
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (_repository.Writing > 0 && clock.Elapsed.TotalSeconds < 10)
+            {
+                EngineLoop.RunFrame();
+                System.Threading.Thread.Sleep(1);
+            }
+            EngineLoop.RunFrames(10);
         }
 
         private PlayerTradeRejectReason? BuyBatch(params (ushort entry, int amount)[] entries)
@@ -114,7 +139,7 @@ namespace Program.Tests.Server
             var request = entries.Select(e => new PlayerTradeRequestEntry { EntryIndex = e.entry, Amount = e.amount }).ToArray();
             using (RPCContext.As(Bob))
                 Assert.True(_trade.RequestTradeBatch(Ann, _ann.TradeRevision, request));
-            EngineLoop.RunFrame();
+            Settle();
             return _rejections.Count == 0 ? null : Assert.Single(_rejections);
         }
 
@@ -141,8 +166,9 @@ namespace Program.Tests.Server
 
             Assert.Equal((StartMoney + 100, 3L, 1L), Bag(Ann));
             Assert.Equal((StartMoney - 100, 2L, 0L), Bag(Bob));
-            Assert.Equal(2L, _world.Repository.Stored(2).Bag.bagItem.Where(s => s.item_id == Potion).Sum(s => s.item_amount));
-            Assert.Equal(StartMoney + 100, BagInventoryHelper.GetCurrencyAmount(_world.Repository.Stored(1).Bag));
+            var stored = LocalAuthServer.Await(_store.LoadHeroStateAsync(ServerWorld.Account, _bobId)).Bag;
+            Assert.Equal(2L, stored.bagItem.Where(s => s.item_id == Potion).Sum(s => s.item_amount));
+            Assert.Equal(StartMoney + 100, BagInventoryHelper.GetCurrencyAmount(LocalAuthServer.Await(_store.LoadHeroStateAsync(ServerWorld.Account, _annId)).Bag));
             // The store stays open with what is left, under a new revision.
             Assert.Equal((PlayerTradeMode.Sell, 2u), (_ann.TradeMode, _ann.TradeRevision));
 

@@ -79,7 +79,8 @@ namespace Program.Tests.Server
     /// <summary>
     /// A running server as ClientLifetimeScope wires it: a NetworkManager (with the host's own client
     /// when asked), the player state, bag and inventory services in a VContainer scope, plus whatever
-    /// the test registers. Heroes enter as HeroSpawnNetwork brings them in: state loaded, bag loaded
+    /// the test registers. Its store is the MemoryPlayerRepository unless the test gives another
+    /// (the MariaDB one, whose heroes the test creates first). Heroes enter as HeroSpawnNetwork brings them in: state loaded, bag loaded
     /// from it, owner and save context set, then spawned.
     /// </summary>
     internal sealed class ServerWorld
@@ -89,9 +90,11 @@ namespace Program.Tests.Server
         public readonly NetworkManager Network;
         public readonly MemoryPlayerRepository Repository = new MemoryPlayerRepository();
         public readonly IObjectResolver Container;
+        private readonly IServerPlayerRepository _store;
 
-        public ServerWorld(bool hostClient = false, Action<IContainerBuilder> register = null)
+        public ServerWorld(bool hostClient = false, Action<IContainerBuilder> register = null, IServerPlayerRepository store = null)
         {
+            _store = store ?? Repository;
             EngineLoop.Reset();
             Network = new GameObject("NetworkManager").AddComponent<NetworkManager>();
             Network.StartServer();
@@ -104,7 +107,7 @@ namespace Program.Tests.Server
             var scope = new GameObject("ServerScope").AddComponent<LifetimeScope>().CreateChild(builder =>
             {
                 builder.RegisterInstance(Network);
-                builder.RegisterInstance<IServerPlayerRepository>(Repository);
+                builder.RegisterInstance<IServerPlayerRepository>(_store);
                 builder.Register<ServerPlayerStateService>(Lifetime.Singleton).AsSelf();
                 builder.Register<ServerBagSnapshotService>(Lifetime.Singleton).AsSelf();
                 builder.Register<ServerInventoryService>(Lifetime.Singleton).AsSelf();
@@ -121,7 +124,7 @@ namespace Program.Tests.Server
         /// <summary>Loads hero heroId (made with the class defaults if new) for the player, with its bag.</summary>
         public ServerPlayerState Load(PlayerID player, int heroId, ClassType classType = ClassType.Mage)
         {
-            if (Repository.Stored(heroId) == null)
+            if (_store == Repository && Repository.Stored(heroId) == null)
                 Repository.Add(Account, heroId, classType);
             var state = States.LoadForPlayer(player, heroId, Account);
             Assert.NotNull(state);
