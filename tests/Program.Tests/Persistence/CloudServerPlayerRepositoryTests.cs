@@ -7,6 +7,7 @@ using Game.StatusEffects;
 using Newtonsoft.Json;
 using Program.Tests.Authentication;
 using SaveData.DataStorage;
+using Server.Diagnostics;
 using Server.Persistence;
 using UnityEngine;
 using Xunit;
@@ -133,6 +134,27 @@ namespace Program.Tests.Persistence
             Assert.True(totals.PurrEquals(new ServerPlayerStatisticsData { PlayTimeSeconds = 90, MobKills = 2, Deaths = 1, ExpGained = 40 }));
             Assert.Equal(3, Convert.ToInt32(PlayerDatabase.Scalar(
                 "SELECT SUM(count) FROM server_player_suspicious_events WHERE hero_id = @hero AND operation = 'trade' AND reason = 'bad_slot'", ("@hero", heroId))));
+        }
+
+        [Fact]
+        public void Without_a_connection_string_only_the_dedicated_server_fails_to_start_its_store()
+        {
+            string previous = Environment.GetEnvironmentVariable(ServerMySqlConnectionSettings.ConnectionStringEnvironmentVariable);
+            Environment.SetEnvironmentVariable(ServerMySqlConnectionSettings.ConnectionStringEnvironmentVariable, null);
+            try
+            {
+                Application.isBatchMode = true;
+                var unconfigured = new CloudServerPlayerRepository();
+                Assert.False(LocalAuthServer.Await(unconfigured.InitializeAsync()));
+                Assert.Null(LocalAuthServer.Await(unconfigured.LoadHeroStateAsync(_account, 1)));
+                Application.isBatchMode = false;
+                Assert.True(LocalAuthServer.Await(new CloudServerPlayerRepository().InitializeAsync()));
+            }
+            finally
+            {
+                Application.isBatchMode = false;
+                Environment.SetEnvironmentVariable(ServerMySqlConnectionSettings.ConnectionStringEnvironmentVariable, previous);
+            }
         }
     }
 }
