@@ -116,7 +116,7 @@ namespace Server.Persistence
             return RunAsync("save_premium", _tables.PremiumEntitlements, 0, false, async (connection, transaction) =>
             {
                 await ExecuteAsync(connection, transaction,
-                    $"REPLACE INTO `{_tables.PremiumEntitlements}` (account_id, expires_at_unix) VALUES (@account, @expires)",
+                    $"REPLACE INTO {_tables.PremiumEntitlements} (account_id, expires_at_unix) VALUES (@account, @expires)",
                     ("@account", accountId), ("@expires", expiresAtUnixSeconds));
                 return true;
             });
@@ -137,7 +137,7 @@ namespace Server.Persistence
                     if (hero == null)
                         continue;
                     await ExecuteAsync(connection, transaction,
-                        $"UPDATE `{_tables.Heroes}` SET name = @name, class_type = @class, is_current = @current, is_delete_pending = @pending WHERE id = @hero AND account_id = @account",
+                        $"UPDATE {_tables.Heroes} SET name = @name, class_type = @class, is_current = @current, is_delete_pending = @pending WHERE id = @hero AND account_id = @account",
                         ("@name", Truncate(hero.name, MaxHeroNameLength)), ("@class", (int)hero.classType),
                         ("@current", hero.isCurrent), ("@pending", hero.isDeletePending),
                         ("@hero", hero.id), ("@account", account.AccountId));
@@ -146,7 +146,7 @@ namespace Server.Persistence
                 if (account.PremiumSubscriptionExpiresAtUnixSeconds > 0)
                 {
                     await ExecuteAsync(connection, transaction,
-                        $"REPLACE INTO `{_tables.PremiumEntitlements}` (account_id, expires_at_unix) VALUES (@account, @expires)",
+                        $"REPLACE INTO {_tables.PremiumEntitlements} (account_id, expires_at_unix) VALUES (@account, @expires)",
                         ("@account", account.AccountId), ("@expires", account.PremiumSubscriptionExpiresAtUnixSeconds));
                 }
 
@@ -166,7 +166,7 @@ namespace Server.Persistence
             return RunAsync("load", _tables.Status, heroId, null, async (connection, transaction) =>
             {
                 object classType = await ScalarAsync(connection, transaction,
-                    $"SELECT class_type FROM `{_tables.Heroes}` WHERE id = @hero AND account_id = @account",
+                    $"SELECT class_type FROM {_tables.Heroes} WHERE id = @hero AND account_id = @account",
                     ("@hero", heroId), ("@account", accountId));
                 if (classType == null)
                     return null;
@@ -314,7 +314,7 @@ namespace Server.Persistence
                 return UniTask.FromResult(false);
             return RunAsync("save_metadata", _tables.Heroes, heroId, false, async (connection, transaction) =>
                 await ExecuteAsync(connection, transaction,
-                    $"UPDATE `{_tables.Heroes}` SET name = IF(@name = '', name, @name), class_type = IF(@class < 0, class_type, @class) WHERE id = @hero AND account_id = @account",
+                    $"UPDATE {_tables.Heroes} SET name = IF(@name = '', name, @name), class_type = IF(@class < 0, class_type, @class) WHERE id = @hero AND account_id = @account",
                     ("@name", Truncate(heroName?.Trim(), MaxHeroNameLength)), ("@class", (int)classType),
                     ("@hero", heroId), ("@account", accountId)) > 0);
         }
@@ -355,7 +355,7 @@ namespace Server.Persistence
                     if (suspicious == null)
                         continue;
                     await ExecuteAsync(connection, transaction,
-                        $"INSERT INTO `{_tables.SuspiciousEvents}` (hero_id, account_id, operation, reason, count) VALUES (@hero, @account, @operation, @reason, @count)",
+                        $"INSERT INTO {_tables.SuspiciousEvents} (hero_id, account_id, operation, reason, count) VALUES (@hero, @account, @operation, @reason, @count)",
                         ("@hero", statistics.HeroId), ("@account", statistics.AccountId),
                         ("@operation", Truncate(suspicious.Operation, 64)), ("@reason", Truncate(suspicious.Reason, 255)),
                         ("@count", suspicious.Count));
@@ -375,7 +375,7 @@ namespace Server.Persistence
             return RunAsync("create_hero", _tables.Heroes, 0, null, async (connection, transaction) =>
             {
                 await ExecuteAsync(connection, transaction,
-                    $"INSERT INTO `{_tables.Heroes}` (account_id, name, class_type, access_token) VALUES (@account, @name, @class, @token)",
+                    $"INSERT INTO {_tables.Heroes} (account_id, name, class_type, access_token) VALUES (@account, @name, @class, @token)",
                     ("@account", accountId), ("@name", Truncate(heroName.Trim(), MaxHeroNameLength)),
                     ("@class", (int)classType), ("@token", Guid.NewGuid().ToString("N")));
                 return await ReadAccountAsync(connection, transaction, accountId);
@@ -393,11 +393,11 @@ namespace Server.Persistence
             return RunAsync("select_hero", _tables.Heroes, heroId, null, async (connection, transaction) =>
             {
                 if (await ScalarAsync(connection, transaction,
-                        $"SELECT id FROM `{_tables.Heroes}` WHERE id = @hero AND account_id = @account AND is_delete_pending = 0",
+                        $"SELECT id FROM {_tables.Heroes} WHERE id = @hero AND account_id = @account AND is_delete_pending = 0",
                         ("@hero", heroId), ("@account", accountId)) == null)
                     return null;
                 await ExecuteAsync(connection, transaction,
-                    $"UPDATE `{_tables.Heroes}` SET is_current = (id = @hero) WHERE account_id = @account",
+                    $"UPDATE {_tables.Heroes} SET is_current = (id = @hero) WHERE account_id = @account",
                     ("@hero", heroId), ("@account", accountId));
                 return await ReadAccountAsync(connection, transaction, accountId);
             });
@@ -414,13 +414,13 @@ namespace Server.Persistence
             return RunAsync("delete_hero", _tables.Heroes, heroId, null, async (connection, transaction) =>
             {
                 if (await ExecuteAsync(connection, transaction,
-                        $"DELETE FROM `{_tables.Heroes}` WHERE id = @hero AND account_id = @account",
+                        $"DELETE FROM {_tables.Heroes} WHERE id = @hero AND account_id = @account",
                         ("@hero", heroId), ("@account", accountId)) == 0)
                     return null;
                 foreach (var table in new[] { _tables.Status, _tables.StatusSkills, _tables.Inventory, _tables.Equipment,
                              _tables.Quests, _tables.BuffMeta, _tables.Buffs, _tables.Panels, _tables.Statistics })
                 {
-                    await ExecuteAsync(connection, transaction, $"DELETE FROM `{table}` WHERE hero_id = @hero", ("@hero", heroId));
+                    await ExecuteAsync(connection, transaction, $"DELETE FROM {table} WHERE hero_id = @hero", ("@hero", heroId));
                 }
 
                 return await ReadAccountAsync(connection, transaction, accountId);
@@ -470,11 +470,11 @@ namespace Server.Persistence
                 foreach (var statement in SchemaStatements())
                     await ExecuteAsync(connection, null, statement);
 
-                var stored = await ScalarAsync(connection, null, $"SELECT version FROM `{_tables.BaseName}_schema` WHERE id = 1");
+                var stored = await ScalarAsync(connection, null, $"SELECT version FROM {_tables.BaseName}_schema WHERE id = 1");
                 if (stored != null && Convert.ToInt32(stored) > SchemaVersion)
                     throw new InvalidOperationException($"Player store schema {stored} is newer than {SchemaVersion}.");
                 await ExecuteAsync(connection, null,
-                    $"REPLACE INTO `{_tables.BaseName}_schema` (id, version) VALUES (1, @version)", ("@version", SchemaVersion));
+                    $"REPLACE INTO {_tables.BaseName}_schema (id, version) VALUES (1, @version)", ("@version", SchemaVersion));
                 _schemaInitialized = true;
             }
             finally
@@ -486,7 +486,7 @@ namespace Server.Persistence
         private IEnumerable<string> SchemaStatements()
         {
             yield return HeroesTableSql;
-            yield return $"CREATE TABLE IF NOT EXISTS `{_tables.BaseName}_schema` (id TINYINT NOT NULL PRIMARY KEY, version INT NOT NULL) ENGINE=InnoDB";
+            yield return $"CREATE TABLE IF NOT EXISTS {_tables.BaseName}_schema (id TINYINT NOT NULL PRIMARY KEY, version INT NOT NULL) ENGINE=InnoDB";
             yield return CreateTableSql(_tables.Status, "hero_id INT NOT NULL, account_id BIGINT NOT NULL", typeof(PlayerStatusProgress), "hero_id");
             yield return CreateTableSql(_tables.StatusSkills, "hero_id INT NOT NULL, list TINYINT NOT NULL, ordinal INT NOT NULL", typeof(SkillLevelProgress), "hero_id, list, ordinal");
             yield return CreateTableSql(_tables.Inventory, "hero_id INT NOT NULL, container TINYINT NOT NULL, slot_index INT NOT NULL", typeof(Bag), "hero_id, container, slot_index");
@@ -496,9 +496,9 @@ namespace Server.Persistence
             yield return CreateTableSql(_tables.Buffs, "hero_id INT NOT NULL, ordinal INT NOT NULL", typeof(StatusEffectProgress), "hero_id, ordinal");
             yield return CreateTableSql(_tables.Panels, "hero_id INT NOT NULL, panel_type TINYINT NOT NULL, pages MEDIUMTEXT NOT NULL, skillDelay TEXT NOT NULL", typeof(ActionBarProgress), "hero_id, panel_type");
             yield return CreateTableSql(_tables.Statistics, "hero_id INT NOT NULL, account_id BIGINT NOT NULL", typeof(ServerPlayerStatisticsData), "hero_id");
-            yield return $"CREATE TABLE IF NOT EXISTS `{_tables.SuspiciousEvents}` (id BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY, hero_id INT NOT NULL, account_id BIGINT NOT NULL, " +
+            yield return $"CREATE TABLE IF NOT EXISTS {_tables.SuspiciousEvents} (id BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY, hero_id INT NOT NULL, account_id BIGINT NOT NULL, " +
                          "operation VARCHAR(64) NOT NULL, reason VARCHAR(255) NOT NULL, count INT NOT NULL, created_at TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP, KEY hero_id (hero_id)) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4";
-            yield return $"CREATE TABLE IF NOT EXISTS `{_tables.PremiumEntitlements}` (account_id BIGINT NOT NULL PRIMARY KEY, expires_at_unix BIGINT NOT NULL, " +
+            yield return $"CREATE TABLE IF NOT EXISTS {_tables.PremiumEntitlements} (account_id BIGINT NOT NULL PRIMARY KEY, expires_at_unix BIGINT NOT NULL, " +
                          "updated_at TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP) ENGINE=InnoDB";
         }
 
@@ -509,7 +509,7 @@ namespace Server.Persistence
         private static string CreateTableSql(string tableName, string keyColumns, Type rowType, string primaryKey)
         {
             var columns = ColumnFields(rowType).Select(field => $", `{field.Name}` {SqlType(field.FieldType)} NOT NULL");
-            return $"CREATE TABLE IF NOT EXISTS `{tableName}` ({keyColumns}{string.Concat(columns)}, PRIMARY KEY ({primaryKey})) " +
+            return $"CREATE TABLE IF NOT EXISTS {tableName} ({keyColumns}{string.Concat(columns)}, PRIMARY KEY ({primaryKey})) " +
                    "ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 COLLATE=utf8mb4_unicode_ci";
         }
 
@@ -584,7 +584,7 @@ namespace Server.Persistence
         {
             var fields = ColumnFields(typeof(T));
             var rows = new List<T>();
-            using var command = Command(connection, transaction, $"SELECT * FROM `{tableName}` WHERE {where} ORDER BY {orderBy}", parameters);
+            using var command = Command(connection, transaction, $"SELECT * FROM {tableName} WHERE {where} ORDER BY {orderBy}", parameters);
             using var reader = await command.ExecuteReaderAsync();
             while (await reader.ReadAsync())
             {
@@ -612,7 +612,7 @@ namespace Server.Persistence
             object row, IEnumerable<string> onDuplicate, params (string column, object value)[] keys)
         {
             var values = keys.Concat(ColumnFields(row.GetType()).Select(field => (field.Name, ToDb(field.GetValue(row))))).ToArray();
-            var sql = $"{verb} INTO `{tableName}` ({string.Join(", ", values.Select(value => $"`{value.Item1}`"))}) " +
+            var sql = $"{verb} INTO {tableName} ({string.Join(", ", values.Select(value => $"`{value.Item1}`"))}) " +
                       $"VALUES ({string.Join(", ", values.Select((_, index) => "@p" + index))})";
             if (onDuplicate != null)
                 sql += " ON DUPLICATE KEY UPDATE " + string.Join(", ", onDuplicate);
@@ -626,7 +626,7 @@ namespace Server.Persistence
             int heroId, string indexColumn, IEnumerable<T> rows, params (string column, object value)[] keys)
         {
             var where = string.Concat(keys.Select(key => $" AND `{key.column}` = @{key.column}"));
-            await ExecuteAsync(connection, transaction, $"DELETE FROM `{tableName}` WHERE hero_id = @hero_id{where}",
+            await ExecuteAsync(connection, transaction, $"DELETE FROM {tableName} WHERE hero_id = @hero_id{where}",
                 keys.Select(key => ("@" + key.column, key.value)).Append(("@hero_id", (object)heroId)).ToArray());
             var index = 0;
             foreach (var row in rows ?? Enumerable.Empty<T>())
@@ -661,7 +661,7 @@ namespace Server.Persistence
         private async Task<bool> IsOwnedAsync(MySqlConnection connection, MySqlTransaction transaction, long accountId, int heroId)
         {
             return await ScalarAsync(connection, transaction,
-                $"SELECT id FROM `{_tables.Heroes}` WHERE id = @hero AND account_id = @account FOR UPDATE",
+                $"SELECT id FROM {_tables.Heroes} WHERE id = @hero AND account_id = @account FOR UPDATE",
                 ("@hero", heroId), ("@account", accountId)) != null;
         }
 
@@ -670,7 +670,7 @@ namespace Server.Persistence
             var heroes = new HeroProgress();
             heroes.InitializeDefault();
             using (var command = Command(connection, transaction,
-                       $"SELECT id, name, access_token, class_type, is_current, is_delete_pending FROM `{_tables.Heroes}` WHERE account_id = @account ORDER BY id",
+                       $"SELECT id, name, access_token, class_type, is_current, is_delete_pending FROM {_tables.Heroes} WHERE account_id = @account ORDER BY id",
                        new (string, object)[] { ("@account", accountId) }))
             using (var reader = await command.ExecuteReaderAsync())
             {
@@ -689,7 +689,7 @@ namespace Server.Persistence
             }
 
             var premium = await ScalarAsync(connection, transaction,
-                $"SELECT expires_at_unix FROM `{_tables.PremiumEntitlements}` WHERE account_id = @account", ("@account", accountId));
+                $"SELECT expires_at_unix FROM {_tables.PremiumEntitlements} WHERE account_id = @account", ("@account", accountId));
             return new ServerAccountData(accountId, heroes, premium == null ? 0 : Convert.ToInt64(premium));
         }
 
