@@ -36,21 +36,23 @@ namespace Program.Tests.Authentication
         [Fact]
         public void A_saved_token_the_service_accepts_restores_the_session()
         {
-            using var server = new LocalAuthServer(_ => (200, "{}"));
-            _store.Save("tok-9");
+            using var service = new AuthServiceProcess();
+            string token = LocalAuthServer.Await(new AuthApiClient().SignUpAsync("correct horse battery", $"player-{Guid.NewGuid():N}@example.invalid")).SessionToken;
+            _store.Save(token);
 
             Assert.True(Restore());
 
-            var sent = Assert.Single(server.Requests);
-            Assert.Equal(("GET", LocalAuthServer.BasePath + "/session", "Bearer tok-9"), (sent.Method, sent.Path, sent.Authorization));
-            Assert.Equal("tok-9", PlayerPrefs.GetString(TokenKey));
+            Assert.Equal(token, PlayerPrefs.GetString(TokenKey));
         }
 
         [Fact]
         public void A_refused_token_is_cleared_so_the_sign_in_popup_is_shown()
         {
-            using var server = new LocalAuthServer(_ => (401, "{\"error\":\"invalid_session\"}"));
-            _store.Save("stale");
+            using var service = new AuthServiceProcess();
+            var client = new AuthApiClient();
+            string token = LocalAuthServer.Await(client.SignUpAsync("correct horse battery", $"player-{Guid.NewGuid():N}@example.invalid")).SessionToken;
+            LocalAuthServer.Await(client.LogoutAsync(token));
+            _store.Save(token);
 
             Assert.False(Restore());
 
