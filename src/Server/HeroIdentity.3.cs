@@ -280,6 +280,14 @@ namespace Server
             }
 
             rewardShare = Mathf.Clamp(rewardShare, 0f, 2.25f);
+            // The offline formula of PlayerStatus.OnChangeStatusByKillEnemy, scaled by the share.
+            var expFinal = (float)Assets.Script.Game.GameHelper.CalculateFinalExp(enemyStatus.ExpGive,
+                _playerStatus.status.lv, enemyStatus.LevelEnemy);
+            if (_playerStatus.statusAdd.expRate > 1f)
+                expFinal *= _playerStatus.statusAdd.expRate;
+            expFinal *= rewardShare;
+            var spFinal = expFinal * Server.Config.ServerBalanceConfigBridge.Current.EnemySpDifficulty;
+            ApplyProgressGrantOnServer((int)expFinal, (int)spFinal, true);
         }
 
         [ObserversRpc]
