@@ -1355,6 +1355,7 @@ public class PlayerStatus : MonoHelper, IDisposable, IStatusEffectTarget
 
     public void SyncLocalVitalsToServerIfNeeded()
     {
+        SyncConsumableVitalsToServerIfNeeded();
     }
 
     public void ApplyConsumableRestore(int hpRestore, int mpRestore, bool syncVitals = true)

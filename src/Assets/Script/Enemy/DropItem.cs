@@ -79,6 +79,15 @@ namespace Assets.Script.Enemy
 
         private void DropEquipItems(EnemyStatus enemy, PlayerStatus player, ref int spawnIndex)
         {
+            // The level penalty that scales gold scales each item's chance here.
+            var dropPenalty = GameHelper.GetDropPenalty(ResolvePlayerLevel(player), enemy.LevelEnemy);
+            foreach (var drop in dropItem)
+            {
+                var item = Menu.ItemData.instance?.Get_Item(drop.item_id);
+                if (item == null || !(Random.Range(0f, 100f) < drop.percentDrop * dropPenalty)) continue;
+                CreateDropItem(spawnIndex++, drop, drop.GetAmount(1, MAX_ITEM_AMOUNT_PER_DROP));
+                PlayDropSound(item.equipment_Type, item);
+            }
         }
 
         private void DropGold(EnemyStatus enemy, PlayerStatus player, ref int spawnIndex)
