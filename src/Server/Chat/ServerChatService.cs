@@ -248,7 +248,7 @@ namespace Server.Chat
                     rejection = ChatRejectReason.NotInParty;
                     // Party chat reaches only members in the sender's current area.
                     return _partyService != null &&
-                           _partyService.TryCollectMembers(sender, recipients);
+                           _partyService.TryCollectMembers(sender, recipients, requireCurrentArea: true);
             }
         }
 

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using PurrNet;
 using PurrNet.Packing;
 using PurrNet.Transports;
+using Server.LocationInterest;
 using UnityEngine;
 using VContainer;
 using VContainer.Unity;
@@ -43,6 +44,7 @@ namespace Server.Party
         const int MAX_ASSIST_REQUESTS_PER_WINDOW = 20;
 
         readonly NetworkManager _networkManager;
+        readonly PlayerLocationRegistry _playerLocations;
         readonly PartySessionRegistry _registry = new PartySessionRegistry();
         readonly Dictionary<PlayerID, Invitation> _invitations = new Dictionary<PlayerID, Invitation>();
         readonly Dictionary<PlayerID, RequestWindow> _requestWindows = new Dictionary<PlayerID, RequestWindow>();
@@ -86,9 +88,10 @@ namespace Server.Party
         public static event System.Action<PartyAssistResult, PartyAssistTargetType, EnemyIdentity, HeroIdentity>
             OnAssistResolved;
 
-        public PartyService(NetworkManager networkManager)
+        public PartyService(NetworkManager networkManager, PlayerLocationRegistry playerLocations)
         {
             _networkManager = networkManager;
+            _playerLocations = playerLocations;
         }
 
         /// <summary>
@@ -374,9 +377,22 @@ namespace Server.Party
             return _registry.TryGetMembership(player, out partyId, out joinedAt);
         }
 
-        public bool TryCollectMembers(PlayerID player, List<PlayerID> recipients, bool includePlayer = true)
+        /// <summary>
+        /// With requireCurrentArea, only members in the player's current area are collected.
+        /// </summary>
+        public bool TryCollectMembers(PlayerID player, List<PlayerID> recipients, bool includePlayer = true,
+            bool requireCurrentArea = false)
         {
-            return _registry.TryCollectMembers(player, recipients, includePlayer);
+            if (!_registry.TryCollectMembers(player, recipients, includePlayer))
+                return false;
+
+            if (requireCurrentArea)
+            {
+                var area = _playerLocations.Get(player);
+                recipients.RemoveAll(member => _playerLocations.Get(member) != area);
+            }
+
+            return recipients.Count > 0;
         }
 
         public bool TryGetParty(uint partyId, out PartyState party)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PurrNet;
+using Server.LocationInterest;
 using Server.Party;
 using UnityEngine;
 using VContainer;
@@ -22,7 +23,11 @@ namespace Program.Tests.Server
         public PartyServiceTests()
         {
             // A host: the server and its own client, whose party commands go out as server RPCs.
-            _world = new ServerWorld(hostClient: true, register: b => b.RegisterEntryPoint<PartyService>(Lifetime.Singleton).AsSelf());
+            _world = new ServerWorld(hostClient: true, register: b =>
+            {
+                b.Register<PlayerLocationRegistry>(Lifetime.Singleton).AsSelf();
+                b.RegisterEntryPoint<PartyService>(Lifetime.Singleton).AsSelf();
+            });
             _party = _world.Container.Resolve<PartyService>();
             _world.Spawn(Ann, 1, "Ann");
             _world.Spawn(Bob, 2, "Bob");

@@ -96,6 +96,19 @@ namespace Program.Tests.Server
         }
 
         [Fact]
+        public void A_party_line_reaches_only_the_members_in_the_senders_area()
+        {
+            var party = _world.Container.Resolve<PartyService>();
+            using (RPCContext.As(Ann)) party.RequestInvite(Bob);
+            using (RPCContext.As(Bob)) party.RequestAccept(PartyService.ClientInvitationId);
+            using (RPCContext.As(Ann)) party.RequestInvite(Dan);
+            using (RPCContext.As(Dan)) party.RequestAccept(PartyService.ClientInvitationId);
+
+            Assert.Equal(new[] { Ann, Bob }, Recipients(Ann, ChatChannel.Party));
+            Assert.Equal(new[] { Dan }, Recipients(Dan, ChatChannel.Party));
+        }
+
+        [Fact]
         public void Only_a_player_with_a_named_hero_in_a_location_may_speak_and_only_sendable_text()
         {
             Assert.Equal(ChatRejectReason.InvalidSender, Send(new PlayerID(99), ChatChannel.Local, "hi", out _));
