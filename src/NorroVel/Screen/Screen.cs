@@ -78,6 +78,9 @@ namespace NorroVel.Screen
                 return _isTablet.Value;
             }
 
+            // Computed once and cached for later reads: a screen squarer than 1.7:1 (4:3, 3:2 and
+            // 16:10 tablets, not 16:9 and taller phones) counts as a tablet.
+            _isTablet = Mathf.Max(ScreenWidth, ScreenHeight) < 1.7f * Mathf.Min(ScreenWidth, ScreenHeight);
             return _isTablet.Value;
         }
 

@@ -15,10 +15,14 @@ namespace Server.Diagnostics
         /// </summary>
         public static bool Enabled { get; set; } = true;
 
+        /// <summary>
+        /// Accepted steps are the hot path: they are written only while WOH_AUTHFLOW_TRACE is on.
+        /// </summary>
         public static void Info(PlayerID player, int heroId, string stage, string details)
         {
-            if (!Enabled)
+            if (!Enabled || !IsEnvironmentFlagEnabled(TraceEnvironmentVariable))
                 return;
+            UnityEngine.Debug.Log($"{Prefix} stage={stage} result=accepted player={player} heroId={heroId} {details}");
         }
 
         /// <summary>
@@ -31,12 +35,14 @@ namespace Server.Diagnostics
             ServerPlayerStateService.Current?.RegisterSuspiciousEvent(player, heroId, operation, reason);
             if (!Enabled)
                 return;
+            UnityEngine.Debug.Log($"{Prefix} stage={operation} result=rejected player={player} heroId={heroId} reason={reason}");
         }
 
         public static void Error(PlayerID player, int heroId, string stage, string details)
         {
             if (!Enabled)
                 return;
+            UnityEngine.Debug.LogError($"{Prefix} stage={stage} result=error player={player} heroId={heroId} {details}");
         }
         private static bool IsEnvironmentFlagEnabled(string variableName)
         {

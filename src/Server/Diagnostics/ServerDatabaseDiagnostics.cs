@@ -29,7 +29,8 @@ namespace Server.Diagnostics
             string table = string.IsNullOrWhiteSpace(tableName) ? string.Empty : $" table={tableName}";
             string hero = heroId <= 0 ? string.Empty : $" heroId={heroId}";
             string state = string.IsNullOrWhiteSpace(connectionState) ? string.Empty : $" connectionState={connectionState}";
-            _ = (stage, operation, exceptionType, category, phase, elapsed, table, hero, state, mysqlNumber, sqlState, isTransient);
+            UnityEngine.Debug.LogError($"[DBDIAG] stage={stage} operation={operation} phase={phase} category={category} " +
+                $"exception={exceptionType} mysqlNumber={mysqlNumber} sqlState={sqlState} transient={isTransient}{elapsed}{table}{hero}{state}");
         }
 
         private static bool IsAlreadyLogged(Exception exception)
