@@ -91,6 +91,10 @@ namespace Server.LoadTesting
             // The hero is created locally before connecting, so the sync step after the connect
             // has something to upload.
             await EnsureLocalHeroAsync(heroProfileService, heroProgress, settings);
+            // As LobbyScene does, the hero session begins before connecting, so the connection
+            // authenticates for the selected hero.
+            if (networkManager.authenticator is Authentication.PurrNetSessionAuthenticator authenticator)
+                authenticator.BeginClientHeroSession(heroProgress.GetCurrent()?.id ?? 0);
 
             await ConnectClientAsync(networkManager);
 

@@ -4086,6 +4086,7 @@ namespace Player.Controller.HeroController
             }
 
             GameManager.I.IsEquipmentWeapon = false;
+            SyncEquipmentSnapshotToServer();
 
             // The first hand slot with an item decides the weapon. Later hand slots are ignored.
             foreach (var slotItem in GameManager.I.SlotEquipmentItems)
