@@ -31,8 +31,8 @@ namespace SaveData
         }
 
         /// <summary>
-        /// Resets the loaded flags before restoring; the callback is never called and the result is
-        /// always null.
+        /// Resets the loaded flags before restoring, then tells the callback the state is loaded;
+        /// the result is always null, as no save time is read.
         /// </summary>
         public virtual async UniTask<DateTime?> Load(Action<DateTime> callback = null)
         {
@@ -41,7 +41,9 @@ namespace SaveData
             LastLoadedServerTime = null;
 
             await RestoreState(null);
+            _hasLoadedData = true;
             IsInit = true;
+            callback?.Invoke(DateTime.Now);
 
             return null;
         }
@@ -49,7 +51,7 @@ namespace SaveData
         protected abstract UniTask RestoreState(object data);
 
         /// <summary>
-        /// Stays false after Load, because nothing sets the flag true.
+        /// True once Load has restored the state.
         /// </summary>
         public virtual bool IsExist()
         {
