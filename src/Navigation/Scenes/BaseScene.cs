@@ -29,7 +29,9 @@ namespace Navigation.Scenes
         {
             // Registers this scene with the navigation service once injection has filled the
             // property; a subclass that overrides Start must call this base method or the scene is
-            // never set as current.
+            // never set as current. Its back action is Escape's until OnNavigatedFrom removes it.
+            if (BackButtonManager.Instance != null)
+                BackButtonManager.Instance.BackButtonAction += BackButtonActions;
             NavigationService.SetCurrentScene(this);
         }
 
