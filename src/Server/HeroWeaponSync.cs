@@ -114,8 +114,7 @@ namespace Server
         /// <summary>
         /// On the server, validates a snapshot for the hero's owner, commits it to the bag service,
         /// then applies it. Any failure leaves state unchanged without notifying anyone. A client
-        /// that holds the server's equipment sends it as a request that is answered, or rolled
-        /// back after a timeout.
+        /// sends it as a request that is answered, or rolled back after a timeout.
         /// </summary>
         public void SyncEquipmentSnapshot(int[] equippedItemIds)
         {
@@ -150,12 +149,7 @@ namespace Server
                 return;
             }
 
-            // Only once the client holds the server's equipment, so slots not yet loaded are never
-            // sent as emptied.
-            if (this.HasEquipmentSnapshot)
-            {
-                this.SetEquipmentSnapshotServerRpc(this.BeginEquipmentSnapshotRequest(), equippedItemIds);
-            }
+            this.SetEquipmentSnapshotServerRpc(this.BeginEquipmentSnapshotRequest(), equippedItemIds);
         }
 
         /// <summary>

@@ -3749,6 +3749,10 @@ namespace Player.Controller.HeroController
             E.PickUpItem += GetWeaponEquipment;
             E.EquipmentPlayerLoaded += GetWeaponEquipment;
             E.RemoteEquipItem += GetWeaponEquipment;
+            // Equipment put on or taken off goes to the server, so others see it. The loaded
+            // event is left out: local slots hold defaults until the server's snapshot arrives.
+            E.PutEquipItem += SyncEquipmentSnapshotToServer;
+            E.RemoteEquipItem += SyncEquipmentSnapshotToServer;
             E.UpdateStatus += RefreshEquipmentPenaltyStatus;
             _isWeaponEquipmentSubscribed = true;
             // Applies the current equipment at once, because the load event may have fired before
@@ -3890,6 +3894,8 @@ namespace Player.Controller.HeroController
             E.PickUpItem -= GetWeaponEquipment;
             E.EquipmentPlayerLoaded -= GetWeaponEquipment;
             E.RemoteEquipItem -= GetWeaponEquipment;
+            E.PutEquipItem -= SyncEquipmentSnapshotToServer;
+            E.RemoteEquipItem -= SyncEquipmentSnapshotToServer;
             E.UpdateStatus -= RefreshEquipmentPenaltyStatus;
             _isWeaponEquipmentSubscribed = false;
         }
@@ -4086,7 +4092,6 @@ namespace Player.Controller.HeroController
             }
 
             GameManager.I.IsEquipmentWeapon = false;
-            SyncEquipmentSnapshotToServer();
 
             // The first hand slot with an item decides the weapon. Later hand slots are ignored.
             foreach (var slotItem in GameManager.I.SlotEquipmentItems)
