@@ -64,7 +64,8 @@ namespace Program.Tests.Server
             };
             Assert.True(PartyRewardService.Current.TryGrantMobKillRewards(mob, null, contributions, now));
 
-            // Equal levels: each member gets 0.6 / 2 plus 0.6 * 0.25 / 2 of the 0.25 party bonus.
+            // Equal levels: each member gets half the party's 0.6, plus half of the two-member bonus (a
+            // quarter more); skill points are a fifth of the experience.
             var shares = new[] { 0.375f, 0.375f, 0.4f };
             for (int i = 0; i < heroes.Length; i++)
             {
