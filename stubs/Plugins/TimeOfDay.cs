@@ -56,6 +56,23 @@ public class TOD_CloudParameters
     public float Saturation = 1f;
 }
 
+// The other settings groups and the sun-rays effect's enums that the game's generated packers
+// name; the game reads none of their values, so they hold none.
+[Serializable] public class TOD_WorldParameters { }
+[Serializable] public class TOD_AtmosphereParameters { }
+[Serializable] public class TOD_DayParameters { }
+[Serializable] public class TOD_NightParameters { }
+[Serializable] public class TOD_SunParameters { }
+[Serializable] public class TOD_MoonParameters { }
+[Serializable] public class TOD_StarParameters { }
+[Serializable] public class TOD_FogParameters { }
+
+public class TOD_Rays
+{
+    public enum BlendModeType { }
+    public enum ResolutionType { }
+}
+
 public class TOD_Sky : MonoBehaviour
 {
     public const float SunriseHour = 6f;

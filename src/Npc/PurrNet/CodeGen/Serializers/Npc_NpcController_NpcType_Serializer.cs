@@ -14,6 +14,49 @@ namespace Npc.PurrNet.CodeGen.Serializers
     [Preserve]
     public static partial class Npc_NpcController_NpcType_Serializer
     {
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Write(BitPacker stream, global::Npc.NpcController.NpcType value)
+        {
+            // The enum goes as its underlying integer.
+            Packer<int>.Write(stream, (int)value);
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Read(BitPacker stream, ref global::Npc.NpcController.NpcType value)
+        {
+            int raw = default;
+            Packer<int>.Read(stream, ref raw);
+            value = (global::Npc.NpcController.NpcType)raw;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static bool WriteDelta(BitPacker stream, global::Npc.NpcController.NpcType oldValue, global::Npc.NpcController.NpcType value)
+        {
+            int changedBitPos = stream.AdvanceOneBitAndSet();
+            bool changed = DeltaPacker<int>.WriteFunc(stream, (int)oldValue, (int)value);
+            if (!changed)
+            {
+                stream.ResetFlagAtAndMovePosition(changedBitPos);
+                return false;
+            }
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void ReadDelta(BitPacker stream, global::Npc.NpcController.NpcType oldValue, ref global::Npc.NpcController.NpcType value)
+        {
+            if (stream.ReadBit())
+            {
+                int raw = default;
+                DeltaPacker<int>.ReadFunc(stream, (int)oldValue, ref raw);
+                value = (global::Npc.NpcController.NpcType)raw;
+            }
+            else
+            {
+                value = Packer.Copy(ref oldValue);
+            }
+        }
+
         /// <summary>
         /// Registers the partial class's packers for NpcController.NpcType, which is also used as a
         /// dictionary key.

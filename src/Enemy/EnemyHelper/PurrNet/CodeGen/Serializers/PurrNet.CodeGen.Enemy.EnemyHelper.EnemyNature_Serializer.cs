@@ -13,6 +13,49 @@ namespace Enemy.EnemyHelper.PurrNet.CodeGen.Serializers
 	[StructLayout(LayoutKind.Auto)]
 	public static partial class Enemy_EnemyHelper_EnemyNature_Serializer
 	{
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		public static void Write(BitPacker stream, EnemyNature value)
+		{
+			// The enum goes as its underlying integer.
+			Packer<int>.Write(stream, (int)value);
+		}
+
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		public static void Read(BitPacker stream, ref EnemyNature value)
+		{
+			int raw = default;
+			Packer<int>.Read(stream, ref raw);
+			value = (EnemyNature)raw;
+		}
+
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		public static bool WriteDelta(BitPacker stream, EnemyNature oldValue, EnemyNature value)
+		{
+			int changedBitPos = stream.AdvanceOneBitAndSet();
+			bool changed = DeltaPacker<int>.WriteFunc(stream, (int)oldValue, (int)value);
+			if (!changed)
+			{
+				stream.ResetFlagAtAndMovePosition(changedBitPos);
+				return false;
+			}
+			return true;
+		}
+
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		public static void ReadDelta(BitPacker stream, EnemyNature oldValue, ref EnemyNature value)
+		{
+			if (stream.ReadBit())
+			{
+				int raw = default;
+				DeltaPacker<int>.ReadFunc(stream, (int)oldValue, ref raw);
+				value = (EnemyNature)raw;
+			}
+			else
+			{
+				value = Packer.Copy(ref oldValue);
+			}
+		}
+
 		/// <summary>
 		/// Registers full and delta packers for EnemyNature; the methods live in the other partial
 		/// part.

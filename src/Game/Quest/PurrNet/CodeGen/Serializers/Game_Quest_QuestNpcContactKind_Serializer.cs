@@ -14,6 +14,49 @@ namespace Game.Quest.PurrNet.CodeGen.Serializers
     [Preserve]
     public static partial class Game_Quest_QuestNpcContactKind_Serializer
     {
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Write(BitPacker stream, global::Game.Quest.QuestNpcContactKind value)
+        {
+            // The enum goes as its underlying integer.
+            Packer<int>.Write(stream, (int)value);
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Read(BitPacker stream, ref global::Game.Quest.QuestNpcContactKind value)
+        {
+            int raw = default;
+            Packer<int>.Read(stream, ref raw);
+            value = (global::Game.Quest.QuestNpcContactKind)raw;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static bool WriteDelta(BitPacker stream, global::Game.Quest.QuestNpcContactKind oldValue, global::Game.Quest.QuestNpcContactKind value)
+        {
+            int changedBitPos = stream.AdvanceOneBitAndSet();
+            bool changed = DeltaPacker<int>.WriteFunc(stream, (int)oldValue, (int)value);
+            if (!changed)
+            {
+                stream.ResetFlagAtAndMovePosition(changedBitPos);
+                return false;
+            }
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void ReadDelta(BitPacker stream, global::Game.Quest.QuestNpcContactKind oldValue, ref global::Game.Quest.QuestNpcContactKind value)
+        {
+            if (stream.ReadBit())
+            {
+                int raw = default;
+                DeltaPacker<int>.ReadFunc(stream, (int)oldValue, ref raw);
+                value = (global::Game.Quest.QuestNpcContactKind)raw;
+            }
+            else
+            {
+                value = Packer.Copy(ref oldValue);
+            }
+        }
+
         /// <summary>
         /// Registers full and delta handlers for QuestNpcContactKind, defined in this partial
         /// class.

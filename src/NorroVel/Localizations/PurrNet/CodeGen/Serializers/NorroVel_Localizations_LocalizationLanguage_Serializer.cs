@@ -15,6 +15,49 @@ namespace NorroVel.Localizations.PurrNet.CodeGen.Serializers
     [UnityEngine.Scripting.Preserve, GeneratedByIL]
     public static partial class NorroVel_Localizations_LocalizationLanguage_Serializer
     {
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Write(BitPacker stream, LocalizationLanguage value)
+        {
+            // The enum goes as its underlying integer.
+            Packer<int>.Write(stream, (int)value);
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Read(BitPacker stream, ref LocalizationLanguage value)
+        {
+            int raw = default;
+            Packer<int>.Read(stream, ref raw);
+            value = (LocalizationLanguage)raw;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static bool WriteDelta(BitPacker stream, LocalizationLanguage oldValue, LocalizationLanguage value)
+        {
+            int changedBitPos = stream.AdvanceOneBitAndSet();
+            bool changed = DeltaPacker<int>.WriteFunc(stream, (int)oldValue, (int)value);
+            if (!changed)
+            {
+                stream.ResetFlagAtAndMovePosition(changedBitPos);
+                return false;
+            }
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void ReadDelta(BitPacker stream, LocalizationLanguage oldValue, ref LocalizationLanguage value)
+        {
+            if (stream.ReadBit())
+            {
+                int raw = default;
+                DeltaPacker<int>.ReadFunc(stream, (int)oldValue, ref raw);
+                value = (LocalizationLanguage)raw;
+            }
+            else
+            {
+                value = Packer.Copy(ref oldValue);
+            }
+        }
+
         /// <summary>
         /// Wires Write, Read and the delta pair, defined in another part of this partial class,
         /// into the full and delta packers. Unlike the other types, no equality override is

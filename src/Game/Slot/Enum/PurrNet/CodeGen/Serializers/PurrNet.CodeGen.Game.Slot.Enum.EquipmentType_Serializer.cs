@@ -17,6 +17,49 @@ namespace Game.Slot.Enum.PurrNet.CodeGen.Serializers
 	[StructLayout(LayoutKind.Auto)]
 	public static partial class Game_Slot_Enum_EquipmentType_Serializer
 	{
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		public static void Write(BitPacker stream, EquipmentType value)
+		{
+			// The enum goes as its underlying integer.
+			Packer<int>.Write(stream, (int)value);
+		}
+
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		public static void Read(BitPacker stream, ref EquipmentType value)
+		{
+			int raw = default;
+			Packer<int>.Read(stream, ref raw);
+			value = (EquipmentType)raw;
+		}
+
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		public static bool WriteDelta(BitPacker stream, EquipmentType oldValue, EquipmentType value)
+		{
+			int changedBitPos = stream.AdvanceOneBitAndSet();
+			bool changed = DeltaPacker<int>.WriteFunc(stream, (int)oldValue, (int)value);
+			if (!changed)
+			{
+				stream.ResetFlagAtAndMovePosition(changedBitPos);
+				return false;
+			}
+			return true;
+		}
+
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		public static void ReadDelta(BitPacker stream, EquipmentType oldValue, ref EquipmentType value)
+		{
+			if (stream.ReadBit())
+			{
+				int raw = default;
+				DeltaPacker<int>.ReadFunc(stream, (int)oldValue, ref raw);
+				value = (EquipmentType)raw;
+			}
+			else
+			{
+				value = Packer.Copy(ref oldValue);
+			}
+		}
+
 		/// <summary>
 		/// Registers full and delta packers for EquipmentType; the method bodies are in the other
 		/// part of this partial class.
