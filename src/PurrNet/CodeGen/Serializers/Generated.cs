@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using PurrNet.Packing;
 using UnityEngine.Scripting;
 
@@ -10,6 +11,49 @@ namespace PurrNet.CodeGen.Serializers
     [Preserve]
     public static partial class TOD_StarQualityType_Serializer
     {
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Write(BitPacker stream, TOD_StarQualityType value)
+        {
+            // The enum goes as its underlying integer.
+            Packer<int>.Write(stream, (int)value);
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Read(BitPacker stream, ref TOD_StarQualityType value)
+        {
+            int raw = default;
+            Packer<int>.Read(stream, ref raw);
+            value = (TOD_StarQualityType)raw;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static bool WriteDelta(BitPacker stream, TOD_StarQualityType oldValue, TOD_StarQualityType value)
+        {
+            int changedBitPos = stream.AdvanceOneBitAndSet();
+            bool changed = DeltaPacker<int>.WriteFunc(stream, (int)oldValue, (int)value);
+            if (!changed)
+            {
+                stream.ResetFlagAtAndMovePosition(changedBitPos);
+                return false;
+            }
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void ReadDelta(BitPacker stream, TOD_StarQualityType oldValue, ref TOD_StarQualityType value)
+        {
+            if (stream.ReadBit())
+            {
+                int raw = default;
+                DeltaPacker<int>.ReadFunc(stream, (int)oldValue, ref raw);
+                value = (TOD_StarQualityType)raw;
+            }
+            else
+            {
+                value = Packer.Copy(ref oldValue);
+            }
+        }
+
         /// <summary>
         /// Every registration method in this namespace passes the same -1 argument. Keep new types
         /// consistent with it so they are registered alongside the rest.
@@ -42,6 +86,72 @@ namespace PurrNet.CodeGen.Serializers
     [Preserve]
     public static partial class TOD_CycleParameters_Serializer
     {
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Write(BitPacker stream, TOD_CycleParameters value)
+        {
+            // The fields follow the null marker in declaration order; the readers keep that order.
+            if (stream.WriteIsNull(value))
+            {
+                Packer<float>.Write(stream, value.Hour);
+                Packer<int>.Write(stream, value.Day);
+                Packer<int>.Write(stream, value.Month);
+                Packer<int>.Write(stream, value.Year);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Read(BitPacker stream, ref TOD_CycleParameters value)
+        {
+            if (stream.ReadIsNull(ref value))
+            {
+                Packer<float>.Read(stream, ref value.Hour);
+                Packer<int>.Read(stream, ref value.Day);
+                Packer<int>.Read(stream, ref value.Month);
+                Packer<int>.Read(stream, ref value.Year);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static bool WriteDelta(BitPacker stream, TOD_CycleParameters oldValue, TOD_CycleParameters value)
+        {
+            int changedBitPos = stream.AdvanceOneBitAndSet();
+            bool changed = default;
+            // A null on either side is written whole and counts as a change.
+            if (!stream.HandleNullScenarios(oldValue, value, ref changed))
+                return true;
+            changed |= DeltaPacker<float>.WriteFunc(stream, oldValue.Hour, value.Hour);
+            changed |= DeltaPacker<int>.WriteFunc(stream, oldValue.Day, value.Day);
+            changed |= DeltaPacker<int>.WriteFunc(stream, oldValue.Month, value.Month);
+            changed |= DeltaPacker<int>.WriteFunc(stream, oldValue.Year, value.Year);
+            // Nothing changed: only the cleared bit stays.
+            if (!changed)
+            {
+                stream.ResetFlagAtAndMovePosition(changedBitPos);
+                return false;
+            }
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void ReadDelta(BitPacker stream, TOD_CycleParameters oldValue, ref TOD_CycleParameters value)
+        {
+            if (stream.ReadBit())
+            {
+                if (stream.ReadIsNull(ref value))
+                {
+                    DeltaPacker<float>.ReadFunc(stream, oldValue.Hour, ref value.Hour);
+                    DeltaPacker<int>.ReadFunc(stream, oldValue.Day, ref value.Day);
+                    DeltaPacker<int>.ReadFunc(stream, oldValue.Month, ref value.Month);
+                    DeltaPacker<int>.ReadFunc(stream, oldValue.Year, ref value.Year);
+                }
+            }
+            else
+            {
+                // Unchanged: a copy of the old value, sharing nothing with it.
+                value = Packer.Copy(ref oldValue);
+            }
+        }
+
         /// <summary>
         /// The settings types register the same six packers as the enums, then add an equality
         /// override. The enums are written inside these settings types, so their packers must stay
@@ -71,6 +181,56 @@ namespace PurrNet.CodeGen.Serializers
     [Preserve]
     public static partial class TOD_WorldParameters_Serializer
     {
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Write(BitPacker stream, TOD_WorldParameters value)
+        {
+            // No fields: only the null marker goes.
+            if (stream.WriteIsNull(value))
+            {
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Read(BitPacker stream, ref TOD_WorldParameters value)
+        {
+            if (stream.ReadIsNull(ref value))
+            {
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static bool WriteDelta(BitPacker stream, TOD_WorldParameters oldValue, TOD_WorldParameters value)
+        {
+            int changedBitPos = stream.AdvanceOneBitAndSet();
+            bool changed = default;
+            // A null on either side is written whole and counts as a change.
+            if (!stream.HandleNullScenarios(oldValue, value, ref changed))
+                return true;
+            // Nothing changed: only the cleared bit stays.
+            if (!changed)
+            {
+                stream.ResetFlagAtAndMovePosition(changedBitPos);
+                return false;
+            }
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void ReadDelta(BitPacker stream, TOD_WorldParameters oldValue, ref TOD_WorldParameters value)
+        {
+            if (stream.ReadBit())
+            {
+                if (stream.ReadIsNull(ref value))
+                {
+                }
+            }
+            else
+            {
+                // Unchanged: a copy of the old value, sharing nothing with it.
+                value = Packer.Copy(ref oldValue);
+            }
+        }
+
         [RegisterPackers(-1)]
         internal static void Register_Type_Generated_PurrNet()
         {
@@ -89,6 +249,56 @@ namespace PurrNet.CodeGen.Serializers
     [Preserve]
     public static partial class TOD_AtmosphereParameters_Serializer
     {
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Write(BitPacker stream, TOD_AtmosphereParameters value)
+        {
+            // No fields: only the null marker goes.
+            if (stream.WriteIsNull(value))
+            {
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Read(BitPacker stream, ref TOD_AtmosphereParameters value)
+        {
+            if (stream.ReadIsNull(ref value))
+            {
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static bool WriteDelta(BitPacker stream, TOD_AtmosphereParameters oldValue, TOD_AtmosphereParameters value)
+        {
+            int changedBitPos = stream.AdvanceOneBitAndSet();
+            bool changed = default;
+            // A null on either side is written whole and counts as a change.
+            if (!stream.HandleNullScenarios(oldValue, value, ref changed))
+                return true;
+            // Nothing changed: only the cleared bit stays.
+            if (!changed)
+            {
+                stream.ResetFlagAtAndMovePosition(changedBitPos);
+                return false;
+            }
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void ReadDelta(BitPacker stream, TOD_AtmosphereParameters oldValue, ref TOD_AtmosphereParameters value)
+        {
+            if (stream.ReadBit())
+            {
+                if (stream.ReadIsNull(ref value))
+                {
+                }
+            }
+            else
+            {
+                // Unchanged: a copy of the old value, sharing nothing with it.
+                value = Packer.Copy(ref oldValue);
+            }
+        }
+
         [RegisterPackers(-1)]
         internal static void Register_Type_Generated_PurrNet()
         {
@@ -108,6 +318,56 @@ namespace PurrNet.CodeGen.Serializers
     [Preserve]
     public static partial class TOD_DayParameters_Serializer
     {
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Write(BitPacker stream, TOD_DayParameters value)
+        {
+            // No fields: only the null marker goes.
+            if (stream.WriteIsNull(value))
+            {
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Read(BitPacker stream, ref TOD_DayParameters value)
+        {
+            if (stream.ReadIsNull(ref value))
+            {
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static bool WriteDelta(BitPacker stream, TOD_DayParameters oldValue, TOD_DayParameters value)
+        {
+            int changedBitPos = stream.AdvanceOneBitAndSet();
+            bool changed = default;
+            // A null on either side is written whole and counts as a change.
+            if (!stream.HandleNullScenarios(oldValue, value, ref changed))
+                return true;
+            // Nothing changed: only the cleared bit stays.
+            if (!changed)
+            {
+                stream.ResetFlagAtAndMovePosition(changedBitPos);
+                return false;
+            }
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void ReadDelta(BitPacker stream, TOD_DayParameters oldValue, ref TOD_DayParameters value)
+        {
+            if (stream.ReadBit())
+            {
+                if (stream.ReadIsNull(ref value))
+                {
+                }
+            }
+            else
+            {
+                // Unchanged: a copy of the old value, sharing nothing with it.
+                value = Packer.Copy(ref oldValue);
+            }
+        }
+
         [RegisterPackers(-1)]
         internal static void Register_Type_Generated_PurrNet()
         {
@@ -126,6 +386,56 @@ namespace PurrNet.CodeGen.Serializers
     [Preserve]
     public static partial class TOD_NightParameters_Serializer
     {
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Write(BitPacker stream, TOD_NightParameters value)
+        {
+            // No fields: only the null marker goes.
+            if (stream.WriteIsNull(value))
+            {
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Read(BitPacker stream, ref TOD_NightParameters value)
+        {
+            if (stream.ReadIsNull(ref value))
+            {
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static bool WriteDelta(BitPacker stream, TOD_NightParameters oldValue, TOD_NightParameters value)
+        {
+            int changedBitPos = stream.AdvanceOneBitAndSet();
+            bool changed = default;
+            // A null on either side is written whole and counts as a change.
+            if (!stream.HandleNullScenarios(oldValue, value, ref changed))
+                return true;
+            // Nothing changed: only the cleared bit stays.
+            if (!changed)
+            {
+                stream.ResetFlagAtAndMovePosition(changedBitPos);
+                return false;
+            }
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void ReadDelta(BitPacker stream, TOD_NightParameters oldValue, ref TOD_NightParameters value)
+        {
+            if (stream.ReadBit())
+            {
+                if (stream.ReadIsNull(ref value))
+                {
+                }
+            }
+            else
+            {
+                // Unchanged: a copy of the old value, sharing nothing with it.
+                value = Packer.Copy(ref oldValue);
+            }
+        }
+
         [RegisterPackers(-1)]
         internal static void Register_Type_Generated_PurrNet()
         {
@@ -145,6 +455,56 @@ namespace PurrNet.CodeGen.Serializers
     [Preserve]
     public static partial class TOD_SunParameters_Serializer
     {
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Write(BitPacker stream, TOD_SunParameters value)
+        {
+            // No fields: only the null marker goes.
+            if (stream.WriteIsNull(value))
+            {
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Read(BitPacker stream, ref TOD_SunParameters value)
+        {
+            if (stream.ReadIsNull(ref value))
+            {
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static bool WriteDelta(BitPacker stream, TOD_SunParameters oldValue, TOD_SunParameters value)
+        {
+            int changedBitPos = stream.AdvanceOneBitAndSet();
+            bool changed = default;
+            // A null on either side is written whole and counts as a change.
+            if (!stream.HandleNullScenarios(oldValue, value, ref changed))
+                return true;
+            // Nothing changed: only the cleared bit stays.
+            if (!changed)
+            {
+                stream.ResetFlagAtAndMovePosition(changedBitPos);
+                return false;
+            }
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void ReadDelta(BitPacker stream, TOD_SunParameters oldValue, ref TOD_SunParameters value)
+        {
+            if (stream.ReadBit())
+            {
+                if (stream.ReadIsNull(ref value))
+                {
+                }
+            }
+            else
+            {
+                // Unchanged: a copy of the old value, sharing nothing with it.
+                value = Packer.Copy(ref oldValue);
+            }
+        }
+
         [RegisterPackers(-1)]
         internal static void Register_Type_Generated_PurrNet()
         {
@@ -163,6 +523,56 @@ namespace PurrNet.CodeGen.Serializers
     [Preserve]
     public static partial class TOD_MoonParameters_Serializer
     {
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Write(BitPacker stream, TOD_MoonParameters value)
+        {
+            // No fields: only the null marker goes.
+            if (stream.WriteIsNull(value))
+            {
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Read(BitPacker stream, ref TOD_MoonParameters value)
+        {
+            if (stream.ReadIsNull(ref value))
+            {
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static bool WriteDelta(BitPacker stream, TOD_MoonParameters oldValue, TOD_MoonParameters value)
+        {
+            int changedBitPos = stream.AdvanceOneBitAndSet();
+            bool changed = default;
+            // A null on either side is written whole and counts as a change.
+            if (!stream.HandleNullScenarios(oldValue, value, ref changed))
+                return true;
+            // Nothing changed: only the cleared bit stays.
+            if (!changed)
+            {
+                stream.ResetFlagAtAndMovePosition(changedBitPos);
+                return false;
+            }
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void ReadDelta(BitPacker stream, TOD_MoonParameters oldValue, ref TOD_MoonParameters value)
+        {
+            if (stream.ReadBit())
+            {
+                if (stream.ReadIsNull(ref value))
+                {
+                }
+            }
+            else
+            {
+                // Unchanged: a copy of the old value, sharing nothing with it.
+                value = Packer.Copy(ref oldValue);
+            }
+        }
+
         [RegisterPackers(-1)]
         internal static void Register_Type_Generated_PurrNet()
         {
@@ -182,6 +592,49 @@ namespace PurrNet.CodeGen.Serializers
     [Preserve]
     public static partial class TOD_MoonPositionType_Serializer
     {
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Write(BitPacker stream, TOD_MoonPositionType value)
+        {
+            // The enum goes as its underlying integer.
+            Packer<int>.Write(stream, (int)value);
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Read(BitPacker stream, ref TOD_MoonPositionType value)
+        {
+            int raw = default;
+            Packer<int>.Read(stream, ref raw);
+            value = (TOD_MoonPositionType)raw;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static bool WriteDelta(BitPacker stream, TOD_MoonPositionType oldValue, TOD_MoonPositionType value)
+        {
+            int changedBitPos = stream.AdvanceOneBitAndSet();
+            bool changed = DeltaPacker<int>.WriteFunc(stream, (int)oldValue, (int)value);
+            if (!changed)
+            {
+                stream.ResetFlagAtAndMovePosition(changedBitPos);
+                return false;
+            }
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void ReadDelta(BitPacker stream, TOD_MoonPositionType oldValue, ref TOD_MoonPositionType value)
+        {
+            if (stream.ReadBit())
+            {
+                int raw = default;
+                DeltaPacker<int>.ReadFunc(stream, (int)oldValue, ref raw);
+                value = (TOD_MoonPositionType)raw;
+            }
+            else
+            {
+                value = Packer.Copy(ref oldValue);
+            }
+        }
+
         /// <summary>
         /// Enum packers have no PurrEquality.Override call. Their equality is left as it is.
         /// </summary>
@@ -200,6 +653,56 @@ namespace PurrNet.CodeGen.Serializers
     [Preserve]
     public static partial class TOD_StarParameters_Serializer
     {
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Write(BitPacker stream, TOD_StarParameters value)
+        {
+            // No fields: only the null marker goes.
+            if (stream.WriteIsNull(value))
+            {
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Read(BitPacker stream, ref TOD_StarParameters value)
+        {
+            if (stream.ReadIsNull(ref value))
+            {
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static bool WriteDelta(BitPacker stream, TOD_StarParameters oldValue, TOD_StarParameters value)
+        {
+            int changedBitPos = stream.AdvanceOneBitAndSet();
+            bool changed = default;
+            // A null on either side is written whole and counts as a change.
+            if (!stream.HandleNullScenarios(oldValue, value, ref changed))
+                return true;
+            // Nothing changed: only the cleared bit stays.
+            if (!changed)
+            {
+                stream.ResetFlagAtAndMovePosition(changedBitPos);
+                return false;
+            }
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void ReadDelta(BitPacker stream, TOD_StarParameters oldValue, ref TOD_StarParameters value)
+        {
+            if (stream.ReadBit())
+            {
+                if (stream.ReadIsNull(ref value))
+                {
+                }
+            }
+            else
+            {
+                // Unchanged: a copy of the old value, sharing nothing with it.
+                value = Packer.Copy(ref oldValue);
+            }
+        }
+
         [RegisterPackers(-1)]
         internal static void Register_Type_Generated_PurrNet()
         {
@@ -219,6 +722,49 @@ namespace PurrNet.CodeGen.Serializers
     [Preserve]
     public static partial class TOD_StarsPositionType_Serializer
     {
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Write(BitPacker stream, TOD_StarsPositionType value)
+        {
+            // The enum goes as its underlying integer.
+            Packer<int>.Write(stream, (int)value);
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Read(BitPacker stream, ref TOD_StarsPositionType value)
+        {
+            int raw = default;
+            Packer<int>.Read(stream, ref raw);
+            value = (TOD_StarsPositionType)raw;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static bool WriteDelta(BitPacker stream, TOD_StarsPositionType oldValue, TOD_StarsPositionType value)
+        {
+            int changedBitPos = stream.AdvanceOneBitAndSet();
+            bool changed = DeltaPacker<int>.WriteFunc(stream, (int)oldValue, (int)value);
+            if (!changed)
+            {
+                stream.ResetFlagAtAndMovePosition(changedBitPos);
+                return false;
+            }
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void ReadDelta(BitPacker stream, TOD_StarsPositionType oldValue, ref TOD_StarsPositionType value)
+        {
+            if (stream.ReadBit())
+            {
+                int raw = default;
+                DeltaPacker<int>.ReadFunc(stream, (int)oldValue, ref raw);
+                value = (TOD_StarsPositionType)raw;
+            }
+            else
+            {
+                value = Packer.Copy(ref oldValue);
+            }
+        }
+
         /// <summary>
         /// Enum serializer registered outside the region that holds the other enum serializers. Its
         /// placement does not change registration.
@@ -239,6 +785,68 @@ namespace PurrNet.CodeGen.Serializers
     [Preserve]
     public static partial class TOD_CloudParameters_Serializer
     {
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Write(BitPacker stream, TOD_CloudParameters value)
+        {
+            // The fields follow the null marker in declaration order; the readers keep that order.
+            if (stream.WriteIsNull(value))
+            {
+                Packer<float>.Write(stream, value.Scattering);
+                Packer<float>.Write(stream, value.Brightness);
+                Packer<float>.Write(stream, value.Saturation);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Read(BitPacker stream, ref TOD_CloudParameters value)
+        {
+            if (stream.ReadIsNull(ref value))
+            {
+                Packer<float>.Read(stream, ref value.Scattering);
+                Packer<float>.Read(stream, ref value.Brightness);
+                Packer<float>.Read(stream, ref value.Saturation);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static bool WriteDelta(BitPacker stream, TOD_CloudParameters oldValue, TOD_CloudParameters value)
+        {
+            int changedBitPos = stream.AdvanceOneBitAndSet();
+            bool changed = default;
+            // A null on either side is written whole and counts as a change.
+            if (!stream.HandleNullScenarios(oldValue, value, ref changed))
+                return true;
+            changed |= DeltaPacker<float>.WriteFunc(stream, oldValue.Scattering, value.Scattering);
+            changed |= DeltaPacker<float>.WriteFunc(stream, oldValue.Brightness, value.Brightness);
+            changed |= DeltaPacker<float>.WriteFunc(stream, oldValue.Saturation, value.Saturation);
+            // Nothing changed: only the cleared bit stays.
+            if (!changed)
+            {
+                stream.ResetFlagAtAndMovePosition(changedBitPos);
+                return false;
+            }
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void ReadDelta(BitPacker stream, TOD_CloudParameters oldValue, ref TOD_CloudParameters value)
+        {
+            if (stream.ReadBit())
+            {
+                if (stream.ReadIsNull(ref value))
+                {
+                    DeltaPacker<float>.ReadFunc(stream, oldValue.Scattering, ref value.Scattering);
+                    DeltaPacker<float>.ReadFunc(stream, oldValue.Brightness, ref value.Brightness);
+                    DeltaPacker<float>.ReadFunc(stream, oldValue.Saturation, ref value.Saturation);
+                }
+            }
+            else
+            {
+                // Unchanged: a copy of the old value, sharing nothing with it.
+                value = Packer.Copy(ref oldValue);
+            }
+        }
+
         [RegisterPackers(-1)]
         internal static void Register_Type_Generated_PurrNet()
         {
@@ -257,6 +865,60 @@ namespace PurrNet.CodeGen.Serializers
     [Preserve]
     public static partial class TOD_LightParameters_Serializer
     {
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Write(BitPacker stream, TOD_LightParameters value)
+        {
+            // The fields follow the null marker in declaration order; the readers keep that order.
+            if (stream.WriteIsNull(value))
+            {
+                Packer<float>.Write(stream, value.UpdateInterval);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Read(BitPacker stream, ref TOD_LightParameters value)
+        {
+            if (stream.ReadIsNull(ref value))
+            {
+                Packer<float>.Read(stream, ref value.UpdateInterval);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static bool WriteDelta(BitPacker stream, TOD_LightParameters oldValue, TOD_LightParameters value)
+        {
+            int changedBitPos = stream.AdvanceOneBitAndSet();
+            bool changed = default;
+            // A null on either side is written whole and counts as a change.
+            if (!stream.HandleNullScenarios(oldValue, value, ref changed))
+                return true;
+            changed |= DeltaPacker<float>.WriteFunc(stream, oldValue.UpdateInterval, value.UpdateInterval);
+            // Nothing changed: only the cleared bit stays.
+            if (!changed)
+            {
+                stream.ResetFlagAtAndMovePosition(changedBitPos);
+                return false;
+            }
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void ReadDelta(BitPacker stream, TOD_LightParameters oldValue, ref TOD_LightParameters value)
+        {
+            if (stream.ReadBit())
+            {
+                if (stream.ReadIsNull(ref value))
+                {
+                    DeltaPacker<float>.ReadFunc(stream, oldValue.UpdateInterval, ref value.UpdateInterval);
+                }
+            }
+            else
+            {
+                // Unchanged: a copy of the old value, sharing nothing with it.
+                value = Packer.Copy(ref oldValue);
+            }
+        }
+
         [RegisterPackers(-1)]
         internal static void Register_Type_Generated_PurrNet()
         {
@@ -275,6 +937,56 @@ namespace PurrNet.CodeGen.Serializers
     [Preserve]
     public static partial class TOD_FogParameters_Serializer
     {
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Write(BitPacker stream, TOD_FogParameters value)
+        {
+            // No fields: only the null marker goes.
+            if (stream.WriteIsNull(value))
+            {
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Read(BitPacker stream, ref TOD_FogParameters value)
+        {
+            if (stream.ReadIsNull(ref value))
+            {
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static bool WriteDelta(BitPacker stream, TOD_FogParameters oldValue, TOD_FogParameters value)
+        {
+            int changedBitPos = stream.AdvanceOneBitAndSet();
+            bool changed = default;
+            // A null on either side is written whole and counts as a change.
+            if (!stream.HandleNullScenarios(oldValue, value, ref changed))
+                return true;
+            // Nothing changed: only the cleared bit stays.
+            if (!changed)
+            {
+                stream.ResetFlagAtAndMovePosition(changedBitPos);
+                return false;
+            }
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void ReadDelta(BitPacker stream, TOD_FogParameters oldValue, ref TOD_FogParameters value)
+        {
+            if (stream.ReadBit())
+            {
+                if (stream.ReadIsNull(ref value))
+                {
+                }
+            }
+            else
+            {
+                // Unchanged: a copy of the old value, sharing nothing with it.
+                value = Packer.Copy(ref oldValue);
+            }
+        }
+
         [RegisterPackers(-1)]
         internal static void Register_Type_Generated_PurrNet()
         {
@@ -293,6 +1005,49 @@ namespace PurrNet.CodeGen.Serializers
     [Preserve]
     public static partial class TOD_FogType_Serializer
     {
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Write(BitPacker stream, TOD_FogType value)
+        {
+            // The enum goes as its underlying integer.
+            Packer<int>.Write(stream, (int)value);
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Read(BitPacker stream, ref TOD_FogType value)
+        {
+            int raw = default;
+            Packer<int>.Read(stream, ref raw);
+            value = (TOD_FogType)raw;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static bool WriteDelta(BitPacker stream, TOD_FogType oldValue, TOD_FogType value)
+        {
+            int changedBitPos = stream.AdvanceOneBitAndSet();
+            bool changed = DeltaPacker<int>.WriteFunc(stream, (int)oldValue, (int)value);
+            if (!changed)
+            {
+                stream.ResetFlagAtAndMovePosition(changedBitPos);
+                return false;
+            }
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void ReadDelta(BitPacker stream, TOD_FogType oldValue, ref TOD_FogType value)
+        {
+            if (stream.ReadBit())
+            {
+                int raw = default;
+                DeltaPacker<int>.ReadFunc(stream, (int)oldValue, ref raw);
+                value = (TOD_FogType)raw;
+            }
+            else
+            {
+                value = Packer.Copy(ref oldValue);
+            }
+        }
+
         /// <summary>
         /// Packers for the fog mode enum. A reader must accept only values the writer can produce.
         /// </summary>
@@ -312,6 +1067,60 @@ namespace PurrNet.CodeGen.Serializers
     [Preserve]
     public static partial class TOD_AmbientParameters_Serializer
     {
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Write(BitPacker stream, TOD_AmbientParameters value)
+        {
+            // The fields follow the null marker in declaration order; the readers keep that order.
+            if (stream.WriteIsNull(value))
+            {
+                Packer<float>.Write(stream, value.UpdateInterval);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Read(BitPacker stream, ref TOD_AmbientParameters value)
+        {
+            if (stream.ReadIsNull(ref value))
+            {
+                Packer<float>.Read(stream, ref value.UpdateInterval);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static bool WriteDelta(BitPacker stream, TOD_AmbientParameters oldValue, TOD_AmbientParameters value)
+        {
+            int changedBitPos = stream.AdvanceOneBitAndSet();
+            bool changed = default;
+            // A null on either side is written whole and counts as a change.
+            if (!stream.HandleNullScenarios(oldValue, value, ref changed))
+                return true;
+            changed |= DeltaPacker<float>.WriteFunc(stream, oldValue.UpdateInterval, value.UpdateInterval);
+            // Nothing changed: only the cleared bit stays.
+            if (!changed)
+            {
+                stream.ResetFlagAtAndMovePosition(changedBitPos);
+                return false;
+            }
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void ReadDelta(BitPacker stream, TOD_AmbientParameters oldValue, ref TOD_AmbientParameters value)
+        {
+            if (stream.ReadBit())
+            {
+                if (stream.ReadIsNull(ref value))
+                {
+                    DeltaPacker<float>.ReadFunc(stream, oldValue.UpdateInterval, ref value.UpdateInterval);
+                }
+            }
+            else
+            {
+                // Unchanged: a copy of the old value, sharing nothing with it.
+                value = Packer.Copy(ref oldValue);
+            }
+        }
+
         [RegisterPackers(-1)]
         internal static void Register_Type_Generated_PurrNet()
         {
@@ -331,6 +1140,49 @@ namespace PurrNet.CodeGen.Serializers
     [Preserve]
     public static partial class TOD_AmbientType_Serializer
     {
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Write(BitPacker stream, TOD_AmbientType value)
+        {
+            // The enum goes as its underlying integer.
+            Packer<int>.Write(stream, (int)value);
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Read(BitPacker stream, ref TOD_AmbientType value)
+        {
+            int raw = default;
+            Packer<int>.Read(stream, ref raw);
+            value = (TOD_AmbientType)raw;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static bool WriteDelta(BitPacker stream, TOD_AmbientType oldValue, TOD_AmbientType value)
+        {
+            int changedBitPos = stream.AdvanceOneBitAndSet();
+            bool changed = DeltaPacker<int>.WriteFunc(stream, (int)oldValue, (int)value);
+            if (!changed)
+            {
+                stream.ResetFlagAtAndMovePosition(changedBitPos);
+                return false;
+            }
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void ReadDelta(BitPacker stream, TOD_AmbientType oldValue, ref TOD_AmbientType value)
+        {
+            if (stream.ReadBit())
+            {
+                int raw = default;
+                DeltaPacker<int>.ReadFunc(stream, (int)oldValue, ref raw);
+                value = (TOD_AmbientType)raw;
+            }
+            else
+            {
+                value = Packer.Copy(ref oldValue);
+            }
+        }
+
         [RegisterPackers(-1)]
         internal static void Register_Type_Generated_PurrNet()
         {
@@ -347,6 +1199,60 @@ namespace PurrNet.CodeGen.Serializers
     [Preserve]
     public static partial class TOD_ReflectionParameters_Serializer
     {
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Write(BitPacker stream, TOD_ReflectionParameters value)
+        {
+            // The fields follow the null marker in declaration order; the readers keep that order.
+            if (stream.WriteIsNull(value))
+            {
+                Packer<float>.Write(stream, value.UpdateInterval);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Read(BitPacker stream, ref TOD_ReflectionParameters value)
+        {
+            if (stream.ReadIsNull(ref value))
+            {
+                Packer<float>.Read(stream, ref value.UpdateInterval);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static bool WriteDelta(BitPacker stream, TOD_ReflectionParameters oldValue, TOD_ReflectionParameters value)
+        {
+            int changedBitPos = stream.AdvanceOneBitAndSet();
+            bool changed = default;
+            // A null on either side is written whole and counts as a change.
+            if (!stream.HandleNullScenarios(oldValue, value, ref changed))
+                return true;
+            changed |= DeltaPacker<float>.WriteFunc(stream, oldValue.UpdateInterval, value.UpdateInterval);
+            // Nothing changed: only the cleared bit stays.
+            if (!changed)
+            {
+                stream.ResetFlagAtAndMovePosition(changedBitPos);
+                return false;
+            }
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void ReadDelta(BitPacker stream, TOD_ReflectionParameters oldValue, ref TOD_ReflectionParameters value)
+        {
+            if (stream.ReadBit())
+            {
+                if (stream.ReadIsNull(ref value))
+                {
+                    DeltaPacker<float>.ReadFunc(stream, oldValue.UpdateInterval, ref value.UpdateInterval);
+                }
+            }
+            else
+            {
+                // Unchanged: a copy of the old value, sharing nothing with it.
+                value = Packer.Copy(ref oldValue);
+            }
+        }
+
         [RegisterPackers(-1)]
         internal static void Register_Type_Generated_PurrNet()
         {
@@ -366,6 +1272,49 @@ namespace PurrNet.CodeGen.Serializers
     [Preserve]
     public static partial class TOD_ReflectionType_Serializer
     {
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Write(BitPacker stream, TOD_ReflectionType value)
+        {
+            // The enum goes as its underlying integer.
+            Packer<int>.Write(stream, (int)value);
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void Read(BitPacker stream, ref TOD_ReflectionType value)
+        {
+            int raw = default;
+            Packer<int>.Read(stream, ref raw);
+            value = (TOD_ReflectionType)raw;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static bool WriteDelta(BitPacker stream, TOD_ReflectionType oldValue, TOD_ReflectionType value)
+        {
+            int changedBitPos = stream.AdvanceOneBitAndSet();
+            bool changed = DeltaPacker<int>.WriteFunc(stream, (int)oldValue, (int)value);
+            if (!changed)
+            {
+                stream.ResetFlagAtAndMovePosition(changedBitPos);
+                return false;
+            }
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static void ReadDelta(BitPacker stream, TOD_ReflectionType oldValue, ref TOD_ReflectionType value)
+        {
+            if (stream.ReadBit())
+            {
+                int raw = default;
+                DeltaPacker<int>.ReadFunc(stream, (int)oldValue, ref raw);
+                value = (TOD_ReflectionType)raw;
+            }
+            else
+            {
+                value = Packer.Copy(ref oldValue);
+            }
+        }
+
         /// <summary>
         /// Last registration in the file. Registration order here does not matter, because each
         /// packer is keyed by its own type.

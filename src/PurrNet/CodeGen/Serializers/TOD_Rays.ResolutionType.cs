@@ -18,27 +18,23 @@ namespace PurrNet.CodeGen.Serializers {
     [UnityEngine.Scripting.PreserveAttribute]
     public static partial class TOD_Rays_ResolutionType_Serializer {
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static void Write(BitPacker stream, global::TOD_Rays.ResolutionType value)
-        {
+        public static void Write(BitPacker stream, global::TOD_Rays.ResolutionType value) {
             // The enum goes as its underlying integer.
             Packer<int>.Write(stream, (int)value);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static void Read(BitPacker stream, ref global::TOD_Rays.ResolutionType value)
-        {
+        public static void Read(BitPacker stream, ref global::TOD_Rays.ResolutionType value) {
             int raw = default;
             Packer<int>.Read(stream, ref raw);
             value = (global::TOD_Rays.ResolutionType)raw;
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static bool WriteDelta(BitPacker stream, global::TOD_Rays.ResolutionType oldValue, global::TOD_Rays.ResolutionType value)
-        {
+        public static bool WriteDelta(BitPacker stream, global::TOD_Rays.ResolutionType oldValue, global::TOD_Rays.ResolutionType value) {
             int changedBitPos = stream.AdvanceOneBitAndSet();
             bool changed = DeltaPacker<int>.WriteFunc(stream, (int)oldValue, (int)value);
-            if (!changed)
-            {
+            if (!changed) {
                 stream.ResetFlagAtAndMovePosition(changedBitPos);
                 return false;
             }
@@ -46,23 +42,18 @@ namespace PurrNet.CodeGen.Serializers {
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static void ReadDelta(BitPacker stream, global::TOD_Rays.ResolutionType oldValue, ref global::TOD_Rays.ResolutionType value)
-        {
-            if (stream.ReadBit())
-            {
+        public static void ReadDelta(BitPacker stream, global::TOD_Rays.ResolutionType oldValue, ref global::TOD_Rays.ResolutionType value) {
+            if (stream.ReadBit()) {
                 int raw = default;
                 DeltaPacker<int>.ReadFunc(stream, (int)oldValue, ref raw);
                 value = (global::TOD_Rays.ResolutionType)raw;
-            }
-            else
-            {
+            } else {
                 value = Packer.Copy(ref oldValue);
             }
         }
 
         /// <summary>
-        /// Registers the packers for this enum. The class is partial, so the Write, WriteDelta,
-        /// Read and ReadDelta methods bound here are defined in the other part of the class.
+        /// Registers the packers for this enum.
         /// </summary>
         [RegisterPackers(-1)]
         internal static void Register_Type_Generated_PurrNet() {

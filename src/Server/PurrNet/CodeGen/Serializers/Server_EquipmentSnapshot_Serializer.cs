@@ -12,6 +12,52 @@ namespace Server.PurrNet.CodeGen.Serializers;
 [Preserve]
 public static partial class Server_EquipmentSnapshot_Serializer
 {
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static void Write(BitPacker stream, Server.EquipmentSnapshot value)
+    {
+        // The fields in declaration order; the readers keep that order.
+        Packer<uint>.Write(stream, value.Sequence);
+        Packer<global::Server.EquipmentSnapshotItem[]>.Write(stream, value.Items);
+    }
+
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static void Read(BitPacker stream, ref Server.EquipmentSnapshot value)
+    {
+        Packer<uint>.Read(stream, ref value.Sequence);
+        Packer<global::Server.EquipmentSnapshotItem[]>.Read(stream, ref value.Items);
+    }
+
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static bool WriteDelta(BitPacker stream, Server.EquipmentSnapshot oldValue, Server.EquipmentSnapshot value)
+    {
+        int changedBitPos = stream.AdvanceOneBitAndSet();
+        bool changed = default;
+        changed |= DeltaPacker<uint>.WriteFunc(stream, oldValue.Sequence, value.Sequence);
+        changed |= DeltaPacker<global::Server.EquipmentSnapshotItem[]>.WriteFunc(stream, oldValue.Items, value.Items);
+        // Nothing changed: only the cleared bit stays.
+        if (!changed)
+        {
+            stream.ResetFlagAtAndMovePosition(changedBitPos);
+            return false;
+        }
+        return true;
+    }
+
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static void ReadDelta(BitPacker stream, Server.EquipmentSnapshot oldValue, ref Server.EquipmentSnapshot value)
+    {
+        if (stream.ReadBit())
+        {
+            DeltaPacker<uint>.ReadFunc(stream, oldValue.Sequence, ref value.Sequence);
+            DeltaPacker<global::Server.EquipmentSnapshotItem[]>.ReadFunc(stream, oldValue.Items, ref value.Items);
+        }
+        else
+        {
+            // Unchanged: a copy of the old value, sharing nothing with it.
+            value = Packer.Copy(ref oldValue);
+        }
+    }
+
     /// <summary>
     /// Registers full and delta packers for EquipmentSnapshot, mirroring the inventory snapshot.
     /// </summary>

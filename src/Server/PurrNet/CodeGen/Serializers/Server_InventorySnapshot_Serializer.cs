@@ -12,6 +12,56 @@ namespace Server.PurrNet.CodeGen.Serializers;
 [Preserve]
 public static partial class Server_InventorySnapshot_Serializer
 {
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static void Write(BitPacker stream, Server.InventorySnapshot value)
+    {
+        // The fields in declaration order; the readers keep that order.
+        Packer<uint>.Write(stream, value.Sequence);
+        Packer<global::Server.InventorySnapshotItem[]>.Write(stream, value.BagItems);
+        Packer<global::Server.InventorySnapshotItem[]>.Write(stream, value.WarehouseItems);
+    }
+
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static void Read(BitPacker stream, ref Server.InventorySnapshot value)
+    {
+        Packer<uint>.Read(stream, ref value.Sequence);
+        Packer<global::Server.InventorySnapshotItem[]>.Read(stream, ref value.BagItems);
+        Packer<global::Server.InventorySnapshotItem[]>.Read(stream, ref value.WarehouseItems);
+    }
+
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static bool WriteDelta(BitPacker stream, Server.InventorySnapshot oldValue, Server.InventorySnapshot value)
+    {
+        int changedBitPos = stream.AdvanceOneBitAndSet();
+        bool changed = default;
+        changed |= DeltaPacker<uint>.WriteFunc(stream, oldValue.Sequence, value.Sequence);
+        changed |= DeltaPacker<global::Server.InventorySnapshotItem[]>.WriteFunc(stream, oldValue.BagItems, value.BagItems);
+        changed |= DeltaPacker<global::Server.InventorySnapshotItem[]>.WriteFunc(stream, oldValue.WarehouseItems, value.WarehouseItems);
+        // Nothing changed: only the cleared bit stays.
+        if (!changed)
+        {
+            stream.ResetFlagAtAndMovePosition(changedBitPos);
+            return false;
+        }
+        return true;
+    }
+
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static void ReadDelta(BitPacker stream, Server.InventorySnapshot oldValue, ref Server.InventorySnapshot value)
+    {
+        if (stream.ReadBit())
+        {
+            DeltaPacker<uint>.ReadFunc(stream, oldValue.Sequence, ref value.Sequence);
+            DeltaPacker<global::Server.InventorySnapshotItem[]>.ReadFunc(stream, oldValue.BagItems, ref value.BagItems);
+            DeltaPacker<global::Server.InventorySnapshotItem[]>.ReadFunc(stream, oldValue.WarehouseItems, ref value.WarehouseItems);
+        }
+        else
+        {
+            // Unchanged: a copy of the old value, sharing nothing with it.
+            value = Packer.Copy(ref oldValue);
+        }
+    }
+
     /// <summary>
     /// Registers full and delta writers and readers for InventorySnapshot.
     /// </summary>

@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using PurrNet.Packing;
 using UnityEngine.Scripting;
 
@@ -7,6 +8,52 @@ namespace Server.PurrNet.CodeGen.Serializers
 	[GeneratedByIL]
 	public static partial class Server_QuestSnapshot_Serializer
 	{
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		public static void Write(BitPacker stream, QuestSnapshot value)
+		{
+			// The fields in declaration order; the readers keep that order.
+			Packer<uint>.Write(stream, value.Sequence);
+			Packer<global::Server.QuestSnapshotItem[]>.Write(stream, value.Items);
+		}
+
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		public static void Read(BitPacker stream, ref QuestSnapshot value)
+		{
+			Packer<uint>.Read(stream, ref value.Sequence);
+			Packer<global::Server.QuestSnapshotItem[]>.Read(stream, ref value.Items);
+		}
+
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		public static bool WriteDelta(BitPacker stream, QuestSnapshot oldValue, QuestSnapshot value)
+		{
+			int changedBitPos = stream.AdvanceOneBitAndSet();
+			bool changed = default;
+			changed |= DeltaPacker<uint>.WriteFunc(stream, oldValue.Sequence, value.Sequence);
+			changed |= DeltaPacker<global::Server.QuestSnapshotItem[]>.WriteFunc(stream, oldValue.Items, value.Items);
+			// Nothing changed: only the cleared bit stays.
+			if (!changed)
+			{
+				stream.ResetFlagAtAndMovePosition(changedBitPos);
+				return false;
+			}
+			return true;
+		}
+
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		public static void ReadDelta(BitPacker stream, QuestSnapshot oldValue, ref QuestSnapshot value)
+		{
+			if (stream.ReadBit())
+			{
+				DeltaPacker<uint>.ReadFunc(stream, oldValue.Sequence, ref value.Sequence);
+				DeltaPacker<global::Server.QuestSnapshotItem[]>.ReadFunc(stream, oldValue.Items, ref value.Items);
+			}
+			else
+			{
+				// Unchanged: a copy of the old value, sharing nothing with it.
+				value = Packer.Copy(ref oldValue);
+			}
+		}
+
 		/// <summary>
 		/// Registers QuestSnapshot with the full, delta and native delta packers, plus copy and
 		/// equality overrides.

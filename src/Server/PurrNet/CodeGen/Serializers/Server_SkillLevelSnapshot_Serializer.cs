@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using PurrNet.Packing;
 using UnityEngine.Scripting;
 
@@ -7,6 +8,52 @@ namespace Server.PurrNet.CodeGen.Serializers
 	[GeneratedByIL]
 	public static partial class Server_SkillLevelSnapshot_Serializer
 	{
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		public static void Write(BitPacker stream, SkillLevelSnapshot value)
+		{
+			// The fields in declaration order; the readers keep that order.
+			Packer<int>.Write(stream, value.SkillId);
+			Packer<ushort>.Write(stream, value.Level);
+		}
+
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		public static void Read(BitPacker stream, ref SkillLevelSnapshot value)
+		{
+			Packer<int>.Read(stream, ref value.SkillId);
+			Packer<ushort>.Read(stream, ref value.Level);
+		}
+
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		public static bool WriteDelta(BitPacker stream, SkillLevelSnapshot oldValue, SkillLevelSnapshot value)
+		{
+			int changedBitPos = stream.AdvanceOneBitAndSet();
+			bool changed = default;
+			changed |= DeltaPacker<int>.WriteFunc(stream, oldValue.SkillId, value.SkillId);
+			changed |= DeltaPacker<ushort>.WriteFunc(stream, oldValue.Level, value.Level);
+			// Nothing changed: only the cleared bit stays.
+			if (!changed)
+			{
+				stream.ResetFlagAtAndMovePosition(changedBitPos);
+				return false;
+			}
+			return true;
+		}
+
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		public static void ReadDelta(BitPacker stream, SkillLevelSnapshot oldValue, ref SkillLevelSnapshot value)
+		{
+			if (stream.ReadBit())
+			{
+				DeltaPacker<int>.ReadFunc(stream, oldValue.SkillId, ref value.SkillId);
+				DeltaPacker<ushort>.ReadFunc(stream, oldValue.Level, ref value.Level);
+			}
+			else
+			{
+				// Unchanged: a copy of the old value, sharing nothing with it.
+				value = Packer.Copy(ref oldValue);
+			}
+		}
+
 		/// <summary>
 		/// Full and delta packers for SkillLevelSnapshot; readers and writers must stay in pairs so
 		/// both peers agree on the format.

@@ -57,8 +57,7 @@ namespace Enemy.EnemyHelper.PurrNet.CodeGen.Serializers
 		}
 
 		/// <summary>
-		/// Registers full and delta packers for EnemyNature; the methods live in the other partial
-		/// part.
+		/// Registers full and delta packers for EnemyNature.
 		/// </summary>
 		[RegisterPackers(-1)]
 		internal static void Register_Type_Generated_PurrNet()

@@ -56,8 +56,7 @@ namespace Enemy.EnemyHelper.PurrNet.CodeGen.Serializers
 		}
 
 		/// <summary>
-		/// Registers full and delta packers for MoveAroundBehavior; the bodies are in the other
-		/// partial part.
+		/// Registers full and delta packers for MoveAroundBehavior.
 		/// </summary>
 		[RegisterPackers(-1)]
 		internal static void Register_Type_Generated_PurrNet()

@@ -59,8 +59,7 @@ namespace NorroVel.Localizations.PurrNet.CodeGen.Serializers
         }
 
         /// <summary>
-        /// Wires Write, Read and the delta pair, defined in another part of this partial class,
-        /// into the full and delta packers. Unlike the other types, no equality override is
+        /// Wires Write, Read and the delta pair into the full and delta packers. Unlike the other types, no equality override is
         /// registered here.
         /// </summary>
         [RegisterPackers(-1)]

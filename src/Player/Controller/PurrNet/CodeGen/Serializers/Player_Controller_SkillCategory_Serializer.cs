@@ -16,27 +16,23 @@ namespace Player.Controller.PurrNet.CodeGen.Serializers {
     #pragma warning disable CS0414
     public static partial class Player_Controller_SkillCategory_Serializer {
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static void Write(BitPacker stream, global::Player.Controller.SkillCategory value)
-        {
+        public static void Write(BitPacker stream, global::Player.Controller.SkillCategory value) {
             // The enum goes as its underlying integer.
             Packer<int>.Write(stream, (int)value);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static void Read(BitPacker stream, ref global::Player.Controller.SkillCategory value)
-        {
+        public static void Read(BitPacker stream, ref global::Player.Controller.SkillCategory value) {
             int raw = default;
             Packer<int>.Read(stream, ref raw);
             value = (global::Player.Controller.SkillCategory)raw;
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static bool WriteDelta(BitPacker stream, global::Player.Controller.SkillCategory oldValue, global::Player.Controller.SkillCategory value)
-        {
+        public static bool WriteDelta(BitPacker stream, global::Player.Controller.SkillCategory oldValue, global::Player.Controller.SkillCategory value) {
             int changedBitPos = stream.AdvanceOneBitAndSet();
             bool changed = DeltaPacker<int>.WriteFunc(stream, (int)oldValue, (int)value);
-            if (!changed)
-            {
+            if (!changed) {
                 stream.ResetFlagAtAndMovePosition(changedBitPos);
                 return false;
             }
@@ -44,16 +40,12 @@ namespace Player.Controller.PurrNet.CodeGen.Serializers {
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static void ReadDelta(BitPacker stream, global::Player.Controller.SkillCategory oldValue, ref global::Player.Controller.SkillCategory value)
-        {
-            if (stream.ReadBit())
-            {
+        public static void ReadDelta(BitPacker stream, global::Player.Controller.SkillCategory oldValue, ref global::Player.Controller.SkillCategory value) {
+            if (stream.ReadBit()) {
                 int raw = default;
                 DeltaPacker<int>.ReadFunc(stream, (int)oldValue, ref raw);
                 value = (global::Player.Controller.SkillCategory)raw;
-            }
-            else
-            {
+            } else {
                 value = Packer.Copy(ref oldValue);
             }
         }

@@ -61,8 +61,7 @@ namespace Game.Slot.Enum.PurrNet.CodeGen.Serializers
 		}
 
 		/// <summary>
-		/// Registers full and delta packers for ClassType; Write, Read and the delta methods are in
-		/// the other partial part.
+		/// Registers full and delta packers for ClassType.
 		/// </summary>
 		[RegisterPackers(-1)]
 		internal static void Register_Type_Generated_PurrNet()

@@ -61,8 +61,7 @@ namespace Game.Slot.Enum.PurrNet.CodeGen.Serializers
 		}
 
 		/// <summary>
-		/// Registers full and delta packers for EquipmentType; the method bodies are in the other
-		/// part of this partial class.
+		/// Registers full and delta packers for EquipmentType.
 		/// </summary>
 		[RegisterPackers(-1)]
 		internal static void Register_Type_Generated_PurrNet()
