@@ -61,6 +61,43 @@ namespace Program.Tests.Server
         }
 
         [Fact]
+        public void A_later_status_goes_as_a_delta_of_what_changed_through_the_registered_packers()
+        {
+            var saved = SavedStatus();
+            var sent = PlayerStateSnapshotProtocol.BuildStatus(saved, 7);
+            saved.currentHp = 40;
+            saved.currentExp = 1000;
+            saved.SetSkillLevel(101, 4);
+            var next = PlayerStateSnapshotProtocol.BuildStatus(saved, 8);
+
+            using var full = BitPackerPool.Get();
+            Packer<StatusSnapshot>.Write(full, next);
+            using var delta = BitPackerPool.Get();
+            Assert.True(DeltaPacker<StatusSnapshot>.Write(delta, sent, next));
+            // The generated packers are the ones in use: a field-by-field delta, not the whole value again.
+            Assert.True(Packer<StatusSnapshot>.hasRegisteredWriter);
+            Assert.True(delta.lengthInBits < full.lengthInBits / 2);
+
+            delta.ResetPosition();
+            StatusSnapshot received = default;
+            DeltaPacker<StatusSnapshot>.Read(delta, sent, ref received);
+            var client = new PlayerStatusProgress();
+            client.InitializeDefault();
+            PlayerStateSnapshotProtocol.Apply(received, client);
+            Assert.Equal(8u, received.Sequence);
+            Assert.Equal(JsonConvert.SerializeObject(saved), JsonConvert.SerializeObject(client));
+
+            // An unchanged status costs one bit, and the reader keeps the old one.
+            using var same = BitPackerPool.Get();
+            Assert.False(DeltaPacker<StatusSnapshot>.Write(same, next, next));
+            Assert.Equal(1, same.lengthInBits);
+            same.ResetPosition();
+            StatusSnapshot copy = default;
+            DeltaPacker<StatusSnapshot>.Read(same, next, ref copy);
+            Assert.Equal(next.SkillLevels, copy.SkillLevels);
+        }
+
+        [Fact]
         public void Skill_levels_follow_learning_upgrading_and_forgetting()
         {
             var status = new PlayerStatusProgress();
