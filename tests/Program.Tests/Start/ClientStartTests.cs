@@ -1,3 +1,4 @@
+using System;
 using Program.Tests.Authentication;
 using Xunit;
 
@@ -16,7 +17,7 @@ namespace Program.Tests.Start
                 "frames 300", "screen",
                 "click _signInButton", "frames 5", "screen",
                 "click _registerButton", "frames 120",
-                "type _createEmailInput start@player.example",
+                "type _createEmailInput start-" + Guid.NewGuid().ToString("N") + "@player.example",
                 "type _createPasswordInput start-password-1",
                 "type _createPasswordConfirmationInput start-password-1",
                 "click _createSignInButton", "frames 300", "screen",
