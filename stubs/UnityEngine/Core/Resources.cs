@@ -216,7 +216,13 @@ namespace UnityEngine
                 return type.IsInstanceOfType(cached) ? (ScriptableObject)cached : null;
             var file = FindFile(path, ".json");
             if (file == null) return null;
-            var json = ReadJsonObject(file) ?? new JObject();
+            return ScriptableFromJson(ReadJsonObject(file) ?? new JObject(), type, AssetName(path), so => s_Cache[key] = so);
+        }
+
+        // A ScriptableObject of the type asked (or of its "$type") from a JSON object; made is
+        // told of it before its fields are set, so a reference back to it can be answered.
+        internal static ScriptableObject ScriptableFromJson(JObject json, Type type, string name, Action<ScriptableObject> made)
+        {
             var actual = type;
             if (json.TryGetValue("$type", out var typeName))
             {
@@ -226,8 +232,8 @@ namespace UnityEngine
             }
             if (actual.IsAbstract) return null;
             var so = ScriptableObject.CreateUnawakened(actual);
-            so.name = AssetName(path);
-            s_Cache[key] = so;
+            so.name = name;
+            made?.Invoke(so);
             UnityJson.Populate(so, json);
             SerializationRules.Normalize(so);
             if (so is ISerializationCallbackReceiver r) r.OnAfterDeserialize();

@@ -1,0 +1,83 @@
+#!/usr/bin/env python3
+# Writes the world content package (Assets/WorldContent/) from the plain sources beside this
+# script, in the Addressables stand-in's format (stubs/UnityEngine/Media/Addressables):
+#   Source/addresses.json: {"<address>": ["<asset name>", "<type>"]}
+#   Source/<bundle>/<asset name>.json: one asset in the JSON format Resources reads; all the
+#     assets of a folder go into one bundle; {"$asset": "<name>"} refers to another asset.
+# Out: <version>/<package>/ for the server (LinuxServer) and client (StandaloneLinux64) packages,
+# each with catalog.bin, catalog.hash and <md5>.bundle files; release.sha256 (sha256sum lines of
+# every package file) and content-version, the release's version (the SHA-256 of release.sha256),
+# as WorldContentLoader reads them.
+# Run: python3 stubs/WorldContent/build_content.py
+import hashlib, json, os, shutil
+
+HERE = os.path.dirname(os.path.abspath(__file__))
+SOURCE = os.path.join(HERE, "Source")
+OUT = os.path.join(HERE, "..", "..", "Assets", "WorldContent")
+ORIGIN = "https://world-content.invalid/"
+PACKAGES = ["LinuxServer", "StandaloneLinux64"]
+
+def refs(value):
+    if isinstance(value, dict):
+        if "$asset" in value:
+            yield value["$asset"]
+        for v in value.values():
+            yield from refs(v)
+    elif isinstance(value, list):
+        for v in value:
+            yield from refs(v)
+
+groups, owner = {}, {}
+for group in sorted(os.listdir(SOURCE)):
+    folder = os.path.join(SOURCE, group)
+    if not os.path.isdir(folder):
+        continue
+    groups[group] = {}
+    for file in sorted(os.listdir(folder)):
+        name = file[:-len(".json")]
+        assert name not in owner, "asset name used twice: " + name
+        with open(os.path.join(folder, file), encoding="utf-8") as f:
+            groups[group][name] = json.load(f)
+        owner[name] = group
+
+files, names = {}, {}
+for group, assets in groups.items():
+    data = json.dumps({"assets": assets}, ensure_ascii=False, sort_keys=True, separators=(",", ":")).encode("utf-8")
+    names[group] = hashlib.md5(data).hexdigest() + ".bundle"
+    files[names[group]] = data
+order = sorted(groups)
+
+def needs(name, seen):
+    for other in refs(groups[owner[name]][name]):
+        assert other in owner, name + " refers to an unknown asset " + other
+        if other not in seen:
+            seen.add(other)
+            needs(other, seen)
+    return seen
+
+with open(os.path.join(SOURCE, "addresses.json"), encoding="utf-8") as f:
+    addresses = json.load(f)
+catalog = {"bundles": [{"id": ORIGIN + names[g], "size": len(files[names[g]])} for g in order], "assets": []}
+for address, (name, kind) in addresses.items():
+    bundles = [owner[name]] + sorted({owner[x] for x in needs(name, set())} - {owner[name]})
+    catalog["assets"].append({"address": address, "type": kind, "name": name, "bundles": [order.index(g) for g in bundles]})
+files["catalog.bin"] = json.dumps(catalog, indent=1).encode("utf-8")
+files["catalog.hash"] = hashlib.md5(files["catalog.bin"]).hexdigest().encode("ascii")
+
+shutil.rmtree(OUT, ignore_errors=True)
+manifest = ""
+for package in PACKAGES:
+    for file in sorted(files):
+        manifest += hashlib.sha256(files[file]).hexdigest() + "  " + package + "/" + file + "\n"
+version = hashlib.sha256(manifest.encode("ascii")).hexdigest()
+for package in PACKAGES:
+    folder = os.path.join(OUT, version, package)
+    os.makedirs(folder)
+    for file, data in files.items():
+        with open(os.path.join(folder, file), "wb") as f:
+            f.write(data)
+with open(os.path.join(OUT, "release.sha256"), "w", encoding="ascii") as f:
+    f.write(manifest)
+with open(os.path.join(OUT, "content-version"), "w", encoding="ascii") as f:
+    f.write(version + "\n")
+print(version)

@@ -1,0 +1,172 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Authentication;
+using Game.Content;
+using Game.Locations;
+using Game.Quest;
+using Menu;
+using Program.Tests.Authentication;
+using PurrNet;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests.Game
+{
+    // The world comes from the released content package (Assets/WorldContent), fetched from a content server on 127.0.0.1,
+    // checked by hash and loaded through the Addressables catalog; a client must hold the same release to be let in.
+    [Collection("Engine")]
+    public class WorldContentLoaderTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "woh-ta-content-" + Guid.NewGuid().ToString("N"));
+        private readonly string _previousTemp = Environment.GetEnvironmentVariable("TMPDIR");
+        private readonly string _previousPrefsFolder = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
+        private readonly string _package;
+        private readonly string _release;
+        private readonly LocalAuthServer _server;
+
+        public WorldContentLoaderTests()
+        {
+            _package = Path.Combine(_folder, "package");
+            CopyFolder(Path.Combine(RepoAssets(), "WorldContent"), _package);
+            _release = File.ReadAllText(Path.Combine(_package, "content-version")).Trim();
+            // The server keeps its verified copy under the temporary cache path; a fresh one per test.
+            Environment.SetEnvironmentVariable("TMPDIR", Path.Combine(_folder, "tmp"));
+            Directory.CreateDirectory(Path.Combine(_folder, "tmp"));
+            Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(_folder, "prefs"));
+            _server = new LocalAuthServer(request =>
+            {
+                var file = Path.Combine(_package, request.Path.Substring(LocalAuthServer.BasePath.Length + "/content/".Length));
+                return File.Exists(file) ? (200, File.ReadAllText(file)) : (404, "");
+            });
+            Environment.SetEnvironmentVariable("WOH_CONTENT_URL", Environment.GetEnvironmentVariable("WOH_AUTH_API_URL") + "/content/");
+            EngineLoop.Reset();
+        }
+
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+            _server.Dispose();
+            Environment.SetEnvironmentVariable("WOH_CONTENT_URL", null);
+            Environment.SetEnvironmentVariable("WOH_CONTENT_VERSION_URL", null);
+            Environment.SetEnvironmentVariable("TMPDIR", _previousTemp);
+            Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", _previousPrefsFolder);
+            Directory.Delete(_folder, true);
+        }
+
+        private static string RepoAssets()
+        {
+            var dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!Directory.Exists(Path.Combine(dir.FullName, "Assets", "WorldContent")))
+                dir = dir.Parent;
+            return Path.Combine(dir.FullName, "Assets");
+        }
+
+        private static void CopyFolder(string from, string to)
+        {
+            foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+            {
+                var target = Path.Combine(to, Path.GetRelativePath(from, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+        }
+
+        private static WorldContent Load(bool server, Action<long, long> progress = null) =>
+            LocalAuthServer.Await(WorldContentLoader.LoadAsync(server, null, CancellationToken.None, progress));
+
+        [Fact]
+        public void The_server_loads_the_release_the_manifest_names_with_every_address()
+        {
+            using var content = Load(server: true);
+
+            Assert.Equal(_release, content.Version);
+            Assert.Equal(2, content.QuestPrefab.GetComponent<QuestDataSource>().questSetting.Count);
+            var items = content.ItemPrefab.GetComponent<ItemData>();
+            Assert.NotNull(items.item_gold.Single(i => i.item_ID == 4001 && i.gold));
+            Assert.Contains(items.item_recipe_set, i => i.recipeType != global::Game.Slot.Enum.RecipeType.None);
+            Assert.NotEmpty(content.NetworkPrefabs.prefabs);
+            Assert.All(content.NetworkPrefabs.prefabs, p => Assert.NotNull(p.prefab));
+            foreach (var location in new[] { LocationsType.TalkingIsland, LocationsType.GludinIsland, LocationsType.GludinDandeon })
+                Assert.True(content.TryGetLocation(location, out var prefab) && prefab != null);
+            Assert.Null(content.Lockit);
+            // The verified copy is what was loaded: a second start uses it without downloading again.
+            var cached = Path.Combine(Application.temporaryCachePath, "WorldContentServer", "LinuxServer");
+            Assert.Equal(5, Directory.GetFiles(cached).Length);
+            int requests = _server.Requests.Count;
+            using (var again = Load(server: true))
+                Assert.Equal(_release, again.Version);
+            Assert.Equal(requests + 1, _server.Requests.Count);
+        }
+
+        [Fact]
+        public void A_bundle_that_does_not_match_its_hash_is_refused_and_its_download_dropped()
+        {
+            var bundle = Directory.GetFiles(Path.Combine(_package, _release, "LinuxServer"), "*.bundle").First();
+            File.AppendAllText(bundle, " ");
+
+            var error = Assert.Throws<InvalidDataException>(() => Load(server: true));
+
+            Assert.Contains(Path.GetFileName(bundle), error.Message);
+            Assert.False(Directory.Exists(Path.Combine(Application.temporaryCachePath, "WorldContentServer")));
+        }
+
+        [Fact]
+        public void A_client_loads_the_same_release_over_http_with_its_lockit_and_download_progress()
+        {
+            Environment.SetEnvironmentVariable("WOH_CONTENT_VERSION_URL", Environment.GetEnvironmentVariable("WOH_CONTENT_URL") + "content-version");
+            var progress = new List<(long done, long total)>();
+
+            using var content = Load(server: false, (done, total) => progress.Add((done, total)));
+
+            Assert.Equal(_release, content.Version);
+            Assert.NotEmpty(content.Lockit.Entries);
+            Assert.True(content.TryGetLocation(LocationsType.GludinDandeon, out _));
+            Assert.Equal(0, progress[0].done);
+            Assert.Equal(progress[0].total, progress[^1].done);
+            Assert.Equal(Directory.GetFiles(Path.Combine(_package, _release, "StandaloneLinux64"), "*.bundle").Sum(f => new FileInfo(f).Length), progress[0].total);
+        }
+
+        [Fact]
+        public void A_client_holding_another_content_release_is_turned_away_by_the_content_check()
+        {
+            var logs = new List<string>();
+            Application.logMessageReceived += (message, _, _) => logs.Add(message);
+            using var content = Load(server: true);
+            var server = new GameObject("NetworkManager").AddComponent<NetworkManager>();
+            server.gameObject.AddComponent<PurrNetSessionAuthenticator>();
+            content.ConfigureNetwork(server);
+            server.StartServer();
+            var denials = new List<bool>();
+            PurrNetSessionAuthenticator.OnClientAuthenticationDenied += denials.Add;
+            try
+            {
+                // A signed-in client with a hero and the right build, but another release of the content.
+                new AuthSessionStore().Save("tok-1");
+                var client = new GameObject("Client").AddComponent<NetworkManager>();
+                var auth = client.gameObject.AddComponent<PurrNetSessionAuthenticator>();
+                auth.BeginClientHeroSession(7);
+                new WorldContent(new string('0', 63) + "1").ConfigureNetwork(client);
+                client.StartClient();
+                EngineLoop.RunUntil(() => denials.Count > 0 || client.isClient, 120);
+
+                Assert.Equal(new[] { false }, denials);
+                Assert.False(client.isClient);
+                Assert.Empty(server.players);
+                // Turned away before the session step, which the same client would reach with the server's release.
+                Assert.DoesNotContain(logs, l => l.Contains("stage=purr_auth result="));
+                content.ConfigureNetwork(client);
+                client.StartClient();
+                EngineLoop.RunUntil(() => denials.Count > 1 || client.isClient, 120);
+                Assert.Contains(logs, l => l.Contains("stage=purr_auth result="));
+            }
+            finally
+            {
+                PurrNetSessionAuthenticator.OnClientAuthenticationDenied -= denials.Add;
+                new AuthSessionStore().Clear();
+            }
+        }
+    }
+}
