@@ -3,7 +3,8 @@
 # script, in the Addressables stand-in's format (stubs/UnityEngine/Media/Addressables):
 #   Source/addresses.json: {"<address>": ["<asset name>", "<type>"]}
 #   Source/<bundle>/<asset name>.json: one asset in the JSON format Resources reads; all the
-#     assets of a folder go into one bundle; {"$asset": "<name>"} refers to another asset.
+#     assets of a folder go into one bundle; {"$asset": "<name>"} refers to another asset, and
+#     {"$prefab": "<name>", ...} in a list of children puts a copy of that prefab there.
 # Out: <version>/<package>/ for the server (LinuxServer) and client (StandaloneLinux64) packages,
 # each with catalog.bin, catalog.hash and <md5>.bundle files; release.sha256 (sha256sum lines of
 # every package file) and content-version, the release's version (the SHA-256 of release.sha256),
@@ -40,6 +41,21 @@ for group in sorted(os.listdir(SOURCE)):
             groups[group][name] = json.load(f)
         owner[name] = group
 
+# {"$prefab": "<name>", ...} among a prefab's children: a copy of that asset, the keys given
+# replacing its own (a nested prefab; Unity's prefab instances in a scene).
+def expand(value):
+    if isinstance(value, dict):
+        if "$prefab" in value:
+            group = owner[value["$prefab"]]
+            copy = dict(groups[group][value["$prefab"]])
+            copy.update({k: v for k, v in value.items() if k != "$prefab"})
+            return expand(copy)
+        return {k: expand(v) for k, v in value.items()}
+    if isinstance(value, list):
+        return [expand(v) for v in value]
+    return value
+
+groups = {g: {n: expand(a) for n, a in assets.items()} for g, assets in groups.items()}
 files, names = {}, {}
 for group, assets in groups.items():
     data = json.dumps({"assets": assets}, ensure_ascii=False, sort_keys=True, separators=(",", ":")).encode("utf-8")

@@ -8,6 +8,7 @@ using Game.Content;
 using Game.Locations;
 using Game.Quest;
 using Menu;
+using Player.Controller;
 using Program.Tests.Authentication;
 using PurrNet;
 using UnityEngine;
@@ -92,6 +93,11 @@ namespace Program.Tests.Game
             foreach (var location in new[] { LocationsType.TalkingIsland, LocationsType.GludinIsland, LocationsType.GludinDandeon })
                 Assert.True(content.TryGetLocation(location, out var prefab) && prefab != null);
             Assert.Null(content.Lockit);
+            // A location refers to the network prefabs of another bundle: the very heroes the network spawns, one a class.
+            content.TryGetLocation(LocationsType.TalkingIsland, out var island);
+            var heroes = island.GetComponentInChildren<SpawnPointHero>(true).HeroObject;
+            Assert.Equal(5, heroes.Count);
+            Assert.All(heroes, hero => Assert.Same(hero, content.ResolveHero(hero)));
             // The verified copy is what was loaded: a second start uses it without downloading again.
             var cached = Path.Combine(Application.temporaryCachePath, "WorldContentServer", "LinuxServer");
             Assert.Equal(5, Directory.GetFiles(cached).Length);
