@@ -8,13 +8,16 @@
 # Out: <version>/<package>/ for the server (LinuxServer) and client (StandaloneLinux64) packages,
 # each with catalog.bin, catalog.hash and <md5>.bundle files; release.sha256 (sha256sum lines of
 # every package file) and content-version, the release's version (the SHA-256 of release.sha256),
-# as WorldContentLoader reads them.
+# as WorldContentLoader reads them. The lockit asset's texts of LockitKey keys also go to the
+# client's language packs Assets/StreamingAssets/Localizations/lockit_en.bin and lockit_ru.bin
+# (a LockitLangContainer of src/NorroVel/Localizations/Lockit.proto each).
 # Run: python3 stubs/WorldContent/build_content.py
-import hashlib, json, os, shutil
+import hashlib, json, os, re, shutil
 
 HERE = os.path.dirname(os.path.abspath(__file__))
 SOURCE = os.path.join(HERE, "Source")
-OUT = os.path.join(HERE, "..", "..", "Assets", "WorldContent")
+ROOT = os.path.join(HERE, "..", "..")
+OUT = os.path.join(ROOT, "Assets", "WorldContent")
 ORIGIN = "https://world-content.invalid/"
 PACKAGES = ["LinuxServer", "StandaloneLinux64"]
 
@@ -97,3 +100,36 @@ with open(os.path.join(OUT, "release.sha256"), "w", encoding="ascii") as f:
 with open(os.path.join(OUT, "content-version"), "w", encoding="ascii") as f:
     f.write(version + "\n")
 print(version)
+
+# LockitKey numbers: by position, counting on from the last "= N".
+with open(os.path.join(ROOT, "src", "LockitKey.cs"), encoding="utf-8") as f:
+    body = re.sub(r"//.*", "", f.read())
+body = body[body.index("{", body.index("enum LockitKey")) + 1:body.rindex("}")]
+numbers, next_number = {}, 0
+for member in filter(None, (m.strip() for m in body.split(","))):
+    name, _, value = member.partition("=")
+    next_number = int(value) if value.strip() else next_number
+    numbers[name.strip()] = next_number
+    next_number += 1
+
+def varint(n):
+    out = b""
+    while True:
+        out += bytes([(n & 0x7F) | (0x80 if n > 0x7F else 0)])
+        n >>= 7
+        if not n:
+            return out
+
+def field(number, data):
+    return varint(number << 3 | 2) + varint(len(data)) + data
+
+packs = os.path.join(ROOT, "Assets", "StreamingAssets", "Localizations")
+os.makedirs(packs, exist_ok=True)
+entries = groups[owner[addresses["world/lockit"][0]]][addresses["world/lockit"][0]]["Entries"]
+for language, column in (("en", "English"), ("ru", "Russian")):
+    pack = b""
+    for entry in entries:
+        if entry["Key"] in numbers:
+            pack += field(1, varint(8) + varint(numbers[entry["Key"]]) + field(2, entry[column].encode("utf-8")))
+    with open(os.path.join(packs, "lockit_%s.bin" % language), "wb") as f:
+        f.write(pack)

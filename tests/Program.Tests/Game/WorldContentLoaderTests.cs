@@ -8,6 +8,7 @@ using Game.Content;
 using Game.Locations;
 using Game.Quest;
 using Menu;
+using NorroVel.Localizations;
 using Player.Controller;
 using Program.Tests.Authentication;
 using PurrNet;
@@ -48,6 +49,7 @@ namespace Program.Tests.Game
 
         public void Dispose()
         {
+            LocalizationManager.SetWorldContentTranslations(null, null);
             EngineLoop.Reset();
             _server.Dispose();
             Environment.SetEnvironmentVariable("WOH_CONTENT_URL", null);
@@ -128,7 +130,8 @@ namespace Program.Tests.Game
             using var content = Load(server: false, (done, total) => progress.Add((done, total)));
 
             Assert.Equal(_release, content.Version);
-            Assert.NotEmpty(content.Lockit.Entries);
+            content.Lockit.Install();
+            Assert.Equal("Trader Lia", LocalizationManager.TranslateKey("npc_1_name"));
             Assert.True(content.TryGetLocation(LocationsType.GludinDandeon, out _));
             Assert.Equal(0, progress[0].done);
             Assert.Equal(progress[0].total, progress[^1].done);
