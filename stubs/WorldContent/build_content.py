@@ -45,20 +45,31 @@ for group in sorted(os.listdir(SOURCE)):
         owner[name] = group
 
 # {"$prefab": "<name>", ...} among a prefab's children: a copy of that asset, the keys given
-# replacing its own (a nested prefab; Unity's prefab instances in a scene).
-def expand(value):
+# replacing its own (a nested prefab; Unity's prefab instances in a scene); its {"$ref"} paths,
+# from its own root, become paths from the outer root.
+def rebase(value, prefix):
     if isinstance(value, dict):
-        if "$prefab" in value:
-            group = owner[value["$prefab"]]
-            copy = dict(groups[group][value["$prefab"]])
-            copy.update({k: v for k, v in value.items() if k != "$prefab"})
-            return expand(copy)
-        return {k: expand(v) for k, v in value.items()}
+        if "$ref" in value:
+            return dict(value, **{"$ref": (prefix + "/" + value["$ref"]).rstrip("/")})
+        return {k: rebase(v, prefix) for k, v in value.items()}
     if isinstance(value, list):
-        return [expand(v) for v in value]
+        return [rebase(v, prefix) for v in value]
     return value
 
-groups = {g: {n: expand(a) for n, a in assets.items()} for g, assets in groups.items()}
+def asset(name):
+    return groups[owner[name]][name]
+
+def expand(node, path):
+    if "$prefab" in node:
+        copy = dict(asset(node["$prefab"]))
+        copy.update({k: v for k, v in node.items() if k != "$prefab"})
+        return rebase(expand(copy, ""), path)
+    if "children" not in node:
+        return node
+    named = lambda c: c.get("name") or asset(c["$prefab"]).get("name", "GameObject") if "$prefab" in c else c.get("name", "GameObject")
+    return dict(node, children=[expand(c, (path + "/" + named(c)).lstrip("/")) for c in node["children"]])
+
+groups = {g: {n: expand(a, "") for n, a in assets.items()} for g, assets in groups.items()}
 files, names = {}, {}
 for group, assets in groups.items():
     data = json.dumps({"assets": assets}, ensure_ascii=False, sort_keys=True, separators=(",", ":")).encode("utf-8")
