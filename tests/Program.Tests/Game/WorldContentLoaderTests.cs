@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Assets.Script.Environment;
 using Authentication;
 using Game.Content;
 using Game.Locations;
@@ -92,8 +93,11 @@ namespace Program.Tests.Game
             Assert.Contains(items.item_recipe_set, i => i.recipeType != global::Game.Slot.Enum.RecipeType.None);
             Assert.NotEmpty(content.NetworkPrefabs.prefabs);
             Assert.All(content.NetworkPrefabs.prefabs, p => Assert.NotNull(p.prefab));
-            foreach (var location in new[] { LocationsType.TalkingIsland, LocationsType.GludinIsland, LocationsType.GludinDandeon })
-                Assert.True(content.TryGetLocation(location, out var prefab) && prefab != null);
+            // Every teleport point lies in the location the game maps it to.
+            foreach (TeleportType point in Enum.GetValues(typeof(TeleportType)))
+                if (point != TeleportType.None)
+                    Assert.True(content.TryGetLocation(TeleportManager.GetCurrentLocationType(point), out var location) &&
+                                location.GetComponent<EnviromentManager>().TeleportPosition(point) != null, point.ToString());
             Assert.Null(content.Lockit);
             // A location refers to the network prefabs of another bundle: the very heroes the network spawns, one a class.
             content.TryGetLocation(LocationsType.TalkingIsland, out var island);
