@@ -29,8 +29,8 @@
 //     "children": [ { "name": "Title", "components": [ { "type": "TMPro.TextMeshProUGUI" } ] } ] }
 // The prefab root is not live (its scripts never run, as with a prefab asset); Instantiate it.
 // When FillMissingReferences is on (default), a game component's serialized field of a
-// GameObject or concrete Component type left null (not named in the JSON, not marked [Inject])
-// gets a blank child object named after the field holding that component (recursively for game types, a few levels deep); an abstract
+// GameObject or concrete Component type left null gets a blank child object named after the
+// field holding that component (recursively for game types, a few levels deep); an abstract
 // view type (TMP_Text, Graphic, LayoutGroup) gets its plainest concrete kind.
 using System;
 using System.Collections.Generic;
@@ -330,9 +330,9 @@ namespace UnityEngine
             }
             if (Resources.FillMissingReferences)
             {
-                var given = pending.ToDictionary(p => p.component, p => p.fields);
+                var named = pending.ToDictionary(p => p.component, p => p.fields);
                 foreach (var c in built)
-                    FillMissing(c, 0, new HashSet<Type> { c.GetType() }, given.TryGetValue(c, out var fields) ? fields : null);
+                    FillMissing(c, 0, new HashSet<Type> { c.GetType() }, named.TryGetValue(c, out var fields) ? fields : null);
             }
             foreach (var c in built)
                 if (c is ISerializationCallbackReceiver r)
@@ -428,17 +428,17 @@ namespace UnityEngine
                 : null;
         }
 
-        static void FillMissing(Component c, int depth, HashSet<Type> chain, JObject given = null)
+        // A field the prefab sets (to null too) keeps its value, and an [Inject] field is the
+        // container's to fill.
+        static void FillMissing(Component c, int depth, HashSet<Type> chain, JObject setFields = null)
         {
             if (depth >= PlaceholderDepth || c is Transform || SerializationRules.IsEngineType(c.GetType())) return;
             foreach (var f in SerializationRules.GetFields(c.GetType()))
             {
                 var ft = f.FieldType;
                 if (ft != typeof(GameObject) && !typeof(Component).IsAssignableFrom(ft)) continue;
-                // A field the injection container fills ([Inject]) is not the inspector's to fill.
-                if (f.GetCustomAttributes(true).Any(a => a.GetType().Name == "InjectAttribute")) continue;
-                // A field the JSON names, null included, keeps what the JSON says.
-                if (given != null && given.ContainsKey(f.Name)) continue;
+                if (setFields != null && setFields.ContainsKey(f.Name)) continue;
+                if (f.CustomAttributes.Any(a => a.AttributeType.Name == "InjectAttribute")) continue;
                 var placeholderType = ft.IsAbstract ? PlaceholderTypeFor(ft) : ft;
                 if (placeholderType == null || ft.IsInterface || chain.Contains(ft)) continue;
                 if (f.GetValue(c) is Object existing && existing != null) continue;
