@@ -142,6 +142,20 @@ namespace Program.Tests.Game
             Assert.Equal(Directory.GetFiles(Path.Combine(_package, _release, "StandaloneLinux64"), "*.bundle").Sum(f => new FileInfo(f).Length), progress[0].total);
         }
 
+        // What the server logs once it looks at the session token, the step after the content check.
+        private static bool SessionStep(string log) => log.Contains("stage=purr_auth result=") || log.Contains("stage=purr_auth.validate");
+
+        // Frames until the condition holds, in real time, as a session lookup may answer from another thread.
+        private static void RunUntil(Func<bool> condition)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!condition() && clock.Elapsed < TimeSpan.FromSeconds(20))
+            {
+                EngineLoop.RunFrame();
+                Thread.Sleep(1);
+            }
+        }
+
         [Fact]
         public void A_client_holding_another_content_release_is_turned_away_by_the_content_check()
         {
@@ -163,17 +177,17 @@ namespace Program.Tests.Game
                 auth.BeginClientHeroSession(7);
                 new WorldContent(new string('0', 63) + "1").ConfigureNetwork(client);
                 client.StartClient();
-                EngineLoop.RunUntil(() => denials.Count > 0 || client.isClient, 120);
+                RunUntil(() => denials.Count > 0 || client.isClient);
 
                 Assert.Equal(new[] { false }, denials);
                 Assert.False(client.isClient);
                 Assert.Empty(server.players);
                 // Turned away before the session step, which the same client would reach with the server's release.
-                Assert.DoesNotContain(logs, l => l.Contains("stage=purr_auth result="));
+                Assert.DoesNotContain(logs, SessionStep);
                 content.ConfigureNetwork(client);
                 client.StartClient();
-                EngineLoop.RunUntil(() => denials.Count > 1 || client.isClient, 120);
-                Assert.Contains(logs, l => l.Contains("stage=purr_auth result="));
+                RunUntil(() => denials.Count > 1 || client.isClient);
+                Assert.Contains(logs, SessionStep);
             }
             finally
             {
