@@ -60,7 +60,7 @@ namespace UnityEngine.AddressableAssets
         {
             var operation = new AddressablesOperation();
             var id = TransformedId(new ContentLocation(catalogPath, null, null, null));
-            Run(operation, async () => ContentCatalog.Parse(JObject.Parse(System.Text.Encoding.UTF8.GetString(await ReadAsync(id, null)))), catalog =>
+            Run(operation, async () => ContentCatalog.Parse(JObject.Parse(System.Text.Encoding.UTF8.GetString(await ReadAsync(id, null, false)))), catalog =>
             {
                 s_Locators.Add(catalog);
                 return catalog;
@@ -81,11 +81,10 @@ namespace UnityEngine.AddressableAssets
             }, data =>
             {
                 if (ids.Count == 0) throw new InvalidDataException("Asset '" + location.InternalId + "' names no bundle.");
-                var bundles = new List<LoadedBundle>();
+                // Held by the handle as each is taken, so Release lets go of them even if the build fails.
                 for (int i = 0; i < ids.Count; i++)
-                    bundles.Add(Acquire(ids[i], data[i]));
-                operation.bundles = bundles;
-                return LoadedBundle.Build(bundles, location.InternalId, typeof(TObject))
+                    operation.bundles.Add(Acquire(ids[i], data[i]));
+                return LoadedBundle.Build(operation.bundles, location.InternalId, typeof(TObject))
                        ?? throw new InvalidDataException("Bundle " + ids[0] + " holds no " + typeof(TObject).Name + " '" + location.InternalId + "'.");
             });
             return new AsyncOperationHandle<TObject> { m_Operation = operation };
@@ -151,7 +150,8 @@ namespace UnityEngine.AddressableAssets
             }));
         }
 
-        static async Task<byte[]> ReadAsync(string id, Action<int> progress)
+        // A bundle fetched over HTTP is kept (keep); a catalog is fetched each time.
+        static async Task<byte[]> ReadAsync(string id, Action<int> progress, bool keep = true)
         {
             if (s_Downloaded.TryGetValue(id, out var kept)) return kept;
             if (IsKeptOrLocal(id))
@@ -167,7 +167,7 @@ namespace UnityEngine.AddressableAssets
                 body.Write(buffer, 0, read);
                 progress?.Invoke(read);
             }
-            return s_Downloaded[id] = body.ToArray();
+            return keep ? s_Downloaded[id] = body.ToArray() : body.ToArray();
         }
 
         static LoadedBundle Acquire(string id, byte[] data)
