@@ -136,11 +136,12 @@ def field(number, data):
 
 packs = os.path.join(ROOT, "Assets", "StreamingAssets", "Localizations")
 os.makedirs(packs, exist_ok=True)
-entries = groups[owner[addresses["world/lockit"][0]]][addresses["world/lockit"][0]]["Entries"]
+entries = asset(addresses["world/lockit"][0])["Entries"]
 for language, column in (("en", "English"), ("ru", "Russian")):
     pack = b""
     for entry in entries:
         if entry["Key"] in numbers:
-            pack += field(1, varint(8) + varint(numbers[entry["Key"]]) + field(2, entry[column].encode("utf-8")))
+            # A map entry of LangContainer (field 1): the key as a varint (field 1), the text (field 2).
+            pack += field(1, varint(1 << 3) + varint(numbers[entry["Key"]]) + field(2, entry[column].encode("utf-8")))
     with open(os.path.join(packs, "lockit_%s.bin" % language), "wb") as f:
         f.write(pack)
