@@ -106,7 +106,7 @@ namespace Program.Tests.Game
             Assert.All(heroes, hero => Assert.Same(hero, content.ResolveHero(hero)));
             // The verified copy is what was loaded: a second start uses it without downloading again.
             var cached = Path.Combine(Application.temporaryCachePath, "WorldContentServer", "LinuxServer");
-            Assert.Equal(5, Directory.GetFiles(cached).Length);
+            Assert.Equal(File.ReadAllLines(Path.Combine(_package, "release.sha256")).Count(l => l.Contains("  LinuxServer/")), Directory.GetFiles(cached).Length);
             int requests = _server.Requests.Count;
             using (var again = Load(server: true))
                 Assert.Equal(_release, again.Version);
