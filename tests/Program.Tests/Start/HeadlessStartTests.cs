@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
+using Program.Tests.Persistence;
+using Server.Diagnostics;
 using Xunit;
 
 namespace Program.Tests.Start
@@ -20,14 +22,33 @@ namespace Program.Tests.Start
         }
 
         [Fact]
-        public void The_dedicated_server_starts_by_loading_world_content_and_quits_with_1_when_none_is_served()
+        public void The_dedicated_server_loads_world_content_its_player_store_and_GameScene()
+        {
+            using var content = new WorldContentServer();
+            var environment = new Dictionary<string, string>
+            {
+                ["WOH_CONTENT_URL"] = content.Url,
+                [ServerMySqlConnectionSettings.ConnectionStringEnvironmentVariable] = PlayerDatabase.ConnectionString,
+            };
+
+            var (exitCode, output) = PlayerProcess.Run("-batchmode", "until GameScene loaded 1200\nquit\n", 120, environment);
+
+            Assert.Contains("[WorldContent] Loaded server content", output);
+            Assert.Contains("[Startup] Dedicated server: initializing the player repository", output);
+            Assert.Contains("[Startup] Dedicated server: starting the network server", output);
+            Assert.Contains("[Startup] Dedicated server: GameScene loaded", output);
+            Assert.DoesNotContain("until: gave up", output);
+            Assert.Equal(0, exitCode);
+        }
+
+        [Fact]
+        public void The_dedicated_server_quits_with_1_when_no_world_content_is_served()
         {
             var environment = new Dictionary<string, string> { ["WOH_CONTENT_URL"] = $"http://127.0.0.1:{FreePort()}/" };
 
             var (exitCode, output) = PlayerProcess.Run("-batchmode", "", 120, environment);
 
             Assert.Contains("[Startup] Dedicated server: loading world content and building the scope", output);
-            // Stop point: no world content is served yet.
             Assert.Contains("[WorldContent] Startup failed", output);
             Assert.Equal(1, exitCode);
         }

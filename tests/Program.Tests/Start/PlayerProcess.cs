@@ -7,7 +7,7 @@ using System.Text;
 namespace Program.Tests.Start
 {
     // The start program as a user runs it: `dotnet Player.dll <args>` with the given standard
-    // input, in its own empty persistent-data folder. Gives its output and exit code.
+    // input, in its own empty persistent-data and temporary folders. Gives its output and exit code.
     public static class PlayerProcess
     {
         public static (int exitCode, string output) Run(string args, string input, int timeoutSeconds,
@@ -21,7 +21,10 @@ namespace Program.Tests.Start
                 RedirectStandardError = true,
                 UseShellExecute = false,
             };
-            start.Environment["UNITY_PERSISTENT_DATA_PATH"] = folder;
+            start.Environment["UNITY_PERSISTENT_DATA_PATH"] = Path.Combine(folder, "prefs");
+            // The temporary cache (the server's copy of world content) too.
+            Directory.CreateDirectory(Path.Combine(folder, "tmp"));
+            start.Environment["TMPDIR"] = Path.Combine(folder, "tmp");
             if (environment != null)
                 foreach (var pair in environment)
                     start.Environment[pair.Key] = pair.Value;
