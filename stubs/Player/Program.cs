@@ -3,15 +3,16 @@
 // Application and by the game through Environment.GetCommandLineArgs), registers each scene the
 // game loads by name so that loading it instantiates the root objects of its JSON prefab
 // Assets/Resources/Scenes/<name>.json (the prefab root's children, references between them kept),
-// loads the first scene (whose InitializeInstaller starts the game), and runs the player loop,
-// paced to Application.targetFrameRate, until Application.Quit; it exits with the quit code.
+// runs the game's [RuntimeInitializeOnLoadMethod] methods, loads the first scene (whose
+// InitializeInstaller starts the game), and runs the player loop, paced to
+// Application.targetFrameRate, until Application.Quit; it exits with the quit code.
 // Input comes from standard input, one command a line, run between frames (see Run below); when
 // the input ends the frames go on until the game quits. Debug lines go to standard output.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using TMPro;
 using UnityEngine;
@@ -50,7 +51,12 @@ namespace UnityPlayer
                 SceneManager.RegisterScene(name, _ => BuildScene(name));
             new Thread(ReadInput) { IsBackground = true }.Start();
 
+            // The game's scripts (Program.dll, as Unity's Assembly-CSharp): their start-up methods
+            // around the first scene's load.
+            var game = Assembly.Load(new AssemblyName("Program"));
+            EngineLoop.RunInitializeOnLoadMethods(game, true, false);
             SceneManager.LoadScene(Scenes[0]);
+            EngineLoop.RunInitializeOnLoadMethods(game, false, true);
             // Kept across scene loads, so its scene lists the DontDestroyOnLoad objects for `screen`.
             _marker = new GameObject("UnityPlayer");
             UnityEngine.Object.DontDestroyOnLoad(_marker);
@@ -60,7 +66,6 @@ namespace UnityPlayer
             {
                 while (_waitFrames <= 0 && _commands.TryTake(out var line))
                 {
-                    if (line == null) break;
                     Console.WriteLine("> " + line);
                     try { Run(line.Trim()); }
                     catch (Exception e) { Console.WriteLine("! " + e.Message); }
