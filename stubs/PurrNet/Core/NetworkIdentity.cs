@@ -1,6 +1,7 @@
 // Stand-in for PurrNet's NetworkIdentity, NetworkBehaviour and PlayerIdentity<T>: a networked part
-// of a GameObject. In this stand-in every peer shares the one object, so its state (id, owner,
-// observers) lives here once; isServer/isClient come from the manager that spawned it, isOwner
+// of a GameObject. The peers of one process share the one object, so its state (id, owner,
+// observers) lives here once (a client in another process has its own copy, spawned by its
+// manager); isServer/isClient come from the manager that spawned it, isOwner
 // compares the owner with the current sender (RPCContext). Spawning, despawning and visibility are
 // carried out by that NetworkManager.
 using System;
@@ -25,6 +26,13 @@ namespace PurrNet
         [NonSerialized] internal int _prefabId = -1;
         [NonSerialized] internal readonly HashSet<PlayerID> _observers = new HashSet<PlayerID>();
         [NonSerialized] internal readonly HashSet<PlayerID> _blacklist = new HashSet<PlayerID>();
+        // The object spawned with this identity (its root), this identity's place among the root's
+        // identities, and for a scene object the root's key in its scene: what a remote client
+        // finds it by. _sentTo: the remote players that have been sent the spawn.
+        [NonSerialized] internal GameObject _spawnRoot;
+        [NonSerialized] internal int _indexInRoot;
+        [NonSerialized] internal string _sceneKey;
+        [NonSerialized] internal readonly HashSet<PlayerID> _sentTo = new HashSet<PlayerID>();
         [NonSerialized] private NetworkRules _networkRulesOverride;
 
         /// <summary>The network id, once spawned.</summary>
@@ -104,7 +112,11 @@ namespace PurrNet
         void SetOwnerOfObject(PlayerID? player)
         {
             foreach (var identity in GetComponentsInChildren<NetworkIdentity>(true))
+            {
                 identity._owner = player;
+                if (identity._isSpawned && identity._manager != null && identity._manager.isServer)
+                    identity._manager.SendOwner(identity);
+            }
         }
 
         /// <summary>
@@ -257,7 +269,9 @@ namespace PurrNet
         internal override void OnComponentDestroy()
         {
             base.OnComponentDestroy();
-            if (_isSpawned && _manager != null)
+            if (_isSpawned && _manager != null && _manager.isRemoteClient)
+                _manager.ForgetClientIdentity(this);
+            else if (_isSpawned && _manager != null)
                 _manager.DespawnIdentity(this);
         }
     }

@@ -24,6 +24,9 @@ namespace PurrNet
             public bool joined;
             public bool closed;
             public bool isReconnect;
+            // A client in another process: its socket (then client is null).
+            public SocketLink socket;
+            public bool authenticating;
         }
 
         // Server side.
@@ -55,6 +58,7 @@ namespace PurrNet
                 SetServerState(ConnectionState.Disconnected);
                 return;
             }
+            StartListeningSocket();
             _tickAccumulator = 0f;
             SetServerState(ConnectionState.Connected);
             sceneModule.OnServerStarted();
@@ -74,6 +78,7 @@ namespace PurrNet
                 DespawnAll();
                 SetServerState(ConnectionState.Disconnecting);
                 LocalNetwork.StopListening(this);
+                StopListeningSocket();
                 sceneModule.OnServerStopped();
                 scenePlayersModule.Clear();
                 _playerLinks.Clear();
@@ -128,6 +133,11 @@ namespace PurrNet
             if (_clientState == ConnectionState.Disconnected)
                 return;
             _connectAttempt++;
+            if (_remote != null || _remoteConnect != null)
+            {
+                CloseRemoteClient();
+                return;
+            }
             if (_clientLink != null && _connectedServer != null && !_clientLink.closed)
             {
                 _connectedServer.CloseLink(_clientLink);
@@ -143,8 +153,8 @@ namespace PurrNet
             NetworkManager server = isServer ? this : LocalNetwork.Find(transport != null ? transport.connectionPort : (ushort)0);
             if (server == null)
             {
-                Debug.LogWarning($"[PurrNet] StartClient: no server is listening on port {(transport != null ? transport.connectionPort : 0)}.", this);
-                OnClientClosed();
+                // No server in this process: the one at the transport's address and port.
+                ConnectRemote();
                 return;
             }
             var link = server.Accept(this);
@@ -274,21 +284,30 @@ namespace PurrNet
             var client = link.client;
             if (client != null)
                 client.OnClientJoined(this, link);
+            else
+                SendJoined(link);
             foreach (var other in JoinedLinks())
             {
-                if (other == link || other.client == null || other.client == client)
+                if (other == link)
                     continue;
-                other.client.OnRemotePlayerJoined(player, isReconnect);
+                if (other.socket != null)
+                    SendPlayerJoined(other, player, isReconnect);
+                else if (other.client != null && other.client != client)
+                    other.client.OnRemotePlayerJoined(player, isReconnect);
                 if (link.closed)
                     return;
             }
 
-            // The player loads the server's network scenes, then sees what is spawned in them.
+            // The player loads the server's network scenes (a remote client says when it has),
+            // then sees what is spawned in them.
             foreach (var scene in sceneModule.sceneIds)
             {
                 if (link.closed)
                     return;
-                PlayerLoadedScene(player, scene);
+                if (link.socket != null)
+                    SendLoadScene(player, scene, sceneModule.SceneName(scene));
+                else
+                    PlayerLoadedScene(player, scene);
             }
             if (!link.closed)
                 RefreshVisibilityForPlayer(player);
@@ -391,7 +410,9 @@ namespace PurrNet
                     DespawnOwnedObjects(player);
                     foreach (var other in JoinedLinks())
                     {
-                        if (other.client != null && other.client != client)
+                        if (other.socket != null)
+                            SendPlayerLeft(other, player);
+                        else if (other.client != null && other.client != client)
                             other.client.OnRemotePlayerLeft(player);
                     }
                     if (client != null && client._clientLink == link)
@@ -414,6 +435,7 @@ namespace PurrNet
             }
             if (client != null && client._clientLink == link)
                 client.OnClientClosed();
+            link.socket?.Close();
         }
 
         // On a client: a player left the server (this client's own player included).

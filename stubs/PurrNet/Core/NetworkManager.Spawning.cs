@@ -46,8 +46,16 @@ namespace PurrNet
 
             SceneID scene = sceneModule.SceneOf(root);
             int prefabId = prefab != null && _networkPrefabs != null ? _networkPrefabs.IndexOf(prefab) : -1;
+            if (prefab != null && prefabId < 0)
+                Debug.LogWarning($"[PurrNet] Spawn: {prefab.name} is not in the network prefabs; clients in other processes will not get it.", root);
+            string sceneKey = prefab == null && root.transform.parent == null ? SceneKeyOf(root) : null;
+            var inRoot = new List<NetworkIdentity>(root.GetComponentsInChildren<NetworkIdentity>(true));
             foreach (var identity in identities)
             {
+                identity._spawnRoot = prefab != null && prefabId < 0 ? null : root;
+                identity._indexInRoot = inRoot.IndexOf(identity);
+                identity._sceneKey = sceneKey;
+                identity._sentTo.Clear();
                 identity._manager = this;
                 identity._serverHierarchy = hierarchy;
                 identity._id = new NetworkID(++_nextNetworkId);
@@ -130,6 +138,8 @@ namespace PurrNet
         /// <summary>Despawns one identity: OnDespawned(true), the client half's OnDespawned(false), then OnDespawned().</summary>
         internal void DespawnIdentity(NetworkIdentity identity)
         {
+            foreach (var player in new List<PlayerID>(identity._sentTo))
+                SendDespawn(identity, player, destroy: true);
             if (identity == null || !identity._isSpawned)
                 return;
             identity._isSpawned = false;
@@ -199,6 +209,13 @@ namespace PurrNet
         {
             if (!identity._observers.Add(player))
                 return;
+            if (IsRemotePlayer(player))
+            {
+                // A client in another process gets the object (with the identities spawned with it).
+                SendSpawn(identity, player);
+                identity.InvokeObserverAdded(player);
+                return;
+            }
             identity.InvokeObserverAdded(player);
             if (!identity._isSpawned || identity._clientSpawned || !identity._observers.Contains(player))
                 return;
@@ -215,6 +232,8 @@ namespace PurrNet
         {
             if (identity == null || !identity._observers.Remove(player))
                 return;
+            if (identity._sentTo.Contains(player))
+                SendDespawn(identity, player, destroy: identity._prefabId >= 0);
             identity.InvokeObserverRemoved(player);
             if (identity._clientSpawned && identity._observers.Count == 0 && identity._isSpawned)
             {

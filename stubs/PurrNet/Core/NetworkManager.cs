@@ -1,7 +1,7 @@
 // Stand-in for PurrNet's NetworkManager: starts a server, a client, or both (a host) in this
-// process. Clients connect over the in-memory LocalTransport to the server listening on the same
-// port; a connection completes over the next frame of the EngineLoop (Connecting → Connected),
-// after the authenticator's check. Several clients may connect to one server: the host's own
+// process. Clients of this process reach the server listening on the same port in memory, others
+// over TCP (see NetworkManager.Remote.cs); a connection completes on a later frame of the
+// EngineLoop (Connecting → Connected), after the authenticator's check. Several clients may connect to one server: the host's own
 // client, and further client-only managers (see the comment on the class). Spawned objects, ticks
 // (ITick at tickRate) and scenes are run by the server's manager.
 using System;
@@ -129,6 +129,8 @@ namespace PurrNet
             var server = ServerForQueries;
             if (server != null)
                 return server.sceneModule.TryGetSceneID(scene, out sceneId);
+            if (isRemoteClient)
+                return TryGetClientSceneID(scene, out sceneId);
             sceneId = default;
             return false;
         }
@@ -224,10 +226,19 @@ namespace PurrNet
         {
             foreach (var manager in s_Managers.ToArray())
             {
-                if (manager == null || !manager.isServer)
+                if (manager == null)
                     continue;
                 try
                 {
+                    if (manager._remote != null || manager._remoteConnect != null)
+                    {
+                        manager.PollClientSocket();
+                        if (manager.isRemoteClient)
+                            manager.AdvanceClientTicks(Time.unscaledDeltaTime);
+                    }
+                    if (!manager.isServer)
+                        continue;
+                    manager.PollServerSockets();
                     manager.AdvanceTicks(Time.unscaledDeltaTime);
                 }
                 catch (Exception e)
@@ -269,6 +280,7 @@ namespace PurrNet
                     }
                 }
             }
+            SendTransforms();
         }
 
         // ---- state changes -----------------------------------------------------------------

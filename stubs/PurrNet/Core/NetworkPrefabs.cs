@@ -39,5 +39,24 @@ namespace PurrNet
             }
             return -1;
         }
+
+        /// <summary>The prefab at <paramref name="index"/>, counted as <see cref="IndexOf"/> counts; null past the end.</summary>
+        internal GameObject GetPrefab(int index)
+        {
+            if (index < 0)
+                return null;
+            if (index < prefabs.Count)
+                return prefabs[index]?.prefab;
+            index -= prefabs.Count;
+            foreach (var linked in linkedNetworkPrefabs)
+            {
+                if (linked == null || linked == this)
+                    continue;
+                if (index < linked.prefabs.Count)
+                    return linked.GetPrefab(index);
+                index -= linked.prefabs.Count;
+            }
+            return null;
+        }
     }
 }

@@ -1,7 +1,7 @@
-// Stand-in for PurrNet's RPC attributes ([ServerRpc], [ObserversRpc], [TargetRpc], [Rpc]). There is
-// no IL weaver here, so a call to a marked method runs its body where it is called; the attributes
-// only record, in every form the code writes them (positional, named, property assignments), what
-// the method declares.
+// Stand-in for PurrNet's RPC attributes ([ServerRpc], [ObserversRpc], [TargetRpc], [Rpc]). They
+// record, in every form the code writes them (positional, named, property assignments), what the
+// method declares; the weaver step (stubs/Weaver) makes a marked method ask RpcWeaving where its
+// body runs.
 using System;
 using PurrNet.Transports;
 

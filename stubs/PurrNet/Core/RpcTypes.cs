@@ -1,6 +1,6 @@
 // Stand-in for PurrNet's RPC description types (RPCType, CompressionLevel, RPCSignature, RPCInfo,
-// RPCPacket, the Manifest table) and for the "current sender" that this stand-in adds: with no IL
-// weaver an RPC call simply runs its body where it is called, and RPCInfo.sender answers the
+// RPCPacket, the Manifest table) and for the "current sender" that this stand-in adds: an RPC call
+// whose body runs where it is called (see RpcWeaving) has an RPCInfo.sender that answers the
 // player on whose behalf the calling code runs (RPCContext).
 using System;
 using System.Collections.Generic;

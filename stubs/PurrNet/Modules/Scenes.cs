@@ -2,8 +2,9 @@
 // and which players are in which of them (ScenePlayersModule). The scenes loaded when the server
 // starts, and those it loads through sceneModule.LoadSceneAsync (the engine's SceneManager with
 // its registered scene builders), become network scenes with a SceneID; their NetworkIdentities are
-// spawned as scene objects, and every joined player loads them (onPlayerLoadedScene). In one
-// process every peer shares the scene, so a player has loaded a network scene as soon as it exists.
+// spawned as scene objects, and every joined player loads them (onPlayerLoadedScene). The peers of
+// one process share the scene, so such a player has loaded a network scene as soon as it exists;
+// a client in another process is told to load it and has loaded it when it says so.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -56,6 +57,8 @@ namespace PurrNet.Modules
         internal bool IsNetworkScene(SceneID id) => _scenes.ContainsKey(id);
 
         internal bool TryGetSceneState(SceneID id, out SceneState state) => _scenes.TryGetValue(id, out state);
+
+        internal string SceneName(SceneID id) => _scenes.TryGetValue(id, out var state) ? state.scene.name : null;
 
         internal bool TryGetSceneID(Scene scene, out SceneID id)
         {
@@ -142,7 +145,12 @@ namespace PurrNet.Modules
             if (spawnSceneObjects)
                 _manager.SpawnSceneObjects(scene.GetRootGameObjects());
             foreach (var player in new List<PlayerID>(_manager.playerModule.players))
-                _manager.PlayerLoadedScene(player, id);
+            {
+                if (_manager.IsRemotePlayer(player))
+                    _manager.SendLoadScene(player, id, scene.name);
+                else
+                    _manager.PlayerLoadedScene(player, id);
+            }
             return id;
         }
     }

@@ -1,6 +1,8 @@
-// Stand-in for PurrNet's GenericTransport and its socket transports: in this stand-in every peer
-// lives in one process, so the only transport is LocalTransport, which "listens" on a port number
-// in a process-wide table and "connects" a client to the server listening on the same port.
+// Stand-in for PurrNet's GenericTransport and its socket transports. LocalTransport listens on a
+// port number in a process-wide table, where a client of the same process finds its server in
+// memory, and over TCP on address:port (SocketLink) for clients in other processes; a client whose
+// port has no server in this process connects over TCP.
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -17,15 +19,26 @@ namespace PurrNet.Transports
     }
 
     /// <summary>
-    /// The in-memory transport. A server listens on <see cref="serverPort"/>; a client connects to
-    /// the server listening on its own <see cref="serverPort"/> (the address is kept for the callers
-    /// that set it and is not used: every server is in this process). The field names are the
-    /// ones ServerLoadTestClientBootstrap sets by reflection.
+    /// The transport. A server listens on <see cref="serverPort"/> in memory and on
+    /// <see cref="address"/>:<see cref="serverPort"/> over TCP; a client connects to the server of
+    /// this process listening on its <see cref="serverPort"/>, else over TCP. The field names are the
+    /// ones ServerLoadTestClientBootstrap sets by reflection. The environment settings
+    /// PURRNET_SERVER_ADDRESS and PURRNET_SERVER_PORT, when set, replace the serialized values as
+    /// the transport wakes.
     /// </summary>
     public class LocalTransport : GenericTransport
     {
         public string address = "127.0.0.1";
         public ushort serverPort = 5000;
+
+        private void Awake()
+        {
+            string addressSetting = Environment.GetEnvironmentVariable("PURRNET_SERVER_ADDRESS");
+            if (!string.IsNullOrWhiteSpace(addressSetting))
+                address = addressSetting.Trim();
+            if (ushort.TryParse(Environment.GetEnvironmentVariable("PURRNET_SERVER_PORT"), out var portSetting))
+                serverPort = portSetting;
+        }
 
         internal override string connectionAddress => address;
         internal override ushort connectionPort => serverPort;

@@ -1,5 +1,5 @@
 // Stand-in for PurrNet's transport value types (Connection, ConnectionState, Channel, MTUBehaviour):
-// plain values; the in-memory transport of this stand-in hands them out.
+// plain values; the transport of this stand-in hands them out.
 using System;
 
 namespace PurrNet.Transports
@@ -31,7 +31,7 @@ namespace PurrNet.Transports
         Disconnecting,
     }
 
-    /// <summary>Delivery channel of a message. The in-memory transport delivers every channel reliably and in order.</summary>
+    /// <summary>Delivery channel of a message. The transport delivers every channel reliably and in order.</summary>
     public enum Channel : byte
     {
         ReliableUnordered,
@@ -40,7 +40,7 @@ namespace PurrNet.Transports
         Unreliable,
     }
 
-    /// <summary>What to do with a message larger than one transport packet; the in-memory transport has no limit.</summary>
+    /// <summary>What to do with a message larger than one transport packet; the transport has no limit.</summary>
     public enum MTUBehaviour : byte
     {
         Invalid,
