@@ -1,9 +1,10 @@
 // Stand-in for PurrNet's NetworkManager: starts a server, a client, or both (a host) in this
 // process. Clients of this process reach the server listening on the same port in memory, others
 // over TCP (see NetworkManager.Remote.cs); a connection completes on a later frame of the
-// EngineLoop (Connecting → Connected), after the authenticator's check. Several clients may connect to one server: the host's own
-// client, and further client-only managers (see the comment on the class). Spawned objects, ticks
-// (ITick at tickRate) and scenes are run by the server's manager.
+// EngineLoop (Connecting → Connected), after the authenticator's check. Several clients may
+// connect to one server: the host's own client, further client-only managers (see the comment on
+// the class), and clients in other processes. Spawned objects, ticks (ITick at tickRate) and
+// scenes are run by the server's manager.
 using System;
 using System.Collections.Generic;
 using PurrNet.Authentication;
