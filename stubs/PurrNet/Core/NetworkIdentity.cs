@@ -33,6 +33,8 @@ namespace PurrNet
         [NonSerialized] internal int _indexInRoot;
         [NonSerialized] internal string _sceneKey;
         [NonSerialized] internal readonly HashSet<PlayerID> _sentTo = new HashSet<PlayerID>();
+        // The last call of each bufferLast observers RPC, by method, for players that get the object later.
+        [NonSerialized] internal readonly Dictionary<int, byte[]> _bufferedRpcs = new Dictionary<int, byte[]>();
         [NonSerialized] private NetworkRules _networkRulesOverride;
 
         /// <summary>The network id, once spawned.</summary>

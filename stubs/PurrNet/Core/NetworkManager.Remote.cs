@@ -207,10 +207,12 @@ namespace PurrNet
                 link.socket.Send(writer.ToArray());
         }
 
-        internal void SendToPlayer(PlayerID player, BitPacker writer)
+        internal void SendToPlayer(PlayerID player, BitPacker writer) => SendToPlayer(player, writer.ToArray());
+
+        internal void SendToPlayer(PlayerID player, byte[] message)
         {
-            if (_playerLinks.TryGetValue(player, out var link))
-                SendTo(link, writer);
+            if (_playerLinks.TryGetValue(player, out var link) && link.socket != null && !link.closed)
+                link.socket.Send(message);
         }
 
         private void SendJoined(ClientLink link)
@@ -274,6 +276,9 @@ namespace PurrNet
                 member._sentTo.Add(player);
             }
             SendToPlayer(player, writer);
+            foreach (var member in group)
+                foreach (var buffered in member._bufferedRpcs.Values)
+                    SendToPlayer(player, buffered);
         }
 
         private void SendDespawn(NetworkIdentity identity, PlayerID player, bool destroy)
@@ -421,7 +426,7 @@ namespace PurrNet
         private void SendToServer(BitPacker writer) => _remote?.Send(writer.ToArray());
 
         /// <summary>Sends a packed RPC to the server this client is connected to over a socket.</summary>
-        internal void SendRpcToServer(BitPacker writer) => SendToServer(writer);
+        internal void SendRpcToServer(byte[] message) => _remote?.Send(message);
 
         internal static BitPacker BeginRpc() => Begin(Msg.Rpc);
 

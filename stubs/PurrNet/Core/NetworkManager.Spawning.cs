@@ -56,6 +56,7 @@ namespace PurrNet
                 identity._indexInRoot = inRoot.IndexOf(identity);
                 identity._sceneKey = sceneKey;
                 identity._sentTo.Clear();
+                identity._bufferedRpcs.Clear();
                 identity._manager = this;
                 identity._serverHierarchy = hierarchy;
                 identity._id = new NetworkID(++_nextNetworkId);

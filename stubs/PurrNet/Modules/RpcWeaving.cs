@@ -8,9 +8,10 @@
 //   (RPCContext), after the ownership check the attribute asks for.
 // - ObserversRpc, on the server: sent to each remote player that has the object (static: to every
 //   remote player); it runs on the server too with runLocally, or when a client shares the server's
-//   process (host mode, in-memory clients), or when no client is in another process.
+//   process (host mode, in-memory clients). The last call of a bufferLast one also reaches the
+//   players that get the object later.
 // - TargetRpc, on the server: sent to its target players (its first parameter) that are remote; it
-//   runs here as for an ObserversRpc when a target is not remote.
+//   runs here with runLocally, or when a target is not remote and a client shares the process.
 // - Anything else (no network, a server's own ServerRpc, a call in a process that holds server and
 //   clients) runs on the spot, as an unwoven call does; RPCContext.As keeps its meaning there.
 using System;
@@ -60,9 +61,10 @@ namespace PurrNet.Modules
             {
                 if (manager.isServer || !manager.isRemoteClient)
                     return true;
-                if (manager.isClient)
-                    Send(rpc, identity, args, manager, PlayerID.Server);
-                else
+                var message = manager.isClient ? Pack(rpc, identity, args) : null;
+                if (message != null)
+                    manager.SendRpcToServer(message);
+                else if (!manager.isClient)
                     Debug.LogWarning($"[PurrNet] {rpc.method.Name}: the client is not connected yet; the call is dropped.", identity);
                 return runLocally;
             }
@@ -102,9 +104,18 @@ namespace PurrNet.Modules
                 }
                 anyLocalTarget = true;
             }
-            foreach (var target in targets)
-                Send(rpc, identity, args, manager, target);
-            return runLocally || anyLocalTarget && (manager.HasLocalClient || !manager.HasRemotePlayers);
+            if (targets.Count > 0 || rpc.attribute.bufferLast && identity != null)
+            {
+                var message = Pack(rpc, identity, args);
+                if (message == null)
+                    return runLocally;
+                // The last call of a bufferLast RPC reaches players that get the object later.
+                if (rpc.attribute.bufferLast && identity != null)
+                    identity._bufferedRpcs[rpc.token] = message;
+                foreach (var target in targets)
+                    manager.SendToPlayer(target, message);
+            }
+            return runLocally || anyLocalTarget && manager.HasLocalClient;
         }
 
         private static IEnumerable<PlayerID> Targets(RpcMethod rpc, object[] args)
@@ -182,12 +193,13 @@ namespace PurrNet.Modules
 
         // ---- the wire ------------------------------------------------------------------------
 
-        private static void Send(RpcMethod rpc, NetworkIdentity identity, object[] args, NetworkManager manager, PlayerID to)
+        // The call as a message: the method, the identity it is called on, the arguments.
+        private static byte[] Pack(RpcMethod rpc, NetworkIdentity identity, object[] args)
         {
             if (identity != null && !identity.id.HasValue)
             {
                 Debug.LogWarning($"[PurrNet] {rpc.method.Name}: {identity.name} is not spawned; the call is not sent.", identity);
-                return;
+                return null;
             }
             using var writer = NetworkManager.BeginRpc();
             writer.Write(rpc.assembly);
@@ -202,10 +214,7 @@ namespace PurrNet.Modules
                     continue;
                 Packer.Write(writer, type, args[i]);
             }
-            if (to.isServer)
-                manager.SendRpcToServer(writer);
-            else
-                manager.SendToPlayer(to, writer);
+            return writer.ToArray();
         }
 
         /// <summary>A call that came over the wire: the server receives ServerRpcs from <paramref name="sender"/>, a client the others from the server.</summary>
