@@ -154,6 +154,7 @@ namespace PurrNet.Authentication
                     Debug.LogException(e, this);
                 }
             }
+            Debug.LogWarning($"[PurrNet] The server turned this client away: {kind}{(decoded.HasValue ? " " + decoded.Value : "")}.", this);
             OnDeniedByServer(kind, decoded);
         }
 
