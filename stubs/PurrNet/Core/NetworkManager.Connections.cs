@@ -275,6 +275,7 @@ namespace PurrNet
                 return;
             playerModule.Add(player);
             link.joined = true;
+            Trace($"server: {player} joined{(link.socket != null ? " from another process" : "")}");
             playerModule.RaiseJoined(player, isReconnect, true);
             if (link.closed)
                 return;

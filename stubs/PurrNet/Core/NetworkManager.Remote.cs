@@ -45,6 +45,15 @@ namespace PurrNet
         [NonSerialized] private bool _clientSceneHook;
         [NonSerialized] private float _clientTickAccumulator;
 
+        // PURRNET_LOG=1: the manager logs joins and spawns, on either side (what tests of separate processes watch).
+        private static readonly bool s_Trace = Environment.GetEnvironmentVariable("PURRNET_LOG") == "1";
+
+        internal static void Trace(string line)
+        {
+            if (s_Trace)
+                Debug.Log("[PurrNet] " + line);
+        }
+
         /// <summary>This manager's client is connected over a socket to a server in another process.</summary>
         internal bool isRemoteClient => _remote != null;
 
@@ -457,6 +466,7 @@ namespace PurrNet
                     var player = reader.Read<PlayerID>();
                     bool isReconnect = reader.ReadBit();
                     var all = reader.Read<List<PlayerID>>();
+                    Trace($"client: joined the server as {player}");
                     localPlayer = player;
                     SetClientState(ConnectionState.Connected);
                     foreach (var other in all)
@@ -680,6 +690,7 @@ namespace PurrNet
                 identity.OnSpawnStateChanged(true);
                 spawned.Add(identity);
             }
+            Trace($"client: spawned {root.name} ({spawned.Count} identities, owner {(spawned.Count > 0 ? spawned[0]._owner?.ToString() ?? "none" : "none")})");
             foreach (var identity in spawned)
                 identity.InvokeEarlySpawn(false);
             foreach (var identity in spawned)

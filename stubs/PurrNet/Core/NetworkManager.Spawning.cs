@@ -80,6 +80,7 @@ namespace PurrNet
                 identity.OnSpawnStateChanged(true);
             }
 
+            Trace($"server: spawned {root.name} ({identities.Count} identities, owner {identities[0]._owner?.ToString() ?? "none"})");
             foreach (var identity in identities)
             {
                 if (!identity._isSpawned)
