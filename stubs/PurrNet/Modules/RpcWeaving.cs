@@ -63,7 +63,10 @@ namespace PurrNet.Modules
                     return true;
                 var message = manager.isClient ? Pack(rpc, identity, args) : null;
                 if (message != null)
+                {
+                    NetworkManager.Trace($"client: {rpc.method.DeclaringType.Name}.{rpc.method.Name} to the server");
                     manager.SendRpcToServer(message);
+                }
                 else if (!manager.isClient)
                     Debug.LogWarning($"[PurrNet] {rpc.method.Name}: the client is not connected yet; the call is dropped.", identity);
                 return runLocally;
@@ -268,6 +271,7 @@ namespace PurrNet.Modules
                 var type = rpc.parameters[i].ParameterType;
                 args[i] = type == typeof(RPCInfo) ? info : Packer.Read(reader, type);
             }
+            NetworkManager.Trace($"{(asServer ? "server" : "client")}: {rpc.method.DeclaringType.Name}.{rpc.method.Name} from {sender}");
             var scope = asServer ? RPCContext.As(sender) : default(RPCContext.Scope?);
             s_Receiving = rpc.method.MethodHandle.Value;
             try
