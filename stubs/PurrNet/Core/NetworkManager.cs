@@ -160,6 +160,9 @@ namespace PurrNet
                 s_Main = this;
             if (transform.parent == null)
                 DontDestroyOnLoad(gameObject);
+            // What a dedicated server build's start flag does: the server starts as the manager wakes.
+            if (Environment.GetEnvironmentVariable("PURRNET_START_SERVER") == "1")
+                StartServer();
         }
 
         internal override void OnComponentDestroy()
