@@ -113,8 +113,8 @@ namespace Server
 
         /// <summary>
         /// On the server, validates a snapshot for the hero's owner, commits it to the bag service,
-        /// then applies it. Any failure leaves state unchanged without notifying anyone. On a
-        /// client this does nothing.
+        /// then applies it. Any failure leaves state unchanged without notifying anyone. A client
+        /// sends it as a request that is answered, or rolled back after a timeout.
         /// </summary>
         public void SyncEquipmentSnapshot(int[] equippedItemIds)
         {
@@ -148,6 +148,8 @@ namespace Server
                 this.ApplyAuthoritativeEquipmentSnapshot(validatedSnapshot);
                 return;
             }
+
+            this.SetEquipmentSnapshotServerRpc(this.BeginEquipmentSnapshotRequest(), equippedItemIds);
         }
 
         /// <summary>

@@ -216,7 +216,13 @@ namespace UnityEngine
                 return type.IsInstanceOfType(cached) ? (ScriptableObject)cached : null;
             var file = FindFile(path, ".json");
             if (file == null) return null;
-            var json = ReadJsonObject(file) ?? new JObject();
+            return ScriptableFromJson(ReadJsonObject(file) ?? new JObject(), type, AssetName(path), so => s_Cache[key] = so);
+        }
+
+        // A ScriptableObject of the type asked (or of its "$type") from a JSON object; made is
+        // told of it before its fields are set, so a reference back to it can be answered.
+        internal static ScriptableObject ScriptableFromJson(JObject json, Type type, string name, Action<ScriptableObject> made)
+        {
             var actual = type;
             if (json.TryGetValue("$type", out var typeName))
             {
@@ -226,8 +232,8 @@ namespace UnityEngine
             }
             if (actual.IsAbstract) return null;
             var so = ScriptableObject.CreateUnawakened(actual);
-            so.name = AssetName(path);
-            s_Cache[key] = so;
+            so.name = name;
+            made?.Invoke(so);
             UnityJson.Populate(so, json);
             SerializationRules.Normalize(so);
             if (so is ISerializationCallbackReceiver r) r.OnAfterDeserialize();
@@ -267,10 +273,28 @@ namespace UnityEngine
 
         static readonly Dictionary<string, Type> s_Types = new Dictionary<string, Type>();
 
+        // As Unity loads every script assembly at start, the assemblies beside the program are
+        // loaded before a type is looked up, whether or not anything used them yet.
+        static bool s_AssembliesLoaded;
+
+        static void LoadProgramAssemblies()
+        {
+            if (s_AssembliesLoaded) return;
+            s_AssembliesLoaded = true;
+            var loaded = new HashSet<string>(AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetName().Name), StringComparer.OrdinalIgnoreCase);
+            foreach (var file in Directory.EnumerateFiles(AppContext.BaseDirectory, "*.dll"))
+            {
+                if (loaded.Contains(Path.GetFileNameWithoutExtension(file))) continue;
+                try { Assembly.Load(AssemblyName.GetAssemblyName(file)); }
+                catch (Exception) { }
+            }
+        }
+
         static Type FindType(string name)
         {
             var t = Type.GetType(name);
             if (t != null) return t;
+            LoadProgramAssemblies();
             var assemblies = AppDomain.CurrentDomain.GetAssemblies();
             foreach (var a in assemblies)
             {
@@ -324,8 +348,9 @@ namespace UnityEngine
             }
             if (Resources.FillMissingReferences)
             {
+                var named = pending.ToDictionary(p => p.component, p => p.fields);
                 foreach (var c in built)
-                    FillMissing(c, 0, new HashSet<Type> { c.GetType() });
+                    FillMissing(c, 0, new HashSet<Type> { c.GetType() }, named.TryGetValue(c, out var fields) ? fields : null);
             }
             foreach (var c in built)
                 if (c is ISerializationCallbackReceiver r)
@@ -421,13 +446,17 @@ namespace UnityEngine
                 : null;
         }
 
-        static void FillMissing(Component c, int depth, HashSet<Type> chain)
+        // A field the prefab sets (to null too) keeps its value, and an [Inject] field is the
+        // container's to fill.
+        static void FillMissing(Component c, int depth, HashSet<Type> chain, JObject setFields = null)
         {
             if (depth >= PlaceholderDepth || c is Transform || SerializationRules.IsEngineType(c.GetType())) return;
             foreach (var f in SerializationRules.GetFields(c.GetType()))
             {
                 var ft = f.FieldType;
                 if (ft != typeof(GameObject) && !typeof(Component).IsAssignableFrom(ft)) continue;
+                if (setFields != null && setFields.ContainsKey(f.Name)) continue;
+                if (f.CustomAttributes.Any(a => a.AttributeType.Name == "InjectAttribute")) continue;
                 var placeholderType = ft.IsAbstract ? PlaceholderTypeFor(ft) : ft;
                 if (placeholderType == null || ft.IsInterface || chain.Contains(ft)) continue;
                 if (f.GetValue(c) is Object existing && existing != null) continue;
