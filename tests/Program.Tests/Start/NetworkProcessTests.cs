@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Program.Tests.Authentication;
+using Program.Tests.Persistence;
+using Server.Diagnostics;
+using Xunit;
+
+namespace Program.Tests.Start
+{
+    // The dedicated server and a load-test client as two processes of the start program on this
+    // machine, meeting over the network stand-in's socket: the player store, the sign-in service and
+    // the world content served on 127.0.0.1 as an operator runs them.
+    [Collection("Engine")]
+    public class NetworkProcessTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "woh-net-" + Guid.NewGuid().ToString("N"));
+        private readonly LocalAuthServer _content;
+        private readonly AuthServiceProcess _auth;
+        private readonly Dictionary<string, string> _environment;
+        private readonly int _port = LocalAuthServer.FreePort();
+        // The load-test hero's name comes from the index; names are unique in the store.
+        private readonly int _index = Random.Shared.Next(10000);
+
+        public NetworkProcessTests()
+        {
+            string package = Path.Combine(PlayerDatabase.RepositoryRoot, "Assets", "WorldContent");
+            _content = new LocalAuthServer(request =>
+            {
+                var file = Path.Combine(package, request.Path.Substring(LocalAuthServer.BasePath.Length + "/content/".Length));
+                return File.Exists(file) ? (200, File.ReadAllText(file)) : (404, "");
+            });
+            string contentUrl = Environment.GetEnvironmentVariable("WOH_AUTH_API_URL") + "/content/";
+            _auth = new AuthServiceProcess();
+            Directory.CreateDirectory(Path.Combine(_folder, "tmp"));
+            _environment = new Dictionary<string, string>
+            {
+                ["WOH_CONTENT_URL"] = contentUrl,
+                ["WOH_CONTENT_VERSION_URL"] = contentUrl + "content-version",
+                ["WOH_AUTH_API_URL"] = Environment.GetEnvironmentVariable("WOH_AUTH_API_URL"),
+                [ServerMySqlConnectionSettings.ConnectionStringEnvironmentVariable] = PlayerDatabase.ConnectionString,
+                ["PURRNET_SERVER_PORT"] = _port.ToString(),
+                ["PURRNET_LOG"] = "1",
+                ["TMPDIR"] = Path.Combine(_folder, "tmp"),
+            };
+        }
+
+        public void Dispose()
+        {
+            _auth.Dispose();
+            _content.Dispose();
+            if (Directory.Exists(_folder))
+                Directory.Delete(_folder, true);
+        }
+
+        [Fact]
+        public void A_client_of_another_build_is_denied_and_told_why()
+        {
+            _environment["WOH_REQUIRED_CLIENT_VERSION"] = "0.0.0-other";
+            using var server = ServerProcess.Start(_environment, _port);
+
+            var (exitCode, output) = PlayerProcess.Run(ClientArgs(duration: 1), "", 120, _environment);
+
+            Assert.Contains("[LoadTest] Connecting to 127.0.0.1:" + _port, output);
+            Assert.Contains("[PurrNet] The server turned this client away: Denied ClientVersionMismatch.", output);
+            // The load-test client never becomes a client: it gives up with its setup code.
+            Assert.Equal(1, exitCode);
+        }
+
+        private string ClientArgs(int duration) =>
+            $"-batchmode -serverLoadTestClient -serverLoadTestAddress 127.0.0.1 -serverLoadTestPort {_port} -serverLoadTestIndex {_index} " +
+            $"-serverLoadTestIdentityFile \"{Path.Combine(_folder, "identity.json")}\" -serverLoadTestDuration {duration}";
+
+        // The dedicated server, running until disposed; its output is kept.
+        private sealed class ServerProcess : IDisposable
+        {
+            private readonly Process _process;
+            private readonly StringBuilder _output = new StringBuilder();
+
+            private ServerProcess(Process process)
+            {
+                _process = process;
+            }
+
+            public string Output
+            {
+                get
+                {
+                    lock (_output)
+                        return _output.ToString();
+                }
+            }
+
+            public static ServerProcess Start(IDictionary<string, string> environment, int port)
+            {
+                var start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Player.dll") + "\" -batchmode")
+                {
+                    RedirectStandardInput = true,
+                    RedirectStandardOutput = true,
+                    RedirectStandardError = true,
+                    UseShellExecute = false,
+                };
+                start.Environment["UNITY_PERSISTENT_DATA_PATH"] = Path.Combine(environment["TMPDIR"], "server");
+                start.Environment["PURRNET_START_SERVER"] = "1";
+                foreach (var pair in environment)
+                    start.Environment[pair.Key] = pair.Value;
+                var server = new ServerProcess(new Process { StartInfo = start });
+                server._process.OutputDataReceived += (_, e) => server.Append(e.Data);
+                server._process.ErrorDataReceived += (_, e) => server.Append(e.Data);
+                server._process.Start();
+                server._process.BeginOutputReadLine();
+                server._process.BeginErrorReadLine();
+                // Up once it takes connections on its port.
+                var deadline = DateTime.UtcNow.AddSeconds(90);
+                while (DateTime.UtcNow < deadline && !server._process.HasExited)
+                {
+                    try
+                    {
+                        using var probe = new TcpClient("127.0.0.1", port);
+                        return server;
+                    }
+                    catch (SocketException)
+                    {
+                        Thread.Sleep(200);
+                    }
+                }
+                server.Dispose();
+                throw new InvalidOperationException("The dedicated server did not start:\n" + server.Output);
+            }
+
+            private void Append(string line)
+            {
+                if (line == null)
+                    return;
+                lock (_output)
+                    _output.AppendLine(line);
+            }
+
+            public void Dispose()
+            {
+                if (!_process.HasExited)
+                {
+                    _process.Kill(true);
+                    _process.WaitForExit();
+                }
+                _process.Dispose();
+            }
+        }
+    }
+}
