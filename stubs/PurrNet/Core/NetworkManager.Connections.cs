@@ -406,6 +406,7 @@ namespace PurrNet
                 }
                 _playerLinks.Remove(player);
                 RaisePlayerLeft(player, true);
+                Trace($"server: {player} left");
                 if (link.joined)
                 {
                     DespawnOwnedObjects(player);

@@ -542,6 +542,7 @@ namespace PurrNet
                     playerModule.RaisePreLeft(self, false);
                     playerModule.Remove(self);
                     RaisePlayerLeft(self, false);
+                    Trace($"client: left the server as {self}");
                 }
             }
             foreach (var identity in SpawnedSnapshot())
