@@ -1,25 +1,47 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using Program.Tests.Authentication;
+using Program.Tests.Persistence;
+using Server.Diagnostics;
 using Xunit;
 
 namespace Program.Tests.Start
 {
-    // The client as a person starts it, with the sign-in service and world content served: the
-    // sign-in popup opens, signing in with empty fields shows the popup's own message, creating an
-    // account opens the Lobby, a new hero is made in hero creation, and entering the game asks for
-    // the game server.
-    public class ClientStartTests
+    // The client as a person starts it, with the sign-in service, world content and a dedicated
+    // server running: the sign-in popup opens, signing in with empty fields shows the popup's own
+    // message, creating an account opens the Lobby, a new hero is made in hero creation, and the
+    // game opens on the server's GameScene with its HUD and the player's own hero.
+    public class ClientStartTests : IDisposable
     {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "woh-client-" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            if (Directory.Exists(_folder))
+                Directory.Delete(_folder, true);
+        }
+
         [Fact]
-        public void The_client_signs_in_makes_a_hero_and_asks_for_the_game_server()
+        public void The_client_signs_in_makes_a_hero_and_enters_the_game()
         {
             using var service = new AuthServiceProcess();
             using var content = new WorldContentServer();
+            int port = LocalAuthServer.FreePort();
+            Directory.CreateDirectory(Path.Combine(_folder, "tmp"));
+            using var server = NetworkProcessTests.ServerProcess.Start(new Dictionary<string, string>
+            {
+                ["WOH_CONTENT_URL"] = content.Url,
+                [ServerMySqlConnectionSettings.ConnectionStringEnvironmentVariable] = PlayerDatabase.ConnectionString,
+                ["PURRNET_SERVER_PORT"] = port.ToString(),
+                ["TMPDIR"] = Path.Combine(_folder, "tmp"),
+            }, port);
             var environment = new Dictionary<string, string>
             {
                 ["WOH_CONTENT_URL"] = content.Url,
                 ["WOH_CONTENT_VERSION_URL"] = content.Url + "content-version",
+                ["PURRNET_SERVER_PORT"] = port.ToString(),
+                ["PURRNET_LOG"] = "1",
             };
             var (exitCode, output) = PlayerProcess.Run("", string.Join("\n",
                 "frames 600", "screen",
@@ -50,9 +72,13 @@ namespace Program.Tests.Start
             // Back in the Lobby with the new hero's status.
             Assert.Contains("_loadGameButton [interactable]", screens[4]);
             Assert.Contains("lvlLabel \"1\"", screens[4]);
-            // Stop point: no game server across processes yet.
-            Assert.Contains("PopupMessage", screens[5]);
-            Assert.Contains("Unable to connect to the game server", screens[5]);
+            // In the game: the HUD of GameScene, no connection error.
+            Assert.DoesNotContain("LobbyScene", screens[5]);
+            Assert.DoesNotContain("PopupMessage", screens[5]);
+            Assert.Contains("ButtonBag [interactable]", screens[5]);
+            Assert.Matches(@"\[PurrNet\] client: spawned Hero\w+\(Clone\) .*owner Player", output);
+            // Stop point: the hero's own status is not bound on the client yet (its GameManager
+            // is not set up as the owner's across processes).
         }
     }
 }

@@ -29,6 +29,7 @@ namespace Program.Tests.Start
             {
                 ["WOH_CONTENT_URL"] = content.Url,
                 [ServerMySqlConnectionSettings.ConnectionStringEnvironmentVariable] = PlayerDatabase.ConnectionString,
+                ["PURRNET_SERVER_PORT"] = FreePort().ToString(),
             };
 
             var (exitCode, output) = PlayerProcess.Run("-batchmode", "until GameScene loaded 1200\nquit\n", 120, environment);

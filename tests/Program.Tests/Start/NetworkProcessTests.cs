@@ -76,7 +76,7 @@ namespace Program.Tests.Start
             $"-serverLoadTestIdentityFile \"{Path.Combine(_folder, "identity.json")}\" -serverLoadTestDuration {duration}";
 
         // The dedicated server, running until disposed; its output is kept.
-        private sealed class ServerProcess : IDisposable
+        internal sealed class ServerProcess : IDisposable
         {
             private readonly Process _process;
             private readonly StringBuilder _output = new StringBuilder();
