@@ -31,7 +31,9 @@
 // When FillMissingReferences is on (default), a game component's serialized field of a
 // GameObject or concrete Component type left null gets a blank child object named after the
 // field holding that component (recursively for game types, a few levels deep); an abstract
-// view type (TMP_Text, Graphic, LayoutGroup) gets its plainest concrete kind.
+// view type (TMP_Text, Graphic, LayoutGroup) gets its plainest concrete kind. A field the
+// prefab's "fields" name (null too) and an [Inject] field are left alone.
+// Component types are looked up in every assembly beside the program, loaded or not yet.
 using System;
 using System.Collections.Generic;
 using System.IO;
