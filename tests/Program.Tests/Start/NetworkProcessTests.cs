@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Program.Tests.Authentication;
 using Program.Tests.Persistence;
@@ -55,6 +56,27 @@ namespace Program.Tests.Start
             _content.Dispose();
             if (Directory.Exists(_folder))
                 Directory.Delete(_folder, true);
+        }
+
+        [Fact]
+        public void A_load_test_client_joins_and_its_hero_spawns_on_both_sides()
+        {
+            using var server = ServerProcess.Start(_environment, _port);
+
+            var (exitCode, output) = PlayerProcess.Run(ClientArgs(duration: 5), "", 180, _environment);
+
+            var joined = Regex.Match(output, @"\[PurrNet\] client: joined the server as (Player:\d+)");
+            Assert.True(joined.Success, output);
+            string player = joined.Groups[1].Value;
+            Assert.Contains($"[PurrNet] server: {player} joined from another process", server.Output);
+            // The server spawns the hero it loaded for the player, owned by that player, and the client gets it.
+            Assert.Matches($@"\[PurrNet\] server: spawned LoadTest_{_index:0000}_server \(\d+ identities, owner {player}\)", server.Output);
+            Assert.Matches($@"\[PurrNet\] client: spawned HeroSwordman\(Clone\) \(\d+ identities, owner {player}\)", output);
+            Assert.Contains("[PurrNet] client: HeroIdentity.ApplyOwnerStateSnapshotTargetRpc from Server", output);
+            // After its time online the client stops: it leaves on both sides and ends with 0.
+            Assert.Contains($"[PurrNet] client: left the server as {player}", output);
+            Assert.Equal(0, exitCode);
+            Assert.True(SpinWait.SpinUntil(() => server.Output.Contains($"[PurrNet] server: {player} left"), 10000), server.Output);
         }
 
         [Fact]
