@@ -59,11 +59,14 @@ namespace Program.Tests.Start
         }
 
         [Fact]
-        public void A_load_test_client_joins_and_its_hero_spawns_on_both_sides()
+        public void A_load_test_client_joins_its_hero_spawns_on_both_sides_and_a_chat_line_comes_back()
         {
             using var server = ServerProcess.Start(_environment, _port);
+            string input = "until client: spawned HeroSwordman 900\nframes 30\n" +
+                           "type _messageInput hello over the wire\nclick _sendButton\n" +
+                           "until client: Rpc.ReceiveChatTargetRpc from Server 300\nframes 5\nscreen\n";
 
-            var (exitCode, output) = PlayerProcess.Run(ClientArgs(duration: 5), "", 180, _environment);
+            var (exitCode, output) = PlayerProcess.Run(ClientArgs(duration: 20), input, 240, _environment);
 
             var joined = Regex.Match(output, @"\[PurrNet\] client: joined the server as (Player:\d+)");
             Assert.True(joined.Success, output);
@@ -73,6 +76,11 @@ namespace Program.Tests.Start
             Assert.Matches($@"\[PurrNet\] server: spawned LoadTest_{_index:0000}_server \(\d+ identities, owner {player}\)", server.Output);
             Assert.Matches($@"\[PurrNet\] client: spawned HeroSwordman\(Clone\) \(\d+ identities, owner {player}\)", output);
             Assert.Contains("[PurrNet] client: HeroIdentity.ApplyOwnerStateSnapshotTargetRpc from Server", output);
+            // The chat line goes to the server, which sends it back to the players around the sender.
+            Assert.Contains("[PurrNet] client: Rpc.RequestChatServerRpc to the server", output);
+            Assert.Contains($"[PurrNet] server: Rpc.RequestChatServerRpc from {player}", server.Output);
+            string screen = output.Substring(output.LastIndexOf("> screen", StringComparison.Ordinal));
+            Assert.Contains($"LoadTest_{_index:0000}: hello over the wire", screen);
             // After its time online the client stops: it leaves on both sides and ends with 0.
             Assert.Contains($"[PurrNet] client: left the server as {player}", output);
             Assert.Equal(0, exitCode);
