@@ -35,6 +35,8 @@ namespace PurrNet
         [NonSerialized] internal readonly HashSet<PlayerID> _sentTo = new HashSet<PlayerID>();
         // The last call of each bufferLast observers RPC, by method, for players that get the object later.
         [NonSerialized] internal readonly Dictionary<int, byte[]> _bufferedRpcs = new Dictionary<int, byte[]>();
+        // While the server spawns the object: the RPCs called on it, for the players that get the spawn (target: only that one).
+        [NonSerialized] internal List<(byte[] message, PlayerID? target, bool excludeOwner)> _spawnRpcs;
         [NonSerialized] private NetworkRules _networkRulesOverride;
 
         /// <summary>The network id, once spawned.</summary>
@@ -147,7 +149,7 @@ namespace PurrNet
         /// <summary>Before OnSpawned, on the server (true) and when the first client sees the object (false).</summary>
         protected virtual void OnEarlySpawn(bool asServer) { }
 
-        /// <summary>Once per spawn, after the server side's OnSpawned(true).</summary>
+        /// <summary>Once per spawn on each peer that has the object: after the server side's OnSpawned(true), and on a client in another process after its OnSpawned(false).</summary>
         protected virtual void OnSpawned() { }
 
         /// <summary>On the server (true), and when the first client starts observing the object (false).</summary>

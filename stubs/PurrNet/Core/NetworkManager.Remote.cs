@@ -286,8 +286,15 @@ namespace PurrNet
             }
             SendToPlayer(player, writer);
             foreach (var member in group)
+            {
                 foreach (var buffered in member._bufferedRpcs.Values)
                     SendToPlayer(player, buffered);
+                if (member._spawnRpcs == null)
+                    continue;
+                foreach (var (message, target, excludeOwner) in member._spawnRpcs)
+                    if ((!target.HasValue || target.Value == player) && !(excludeOwner && member._owner == player))
+                        SendToPlayer(player, message);
+            }
         }
 
         private void SendDespawn(NetworkIdentity identity, PlayerID player, bool destroy)
@@ -695,8 +702,12 @@ namespace PurrNet
             foreach (var identity in spawned)
                 identity.InvokeEarlySpawn(false);
             foreach (var identity in spawned)
-                if (identity._isSpawned)
-                    identity.InvokeSpawned(false);
+            {
+                if (!identity._isSpawned)
+                    continue;
+                identity.InvokeSpawned(false);
+                identity.InvokeSpawned();
+            }
         }
 
         private void ClientDespawn(NetworkIdentity identity, bool destroy)

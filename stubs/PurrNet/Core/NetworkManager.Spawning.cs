@@ -57,6 +57,7 @@ namespace PurrNet
                 identity._sceneKey = sceneKey;
                 identity._sentTo.Clear();
                 identity._bufferedRpcs.Clear();
+                identity._spawnRpcs = new List<(byte[], PlayerID?, bool)>();
                 identity._manager = this;
                 identity._serverHierarchy = hierarchy;
                 identity._id = new NetworkID(++_nextNetworkId);
@@ -96,6 +97,8 @@ namespace PurrNet
                 foreach (var player in new List<PlayerID>(playerModule.players))
                     EvaluateVisibility(identity, player);
             }
+            foreach (var identity in identities)
+                identity._spawnRpcs = null;
         }
 
         /// <summary>Spawns the scene objects (identities already in a network scene when it becomes one).</summary>

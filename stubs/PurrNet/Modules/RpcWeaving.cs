@@ -107,11 +107,23 @@ namespace PurrNet.Modules
                 }
                 anyLocalTarget = true;
             }
-            if (targets.Count > 0 || rpc.attribute.bufferLast && identity != null)
+            // Called while the object spawns (OnSpawned(true)): no one has it yet, so the call goes
+            // with the spawn to those that get it now.
+            bool spawning = identity != null && identity._spawnRpcs != null;
+            if (targets.Count > 0 || spawning || rpc.attribute.bufferLast && identity != null)
             {
                 var message = Pack(rpc, identity, args);
                 if (message == null)
                     return runLocally;
+                if (spawning)
+                {
+                    if (rpc.type == RPCType.TargetRPC)
+                        foreach (var target in targets)
+                            identity._spawnRpcs.Add((message, target, false));
+                    else
+                        identity._spawnRpcs.Add((message, null, rpc.attribute.excludeOwner));
+                    targets.Clear();
+                }
                 // The last call of a bufferLast RPC reaches players that get the object later.
                 if (rpc.attribute.bufferLast && identity != null)
                     identity._bufferedRpcs[rpc.token] = message;
