@@ -20,7 +20,7 @@ namespace Program.Tests.Start
     public class NetworkProcessTests : IDisposable
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "woh-net-" + Guid.NewGuid().ToString("N"));
-        private readonly LocalAuthServer _content;
+        private readonly WorldContentServer _content = new WorldContentServer();
         private readonly AuthServiceProcess _auth;
         private readonly Dictionary<string, string> _environment;
         private readonly int _port = LocalAuthServer.FreePort();
@@ -29,19 +29,12 @@ namespace Program.Tests.Start
 
         public NetworkProcessTests()
         {
-            string package = Path.Combine(PlayerDatabase.RepositoryRoot, "Assets", "WorldContent");
-            _content = new LocalAuthServer(request =>
-            {
-                var file = Path.Combine(package, request.Path.Substring(LocalAuthServer.BasePath.Length + "/content/".Length));
-                return File.Exists(file) ? (200, File.ReadAllText(file)) : (404, "");
-            });
-            string contentUrl = Environment.GetEnvironmentVariable("WOH_AUTH_API_URL") + "/content/";
             _auth = new AuthServiceProcess();
             Directory.CreateDirectory(Path.Combine(_folder, "tmp"));
             _environment = new Dictionary<string, string>
             {
-                ["WOH_CONTENT_URL"] = contentUrl,
-                ["WOH_CONTENT_VERSION_URL"] = contentUrl + "content-version",
+                ["WOH_CONTENT_URL"] = _content.Url,
+                ["WOH_CONTENT_VERSION_URL"] = _content.Url + "content-version",
                 ["WOH_AUTH_API_URL"] = Environment.GetEnvironmentVariable("WOH_AUTH_API_URL"),
                 [ServerMySqlConnectionSettings.ConnectionStringEnvironmentVariable] = PlayerDatabase.ConnectionString,
                 ["PURRNET_SERVER_PORT"] = _port.ToString(),
