@@ -11,7 +11,7 @@ namespace Program.Tests.Start
     // The client as a person starts it, with the sign-in service, world content and a dedicated
     // server running: the sign-in popup opens, signing in with empty fields shows the popup's own
     // message, creating an account opens the Lobby, a new hero is made in hero creation, and the
-    // game opens on the server's GameScene with its HUD and the player's own hero.
+    // game opens on the server's GameScene with its HUD showing the player's own hero's status.
     public class ClientStartTests : IDisposable
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "woh-client-" + Guid.NewGuid().ToString("N"));
@@ -54,7 +54,7 @@ namespace Program.Tests.Start
                 "click _newGameButton", "frames 300",
                 "type _playerField St" + Guid.NewGuid().ToString("N").Substring(0, 6),
                 "frames 5", "click buttonStart", "until selected for this session 900", "frames 300", "screen",
-                "click _loadGameButton", "frames 900", "screen",
+                "click _loadGameButton", "frames 1500", "screen",
                 "quit", ""), 240, environment);
 
             Assert.Equal(0, exitCode);
@@ -77,8 +77,8 @@ namespace Program.Tests.Start
             Assert.DoesNotContain("PopupMessage", screens[5]);
             Assert.Contains("ButtonBag [interactable]", screens[5]);
             Assert.Matches(@"\[PurrNet\] client: spawned Hero\w+\(Clone\) .*owner Player", output);
-            // Stop point: the hero's own status is not bound on the client yet (its GameManager
-            // is not set up as the owner's across processes).
+            // The hero's own status is bound on the client: its HP from the server's state.
+            Assert.Matches(@"hpLabel ""\d+ / \d+""", screens[5]);
         }
     }
 }
