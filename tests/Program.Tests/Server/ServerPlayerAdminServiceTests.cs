@@ -1,11 +1,11 @@
 using System;
 using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using Game.Bag;
 using Game.Slot.Enum;
+using Program.Tests.Authentication;
 using PurrNet;
 using Server;
 using UnityEngine;
@@ -29,10 +29,7 @@ namespace Program.Tests.Server
 
         public ServerPlayerAdminServiceTests()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            _prefix = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/woh-admin/";
-            probe.Stop();
+            _prefix = $"http://127.0.0.1:{LocalAuthServer.FreePort()}/woh-admin/";
 
             // The service reads its switch, token and address when the server scope starts it.
             Environment.SetEnvironmentVariable("WOH_ADMIN_API_ENABLED", "1");

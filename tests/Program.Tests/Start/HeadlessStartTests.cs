@@ -1,6 +1,5 @@
 using System.Collections.Generic;
-using System.Net;
-using System.Net.Sockets;
+using Program.Tests.Authentication;
 using Program.Tests.Persistence;
 using Server.Diagnostics;
 using Xunit;
@@ -12,15 +11,6 @@ namespace Program.Tests.Start
     // missing; the stop point is the last assertion of each test.
     public class HeadlessStartTests
     {
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         [Fact]
         public void The_dedicated_server_loads_world_content_its_player_store_and_GameScene()
         {
@@ -29,7 +19,7 @@ namespace Program.Tests.Start
             {
                 ["WOH_CONTENT_URL"] = content.Url,
                 [ServerMySqlConnectionSettings.ConnectionStringEnvironmentVariable] = PlayerDatabase.ConnectionString,
-                ["PURRNET_SERVER_PORT"] = FreePort().ToString(),
+                ["PURRNET_SERVER_PORT"] = LocalAuthServer.FreePort().ToString(),
             };
 
             var (exitCode, output) = PlayerProcess.Run("-batchmode", "until GameScene loaded 1200\nquit\n", 120, environment);
@@ -45,7 +35,7 @@ namespace Program.Tests.Start
         [Fact]
         public void The_dedicated_server_quits_with_1_when_no_world_content_is_served()
         {
-            var environment = new Dictionary<string, string> { ["WOH_CONTENT_URL"] = $"http://127.0.0.1:{FreePort()}/" };
+            var environment = new Dictionary<string, string> { ["WOH_CONTENT_URL"] = $"http://127.0.0.1:{LocalAuthServer.FreePort()}/" };
 
             var (exitCode, output) = PlayerProcess.Run("-batchmode", "", 120, environment);
 
@@ -63,7 +53,7 @@ namespace Program.Tests.Start
             Assert.Contains("[LoadTest] No session", output);
             Assert.Equal(1, exitCode);
 
-            int port = FreePort();
+            int port = LocalAuthServer.FreePort();
             (exitCode, output) = PlayerProcess.Run(
                 $"-batchmode -serverLoadTestClient -serverLoadTestSessionToken token -serverLoadTestPort {port}", "", 120);
 

@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using Program.Tests.Authentication;
 using Program.Tests.Persistence;
 
 namespace Program.Tests.Start
@@ -18,10 +19,7 @@ namespace Program.Tests.Start
 
         public WorldContentServer()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = LocalAuthServer.FreePort();
             Url = $"http://127.0.0.1:{port}/";
             _process = Process.Start(new ProcessStartInfo("python3",
                 $"-m http.server {port} --bind 127.0.0.1 --directory \"{Path.Combine(PlayerDatabase.RepositoryRoot, "Assets", "WorldContent")}\"")
