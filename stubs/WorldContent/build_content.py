@@ -4,7 +4,9 @@
 #   Source/addresses.json: {"<address>": ["<asset name>", "<type>"]}
 #   Source/<bundle>/<asset name>.json: one asset in the JSON format Resources reads; all the
 #     assets of a folder go into one bundle; {"$asset": "<name>"} refers to another asset, and
-#     {"$prefab": "<name>", ...} in a list of children puts a copy of that prefab there.
+#     {"$prefab": "<name>", ...} in a list of children puts a copy of that prefab there;
+#     {"$variant": "<name>", "set": {"/<path>": value}} as a whole asset is a copy of that asset
+#     with the values at those paths (keys and list indices) replaced.
 # Out: <version>/<package>/ for the server (LinuxServer) and client (StandaloneLinux64) packages,
 # each with catalog.bin, catalog.hash and <md5>.bundle files; release.sha256 (sha256sum lines of
 # every package file) and content-version, the release's version (the SHA-256 of release.sha256),
@@ -44,6 +46,18 @@ for group in sorted(os.listdir(SOURCE)):
             groups[group][name] = json.load(f)
         owner[name] = group
 
+def variant(node):
+    if "$variant" not in node:
+        return node
+    copy = json.loads(json.dumps(asset(node["$variant"])))
+    for path, value in node["set"].items():
+        *parents, last = path.strip("/").split("/")
+        target = copy
+        for key in parents:
+            target = target[int(key) if isinstance(target, list) else key]
+        target[int(last) if isinstance(target, list) else last] = value
+    return copy
+
 # {"$prefab": "<name>", ...} among a prefab's children: a copy of that asset, the keys given
 # replacing its own (a nested prefab; Unity's prefab instances in a scene); its {"$ref"} paths,
 # from its own root, become paths from the outer root.
@@ -69,6 +83,7 @@ def expand(node, path):
     named = lambda c: c.get("name") or asset(c["$prefab"]).get("name", "GameObject") if "$prefab" in c else c.get("name", "GameObject")
     return dict(node, children=[expand(c, (path + "/" + named(c)).lstrip("/")) for c in node["children"]])
 
+groups = {g: {n: variant(a) for n, a in assets.items()} for g, assets in groups.items()}
 groups = {g: {n: expand(a, "") for n, a in assets.items()} for g, assets in groups.items()}
 files, names = {}, {}
 for group, assets in groups.items():
