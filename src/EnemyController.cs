@@ -1433,7 +1433,7 @@ public class EnemyController : AController
         return true;
     }
 
-    private enum NavMeshRouteStatus
+    internal enum NavMeshRouteStatus
     {
         Unavailable,
         Pending,

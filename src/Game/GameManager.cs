@@ -990,7 +990,7 @@ namespace Game
             }
         }
 
-        private enum InventoryOperation
+        internal enum InventoryOperation
         {
             Buy = 0,
             Sell = 1,

@@ -2001,7 +2001,7 @@ namespace Server
             }
         }
 
-        private readonly struct PendingEnemySkillExecution
+        internal readonly struct PendingEnemySkillExecution
         {
             public readonly int SkillId;
             public readonly EnemyIdentity Target;
@@ -2027,7 +2027,7 @@ namespace Server
             }
         }
 
-        private readonly struct PendingEnemyAutoAttackExecution
+        internal readonly struct PendingEnemyAutoAttackExecution
         {
             public readonly int ExecutionId;
             public readonly EnemyIdentity Target;
@@ -2062,7 +2062,7 @@ namespace Server
             }
         }
 
-        private readonly struct PendingPlayerAutoAttackExecution
+        internal readonly struct PendingPlayerAutoAttackExecution
         {
             public readonly int ExecutionId;
             /// <summary>

@@ -76,7 +76,7 @@ namespace Server
             Rpc.ClearSpawnRequestSequence(sender);
         }
 
-        private abstract class Rpc
+        internal abstract class Rpc
         {
             private static readonly Dictionary<PlayerID, uint> LatestSpawnRequestByPlayer = new Dictionary<PlayerID, uint>();
             private static readonly Dictionary<PlayerID, InitialSpawnRequest> InitialSpawnRequestByPlayer =

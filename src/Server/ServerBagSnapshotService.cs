@@ -41,7 +41,7 @@ namespace Server
         /// Per-player inventory held by the server. Progress is swapped whole on commit, and the
         /// other fields are fixed at load.
         /// </summary>
-        private sealed class PlayerBagSnapshot
+        internal sealed class PlayerBagSnapshot
         {
             public PlayerBagSnapshot(int heroId, long accountId, string heroToken, ClassType classType, BagProgress progress, int playerLevel)
             {

@@ -718,7 +718,7 @@ namespace Server
             };
         }
 
-        private abstract class Rpc
+        internal abstract class Rpc
         {
             /// <summary>
             /// requireOwnership false lets any connected client call these. The sender comes from

@@ -132,7 +132,7 @@ namespace Game.Chat
             return value == 0 ? 1u : value;
         }
 
-        private abstract class Rpc
+        internal abstract class Rpc
         {
             /// <summary>
             /// requireOwnership is false so any client can send chat; the sender's identity comes

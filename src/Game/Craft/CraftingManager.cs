@@ -215,7 +215,7 @@ namespace Game.Craft
             GameManager.I.PickupService.Pickup_Item(targetItem, amount);
         }
 
-        private abstract class Rpc
+        internal abstract class Rpc
         {
             /// <summary>
             /// Any client may call this, without owning an object; the sender from RPCInfo

@@ -56,7 +56,7 @@ namespace Game.Quest
             _eventSystem.OnDropItem();
         }
 
-        private abstract class Rpc
+        internal abstract class Rpc
         {
             [ServerRpc(requireOwnership: false)]
             public static void RequestConsumeQuestItemsServerRpc(int itemId, int amount, RPCInfo info = default)

@@ -322,7 +322,7 @@ namespace Game.Quest
             return true;
         }
 
-        private abstract class Rpc
+        internal abstract class Rpc
         {
             [ServerRpc]
             public static void RequestValidateClaimQuestRewardServerRpc(int requestId, int questId, int conditionIndex, RPCInfo info = default)

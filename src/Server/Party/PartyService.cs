@@ -1077,7 +1077,7 @@ namespace Server.Party
         /// commands. Each one identifies the sender from RPCInfo, not from any argument, and
         /// forwards to Current.
         /// </summary>
-        private abstract class Rpc
+        internal abstract class Rpc
         {
             [ServerRpc(Channel.ReliableOrdered, requireOwnership: false)]
             public static void UpdateAssistTargetServerRpc(byte targetType, EnemyIdentity enemy, HeroIdentity hero,

@@ -302,7 +302,7 @@ namespace Server.Trade
             }
         }
 
-        private abstract class Rpc
+        internal abstract class Rpc
         {
             [ServerRpc(requireOwnership = false, channel = Channel.ReliableOrdered)]
             public static void RequestOpenStoreServerRpc(byte mode, string title, PlayerTradeEntry[] entries, uint sequence, RPCInfo info = default)

@@ -110,6 +110,12 @@ namespace Server.PurrNet.CodeGen.Serializers
         [UnsafeAccessor(UnsafeAccessorKind.Field, Name = "_networkManager")]
         private static extern ref global::PurrNet.NetworkManager NetworkManagerField(global::Server.ServerQuestService value);
 
+        [UnsafeAccessor(UnsafeAccessorKind.Field, Name = "_snapshots")]
+        private static extern ref global::System.Collections.Generic.Dictionary<global::PurrNet.PlayerID, global::Server.ServerBagSnapshotService.PlayerBagSnapshot> SnapshotsField(global::Server.ServerBagSnapshotService value);
+
+        [UnsafeAccessor(UnsafeAccessorKind.Field, Name = "_equipmentSnapshots")]
+        private static extern ref global::System.Collections.Generic.Dictionary<global::PurrNet.PlayerID, global::SaveData.DataStorage.SlotProgress> EquipmentSnapshotsField(global::Server.ServerBagSnapshotService value);
+
         public static bool Purrnet_Get__Accepted_k__BackingField(this ref global::Server.QuestCommandResult value) => AcceptedField(ref value);
         public static void Purrnet_Set__Accepted_k__BackingField(this ref global::Server.QuestCommandResult value, bool v) => AcceptedField(ref value) = v;
         public static string Purrnet_Get__Reason_k__BackingField(this ref global::Server.QuestCommandResult value) => ReasonField(ref value);
@@ -140,5 +146,10 @@ namespace Server.PurrNet.CodeGen.Serializers
         public static void Purrnet_Set__events(this global::Server.ServerQuestService value, global::Game.EventSystem.GameEventSystem v) => EventsField(value) = v;
         public static global::PurrNet.NetworkManager Purrnet_Get__networkManager(this global::Server.ServerQuestService value) => NetworkManagerField(value);
         public static void Purrnet_Set__networkManager(this global::Server.ServerQuestService value, global::PurrNet.NetworkManager v) => NetworkManagerField(value) = v;
+
+        public static global::System.Collections.Generic.Dictionary<global::PurrNet.PlayerID, global::Server.ServerBagSnapshotService.PlayerBagSnapshot> Purrnet_Get__snapshots(this global::Server.ServerBagSnapshotService value) => SnapshotsField(value);
+        public static void Purrnet_Set__snapshots(this global::Server.ServerBagSnapshotService value, global::System.Collections.Generic.Dictionary<global::PurrNet.PlayerID, global::Server.ServerBagSnapshotService.PlayerBagSnapshot> v) => SnapshotsField(value) = v;
+        public static global::System.Collections.Generic.Dictionary<global::PurrNet.PlayerID, global::SaveData.DataStorage.SlotProgress> Purrnet_Get__equipmentSnapshots(this global::Server.ServerBagSnapshotService value) => EquipmentSnapshotsField(value);
+        public static void Purrnet_Set__equipmentSnapshots(this global::Server.ServerBagSnapshotService value, global::System.Collections.Generic.Dictionary<global::PurrNet.PlayerID, global::SaveData.DataStorage.SlotProgress> v) => EquipmentSnapshotsField(value) = v;
     }
 }

@@ -15,6 +15,41 @@ namespace PurrNet.CodeGen.Serializers {
     #pragma warning disable CS0169
     #pragma warning disable CS0414
     public static partial class EnemyController_NavMeshRouteStatus_Serializer {
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        internal static void Write(BitPacker stream, global::EnemyController.NavMeshRouteStatus value) {
+            // The enum goes as its underlying integer.
+            Packer<int>.Write(stream, (int)value);
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        internal static void Read(BitPacker stream, ref global::EnemyController.NavMeshRouteStatus value) {
+            int raw = default;
+            Packer<int>.Read(stream, ref raw);
+            value = (global::EnemyController.NavMeshRouteStatus)raw;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        internal static bool WriteDelta(BitPacker stream, global::EnemyController.NavMeshRouteStatus oldValue, global::EnemyController.NavMeshRouteStatus value) {
+            int changedBitPos = stream.AdvanceOneBitAndSet();
+            bool changed = DeltaPacker<int>.WriteFunc(stream, (int)oldValue, (int)value);
+            if (!changed) {
+                stream.ResetFlagAtAndMovePosition(changedBitPos);
+                return false;
+            }
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        internal static void ReadDelta(BitPacker stream, global::EnemyController.NavMeshRouteStatus oldValue, ref global::EnemyController.NavMeshRouteStatus value) {
+            if (stream.ReadBit()) {
+                int raw = default;
+                DeltaPacker<int>.ReadFunc(stream, (int)oldValue, ref raw);
+                value = (global::EnemyController.NavMeshRouteStatus)raw;
+            } else {
+                value = Packer.Copy(ref oldValue);
+            }
+        }
+
         [RegisterPackers(-1)]
         internal static void Register_Type_Generated_PurrNet() {
             // Full and delta packers for NavMeshRouteStatus are registered so it can be sent in
