@@ -436,7 +436,10 @@ namespace Server.Persistence
                 await EnsureSchemaAsync();
                 await using var connection = new MySqlConnection(_connectionString);
                 await connection.OpenAsync();
-                await using var transaction = await connection.BeginTransactionAsync();
+                // Read committed: a hero's rows are replaced by delete and insert, and under repeatable
+                // read the gap locks of two heroes' deletes deadlock their inserts; the hero row's
+                // FOR UPDATE already keeps two writes of one hero apart.
+                await using var transaction = await connection.BeginTransactionAsync(System.Data.IsolationLevel.ReadCommitted);
                 T result = await work(connection, transaction);
                 await transaction.CommitAsync();
                 LogDbTrace(operation, tableName, heroId, result == null || Equals(result, false) ? "refused" : "ok", started);

@@ -95,6 +95,18 @@ namespace Program.Tests.Persistence
         }
 
         [Fact]
+        public void Heroes_saved_at_the_same_time_all_keep_their_state()
+        {
+            // As when several players leave together: each hero's save runs at once on its own connection.
+            var heroes = Enumerable.Range(0, 4).Select(_ => CreateHero(PlayerDatabase.NewHeroName())).ToList();
+            for (int round = 0; round < 3; round++)
+            {
+                var saves = heroes.Select(hero => _repository.SaveHeroStateAsync(PlayedState(_account, hero))).ToArray();
+                Assert.All(saves, save => Assert.True(LocalAuthServer.Await(save)));
+            }
+        }
+
+        [Fact]
         public void Heroes_are_created_under_unique_names_selected_and_deleted_with_their_state()
         {
             string name = PlayerDatabase.NewHeroName();
