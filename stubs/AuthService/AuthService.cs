@@ -304,8 +304,29 @@ namespace AuthService
 
         // ---- heroes, in the game server's game_heroes ----
 
+        // The game server's status table, named as CloudServerPlayerRepository names it from
+        // WOH_PLAYER_DB_TABLE; its columns are the fields of the client's PlayerStatusProgress.
+        private static readonly string StatusTable = (Regex.IsMatch(Environment.GetEnvironmentVariable("WOH_PLAYER_DB_TABLE") ?? string.Empty, @"^[\p{L}\p{Nd}_.]+$")
+            ? Environment.GetEnvironmentVariable("WOH_PLAYER_DB_TABLE") : "server_player") + "_status";
+
+        /// <summary>Each hero's saved status by hero id; none before the game server has made its tables.</summary>
+        private static Dictionary<int, Dictionary<string, object>> Statuses(long account)
+        {
+            try
+            {
+                return _store.Rows($"SELECT * FROM {StatusTable} WHERE account_id = @account", ("@account", account))
+                    .ToDictionary(row => Convert.ToInt32(row["hero_id"]),
+                        row => row.Where(column => column.Key != "hero_id" && column.Key != "account_id").ToDictionary(column => column.Key, column => column.Value));
+            }
+            catch (MySqlException exception) when (exception.ErrorCode == MySqlErrorCode.NoSuchTable)
+            {
+                return new Dictionary<int, Dictionary<string, object>>();
+            }
+        }
+
         private static object Roster(long account)
         {
+            var statuses = Statuses(account);
             var heroes = _store.Rows("SELECT id, name, access_token, class_type, is_current, is_delete_pending FROM game_heroes WHERE account_id = @account ORDER BY id",
                     ("@account", account))
                 .Select(row => new
@@ -315,7 +336,8 @@ namespace AuthService
                     accessToken = (string)row["access_token"],
                     classType = Convert.ToInt32(row["class_type"]),
                     isCurrent = Convert.ToBoolean(row["is_current"]),
-                    isDeletePending = Convert.ToBoolean(row["is_delete_pending"])
+                    isDeletePending = Convert.ToBoolean(row["is_delete_pending"]),
+                    status = statuses.GetValueOrDefault(Convert.ToInt32(row["id"]))
                 })
                 .ToList();
             return new { Heroes = new { Heroes = heroes }, Error = (string)null };

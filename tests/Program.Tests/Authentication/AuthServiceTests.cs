@@ -55,6 +55,8 @@ namespace Program.Tests.Authentication
             state.Status.playerLevel = 3;
             Assert.True(LocalAuthServer.Await(repository.SaveHeroStateAsync(state)));
             Assert.Equal(JsonConvert.SerializeObject(state), JsonConvert.SerializeObject(LocalAuthServer.Await(repository.LoadHeroStateAsync(account, hero.id))));
+            // The lobby's roster carries the status the game server saved.
+            Assert.Equal(3, LocalAuthServer.Await(_client.LoadHeroesAsync(login.SessionToken)).Heroes.Heroes.Single().status.playerLevel);
         }
 
         [Fact]
