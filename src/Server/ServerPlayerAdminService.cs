@@ -694,7 +694,12 @@ namespace Server
                 // still apply and save.
                 if (state.Status == null)
                     state.SetStatus(new PlayerStatusProgress());
-                return mutate(state.Status);
+                AdminCommandResult result = mutate(state.Status);
+                // An online hero's PlayerStatus keeps its own copy of the progress, which the owner's
+                // snapshot and the later saves are built from, so it takes the change too.
+                if (result.Accepted && HeroIdentity.TryFindServerHero(heroId, accountId, out HeroIdentity identity))
+                    identity.PlayerStatus?.ApplyServerLoadedProgress(state.Status, "admin status command");
+                return result;
             }, state => _repository.SaveHeroStatusAsync(state.AccountId, state.HeroId, state.Status));
         }
 

@@ -1,6 +1,7 @@
 using System.Linq;
 using DG.Tweening;
 using Game;
+using Game.EventSystem;
 using Game.Slot;
 using Game.Slot.Enum;
 using NorroVel.Localizations;
@@ -102,6 +103,7 @@ namespace UI.Popups
         const float HelpInfoAnimationDuration = 0.25f;
 
         PlayerStatus _playerStatus;
+        GameEventSystem _subscribedEventSystem;
         /// <summary>
         /// Does nothing when there is no hero identity, so the PvP fields keep their scene text.
         /// </summary>
@@ -132,6 +134,7 @@ namespace UI.Popups
         {
             _playerStatus = GameManager.I.PlayerStatus;
             _fightIdentity = _playerStatus.HeroIdentity;
+            _subscribedEventSystem = GameManager.I.E;
             // PvP updates are hooked up only when the hero identity already exists, and that
             // identity is captured once.
             if (_fightIdentity != null)
@@ -480,16 +483,17 @@ namespace UI.Popups
             RemoveHelpInfoButtonListeners();
             KillHelpInfoSequence();
 
-            var gm = GameManager.I;
-            if (gm?.E == null)
+            // The event system outlives GameManager, so the one subscribed to in Start is used.
+            var e = _subscribedEventSystem;
+            if (e == null)
                 return;
-            gm.E.ChangePlayerStatus -= SetView;
-            gm.E.ChangeBuffItem -= SetView;
-            gm.E.UsedItem -= SetView;
-            gm.E.PutEquipItem -= SetView;
-            gm.E.RemoteEquipItem -= SetView;
-            gm.E.BaffPlayerLoaded -= SetView;
-            gm.E.UpdateStatus -= SetView;
+            e.ChangePlayerStatus -= SetView;
+            e.ChangeBuffItem -= SetView;
+            e.UsedItem -= SetView;
+            e.PutEquipItem -= SetView;
+            e.RemoteEquipItem -= SetView;
+            e.BaffPlayerLoaded -= SetView;
+            e.UpdateStatus -= SetView;
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using Game.Bag;
+using Game.EventSystem;
 using Game.Slot.Enum;
 using Program.Tests.Authentication;
 using PurrNet;
@@ -97,14 +98,32 @@ namespace Program.Tests.Server
         [Fact]
         public async Task An_online_hero_is_changed_in_his_running_state_and_only_the_changed_part_is_saved()
         {
-            var state = _world.Load(new PlayerID(10), Hero);
+            var player = new PlayerID(10);
+            var hero = _world.Spawn(player, Hero, "Ann");
+            var status = hero.PlayerStatus;
+            status.status = new Attribute { lv = 1 };
+            status.statusAdd = new SubAttribute();
+            status.statusEquip = new SumEquip();
+            status.statusGrowth = new StatusGrowth();
+            status.growthSetting = new StatusGrowth();
+            status.spAttribute = new SpAttribute();
+            status.E = new GameEventSystem();
+            // As HeroSpawnNetwork loads him: the live hero keeps his own copy of the saved progress.
+            Assert.True(_world.States.TryGet(player, Hero, out var state));
+            status.ApplyServerLoadedProgress(state.Status, "HeroSpawn server status load");
+            Assert.NotSame(state.Status, status.PlayerStatusProgress);
             _world.Repository.Writes.Clear();
 
-            var result = await _admin.SetLevelAsync(Hero, Account, -3);
+            var result = await _admin.SetLevelAsync(Hero, Account, 5);
 
-            Assert.Equal((true, "level=1; online=True"), (result.Accepted, result.Message));
-            Assert.Equal(1, state.Status.playerLevel);
+            Assert.Equal((true, "level=5; online=True"), (result.Accepted, result.Message));
             Assert.Equal(new[] { "status:7" }, _world.Repository.Writes);
+            // The owner's snapshot is built from the live copy, and his next saves write it.
+            Assert.Equal((5, 5), (status.status.lv, status.PlayerStatusProgress.playerLevel));
+            Assert.True(hero.TrySaveAuthoritativeStatus(status.PlayerStatusProgress));
+            Assert.True(await _world.States.FlushPlayerAsync(player, "player_left"));
+            Assert.Equal(5, _world.Repository.Stored(Hero).Status.playerLevel);
+            Assert.Equal("level=1; online=True", (await _admin.SetLevelAsync(Hero, Account, -3)).Message);
         }
 
         [Fact]

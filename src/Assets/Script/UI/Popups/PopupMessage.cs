@@ -46,6 +46,7 @@ namespace Assets.Script.UI.Popups
                     }
 
                     _WarningIcon.SetActive(true);
+                    _closeButton.gameObject.SetActive(true);
                     break;
                 case TypeMessage.Error:
                     if (title == null)
