@@ -248,15 +248,19 @@ namespace UnityEngine
             var key = "asset:" + type.FullName + ":" + path;
             if (s_Cache.TryGetValue(key, out var cached)) return cached;
             var file = FindFile(path, ".json");
-            Object asset = null;
-            if (file != null && !type.IsAbstract
-                && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
-            {
-                asset = (Object)SerializationRules.CreateInstance(type);
-                asset.name = AssetName(path);
-                UnityJson.Populate(asset, ReadJsonObject(file));
-            }
+            var asset = file != null ? OtherFromJson(ReadJsonObject(file), type, AssetName(path)) : null;
             s_Cache[key] = asset;
+            return asset;
+        }
+
+        // An asset of a type with a parameterless constructor, its fields set from a JSON object.
+        internal static Object OtherFromJson(JObject json, Type type, string name)
+        {
+            if (type.IsAbstract || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null)
+                return null;
+            var asset = (Object)SerializationRules.CreateInstance(type);
+            asset.name = name;
+            UnityJson.Populate(asset, json);
             return asset;
         }
 

@@ -6,7 +6,8 @@
 //   "bundles": [2, 0] } ] }; an asset's "bundles" index the catalog's bundles: first the one
 //   holding it, then those holding the assets it refers to (directly or not);
 // - bundles (<32 hex>.bundle), JSON: { "assets": { "<name>": <asset> } }, each asset in the JSON
-//   format Resources reads (a prefab, or a ScriptableObject with its "$type"); a field may also
+//   format Resources reads (a prefab, a ScriptableObject with its "$type", or another asset of
+//   the type asked, such as an animation clip or controller); a field may also
 //   refer to an asset of the same or another bundle by {"$asset":"<name>"}.
 // Catalog and bundle ids pass through InternalIdTransformFunc and are read from file: or http:
 // URIs or a local path. Reads run off the main thread; handles complete in the player loop. A
@@ -214,9 +215,12 @@ namespace UnityEngine.AddressableAssets
                 try
                 {
                     bool prefab = type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type) || json.ContainsKey("components") || json.ContainsKey("children");
+                    bool scriptable = typeof(ScriptableObject).IsAssignableFrom(type) || json.ContainsKey("$type") || type.IsAbstract;
                     asset = prefab
                         ? PrefabBuilder.Build(json, name)
-                        : Resources.ScriptableFromJson(json, typeof(ScriptableObject).IsAssignableFrom(type) ? type : typeof(ScriptableObject), name, so => m_Built[name] = so);
+                        : scriptable
+                            ? Resources.ScriptableFromJson(json, typeof(ScriptableObject).IsAssignableFrom(type) ? type : typeof(ScriptableObject), name, so => m_Built[name] = so)
+                            : Resources.OtherFromJson(json, type, name);
                     m_Built[name] = asset;
                 }
                 finally { m_Building.Remove(name); }

@@ -1,12 +1,15 @@
 // Stand-in for UnityEngine.RuntimeAnimatorController, AnimatorOverrideController, AnimationClip,
 // AnimationEvent and the legacy Animation component: plain animation assets. A controller asset
-// lists its layers, its states (name, tag, clip, speed, loop, layer) and its default state, which
-// the Animator stand-in moves between; an override controller swaps clips by original clip name.
+// lists its layers, its states (name, tag, clip, speed, loop, layer), its default state and its
+// transitions (from a state, or from any state when "from" is empty, to another, when their
+// conditions hold and, with an exit time, once the state has played that far), which the Animator
+// stand-in moves between; an override controller swaps clips by original clip name.
 using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
+    [Serializable]
     public class AnimationEvent
     {
         string m_FunctionName;
@@ -56,8 +59,28 @@ namespace UnityEngine
             public int layer;
         }
 
+        // "If": the bool is true or the trigger set; "IfNot": neither.
+        [Serializable]
+        internal sealed class Condition
+        {
+            public string parameter;
+            public string mode = "If";
+        }
+
+        [Serializable]
+        internal sealed class Transition
+        {
+            public string from = string.Empty;
+            public string to;
+            public int layer;
+            public bool hasExitTime;
+            public float exitTime = 1f;
+            public Condition[] conditions = Array.Empty<Condition>();
+        }
+
         string[] m_Layers = { "Base Layer" };
         State[] m_States = Array.Empty<State>();
+        Transition[] m_Transitions = Array.Empty<Transition>();
         // Names of the states each layer starts in (the first state of the layer when missing).
         string[] m_DefaultStates = Array.Empty<string>();
         AnimationClip[] m_AnimationClips = Array.Empty<AnimationClip>();
@@ -78,6 +101,8 @@ namespace UnityEngine
         internal virtual string[] LayerNames => m_Layers ?? Array.Empty<string>();
 
         internal virtual State[] States => m_States ?? Array.Empty<State>();
+
+        internal virtual Transition[] Transitions => m_Transitions ?? Array.Empty<Transition>();
 
         internal virtual State DefaultState(int layer)
         {
@@ -162,6 +187,8 @@ namespace UnityEngine
         internal override string[] LayerNames => m_Controller?.LayerNames ?? base.LayerNames;
 
         internal override State[] States => m_Controller?.States ?? Array.Empty<State>();
+
+        internal override Transition[] Transitions => m_Controller?.Transitions ?? Array.Empty<Transition>();
 
         internal override State DefaultState(int layer) => m_Controller?.DefaultState(layer);
 

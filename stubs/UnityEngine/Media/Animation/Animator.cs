@@ -1,9 +1,12 @@
 // Stand-in for UnityEngine.Animator, AnimatorStateInfo and AnimatorCullingMode. Nothing is posed,
-// but the state machine moves as it is told, since code waits on it: Play / CrossFade /
-// CrossFadeInFixedTime switch the current state at once (there are no transitions), and the
-// state's normalizedTime advances each frame (after Update, before LateUpdate) by the scaled frame
-// time over the state's clip length (1 s when the controller names no clip). Parameters (floats,
-// ints, bools, triggers) are kept by name hash; the controller's transitions are not simulated.
+// but the state machine moves, since code waits on it: Play / CrossFade / CrossFadeInFixedTime
+// switch the current state at once (no blending), and each frame (after Update, before
+// LateUpdate) the state's normalizedTime advances by the scaled frame time over the state's clip
+// length (1 s when the controller names no clip), the clip's events crossed call their functions
+// on the object's scripts, and then the first of the controller's transitions that applies is
+// taken at once (those from any state first, never to the state it is in): its conditions hold on
+// the parameters and, with an exit time, the state has played that far; the triggers it tests are
+// used up. Parameters (floats, ints, bools, triggers) are kept by name hash.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -161,7 +164,7 @@ namespace UnityEngine
         public bool GetBool(string name) => GetBool(StringToHash(name));
         public bool GetBool(int id) => Bools.TryGetValue(id, out var v) && v;
 
-        // A trigger stays set until ResetTrigger (no transition consumes it here).
+        // A trigger stays set until a transition uses it or ResetTrigger.
         public void SetTrigger(string name) => SetTrigger(StringToHash(name));
         public void SetTrigger(int id) => Triggers.Add(id);
         public void ResetTrigger(string name) => ResetTrigger(StringToHash(name));
@@ -246,7 +249,7 @@ namespace UnityEngine
             };
         }
 
-        // There are no transitions, so there is never a next state.
+        // Transitions are taken at once, so there is never a next state.
         public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex)
         {
             LayerAt(layerIndex);
@@ -266,7 +269,8 @@ namespace UnityEngine
             ResetParameters();
         }
 
-        // Advances the states by deltaTime seconds (times speed), as the loop does each frame.
+        // Advances the states by deltaTime seconds (times speed) and takes a transition that
+        // applies, as the loop does each frame (0 applies parameter changes only).
         public void Update(float deltaTime) => Advance(deltaTime);
 
         // ---- engine side -------------------------------------------------------------------
@@ -289,13 +293,74 @@ namespace UnityEngine
 
         void Advance(float deltaTime)
         {
-            if (deltaTime == 0f) return;
-            foreach (var l in Layers)
+            var layers = Layers;
+            for (int i = 0; i < layers.Length; i++)
             {
-                float stateSpeed = l.state?.speed ?? 1f;
-                l.normalizedTime += deltaTime * m_Speed * stateSpeed / StateLength(l.state);
-                if (l.normalizedTime < 0f && !(l.state?.loop ?? false)) l.normalizedTime = 0f;
+                var l = layers[i];
+                if (deltaTime != 0f)
+                {
+                    float before = l.normalizedTime;
+                    float stateSpeed = l.state?.speed ?? 1f;
+                    l.normalizedTime += deltaTime * m_Speed * stateSpeed / StateLength(l.state);
+                    if (l.normalizedTime < 0f && !(l.state?.loop ?? false)) l.normalizedTime = 0f;
+                    FireEvents(l, before);
+                }
+                TakeTransition(l, i);
             }
+        }
+
+        // The clip's events whose time the state passed since `before` call their function on
+        // the object's scripts.
+        void FireEvents(Layer l, float before)
+        {
+            var clip = l.state != null && m_Controller != null ? m_Controller.ClipFor(l.state.clip) : null;
+            if (clip == null || clip.length <= 0f) return;
+            foreach (var e in clip.events)
+            {
+                if (string.IsNullOrEmpty(e.functionName)) continue;
+                float at = e.time / clip.length;
+                if (l.state.loop)
+                {
+                    at += (float)Math.Floor(before);
+                    if (at <= before) at += 1f;
+                }
+                if (at <= before || at > l.normalizedTime) continue;
+                foreach (var c in gameObject.GetComponents<MonoBehaviour>())
+                    if (c != null) MessageCache.Call(MessageCache.FindByName(c.GetType(), e.functionName), c);
+            }
+        }
+
+        void TakeTransition(Layer l, int layerIndex)
+        {
+            if (m_Controller == null) return;
+            string current = l.state?.name;
+            for (int pass = 0; pass < 2; pass++)
+            {
+                foreach (var t in m_Controller.Transitions)
+                {
+                    if (t == null || t.layer != layerIndex || string.IsNullOrEmpty(t.to)) continue;
+                    bool fromAny = string.IsNullOrEmpty(t.from);
+                    if (pass == 0 ? !fromAny || t.to == current : fromAny || t.from != current) continue;
+                    if (t.hasExitTime && l.normalizedTime < t.exitTime) continue;
+                    if (!ConditionsHold(t)) continue;
+                    foreach (var c in t.conditions ?? Array.Empty<RuntimeAnimatorController.Condition>())
+                        Triggers.Remove(StringToHash(c.parameter));
+                    EnterState(l, StringToHash(t.to), layerIndex);
+                    l.normalizedTime = 0f;
+                    return;
+                }
+            }
+        }
+
+        bool ConditionsHold(RuntimeAnimatorController.Transition t)
+        {
+            foreach (var c in t.conditions ?? Array.Empty<RuntimeAnimatorController.Condition>())
+            {
+                int id = StringToHash(c.parameter);
+                bool set = GetBool(id) || Triggers.Contains(id);
+                if (set != (c.mode != "IfNot")) return false;
+            }
+            return true;
         }
 
         Layer[] Layers
