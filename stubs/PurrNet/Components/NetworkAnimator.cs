@@ -3,7 +3,10 @@
 // that see the object. A controlling client's changes go to the server, which takes them and
 // passes them on to the other observers; the server's go to all observers. The calls travel as
 // RPCs (their first lines do what the weaver gives a game RPC); a side that is not the
-// controller, or a process sharing the object, only sets its own animator.
+// controller, or a process sharing the object, only sets its own animator. A player that comes to
+// see the object later gets the bools and floats last set from the server.
+using System;
+using System.Collections.Generic;
 using System.Reflection;
 using PurrNet.Modules;
 using UnityEngine;
@@ -19,6 +22,8 @@ namespace PurrNet
         private static readonly string[] s_KindNames = { "bool", "float", "trigger", "trigger reset" };
 
         [SerializeField] private Animator _animator;
+        // The bools and floats last set here, by hash.
+        [NonSerialized] private readonly Dictionary<int, (byte kind, float value)> _parameters = new Dictionary<int, (byte, float)>();
 
         private Animator animator
         {
@@ -81,8 +86,29 @@ namespace PurrNet
             NetworkManager.Trace($"client: {gameObject.name} animator takes {s_KindNames[kind]} {hash}");
         }
 
+        protected override void OnObserverAdded(PlayerID player)
+        {
+            if (!isServer || owner == player)
+                return;
+            foreach (var pair in new List<KeyValuePair<int, (byte kind, float value)>>(_parameters))
+                SendTargetRpc(player, pair.Value.kind, pair.Key, pair.Value.value);
+        }
+
+        [TargetRpc]
+        private void SendTargetRpc(PlayerID target, byte kind, int hash, float value, RPCInfo info = default)
+        {
+            if (!RpcWeaving.Route(this, MethodBase.GetCurrentMethod().MethodHandle, new object[] { target, kind, hash, value, info }))
+                return;
+            if (info.manager == null)
+                return;
+            Take(kind, hash, value);
+            NetworkManager.Trace($"client: {gameObject.name} animator takes {s_KindNames[kind]} {hash}");
+        }
+
         private void Take(byte kind, int hash, float value)
         {
+            if (kind == BoolParameter || kind == FloatParameter)
+                _parameters[hash] = (kind, value);
             if (animator == null)
                 return;
             switch (kind)

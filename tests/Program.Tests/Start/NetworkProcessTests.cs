@@ -69,6 +69,8 @@ namespace Program.Tests.Start
             Assert.Matches($@"\[PurrNet\] server: spawned LoadTest_{_index:0000}_server \(\d+ identities, owner {player}\)", server.Output);
             Assert.Matches($@"\[PurrNet\] client: spawned HeroSwordman\(Clone\) \(\d+ identities, owner {player}\)", output);
             Assert.Contains("[PurrNet] client: HeroIdentity.ApplyOwnerStateSnapshotTargetRpc from Server", output);
+            // The server's wolves come with their animators' parameters: the client's copy takes IsRunning.
+            Assert.Contains($"[PurrNet] client: Wolf(Clone) animator takes bool {UnityEngine.Animator.StringToHash("IsRunning")}", output);
             // The chat line goes to the server, which sends it back to the players around the sender.
             Assert.Contains("[PurrNet] client: Rpc.RequestChatServerRpc to the server", output);
             Assert.Contains($"[PurrNet] server: Rpc.RequestChatServerRpc from {player}", server.Output);
