@@ -143,6 +143,30 @@ namespace UnityPlayer
                 case "type":
                     Type(parts[1], parts.Length > 2 ? parts[2] : string.Empty);
                     break;
+                case "mouse":
+                    Point(new Vector3(Number(parts[1]), Number(parts[2]), 0f), null);
+                    break;
+                case "press":
+                    Press(parts.Length > 1 ? int.Parse(parts[1]) : 0);
+                    break;
+                case "pick":
+                    Pick(line.Substring(4).Trim());
+                    break;
+                case "drag":
+                    Drag(parts[1], parts[2]);
+                    break;
+                case "chars":
+                    Input.SetInputString(line.Substring(5).Trim());
+                    break;
+                case "scroll":
+                    Input.SetMouseScroll(Number(parts[1]));
+                    break;
+                case "slide":
+                    Slide(parts[1], Number(parts[2]));
+                    break;
+                case "where":
+                    Where(line.Substring(5).Trim());
+                    break;
                 case "screen":
                     PrintScreen();
                     break;
@@ -190,6 +214,8 @@ namespace UnityPlayer
                 after();
             }
         }
+
+        private static float Number(string text) => float.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
 
         private static KeyCode ParseKey(string name) => (KeyCode)Enum.Parse(typeof(KeyCode), name, true);
 
@@ -251,7 +277,7 @@ namespace UnityPlayer
         {
             var selectable = go.GetComponent<Selectable>();
             interactable = selectable == null || (selectable.enabled && selectable.IsInteractable());
-            return go.GetComponents<Component>().Any(c => c is IPointerClickHandler);
+            return go.GetComponents<Component>().Any(c => c is IPointerClickHandler || c is IPointerDownHandler || c is IPointerUpHandler);
         }
 
         // Canvases (a window's root has one) by name, the objects under them with their text,
@@ -290,7 +316,8 @@ namespace UnityPlayer
                 Console.WriteLine("! click: no active, interactable " + name);
                 return;
             }
-            var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+            var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = ScreenPoint(target) };
+            data.pointerCurrentRaycast = UnderPointer(data);
             foreach (var handler in target.GetComponents<Component>().OfType<IPointerDownHandler>().ToList())
                 handler.OnPointerDown(data);
             foreach (var handler in target.GetComponents<Component>().OfType<IPointerUpHandler>().ToList())
@@ -310,6 +337,146 @@ namespace UnityPlayer
             }
             field.text = text;
             field.onEndEdit.Invoke(field.text);
+        }
+
+        // ---- the mouse -------------------------------------------------------------------------
+
+        // The pointer moved to a screen point, a frame for the move, then what follows.
+        private static void Point(Vector3 position, Action then)
+        {
+            Input.SetMousePosition(position);
+            _waitFrames = 1;
+            _afterWait = then;
+        }
+
+        // The button down for a frame, up the next, at the pointer, off the UI.
+        private static void Press(int button)
+        {
+            if (EventSystem.current != null) EventSystem.current.pointerOverUI = false;
+            Input.SetMouseButton(button, true);
+            _waitFrames = 1;
+            _afterWait = () =>
+            {
+                Input.SetMouseButton(button, false);
+                _waitFrames = 1;
+            };
+        }
+
+        // Where an object shows on the screen: a UI object's rectangle centre (a screen-space
+        // canvas's world x/y are pixels), a world object's collider centre, else its position,
+        // through the main camera.
+        private static Vector3 ScreenPoint(GameObject go)
+        {
+            if (go.transform is RectTransform rt && go.GetComponentInParent<Canvas>() != null)
+            {
+                var r = rt.rect;
+                return rt.TransformPoint(new Vector3(r.x + r.width * 0.5f, r.y + r.height * 0.5f, 0f));
+            }
+            var collider = go.GetComponentsInChildren<Collider>().FirstOrDefault(c => c.enabled && !c.isTrigger);
+            var camera = Camera.main;
+            if (camera == null) return new Vector3(float.NaN, float.NaN, -1f);
+            return camera.WorldToScreenPoint(collider != null ? collider.bounds.center : go.transform.position);
+        }
+
+        private static bool OnScreen(Vector3 p) => p.z > 0f && p.x >= 0f && p.x <= Screen.width && p.y >= 0f && p.y <= Screen.height;
+
+        // The pointer on the nearest active object of that name that is on the screen, then a press.
+        private static void Pick(string name)
+        {
+            var points = ActiveObjects().Where(x => Named(x.go, name)).Select(x => ScreenPoint(x.go))
+                .Where(OnScreen).OrderBy(p => p.z).ToList();
+            if (points.Count == 0)
+            {
+                Console.WriteLine("! pick: no active " + name + " on the screen");
+                return;
+            }
+            Point(new Vector3(points[0].x, points[0].y, 0f), () => Press(0));
+        }
+
+        // The world position of each active object of that name, and its screen point.
+        private static void Where(string name)
+        {
+            var found = ActiveObjects().Where(x => Named(x.go, name)).ToList();
+            if (found.Count == 0) Console.WriteLine("! where: no active " + name);
+            foreach (var (go, _, _) in found)
+            {
+                var p = go.transform.position;
+                var s = ScreenPoint(go);
+                Console.WriteLine(FormattableString.Invariant($"{Path(go.transform)} at ({p.x:0.##}, {p.y:0.##}, {p.z:0.##})")
+                    + (OnScreen(s) ? FormattableString.Invariant($", on the screen at ({s.x:0}, {s.y:0})") : ", off the screen"));
+            }
+        }
+
+        // The topmost UI graphic under the event's position.
+        private static RaycastResult UnderPointer(PointerEventData data)
+        {
+            var hits = new List<RaycastResult>();
+            EventSystem.current?.RaycastAll(data, hits);
+            return hits.FirstOrDefault();
+        }
+
+        private static void Send<T>(GameObject go, Action<T> send)
+        {
+            foreach (var handler in go.GetComponents<Component>().OfType<T>().ToList())
+                send(handler);
+        }
+
+        // Pointer down on NAME, held past a press-to-drag hold, then begin drag and drag over
+        // TARGET, and there pointer up, drop and end drag.
+        private static void Drag(string name, string targetName)
+        {
+            var source = ActiveObjects().Select(x => x.go)
+                .LastOrDefault(go => Named(go, name) && go.GetComponents<Component>().Any(c => c is IDragHandler));
+            var target = ActiveObjects().Select(x => x.go).LastOrDefault(go => Named(go, targetName));
+            if (source == null || target == null)
+            {
+                Console.WriteLine("! drag: no active " + (source == null ? name + " that can be dragged" : targetName));
+                return;
+            }
+            var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = ScreenPoint(source) };
+            data.pointerCurrentRaycast = UnderPointer(data);
+            Send<IPointerDownHandler>(source, h => h.OnPointerDown(data));
+            _waitFrames = Math.Max(1, (Application.targetFrameRate > 0 ? Application.targetFrameRate : 60) / 2);
+            _afterWait = () =>
+            {
+                var to = (Vector2)ScreenPoint(target);
+                data.dragging = true;
+                Send<IBeginDragHandler>(source, h => h.OnBeginDrag(data));
+                data.delta = to - data.position;
+                data.position = to;
+                Send<IDragHandler>(source, h => h.OnDrag(data));
+                _waitFrames = 1;
+                _afterWait = () =>
+                {
+                    data.delta = Vector2.zero;
+                    data.pointerCurrentRaycast = UnderPointer(data);
+                    Send<IPointerUpHandler>(source, h => h.OnPointerUp(data));
+                    Send<IEndDragHandler>(source, h => h.OnEndDrag(data));
+                    data.dragging = false;
+                };
+            };
+        }
+
+        // A slider's handle dragged to where VALUE lies along it.
+        private static void Slide(string name, float value)
+        {
+            var slider = ActiveObjects().Select(x => x.go.GetComponent<Slider>())
+                .LastOrDefault(s => s != null && Named(s.gameObject, name) && s.IsInteractable());
+            if (slider == null)
+            {
+                Console.WriteLine("! slide: no active, interactable slider " + name);
+                return;
+            }
+            var rt = (RectTransform)slider.transform;
+            var r = rt.rect;
+            float at = Mathf.Approximately(slider.minValue, slider.maxValue) ? 0f : Mathf.InverseLerp(slider.minValue, slider.maxValue, value);
+            // Pressed on the handle, where the value is now, then dragged.
+            var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+            data.position = rt.TransformPoint(new Vector3(r.x + r.width * slider.normalizedValue, r.y + r.height * 0.5f, 0f));
+            slider.OnPointerDown(data);
+            data.dragging = true;
+            data.position = rt.TransformPoint(new Vector3(r.x + r.width * at, r.y + r.height * 0.5f, 0f));
+            slider.OnDrag(data);
         }
     }
 }

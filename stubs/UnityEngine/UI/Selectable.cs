@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.UI.Selectable, ColorBlock, Button, Slider, Scrollbar, InputField and
 // ScrollRect. Real: interactable (with parent CanvasGroups), Button.onClick raised by a left
 // click (IPointerClickHandler) or by onClick.Invoke(), Slider values clamped to min/max and
-// rounded for whole numbers with onValueChanged, ScrollRect normalized positions computed from
+// rounded for whole numbers with onValueChanged, set by a left press or drag at a screen point
+// along its rectangle (left to right), ScrollRect normalized positions computed from
 // the content and viewport rectangles and dragging the content. Colour transitions are plain.
 using System;
 using UnityEngine.Events;
@@ -104,7 +105,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Slider : Selectable
+    public class Slider : Selectable, IPointerDownHandler, IDragHandler
     {
         [Serializable]
         public class SliderEvent : UnityEvent<float>
@@ -181,6 +182,22 @@ namespace UnityEngine.UI
             if (m_Value == v) return;
             m_Value = v;
             if (sendCallback) onValueChanged.Invoke(v);
+        }
+
+        // A left press or drag of an active, interactable slider moves its value to where the
+        // pointer falls along the rectangle, from minValue at the left edge to maxValue at the right.
+        public virtual void OnPointerDown(PointerEventData eventData) => UpdateDrag(eventData);
+
+        public virtual void OnDrag(PointerEventData eventData) => UpdateDrag(eventData);
+
+        void UpdateDrag(PointerEventData eventData)
+        {
+            if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || !IsInteractable()) return;
+            var rt = transform as RectTransform;
+            if (rt == null || !RectTransformUtility.ScreenPointToLocal(rt, eventData.position, out var local)) return;
+            var r = rt.rect;
+            if (r.width <= 0f) return;
+            normalizedValue = Mathf.Clamp01((local.x - r.x) / r.width);
         }
     }
 
