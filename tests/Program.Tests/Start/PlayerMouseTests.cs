@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Program.Tests.Authentication;
+using Program.Tests.Persistence;
+using Server.Diagnostics;
+using Xunit;
+
+namespace Program.Tests.Start
+{
+    // The client played with the mouse as a person plays it, with the sign-in service, world
+    // content and a dedicated server running: a new hero enters the game, a click on a wolf (through
+    // the main camera's projection) makes it the target, a second click attacks it, and the kill's
+    // reward shows in the HUD.
+    public class PlayerMouseTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "woh-mouse-" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            if (Directory.Exists(_folder))
+                Directory.Delete(_folder, true);
+        }
+
+        [Fact]
+        public void The_hero_picks_a_wolf_kills_it_and_the_HUD_shows_the_reward()
+        {
+            using var service = new AuthServiceProcess();
+            using var content = new WorldContentServer();
+            int port = LocalAuthServer.FreePort();
+            Directory.CreateDirectory(Path.Combine(_folder, "tmp"));
+            using var server = NetworkProcessTests.ServerProcess.Start(new Dictionary<string, string>
+            {
+                ["WOH_CONTENT_URL"] = content.Url,
+                [ServerMySqlConnectionSettings.ConnectionStringEnvironmentVariable] = PlayerDatabase.ConnectionString,
+                ["PURRNET_SERVER_PORT"] = port.ToString(),
+                ["TMPDIR"] = Path.Combine(_folder, "tmp"),
+            }, port);
+            var environment = new Dictionary<string, string>
+            {
+                ["WOH_CONTENT_URL"] = content.Url,
+                ["WOH_CONTENT_VERSION_URL"] = content.Url + "content-version",
+                ["PURRNET_SERVER_PORT"] = port.ToString(),
+                ["PURRNET_LOG"] = "1",
+            };
+            var (exitCode, output) = PlayerProcess.Run("", string.Join("\n",
+                "frames 600", "click _signInButton", "frames 5", "click _registerButton", "frames 120",
+                "type _createEmailInput mouse-" + Guid.NewGuid().ToString("N") + "@player.example",
+                "type _createPasswordInput start-password-1",
+                "type _createPasswordConfirmationInput start-password-1",
+                "click _createSignInButton", "frames 300", "click _newGameButton", "frames 300",
+                "type _playerField Mo" + Guid.NewGuid().ToString("N").Substring(0, 6),
+                "frames 5", "click buttonStart", "until selected for this session 900", "frames 300",
+                "click _loadGameButton", "until owner Player 1800", "frames 300", "screen",
+                "pick Wolf(Clone)", "frames 30", "screen",
+                "pick Wolf(Clone)", "until ApplyProgressRewardTargetRpc", "frames 60", "screen",
+                "quit", ""), 240, environment);
+
+            Assert.Equal(0, exitCode);
+            var screens = output.Split("> screen");
+            Assert.Equal(4, screens.Length);
+            Assert.Contains("expLabel \"0.00%\"", screens[1]);
+            // Each segment holds a screen and what followed it: the first click, then the second.
+            Assert.Contains("[PLAYER CLICK] object=Wolf(Clone)", screens[1]);
+            Assert.Matches(@"enemyName ""Wolf \d+LV""", screens[2]);
+            Assert.Matches(@"enemyHP ""\d+ / \d+""", screens[2]);
+            Assert.Contains("RequestEnemyAutoAttackStartServerRpc to the server", screens[2]);
+            Assert.DoesNotContain("until: gave up", output);
+            Assert.Matches(@"expLabel ""(?!0\.00%)[0-9.]+%""", screens[3]);
+        }
+    }
+}
