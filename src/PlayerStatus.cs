@@ -232,7 +232,7 @@ public class PlayerStatus : MonoHelper, IDisposable, IStatusEffectTarget
 
         // A living save whose HP is 0 or below means a full refill. A dead save keeps 0 HP.
         bool isDead = PlayerStatusProgress.isDead;
-        if (!isDead && PlayerStatusProgress.currentHp <= 0)
+        if (!isDead && statusCal.hp <= 0)
         {
             statusCal.hp = hpMax;
         }
