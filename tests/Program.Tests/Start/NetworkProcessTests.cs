@@ -69,6 +69,10 @@ namespace Program.Tests.Start
             Assert.Matches($@"\[PurrNet\] server: spawned LoadTest_{_index:0000}_server \(\d+ identities, owner {player}\)", server.Output);
             Assert.Matches($@"\[PurrNet\] client: spawned HeroSwordman\(Clone\) \(\d+ identities, owner {player}\)", output);
             Assert.Contains("[PurrNet] client: HeroIdentity.ApplyOwnerStateSnapshotTargetRpc from Server", output);
+            // It arrives at the village's own coordinates, inside its peaceful zone, where the server keeps its position,
+            // and the village's tornado moves on the server and reaches the client.
+            Assert.Contains("[PurrNet] client: HeroIdentity.PeacefulZoneStateTargetRpc from Server", output);
+            Assert.Contains("[PurrNet] client: TornadoPositionSync.SyncPositionsObserversRpc from Server", output);
             // The chat line goes to the server, which sends it back to the players around the sender.
             Assert.Contains("[PurrNet] client: Rpc.RequestChatServerRpc to the server", output);
             Assert.Contains($"[PurrNet] server: Rpc.RequestChatServerRpc from {player}", server.Output);
@@ -78,6 +82,7 @@ namespace Program.Tests.Start
             Assert.Contains($"[PurrNet] client: left the server as {player}", output);
             Assert.Equal(0, exitCode);
             Assert.True(SpinWait.SpinUntil(() => server.Output.Contains($"[PurrNet] server: {player} left"), 10000), server.Output);
+            Assert.DoesNotContain("server_transform_delta_exceeded", server.Output);
         }
 
         [Fact]
