@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
 using Program.Tests.Authentication;
 using Program.Tests.Persistence;
 using Server.Diagnostics;
@@ -86,6 +87,28 @@ namespace Program.Tests.Start
         }
 
         [Fact]
+        public void Load_test_heroes_arriving_together_stay_alive()
+        {
+            using var server = ServerProcess.Start(_environment, _port);
+
+            // Each client's heroes share its one status progress, so they set up their status together.
+            var runs = new Task<(int exitCode, string output)>[3];
+            for (int i = 0; i < runs.Length; i++)
+            {
+                int client = i + 1;
+                runs[i] = Task.Run(() => PlayerProcess.Run(ClientArgs(duration: 20, client), "", 180, _environment));
+            }
+            Task.WaitAll(runs);
+
+            foreach (var run in runs)
+            {
+                Assert.Equal(0, run.Result.exitCode);
+                Assert.Equal(3, Regex.Matches(run.Result.output, @"\[PurrNet\] client: spawned HeroSwordman").Count);
+                Assert.DoesNotContain("[DEATH_UI]", run.Result.output);
+            }
+        }
+
+        [Fact]
         public void A_client_of_another_build_is_denied_and_told_why()
         {
             _environment["WOH_REQUIRED_CLIENT_VERSION"] = "0.0.0-other";
@@ -99,9 +122,9 @@ namespace Program.Tests.Start
             Assert.Equal(1, exitCode);
         }
 
-        private string ClientArgs(int duration) =>
-            $"-batchmode -serverLoadTestClient -serverLoadTestAddress 127.0.0.1 -serverLoadTestPort {_port} -serverLoadTestIndex {_index} " +
-            $"-serverLoadTestIdentityFile \"{Path.Combine(_folder, "identity.json")}\" -serverLoadTestDuration {duration}";
+        private string ClientArgs(int duration, int client = 0) =>
+            $"-batchmode -serverLoadTestClient -serverLoadTestAddress 127.0.0.1 -serverLoadTestPort {_port} -serverLoadTestIndex {_index + client} " +
+            $"-serverLoadTestIdentityFile \"{Path.Combine(_folder, $"identity{client}.json")}\" -serverLoadTestDuration {duration}";
 
         // The dedicated server, running until disposed; its output is kept.
         internal sealed class ServerProcess : IDisposable
