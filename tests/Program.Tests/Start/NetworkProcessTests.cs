@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
 using Program.Tests.Authentication;
 using Program.Tests.Persistence;
 using Server.Diagnostics;
@@ -71,6 +72,10 @@ namespace Program.Tests.Start
             Assert.Contains("[PurrNet] client: HeroIdentity.ApplyOwnerStateSnapshotTargetRpc from Server", output);
             // The server's wolves come with their animators' parameters: the client's copy takes IsRunning.
             Assert.Contains($"[PurrNet] client: Wolf(Clone) animator takes bool {UnityEngine.Animator.StringToHash("IsRunning")}", output);
+            // It arrives at the village's own coordinates, inside its peaceful zone, where the server keeps its position,
+            // and the village's tornado moves on the server and reaches the client.
+            Assert.Contains("[PurrNet] client: HeroIdentity.PeacefulZoneStateTargetRpc from Server", output);
+            Assert.Contains("[PurrNet] client: TornadoPositionSync.SyncPositionsObserversRpc from Server", output);
             // The chat line goes to the server, which sends it back to the players around the sender.
             Assert.Contains("[PurrNet] client: Rpc.RequestChatServerRpc to the server", output);
             Assert.Contains($"[PurrNet] server: Rpc.RequestChatServerRpc from {player}", server.Output);
@@ -80,6 +85,29 @@ namespace Program.Tests.Start
             Assert.Contains($"[PurrNet] client: left the server as {player}", output);
             Assert.Equal(0, exitCode);
             Assert.True(SpinWait.SpinUntil(() => server.Output.Contains($"[PurrNet] server: {player} left"), 10000), server.Output);
+            Assert.DoesNotContain("server_transform_delta_exceeded", server.Output);
+        }
+
+        [Fact]
+        public void Load_test_heroes_arriving_together_stay_alive()
+        {
+            using var server = ServerProcess.Start(_environment, _port);
+
+            // Each client's heroes share its one status progress, so they set up their status together.
+            var runs = new Task<(int exitCode, string output)>[3];
+            for (int i = 0; i < runs.Length; i++)
+            {
+                int client = i + 1;
+                runs[i] = Task.Run(() => PlayerProcess.Run(ClientArgs(duration: 20, client), "", 180, _environment));
+            }
+            Task.WaitAll(runs);
+
+            foreach (var run in runs)
+            {
+                Assert.Equal(0, run.Result.exitCode);
+                Assert.Equal(3, Regex.Matches(run.Result.output, @"\[PurrNet\] client: spawned HeroSwordman").Count);
+                Assert.DoesNotContain("[DEATH_UI]", run.Result.output);
+            }
         }
 
         [Fact]
@@ -96,9 +124,9 @@ namespace Program.Tests.Start
             Assert.Equal(1, exitCode);
         }
 
-        private string ClientArgs(int duration) =>
-            $"-batchmode -serverLoadTestClient -serverLoadTestAddress 127.0.0.1 -serverLoadTestPort {_port} -serverLoadTestIndex {_index} " +
-            $"-serverLoadTestIdentityFile \"{Path.Combine(_folder, "identity.json")}\" -serverLoadTestDuration {duration}";
+        private string ClientArgs(int duration, int client = 0) =>
+            $"-batchmode -serverLoadTestClient -serverLoadTestAddress 127.0.0.1 -serverLoadTestPort {_port} -serverLoadTestIndex {_index + client} " +
+            $"-serverLoadTestIdentityFile \"{Path.Combine(_folder, $"identity{client}.json")}\" -serverLoadTestDuration {duration}";
 
         // The dedicated server, running until disposed; its output is kept.
         internal sealed class ServerProcess : IDisposable
