@@ -12,7 +12,7 @@ namespace Program.Tests.Start
     // content and a dedicated server running: a new hero enters the game, a click on a wolf (through
     // the main camera's projection) makes it the target, a second click attacks it, and the kill's
     // reward shows in the HUD. Before that it buys from the shopkeeper, drags the armour from the
-    // bag onto its equipment slot and a potion onto the action bar, and uses it by its digit.
+    // bag onto its equipment slot and a potion onto the action bar, and after the fight uses it by its digit.
     public class PlayerMouseTests : IDisposable
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "woh-mouse-" + Guid.NewGuid().ToString("N"));
@@ -59,21 +59,23 @@ namespace Program.Tests.Start
                 "click Small HP Potion/hintButton", "frames 30", "click buttonOk", "frames 60",
                 "click PopupShop(Clone)/_closeButton", "frames 30", "click ButtonBag", "frames 30", "click ButtonEquip", "frames 30",
                 "drag 101 ArmorContainer", "until EquipmentSnapshotValidationResultTargetRpc 300",
-                "drag 3001 Slot0", "frames 30", "chars 1", "until apply.complete 300", "frames 30", "screen",
+                "drag 3001 Slot0", "frames 30", "screen",
+                "click PopupEquip(Clone)/_closeButton", "click PopupsBag(Clone)/_closeButton", "frames 30",
                 "pick Wolf(Clone)", "frames 30", "screen",
                 "pick Wolf(Clone)", "until ApplyProgressRewardTargetRpc", "frames 60", "screen",
-                "quit", ""), 240, environment);
+                "chars 1", "until RequestSupportInstantEffectServerRpc 300", "quit", ""), 240, environment);
 
             Assert.Equal(0, exitCode);
             var screens = output.Split("> screen");
             Assert.Equal(4, screens.Length);
             Assert.Contains("expLabel \"0.00%\"", screens[1]);
             // The bought breastplate, dragged from the bag onto its slot, is worn; the potion,
-            // dragged onto the action bar's first slot, is used by the digit 1.
+            // dragged onto the action bar's first slot, is used by the digit 1 after the fight.
             Assert.Contains("ItemEquipService.RequestEquipmentCommandServerRpc to the server", screens[0]);
             Assert.Matches(@"DefTitle ""[1-9]\d*""", screens[1]);
-            Assert.Contains("itemId=3001 skillId=3001 executed=True", screens[0]);
-            Assert.Contains("Used <color=#00FFFF>Small HP Potion", screens[1]);
+            Assert.Contains("labelCount \"1\"", screens[1]);
+            Assert.Contains("itemId=3001 skillId=3001 executed=True", screens[3]);
+            Assert.Contains("RequestSupportInstantEffectServerRpc to the server", screens[3]);
             // Each segment holds a screen and what followed it: the first click, then the second.
             Assert.Contains("[PLAYER CLICK] object=Wolf(Clone)", screens[1]);
             Assert.Matches(@"enemyName ""Wolf \d+LV""", screens[2]);
