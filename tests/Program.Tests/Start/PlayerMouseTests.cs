@@ -12,7 +12,8 @@ namespace Program.Tests.Start
     // content and a dedicated server running: a new hero enters the game, a click on a wolf (through
     // the main camera's projection) makes it the target, a second click attacks it, and the kill's
     // reward shows in the HUD. Before that it buys from the shopkeeper, drags the armour from the
-    // bag onto its equipment slot and a potion onto the action bar, and after the fight uses it by its digit.
+    // bag onto its equipment slot and a potion onto the action bar, and after the fight uses the
+    // potion by its digit.
     public class PlayerMouseTests : IDisposable
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "woh-mouse-" + Guid.NewGuid().ToString("N"));
