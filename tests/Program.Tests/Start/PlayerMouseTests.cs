@@ -62,6 +62,7 @@ namespace Program.Tests.Start
                 "drag 101 ArmorContainer", "until EquipmentSnapshotValidationResultTargetRpc 300",
                 "drag 3001 Slot0", "frames 30", "screen",
                 "click PopupEquip(Clone)/_closeButton", "click PopupsBag(Clone)/_closeButton", "frames 30",
+                "mouse 1300 200", "press", "frames 200",
                 "pick Wolf(Clone)", "frames 30", "screen",
                 "pick Wolf(Clone)", "until ApplyProgressRewardTargetRpc", "frames 60", "screen",
                 "chars 1", "until RequestSupportInstantEffectServerRpc 300", "quit", ""), 240, environment);
