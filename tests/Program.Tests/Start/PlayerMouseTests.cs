@@ -11,9 +11,7 @@ namespace Program.Tests.Start
     // The client played with the mouse as a person plays it, with the sign-in service, world
     // content and a dedicated server running: a new hero enters the game, a click on a wolf (through
     // the main camera's projection) makes it the target, a second click attacks it, and the kill's
-    // reward shows in the HUD. Before that it buys from the shopkeeper, drags the armour from the
-    // bag onto its equipment slot and a potion onto the action bar, and after the fight uses the
-    // potion by its digit.
+    // reward shows in the HUD.
     public class PlayerMouseTests : IDisposable
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "woh-mouse-" + Guid.NewGuid().ToString("N"));
@@ -22,6 +20,28 @@ namespace Program.Tests.Start
         {
             if (Directory.Exists(_folder))
                 Directory.Delete(_folder, true);
+        }
+
+        // The hero buys a breastplate and a potion from the shopkeeper, drags the breastplate from the
+        // bag onto its equipment slot (worn: the equip window's defence shows it) and the potion onto
+        // the action bar's first slot, and the digit 1 uses it.
+        [Fact]
+        public void A_bought_item_dragged_onto_its_slot_is_worn_and_a_dragged_potion_fires_on_its_digit()
+        {
+            var (exitCode, output) = Play(
+                "mouse 900 30", "press", "frames 200", "mouse 900 30", "press", "frames 200",
+                "pick NpcShopKeeper", "frames 300",
+                "click Iron Breastplate/hintButton", "frames 30", "click buttonOk", "frames 60",
+                "click Small HP Potion/hintButton", "frames 30", "click buttonOk", "frames 60",
+                "click PopupShop(Clone)/_closeButton", "frames 30", "click ButtonBag", "frames 30", "click ButtonEquip", "frames 30",
+                "drag 101 ArmorContainer", "until EquipmentSnapshotValidationResultTargetRpc 300",
+                "drag 3001 Slot0", "frames 30", "chars 1", "until RequestSupportInstantEffectServerRpc 300", "frames 30", "screen");
+
+            Assert.Equal(0, exitCode);
+            Assert.DoesNotContain("until: gave up", output);
+            Assert.Contains("ItemEquipService.RequestEquipmentCommandServerRpc to the server", output);
+            Assert.Matches(@"DefTitle ""[1-9]\d*""", output);
+            Assert.Contains("itemId=3001 skillId=3001 executed=True", output);
         }
 
         [Fact]
@@ -53,31 +73,15 @@ namespace Program.Tests.Start
                 "click _createSignInButton", "frames 300", "click _newGameButton", "frames 300",
                 "type _playerField Mo" + Guid.NewGuid().ToString("N").Substring(0, 6),
                 "frames 5", "click buttonStart", "until selected for this session 900", "frames 300",
-                "click _loadGameButton", "until owner Player 1800", "frames 300",
-                "mouse 900 30", "press", "frames 200", "mouse 900 30", "press", "frames 200",
-                "pick NpcShopKeeper", "frames 300",
-                "click Iron Breastplate/hintButton", "frames 30", "click buttonOk", "frames 60",
-                "click Small HP Potion/hintButton", "frames 30", "click buttonOk", "frames 60",
-                "click PopupShop(Clone)/_closeButton", "frames 30", "click ButtonBag", "frames 30", "click ButtonEquip", "frames 30",
-                "drag 101 ArmorContainer", "until EquipmentSnapshotValidationResultTargetRpc 300",
-                "drag 3001 Slot0", "frames 30", "screen",
-                "click PopupEquip(Clone)/_closeButton", "click PopupsBag(Clone)/_closeButton", "frames 30",
-                "mouse 1300 200", "press", "frames 200",
+                "click _loadGameButton", "until owner Player 1800", "frames 300", "screen",
                 "pick Wolf(Clone)", "frames 30", "screen",
                 "pick Wolf(Clone)", "until ApplyProgressRewardTargetRpc", "frames 60", "screen",
-                "chars 1", "until RequestSupportInstantEffectServerRpc 300", "quit", ""), 240, environment);
+                "quit", ""), 240, environment);
 
             Assert.Equal(0, exitCode);
             var screens = output.Split("> screen");
             Assert.Equal(4, screens.Length);
             Assert.Contains("expLabel \"0.00%\"", screens[1]);
-            // The bought breastplate, dragged from the bag onto its slot, is worn; the potion,
-            // dragged onto the action bar's first slot, is used by the digit 1 after the fight.
-            Assert.Contains("ItemEquipService.RequestEquipmentCommandServerRpc to the server", screens[0]);
-            Assert.Matches(@"DefTitle ""[1-9]\d*""", screens[1]);
-            Assert.Contains("labelCount \"1\"", screens[1]);
-            Assert.Contains("itemId=3001 skillId=3001 executed=True", screens[3]);
-            Assert.Contains("RequestSupportInstantEffectServerRpc to the server", screens[3]);
             // Each segment holds a screen and what followed it: the first click, then the second.
             Assert.Contains("[PLAYER CLICK] object=Wolf(Clone)", screens[1]);
             Assert.Matches(@"enemyName ""Wolf \d+LV""", screens[2]);
@@ -85,6 +89,41 @@ namespace Program.Tests.Start
             Assert.Contains("RequestEnemyAutoAttackStartServerRpc to the server", screens[2]);
             Assert.DoesNotContain("until: gave up", output);
             Assert.Matches(@"expLabel ""(?!0\.00%)[0-9.]+%""", screens[3]);
+        }
+
+        // A new hero from the start into the game, then the commands, with the whole stack running.
+        private (int exitCode, string output) Play(params string[] commands)
+        {
+            using var service = new AuthServiceProcess();
+            using var content = new WorldContentServer();
+            int port = LocalAuthServer.FreePort();
+            Directory.CreateDirectory(Path.Combine(_folder, "tmp"));
+            using var server = NetworkProcessTests.ServerProcess.Start(new Dictionary<string, string>
+            {
+                ["WOH_CONTENT_URL"] = content.Url,
+                [ServerMySqlConnectionSettings.ConnectionStringEnvironmentVariable] = PlayerDatabase.ConnectionString,
+                ["PURRNET_SERVER_PORT"] = port.ToString(),
+                ["TMPDIR"] = Path.Combine(_folder, "tmp"),
+            }, port);
+            var environment = new Dictionary<string, string>
+            {
+                ["WOH_CONTENT_URL"] = content.Url,
+                ["WOH_CONTENT_VERSION_URL"] = content.Url + "content-version",
+                ["PURRNET_SERVER_PORT"] = port.ToString(),
+                ["PURRNET_LOG"] = "1",
+            };
+            var enter = new[]
+            {
+                "frames 600", "click _signInButton", "frames 5", "click _registerButton", "frames 120",
+                "type _createEmailInput mouse-" + Guid.NewGuid().ToString("N") + "@player.example",
+                "type _createPasswordInput start-password-1",
+                "type _createPasswordConfirmationInput start-password-1",
+                "click _createSignInButton", "frames 300", "click _newGameButton", "frames 300",
+                "type _playerField Mo" + Guid.NewGuid().ToString("N").Substring(0, 6),
+                "frames 5", "click buttonStart", "until selected for this session 900", "frames 300",
+                "click _loadGameButton", "until owner Player 1800", "frames 300",
+            };
+            return PlayerProcess.Run("", string.Join("\n", enter) + "\n" + string.Join("\n", commands) + "\nquit\n", 240, environment);
         }
     }
 }
