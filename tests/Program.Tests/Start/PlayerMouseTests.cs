@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Program.Tests.Authentication;
 using Program.Tests.Persistence;
 using Server.Diagnostics;
@@ -10,8 +11,9 @@ namespace Program.Tests.Start
 {
     // The client played with the mouse as a person plays it, with the sign-in service, world
     // content and a dedicated server running: a new hero enters the game, a click on a wolf (through
-    // the main camera's projection) makes it the target, a second click attacks it, and the kill's
-    // reward shows in the HUD.
+    // the main camera's projection) makes it the target, a second click attacks it, the wolf bites
+    // back (the server's attack trigger reaches the client's animator, whose impact shows the hit),
+    // and the kill's reward shows in the HUD.
     public class PlayerMouseTests : IDisposable
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "woh-mouse-" + Guid.NewGuid().ToString("N"));
@@ -52,7 +54,8 @@ namespace Program.Tests.Start
                 "type _playerField Mo" + Guid.NewGuid().ToString("N").Substring(0, 6),
                 "frames 5", "click buttonStart", "until selected for this session 900", "frames 300",
                 "click _loadGameButton", "until owner Player 1800", "frames 300", "screen",
-                "pick Wolf(Clone)", "frames 30", "screen",
+                "mouse 1045 504", "frames 2", "press", "until RpcSyncAggroTarget 900",
+                "pick Wolf(Clone)", "frames 5", "screen",
                 "pick Wolf(Clone)", "until ApplyProgressRewardTargetRpc", "frames 60", "screen",
                 "quit", ""), 240, environment);
 
@@ -66,6 +69,10 @@ namespace Program.Tests.Start
             Assert.Matches(@"enemyHP ""\d+ / \d+""", screens[2]);
             Assert.Contains("RequestEnemyAutoAttackStartServerRpc to the server", screens[2]);
             Assert.DoesNotContain("until: gave up", output);
+            var attackHashes = new[] { "Attack1", "Attack2", "AttackCritical" }.Select(UnityEngine.Animator.StringToHash);
+            Assert.Matches(@"Wolf\(Clone\) animator takes trigger (" + string.Join("|", attackHashes) + @")\r?\n", screens[2]);
+            Assert.Contains("TextDamageSpawner.SpawnDamageServerRpc to the server", screens[2]);
+            Assert.Matches(@"You took <color=#FF0000>\d+</color> damage from <color=#FF0000>Wolf</color>", screens[3]);
             Assert.Matches(@"expLabel ""(?!0\.00%)[0-9.]+%""", screens[3]);
         }
     }
