@@ -54,7 +54,7 @@ namespace Program.Tests.Start
                 "type _playerField Mo" + Guid.NewGuid().ToString("N").Substring(0, 6),
                 "frames 5", "click buttonStart", "until selected for this session 900", "frames 300",
                 "click _loadGameButton", "until owner Player 1800", "frames 300", "screen",
-                "mouse 1045 504", "frames 2", "press", "until RpcSyncAggroTarget 900",
+                "mouse 1100 502", "frames 2", "press", "until RpcSyncAggroTarget 900",
                 "pick Wolf(Clone)", "frames 5", "screen",
                 "pick Wolf(Clone)", "until ApplyProgressRewardTargetRpc", "frames 60", "screen",
                 "quit", ""), 240, environment);
