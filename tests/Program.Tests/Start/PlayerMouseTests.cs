@@ -49,37 +49,10 @@ namespace Program.Tests.Start
         [Fact]
         public void The_hero_picks_a_wolf_kills_it_and_the_HUD_shows_the_reward()
         {
-            using var service = new AuthServiceProcess();
-            using var content = new WorldContentServer();
-            int port = LocalAuthServer.FreePort();
-            Directory.CreateDirectory(Path.Combine(_folder, "tmp"));
-            using var server = NetworkProcessTests.ServerProcess.Start(new Dictionary<string, string>
-            {
-                ["WOH_CONTENT_URL"] = content.Url,
-                [ServerMySqlConnectionSettings.ConnectionStringEnvironmentVariable] = PlayerDatabase.ConnectionString,
-                ["PURRNET_SERVER_PORT"] = port.ToString(),
-                ["TMPDIR"] = Path.Combine(_folder, "tmp"),
-            }, port);
-            var environment = new Dictionary<string, string>
-            {
-                ["WOH_CONTENT_URL"] = content.Url,
-                ["WOH_CONTENT_VERSION_URL"] = content.Url + "content-version",
-                ["PURRNET_SERVER_PORT"] = port.ToString(),
-                ["PURRNET_LOG"] = "1",
-            };
-            var (exitCode, output) = PlayerProcess.Run("", string.Join("\n",
-                "frames 600", "click _signInButton", "frames 5", "click _registerButton", "frames 120",
-                "type _createEmailInput mouse-" + Guid.NewGuid().ToString("N") + "@player.example",
-                "type _createPasswordInput start-password-1",
-                "type _createPasswordConfirmationInput start-password-1",
-                "click _createSignInButton", "frames 300", "click _newGameButton", "frames 300",
-                "type _playerField Mo" + Guid.NewGuid().ToString("N").Substring(0, 6),
-                "frames 5", "click buttonStart", "until selected for this session 900", "frames 300",
-                "click _loadGameButton", "until owner Player 1800", "frames 300", "screen",
+            var (exitCode, output) = Play("screen",
                 "mouse 1100 502", "frames 2", "press", "until RpcSyncAggroTarget 900",
                 "pick Wolf(Clone)", "frames 5", "screen",
-                "pick Wolf(Clone)", "until ApplyProgressRewardTargetRpc", "frames 60", "screen",
-                "quit", ""), 240, environment);
+                "pick Wolf(Clone)", "until ApplyProgressRewardTargetRpc", "frames 60", "screen");
 
             Assert.Equal(0, exitCode);
             var screens = output.Split("> screen");
