@@ -380,10 +380,12 @@ namespace UnityPlayer
 
         private static bool OnScreen(Vector3 p) => p.z > 0f && p.x >= 0f && p.x <= Screen.width && p.y >= 0f && p.y <= Screen.height;
 
-        // The pointer on the nearest active object of that name that is on the screen, then a press.
+        // The pointer on the nearest active object of that name that is on the screen, where it
+        // shows (its centre, else another point of its collider that no other collider covers),
+        // then a press.
         private static void Pick(string name)
         {
-            var points = ActiveObjects().Where(x => Named(x.go, name)).Select(x => ScreenPoint(x.go))
+            var points = ActiveObjects().Where(x => Named(x.go, name)).Select(x => VisiblePoint(x.go))
                 .Where(OnScreen).OrderBy(p => p.z).ToList();
             if (points.Count == 0)
             {
@@ -391,6 +393,23 @@ namespace UnityPlayer
                 return;
             }
             Point(new Vector3(points[0].x, points[0].y, 0f), () => Press(0));
+        }
+
+        private static Vector3 VisiblePoint(GameObject go)
+        {
+            var centre = ScreenPoint(go);
+            var collider = go.GetComponentsInChildren<Collider>().FirstOrDefault(c => c.enabled && !c.isTrigger);
+            var camera = Camera.main;
+            if (collider == null || camera == null || !OnScreen(centre)) return centre;
+            var b = collider.bounds;
+            foreach (var (x, y) in new[] { (0f, 0f), (0f, 0.4f), (-0.4f, 0f), (0.4f, 0f), (0f, -0.4f), (-0.4f, 0.4f), (0.4f, 0.4f) })
+            {
+                var p = camera.WorldToScreenPoint(b.center + new Vector3(b.extents.x * x, b.extents.y * y, 0f));
+                if (Physics.Raycast(camera.ScreenPointToRay(p), out var hit) && hit.collider != null
+                    && hit.collider.transform.IsChildOf(go.transform))
+                    return p;
+            }
+            return centre;
         }
 
         // The world position of each active object of that name, and its screen point.
