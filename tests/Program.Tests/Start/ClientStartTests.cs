@@ -25,25 +25,7 @@ namespace Program.Tests.Start
         [Fact]
         public void The_client_signs_in_makes_a_hero_and_enters_the_game()
         {
-            using var service = new AuthServiceProcess();
-            using var content = new WorldContentServer();
-            int port = LocalAuthServer.FreePort();
-            Directory.CreateDirectory(Path.Combine(_folder, "tmp"));
-            using var server = NetworkProcessTests.ServerProcess.Start(new Dictionary<string, string>
-            {
-                ["WOH_CONTENT_URL"] = content.Url,
-                [ServerMySqlConnectionSettings.ConnectionStringEnvironmentVariable] = PlayerDatabase.ConnectionString,
-                ["PURRNET_SERVER_PORT"] = port.ToString(),
-                ["TMPDIR"] = Path.Combine(_folder, "tmp"),
-            }, port);
-            var environment = new Dictionary<string, string>
-            {
-                ["WOH_CONTENT_URL"] = content.Url,
-                ["WOH_CONTENT_VERSION_URL"] = content.Url + "content-version",
-                ["PURRNET_SERVER_PORT"] = port.ToString(),
-                ["PURRNET_LOG"] = "1",
-            };
-            var (exitCode, output) = PlayerProcess.Run("", string.Join("\n",
+            var (exitCode, output) = RunWithStack(_folder, string.Join("\n",
                 "frames 600", "screen",
                 "click _signInButton", "frames 5", "screen",
                 "click _registerButton", "frames 120",
@@ -55,7 +37,7 @@ namespace Program.Tests.Start
                 "type _playerField St" + Guid.NewGuid().ToString("N").Substring(0, 6),
                 "frames 5", "click buttonStart", "until selected for this session 900", "frames 300", "screen",
                 "click _loadGameButton", "frames 1500", "screen",
-                "quit", ""), 240, environment);
+                "quit", ""));
 
             Assert.Equal(0, exitCode);
             var screens = output.Split("> screen");
@@ -79,6 +61,31 @@ namespace Program.Tests.Start
             Assert.Matches(@"\[PurrNet\] client: spawned Hero\w+\(Clone\) .*owner Player", output);
             // The hero's own status is bound on the client: its HP from the server's state.
             Assert.Matches(@"hpLabel ""\d+ / \d+""", screens[5]);
+        }
+
+        // The client started with the given input while the sign-in service, the world content and a
+        // dedicated server run for it on 127.0.0.1; the server's temporary folder is under `folder`.
+        internal static (int exitCode, string output) RunWithStack(string folder, string input)
+        {
+            using var service = new AuthServiceProcess();
+            using var content = new WorldContentServer();
+            int port = LocalAuthServer.FreePort();
+            Directory.CreateDirectory(Path.Combine(folder, "tmp"));
+            using var server = NetworkProcessTests.ServerProcess.Start(new Dictionary<string, string>
+            {
+                ["WOH_CONTENT_URL"] = content.Url,
+                [ServerMySqlConnectionSettings.ConnectionStringEnvironmentVariable] = PlayerDatabase.ConnectionString,
+                ["PURRNET_SERVER_PORT"] = port.ToString(),
+                ["TMPDIR"] = Path.Combine(folder, "tmp"),
+            }, port);
+            var environment = new Dictionary<string, string>
+            {
+                ["WOH_CONTENT_URL"] = content.Url,
+                ["WOH_CONTENT_VERSION_URL"] = content.Url + "content-version",
+                ["PURRNET_SERVER_PORT"] = port.ToString(),
+                ["PURRNET_LOG"] = "1",
+            };
+            return PlayerProcess.Run("", input, 240, environment);
         }
     }
 }

@@ -1,10 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Program.Tests.Authentication;
-using Program.Tests.Persistence;
-using Server.Diagnostics;
 using Xunit;
 
 namespace Program.Tests.Start
@@ -74,24 +70,6 @@ namespace Program.Tests.Start
         // A new hero from the start into the game, then the commands, with the whole stack running.
         private (int exitCode, string output) Play(params string[] commands)
         {
-            using var service = new AuthServiceProcess();
-            using var content = new WorldContentServer();
-            int port = LocalAuthServer.FreePort();
-            Directory.CreateDirectory(Path.Combine(_folder, "tmp"));
-            using var server = NetworkProcessTests.ServerProcess.Start(new Dictionary<string, string>
-            {
-                ["WOH_CONTENT_URL"] = content.Url,
-                [ServerMySqlConnectionSettings.ConnectionStringEnvironmentVariable] = PlayerDatabase.ConnectionString,
-                ["PURRNET_SERVER_PORT"] = port.ToString(),
-                ["TMPDIR"] = Path.Combine(_folder, "tmp"),
-            }, port);
-            var environment = new Dictionary<string, string>
-            {
-                ["WOH_CONTENT_URL"] = content.Url,
-                ["WOH_CONTENT_VERSION_URL"] = content.Url + "content-version",
-                ["PURRNET_SERVER_PORT"] = port.ToString(),
-                ["PURRNET_LOG"] = "1",
-            };
             var enter = new[]
             {
                 "frames 600", "click _signInButton", "frames 5", "click _registerButton", "frames 120",
@@ -103,7 +81,7 @@ namespace Program.Tests.Start
                 "frames 5", "click buttonStart", "until selected for this session 900", "frames 300",
                 "click _loadGameButton", "until owner Player 1800", "frames 300",
             };
-            return PlayerProcess.Run("", string.Join("\n", enter) + "\n" + string.Join("\n", commands) + "\nquit\n", 240, environment);
+            return ClientStartTests.RunWithStack(_folder, string.Join("\n", enter) + "\n" + string.Join("\n", commands) + "\nquit\n");
         }
     }
 }
