@@ -554,7 +554,7 @@ namespace Player.Controller.PlayerAnimation
                 return;
             }
 
-            WindowsManager.Open<Assets.Script.UI.Popups.PopupDeadWindow>()
+            WindowsManager.Open<Assets.Script.UI.Popups.PopupDeadWindow>(allowWhenGameplayBlocked: true)
                 .Init(heroController.Reborn);
         }
 
