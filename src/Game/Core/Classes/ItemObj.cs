@@ -345,6 +345,18 @@ namespace Game.Core.Classes
             StartVisualDrop();
         }
 
+        /// <summary>
+        /// The server's item data for the clients that see the drop; a client's poll list applies it.
+        /// bufferLast carries it to those that see the drop later too.
+        /// </summary>
+        [ObserversRpc(bufferLast: true, channel: Channel.ReliableOrdered)]
+        private void SetItemObserversRpc(int itemId, int amount, int goldPrice)
+        {
+            ItemID = itemId;
+            ItemAmount = amount;
+            GoldPrice = goldPrice;
+        }
+
         [ServerRpc(requireOwnership: false, channel: Channel.ReliableOrdered)]
         private void SetItemServerRpc(int itemId, int amount, int goldPrice, RPCInfo info = default)
         {
@@ -407,6 +419,8 @@ namespace Game.Core.Classes
         {
             base.OnSpawned();
             SpawnedInstanceCount++;
+            if (isServer)
+                SetItemObserversRpc(ItemID, ItemAmount, GoldPrice);
 
             // The data may already be present at spawn (host, or synced before OnSpawned).
             // Otherwise a client waits in the poll list until the data arrives.
