@@ -841,12 +841,12 @@ namespace Server
             RpcSyncPlayerPresentation(_serverHeroId, npcName);
         }
 
-        [ObserversRpc]
+        [ObserversRpc(bufferLast = true)]
         private void RpcSyncPlayerPresentation(int heroId, string npcName)
         {
             // Character selection can spawn the server-side hero before the
             // requesting client has bound its ControllableData heroId. A
-            // connected observer therefore receives the authoritative server id
+            // connected observer (or a later one, by the buffered last call) therefore receives the authoritative server id
             // and must adopt it for trade/chat/status RPC routing.
             if (heroId > 0)
                 _serverHeroId = heroId;
@@ -879,7 +879,7 @@ namespace Server
             );
         }
 
-        [ObserversRpc]
+        [ObserversRpc(bufferLast = true)]
         private void RpcSyncTradePresentation(byte mode, string wireTitle, uint revision)
         {
             // A title that fails to decode drops the whole update, so the mode and revision stay
