@@ -287,8 +287,10 @@ namespace PurrNet
             SendToPlayer(player, writer);
             foreach (var member in group)
             {
+                // A bufferLast call made while the object spawns goes once, in its place among the spawn's calls.
                 foreach (var buffered in member._bufferedRpcs.Values)
-                    SendToPlayer(player, buffered);
+                    if (member._spawnRpcs == null || !member._spawnRpcs.Exists(call => call.message == buffered))
+                        SendToPlayer(player, buffered);
                 if (member._spawnRpcs == null)
                     continue;
                 foreach (var (message, target, excludeOwner) in member._spawnRpcs)
