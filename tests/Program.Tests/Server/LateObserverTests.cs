@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Threading;
 using Game.Core.Classes;
 using Menu;
 using Program.Tests.Authentication;
@@ -39,8 +41,22 @@ namespace Program.Tests.Server
             typeof(NetworkManager).Assembly.GetType("PurrNet.Transports.LocalNetwork").GetMethod("Clear").Invoke(null, null);
             var client = Manager(name);
             client.StartClient();
-            Assert.True(EngineLoop.RunUntil(() => client.isClient, 300));
+            Assert.True(Until(() => client.isClient));
             return client;
+        }
+
+        // Frames until the condition holds, for up to ten seconds: the socket's messages take real time.
+        private static bool Until(Func<bool> condition)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(10);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > deadline)
+                    return false;
+                EngineLoop.RunFrame();
+                Thread.Sleep(1);
+            }
+            return true;
         }
 
         private static T CopyOn<T>(NetworkManager client, T original) where T : NetworkIdentity =>
@@ -62,7 +78,7 @@ namespace Program.Tests.Server
 
             ItemObj Drop(int amount, int goldPrice)
             {
-                var drop = Object.Instantiate(loot).GetComponent<ItemObj>();
+                var drop = UnityEngine.Object.Instantiate(loot).GetComponent<ItemObj>();
                 drop.SetItemFromData(Sword, amount, goldPrice);
                 drop.Spawn(loot);
                 return drop;
@@ -76,7 +92,7 @@ namespace Program.Tests.Server
             {
                 // The client's copy takes the item's data from the table once the values arrive.
                 ItemObj copy = null;
-                Assert.True(EngineLoop.RunUntil(() => (copy = CopyOn(client, drop)) != null && copy.ItemName == "Sword", 3000));
+                Assert.True(Until(() => (copy = CopyOn(client, drop)) != null && copy.ItemName == "Sword"));
                 Assert.NotSame(drop, copy);
                 Assert.Equal((Sword, amount, price), (copy.ItemID, copy.ItemAmount, copy.GoldPrice));
             }
@@ -100,7 +116,7 @@ namespace Program.Tests.Server
             var client = RemoteClient("Client");
 
             HeroIdentity copy = null;
-            Assert.True(EngineLoop.RunUntil(() => (copy = CopyOn(client, seller)) != null && copy.TradeMode != PlayerTradeMode.None, 3000));
+            Assert.True(Until(() => (copy = CopyOn(client, seller)) != null && copy.TradeMode != PlayerTradeMode.None));
             Assert.Equal((77, "Seller"), (copy.ServerHeroId, copy.PlayerName));
             Assert.Equal(("Cheap potions", 3u), (copy.TradeTitle, copy.TradeRevision));
         }
