@@ -287,6 +287,9 @@ namespace PurrNet
             SendToPlayer(player, writer);
             foreach (var member in group)
             {
+                // The object's current place, which that player keeps until the authority moves it.
+                if (member is NetworkTransform nt && (nt.ServerHasAuthority || nt._owner.Value != player))
+                    SendTransform(nt, player, toServer: false);
                 foreach (var buffered in member._bufferedRpcs.Values)
                     SendToPlayer(player, buffered);
                 if (member._spawnRpcs == null)
@@ -325,7 +328,7 @@ namespace PurrNet
         {
             foreach (var identity in SpawnedSnapshot())
             {
-                if (identity is not NetworkTransform nt || identity._sentTo.Count == 0 || !nt.ServerHasAuthority)
+                if (identity is not NetworkTransform nt || identity._sentTo.Count == 0 || !nt.ControlledHere)
                     continue;
                 if (!nt.TakeChanged())
                     continue;
@@ -364,7 +367,7 @@ namespace PurrNet
                     if (player != sender)
                         SendTransform(nt, player, toServer: false);
             }
-            else
+            else if (!nt.ControlledHere)
             {
                 nt.Apply(position, rotation);
             }
@@ -745,7 +748,7 @@ namespace PurrNet
                 return;
             foreach (var identity in SpawnedSnapshot())
             {
-                if (identity is NetworkTransform nt && !nt.ServerHasAuthority && nt.isOwner && nt.TakeChanged())
+                if (identity is NetworkTransform nt && nt.ControlledHere && nt.TakeChanged())
                     SendTransform(nt, PlayerID.Server, toServer: true);
             }
         }

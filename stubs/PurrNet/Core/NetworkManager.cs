@@ -198,6 +198,7 @@ namespace PurrNet
                 return;
             s_HooksInstalled = true;
             EngineLoop.EarlyUpdate += TickAll;
+            EngineLoop.PreLateUpdate += PlaceHeldTransforms;
             EngineLoop.Resetting += ResetStatics;
             PackNetworkIdentity.getReference = GetIdentityReference;
             PackNetworkIdentity.resolveReference = ResolveIdentityReference;
@@ -249,6 +250,20 @@ namespace PurrNet
                 {
                     Debug.LogException(e, manager);
                 }
+            }
+        }
+
+        // After the objects' updates: the copies that do not control their transform go back to the
+        // last state they received.
+        private static void PlaceHeldTransforms()
+        {
+            foreach (var manager in s_Managers.ToArray())
+            {
+                if (manager == null)
+                    continue;
+                foreach (var identity in manager._spawnOrder)
+                    if (identity is NetworkTransform nt && nt != null && nt._isSpawned)
+                        nt.PlaceHeld();
             }
         }
 
