@@ -1936,7 +1936,8 @@ public class PlayerStatus : MonoHelper, IDisposable, IStatusEffectTarget
         LogVitalsTrace("SettingStatusLoad final before sync");
         if (IsGameplayScene())
             SyncLocalVitalsToServerIfNeeded();
-        E.OnLoadPlayerPosition(PlayerStatusProgress.CurrentPosition);
+        if (ShouldPersistLocalStatus())
+            E.OnLoadPlayerPosition(PlayerStatusProgress.CurrentPosition);
     }
 
     private void RestoreHpMpRegenFromLastTime()
