@@ -110,7 +110,7 @@ namespace UnityPlayer
         // One command from the input.
         private static void Run(string line)
         {
-            var parts = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            var parts = Words(line, 3);
             switch (parts[0])
             {
                 case "frames":
@@ -137,20 +137,26 @@ namespace UnityPlayer
                 case "hold":
                     Hold(ParseKey(parts[1]), int.Parse(parts[2]));
                     break;
+                case "keydown":
+                    Input.SetKey(ParseKey(parts[1]), true);
+                    break;
+                case "keyup":
+                    Input.SetKey(ParseKey(parts[1]), false);
+                    break;
                 case "click":
-                    Click(line.Substring(5).Trim());
+                    Click(Words(line, 2)[1]);
                     break;
                 case "type":
-                    Type(parts[1], parts.Length > 2 ? parts[2] : string.Empty);
+                    Type(parts[1], parts.Count > 2 ? parts[2] : string.Empty);
                     break;
                 case "mouse":
                     Point(new Vector3(Number(parts[1]), Number(parts[2]), 0f), null);
                     break;
                 case "press":
-                    Press(parts.Length > 1 ? int.Parse(parts[1]) : 0);
+                    Press(parts.Count > 1 ? int.Parse(parts[1]) : 0);
                     break;
                 case "pick":
-                    Pick(line.Substring(4).Trim());
+                    Pick(Words(line, 2)[1]);
                     break;
                 case "drag":
                     Drag(parts[1], parts[2]);
@@ -165,7 +171,7 @@ namespace UnityPlayer
                     Slide(parts[1], Number(parts[2]));
                     break;
                 case "where":
-                    Where(line.Substring(5).Trim());
+                    Where(Words(line, 2)[1]);
                     break;
                 case "screen":
                     PrintScreen();
@@ -178,6 +184,32 @@ namespace UnityPlayer
                     break;
             }
         }
+
+        // The command's words, at most `count`, the last one the rest of the line: a name in double
+        // quotes is one word (without its quotes).
+        private static List<string> Words(string line, int count)
+        {
+            var words = new List<string>();
+            int at = 0;
+            while (words.Count < count)
+            {
+                while (at < line.Length && line[at] == ' ') at++;
+                if (at >= line.Length) break;
+                if (words.Count == count - 1)
+                {
+                    words.Add(Unquote(line.Substring(at).Trim()));
+                    break;
+                }
+                int end = line[at] == '"' ? line.IndexOf('"', at + 1) : line.IndexOf(' ', at);
+                if (end < 0) end = line.Length;
+                words.Add(line[at] == '"' ? line.Substring(at + 1, end - at - 1) : line.Substring(at, end - at));
+                at = end + 1;
+            }
+            return words;
+        }
+
+        private static string Unquote(string word)
+            => word.Length >= 2 && word[0] == '"' && word[word.Length - 1] == '"' && word.IndexOf('"', 1) == word.Length - 1 ? word.Substring(1, word.Length - 2) : word;
 
         // The lines logged since the last `until` matched: true and consumed when one holds the text.
         private static bool SeenInLog()
