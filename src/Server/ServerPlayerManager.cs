@@ -188,6 +188,7 @@ namespace Server
                 && PlayerIdentity<HeroIdentity>.TryGetPlayer(player, out HeroIdentity leavingHero))
             {
                 leavingHero.ClearEscapeCast();
+                leavingHero.PersistServerTransformPosition(true);
             }
 
             // Combat logout heroes skip normal cleanup; it runs once, after the delay, through the
