@@ -287,6 +287,9 @@ namespace PurrNet
             SendToPlayer(player, writer);
             foreach (var member in group)
             {
+                // The object's current place, which that player keeps until the authority moves it.
+                if (member is NetworkTransform nt && (nt.ServerHasAuthority || nt._owner.Value != player))
+                    SendTransform(nt, player, toServer: false);
                 // A bufferLast call made while the object spawns goes once, in its place among the spawn's calls.
                 foreach (var buffered in member._bufferedRpcs.Values)
                     if (member._spawnRpcs == null || !member._spawnRpcs.Exists(call => call.message == buffered))
@@ -327,7 +330,7 @@ namespace PurrNet
         {
             foreach (var identity in SpawnedSnapshot())
             {
-                if (identity is not NetworkTransform nt || identity._sentTo.Count == 0 || !nt.ServerHasAuthority)
+                if (identity is not NetworkTransform nt || identity._sentTo.Count == 0 || !nt.ControlledHere)
                     continue;
                 if (!nt.TakeChanged())
                     continue;
@@ -366,7 +369,7 @@ namespace PurrNet
                     if (player != sender)
                         SendTransform(nt, player, toServer: false);
             }
-            else
+            else if (!nt.ControlledHere)
             {
                 nt.Apply(position, rotation);
             }
@@ -747,7 +750,7 @@ namespace PurrNet
                 return;
             foreach (var identity in SpawnedSnapshot())
             {
-                if (identity is NetworkTransform nt && !nt.ServerHasAuthority && nt.isOwner && nt.TakeChanged())
+                if (identity is NetworkTransform nt && nt.ControlledHere && nt.TakeChanged())
                     SendTransform(nt, PlayerID.Server, toServer: true);
             }
         }
