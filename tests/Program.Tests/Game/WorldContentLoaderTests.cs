@@ -104,6 +104,10 @@ namespace Program.Tests.Game
             var heroes = island.GetComponentInChildren<SpawnPointHero>(true).HeroObject;
             Assert.Equal(5, heroes.Count);
             Assert.All(heroes, hero => Assert.Same(hero, content.ResolveHero(hero)));
+            // Each crafter offers only items with a recipe: the server refuses any other as unknown.
+            var crafted = island.GetComponentsInChildren<global::Game.Craft.CraftItemList>(true).SelectMany(list => list.itemID).ToList();
+            Assert.Contains(3001, crafted);
+            Assert.All(crafted, id => Assert.True(items.Get_Item(id) is { canBeCrafted: true, requiredItems.Count: > 0 }, id.ToString()));
             // The verified copy is what was loaded: a second start uses it without downloading again.
             var cached = Path.Combine(Application.temporaryCachePath, "WorldContentServer", "LinuxServer");
             Assert.Equal(File.ReadAllLines(Path.Combine(_package, "release.sha256")).Count(l => l.Contains("  LinuxServer/")), Directory.GetFiles(cached).Length);
