@@ -22,9 +22,10 @@ namespace Program.Tests.Start
 
         // The hero buys a breastplate and a potion from the shopkeeper, drags the breastplate from the
         // bag onto its equipment slot (worn: the equip window's defence shows it) and the potion onto
-        // the action bar's first slot, and the digit 1 uses it.
+        // the action bar's first slot, and the digit 1 uses it; then drags the worn breastplate back
+        // onto the bag, which takes it off.
         [Fact]
-        public void A_bought_item_dragged_onto_its_slot_is_worn_and_a_dragged_potion_fires_on_its_digit()
+        public void A_bought_item_dragged_onto_its_slot_is_worn_a_dragged_potion_fires_on_its_digit_and_the_worn_item_dragged_onto_the_bag_is_taken_off()
         {
             var (exitCode, output) = Play(
                 "mouse 900 30", "press", "frames 200", "mouse 900 30", "press", "frames 200",
@@ -33,13 +34,18 @@ namespace Program.Tests.Start
                 "click Small HP Potion/hintButton", "frames 30", "click buttonOk", "frames 60",
                 "click PopupShop(Clone)/_closeButton", "frames 30", "click ButtonBag", "frames 30", "click ButtonEquip", "frames 30",
                 "drag 101 ArmorContainer", "until EquipmentSnapshotValidationResultTargetRpc 300",
-                "drag 3001 Slot0", "frames 30", "chars 1", "until RequestSupportInstantEffectServerRpc 300", "frames 30", "screen");
+                "drag 3001 Slot0", "frames 30", "chars 1", "until RequestSupportInstantEffectServerRpc 300", "frames 30", "screen",
+                "drag ArmorContainer/itemPrefab(Clone) gridLayoutGroup", "until EquipmentSnapshotValidationResultTargetRpc 300", "frames 30", "screen");
 
             Assert.Equal(0, exitCode);
             Assert.DoesNotContain("until: gave up", output);
             Assert.Contains("ItemEquipService.RequestEquipmentCommandServerRpc to the server", output);
-            Assert.Matches(@"DefTitle ""[1-9]\d*""", output);
+            var screens = output.Split("> screen");
+            Assert.Matches(@"DefTitle ""[1-9]\d*""", screens[1]);
             Assert.Contains("itemId=3001 skillId=3001 executed=True", output);
+            // Dragged from its slot onto the bag, the breastplate is taken off: back in the bag, defence back to 0.
+            Assert.Contains("DefTitle \"0\"", screens[2]);
+            Assert.Matches(@"101 \[interactable\]", screens[2]);
         }
 
         [Fact]
