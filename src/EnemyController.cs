@@ -3118,10 +3118,11 @@ public class EnemyController : AController
                 ServerQuestService.Current == null)
                 return;
 
-            ServerQuestService.Current.TryRegisterKill(
+            if (ServerQuestService.Current.TryRegisterKill(
                 attackerIdentity.owner.Value,
                 enemyStatus.enemyID,
-                out _);
+                out var questResult))
+                ServerQuestService.Rpc.ReturnQuestCommandResultTargetRpc(attackerIdentity.owner.Value, questResult);
             return;
         }
 

@@ -811,7 +811,7 @@ namespace Server
             }
 
             [TargetRpc]
-            private static void ReturnQuestCommandResultTargetRpc(PlayerID target, QuestCommandResult result)
+            internal static void ReturnQuestCommandResultTargetRpc(PlayerID target, QuestCommandResult result)
             {
                 // The target RPC body runs on the receiving client, where Current is the
                 // client-side instance.

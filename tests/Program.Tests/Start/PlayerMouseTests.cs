@@ -52,7 +52,7 @@ namespace Program.Tests.Start
         public void The_hero_picks_a_wolf_kills_it_and_the_HUD_shows_the_reward()
         {
             var (exitCode, output) = Play("screen",
-                "mouse 1100 502", "frames 2", "press", "until RpcSyncAggroTarget 900",
+                "mouse 1092 505", "frames 2", "press", "until RpcSyncAggroTarget 1800",
                 "pick Wolf(Clone)", "frames 5", "screen",
                 "pick Wolf(Clone)", "until ApplyProgressRewardTargetRpc", "frames 60", "screen");
 
@@ -71,6 +71,25 @@ namespace Program.Tests.Start
             Assert.Contains("TextDamageSpawner.SpawnDamageServerRpc to the server", screens[2]);
             Assert.Matches(@"You took <color=#FF0000>\d+</color> damage from <color=#FF0000>Wolf</color>", screens[3]);
             Assert.Matches(@"expLabel ""(?!0\.00%)[0-9.]+%""", screens[3]);
+        }
+
+        // The quest NPC's hunt is accepted, and a wolf killed for it shows on the quest bar: the server
+        // counts the kill and hands its quest result to the killer's client.
+        [Fact]
+        public void A_wolf_killed_for_an_accepted_hunt_counts_on_the_quest_bar()
+        {
+            var (exitCode, output) = Play(
+                "mouse 900 30", "press", "frames 200", "mouse 900 30", "press", "frames 200",
+                "pick NpcQuestNpc", "frames 600", "click Quest_1", "frames 30", "click QuestInfo/btnAccept", "frames 180", "screen",
+                "pick Wolf(Clone)", "frames 5", "pick Wolf(Clone)", "until ApplyProgressRewardTargetRpc", "frames 60", "screen");
+
+            Assert.Equal(0, exitCode);
+            Assert.DoesNotContain("until: gave up", output);
+            var screens = output.Split("> screen");
+            Assert.Equal(3, screens.Length);
+            Assert.Contains("questName \"Wolves at the Gate\"", screens[1]);
+            Assert.Contains("questItemSliderText \"0/3\"", screens[1]);
+            Assert.Contains("questItemSliderText \"1/3\"", screens[2]);
         }
 
         // A new hero from the start into the game, then the commands, with the whole stack running.
