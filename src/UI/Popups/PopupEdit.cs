@@ -63,7 +63,7 @@ public class PopupEdit : BaseWindow
             _gradeLabel.text = GetGradeLabelText(_itemData);
         }
         if (_isDrop is false)
-            Helpers.AdenaFormatter.SetText(_priceLabel,_itemData?.price ?? 0);
+            Helpers.AdenaFormatter.SetText(_priceLabel,_item?.Price ?? _itemData?.price ?? 0);
         else
         {
             _priceLabel.color = _defaultPriceColor;
