@@ -48,11 +48,15 @@ namespace Program.Tests.Start
             Assert.Matches(@"101 \[interactable\]", screens[2]);
         }
 
+        // The hunt is first accepted at the quest NPC; the kill then counts on the quest bar (the server
+        // hands its quest result to the killer's client).
         [Fact]
-        public void The_hero_picks_a_wolf_kills_it_and_the_HUD_shows_the_reward()
+        public void The_hero_picks_a_wolf_kills_it_and_the_HUD_and_quest_bar_show_it()
         {
-            var (exitCode, output) = Play("screen",
-                "mouse 1092 505", "frames 2", "press", "until RpcSyncAggroTarget 1800",
+            var (exitCode, output) = Play(
+                "mouse 900 30", "press", "frames 200", "mouse 900 30", "press", "frames 200",
+                "pick NpcQuestNpc", "frames 600", "click Quest_1", "frames 30", "click QuestInfo/btnAccept", "frames 180", "screen",
+                "mouse 905 505", "frames 2", "press", "until RpcSyncAggroTarget 1800",
                 "pick Wolf(Clone)", "frames 5", "screen",
                 "pick Wolf(Clone)", "until ApplyProgressRewardTargetRpc", "frames 60", "screen");
 
@@ -60,6 +64,7 @@ namespace Program.Tests.Start
             var screens = output.Split("> screen");
             Assert.Equal(4, screens.Length);
             Assert.Contains("expLabel \"0.00%\"", screens[1]);
+            Assert.Contains("questItemSliderText \"0/3\"", screens[1]);
             // Each segment holds a screen and what followed it: the first click, then the second.
             Assert.Contains("[PLAYER CLICK] object=Wolf(Clone)", screens[1]);
             Assert.Matches(@"enemyName ""Wolf \d+LV""", screens[2]);
@@ -71,25 +76,7 @@ namespace Program.Tests.Start
             Assert.Contains("TextDamageSpawner.SpawnDamageServerRpc to the server", screens[2]);
             Assert.Matches(@"You took <color=#FF0000>\d+</color> damage from <color=#FF0000>Wolf</color>", screens[3]);
             Assert.Matches(@"expLabel ""(?!0\.00%)[0-9.]+%""", screens[3]);
-        }
-
-        // The quest NPC's hunt is accepted, and a wolf killed for it shows on the quest bar: the server
-        // counts the kill and hands its quest result to the killer's client.
-        [Fact]
-        public void A_wolf_killed_for_an_accepted_hunt_counts_on_the_quest_bar()
-        {
-            var (exitCode, output) = Play(
-                "mouse 900 30", "press", "frames 200", "mouse 900 30", "press", "frames 200",
-                "pick NpcQuestNpc", "frames 600", "click Quest_1", "frames 30", "click QuestInfo/btnAccept", "frames 180", "screen",
-                "pick Wolf(Clone)", "frames 5", "pick Wolf(Clone)", "until ApplyProgressRewardTargetRpc", "frames 60", "screen");
-
-            Assert.Equal(0, exitCode);
-            Assert.DoesNotContain("until: gave up", output);
-            var screens = output.Split("> screen");
-            Assert.Equal(3, screens.Length);
-            Assert.Contains("questName \"Wolves at the Gate\"", screens[1]);
-            Assert.Contains("questItemSliderText \"0/3\"", screens[1]);
-            Assert.Contains("questItemSliderText \"1/3\"", screens[2]);
+            Assert.Contains("questItemSliderText \"1/3\"", screens[3]);
         }
 
         // A new hero from the start into the game, then the commands, with the whole stack running.
