@@ -56,7 +56,7 @@ namespace Program.Tests.Start
             var (exitCode, output) = Play(
                 "mouse 900 30", "press", "frames 200", "mouse 900 30", "press", "frames 200",
                 "pick NpcQuestNpc", "frames 600", "click Quest_1", "frames 30", "click QuestInfo/btnAccept", "frames 180", "screen",
-                "mouse 905 505", "frames 2", "press", "until RpcSyncAggroTarget 1800",
+                "mouse 905 505", "frames 2", "press", "frames 400",
                 "pick Wolf(Clone)", "frames 5", "screen",
                 "pick Wolf(Clone)", "until ApplyProgressRewardTargetRpc", "frames 60", "screen");
 
@@ -74,6 +74,7 @@ namespace Program.Tests.Start
             var attackHashes = new[] { "Attack1", "Attack2", "AttackCritical" }.Select(UnityEngine.Animator.StringToHash);
             Assert.Matches(@"Wolf\(Clone\) animator takes trigger (" + string.Join("|", attackHashes) + @")\r?\n", screens[2]);
             Assert.Contains("TextDamageSpawner.SpawnDamageServerRpc to the server", screens[2]);
+            Assert.Contains("EnemyIdentity.RpcSyncAggroTarget from Server", output);
             Assert.Matches(@"You took <color=#FF0000>\d+</color> damage from <color=#FF0000>Wolf</color>", screens[3]);
             Assert.Matches(@"expLabel ""(?!0\.00%)[0-9.]+%""", screens[3]);
             Assert.Contains("questItemSliderText \"1/3\"", screens[3]);
