@@ -89,10 +89,7 @@ namespace PurrNet
         /// <summary>Places a state received from the authority and keeps it.</summary>
         internal void Apply(Vector3 position, Quaternion rotation)
         {
-            transform.SetPositionAndRotation(position, rotation);
-            _heldPosition = position;
-            _heldRotation = rotation;
-            _hasHeld = true;
+            ClearInterpolation(position, rotation);
             _hasSent = true;
             _sentPosition = position;
             _sentRotation = rotation;
