@@ -52,6 +52,19 @@ namespace Program.Tests.Authentication
             return port;
         }
 
+        // Frames on the wall clock until the condition holds, for up to `seconds`: the store's answers and
+        // the socket's messages arrive between frames.
+        public static bool RunUntil(Func<bool> done, int seconds = 20)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!done() && clock.Elapsed < TimeSpan.FromSeconds(seconds))
+            {
+                EngineLoop.RunFrame();
+                Thread.Sleep(1);
+            }
+            return done();
+        }
+
         // Runs engine frames until the task finishes (requests complete on the engine loop).
         public static T Await<T>(UniTask<T> task)
         {

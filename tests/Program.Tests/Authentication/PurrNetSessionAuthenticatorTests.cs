@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Authentication;
 using Game.Slot.Enum;
 using Program.Tests.Persistence;
@@ -56,19 +55,7 @@ namespace Program.Tests.Authentication
         private static void Connect(NetworkManager manager)
         {
             manager.StartClient();
-            RunUntil(() => manager.clientState == ConnectionState.Disconnected || manager.isClient);
-        }
-
-        // Frames on the wall clock: the store answers between frames.
-        private static bool RunUntil(Func<bool> done)
-        {
-            var clock = System.Diagnostics.Stopwatch.StartNew();
-            while (!done() && clock.Elapsed < TimeSpan.FromSeconds(20))
-            {
-                EngineLoop.RunFrame();
-                Thread.Sleep(1);
-            }
-            return done();
+            LocalAuthServer.RunUntil(() => manager.clientState == ConnectionState.Disconnected || manager.isClient);
         }
 
         // An account of the sign-in service with one hero: its session token and hero id.
@@ -128,17 +115,17 @@ namespace Program.Tests.Authentication
             var player = Assert.Single(manager.players);
             Assert.True(SaveData.SaveDataOwnerSession.TryGetAccountId(player, out long bound));
             Assert.Equal(account, bound);
-            Assert.True(RunUntil(() => Presences(heroId) == 1));
+            Assert.True(LocalAuthServer.RunUntil(() => Presences(heroId) == 1));
 
             // The player leaves with an offline store open: the presence stays until the store closes.
             auth.KeepPresenceForOfflineTrade(player);
             manager.StopClient();
-            Assert.True(RunUntil(() => manager.players.Count == 0));
+            Assert.True(LocalAuthServer.RunUntil(() => manager.players.Count == 0));
             EngineLoop.RunFrames(10);
             Assert.Equal(1, Presences(heroId));
             auth.StopOfflineTradePresence(heroId, account + 1);
             auth.StopOfflineTradePresence(heroId, account);
-            Assert.True(RunUntil(() => Presences(heroId) == 0));
+            Assert.True(LocalAuthServer.RunUntil(() => Presences(heroId) == 0));
         }
 
         [Fact]

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Threading;
 using Game.Core.Classes;
 using Menu;
 using Program.Tests.Authentication;
@@ -41,22 +40,8 @@ namespace Program.Tests.Server
             typeof(NetworkManager).Assembly.GetType("PurrNet.Transports.LocalNetwork").GetMethod("Clear").Invoke(null, null);
             var client = Manager(name);
             client.StartClient();
-            Assert.True(Until(() => client.isClient));
+            Assert.True(LocalAuthServer.RunUntil(() => client.isClient, 10));
             return client;
-        }
-
-        // Frames until the condition holds, for up to ten seconds: the socket's messages take real time.
-        private static bool Until(Func<bool> condition)
-        {
-            var deadline = DateTime.UtcNow.AddSeconds(10);
-            while (!condition())
-            {
-                if (DateTime.UtcNow > deadline)
-                    return false;
-                EngineLoop.RunFrame();
-                Thread.Sleep(1);
-            }
-            return true;
         }
 
         private static T CopyOn<T>(NetworkManager client, T original) where T : NetworkIdentity =>
@@ -92,7 +77,7 @@ namespace Program.Tests.Server
             {
                 // The client's copy takes the item's data from the table once the values arrive.
                 ItemObj copy = null;
-                Assert.True(Until(() => (copy = CopyOn(client, drop)) != null && copy.ItemName == "Sword"));
+                Assert.True(LocalAuthServer.RunUntil(() => (copy = CopyOn(client, drop)) != null && copy.ItemName == "Sword", 10));
                 Assert.NotSame(drop, copy);
                 Assert.Equal((Sword, amount, price), (copy.ItemID, copy.ItemAmount, copy.GoldPrice));
             }
@@ -116,7 +101,7 @@ namespace Program.Tests.Server
             var client = RemoteClient("Client");
 
             HeroIdentity copy = null;
-            Assert.True(Until(() => (copy = CopyOn(client, seller)) != null && copy.TradeMode != PlayerTradeMode.None));
+            Assert.True(LocalAuthServer.RunUntil(() => (copy = CopyOn(client, seller)) != null && copy.TradeMode != PlayerTradeMode.None, 10));
             Assert.Equal((77, "Seller"), (copy.ServerHeroId, copy.PlayerName));
             Assert.Equal(("Cheap potions", 3u), (copy.TradeTitle, copy.TradeRevision));
         }

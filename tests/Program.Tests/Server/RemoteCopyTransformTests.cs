@@ -63,13 +63,13 @@ namespace Program.Tests.Server
                 ((LocalTransport)client.transport).serverPort = (ushort)((IPEndPoint)relay.LocalEndpoint).Port;
                 client.SetPrefabProvider(prefabs);
                 client.StartClient();
-                Assert.True(RunUntil(() => client.isClient && server.players.Count == 1));
+                Assert.True(LocalAuthServer.RunUntil(() => client.isClient && server.players.Count == 1));
 
                 var serverCopy = UnityEngine.Object.Instantiate(prefab, new Vector3(1f, 0f, 2f), Quaternion.identity).GetComponent<NetworkTransform>();
                 serverCopy.GiveOwnership(client.localPlayer);
                 serverCopy.Spawn(prefab);
                 Walk ownerCopy = null;
-                Assert.True(RunUntil(() => (ownerCopy = Walk.All.Find(w => w != null && w.gameObject != prefab && w.gameObject != serverCopy.gameObject)) != null));
+                Assert.True(LocalAuthServer.RunUntil(() => (ownerCopy = Walk.All.Find(w => w != null && w.gameObject != prefab && w.gameObject != serverCopy.gameObject)) != null));
                 Assert.Equal(new Vector3(1f, 0f, 2f), ownerCopy.transform.position);
 
                 var serverWalk = serverCopy.GetComponent<Walk>();
@@ -80,7 +80,7 @@ namespace Program.Tests.Server
                 ownerCopy.enabled = false;
                 var stop = ownerCopy.transform.position;
                 Assert.True(stop.x > 10f);
-                Assert.True(RunUntil(() => serverCopy.transform.position == stop));
+                Assert.True(LocalAuthServer.RunUntil(() => serverCopy.transform.position == stop));
                 int updates = serverWalk.updates;
                 RunFrames(30);
                 Assert.Equal(updates + 30, serverWalk.updates);
@@ -101,19 +101,6 @@ namespace Program.Tests.Server
                 EngineLoop.RunFrame();
                 Thread.Sleep(2);
             }
-        }
-
-        private static bool RunUntil(Func<bool> condition)
-        {
-            var clock = System.Diagnostics.Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (clock.Elapsed > TimeSpan.FromSeconds(20))
-                    return false;
-                EngineLoop.RunFrame();
-                Thread.Sleep(2);
-            }
-            return true;
         }
     }
 }
