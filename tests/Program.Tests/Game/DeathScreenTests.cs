@@ -9,6 +9,7 @@ using Game.EventSystem;
 using Player.Controller.HeroController;
 using Player.Controller.PlayerAnimation;
 using UnityEngine;
+using UnityEngine.UI;
 using VContainer;
 using Xunit;
 
@@ -49,6 +50,18 @@ namespace Program.Tests.Game
             animation.Death();
 
             Assert.True(EngineLoop.RunUntil(() => windows.IsOpened<PopupDeadWindow>(), 400));
+
+            // Reborn, then a second death in the same session: the window comes again with a live button.
+            Reborn(windows).OnPointerClick(null);
+            Assert.True(EngineLoop.RunUntil(() => !windows.IsOpened<PopupDeadWindow>(), 100));
+            // What HeroController.ApplyServerReborn leaves for the next death.
+            animation.oneCheckDeadReset = false;
+            animation.Death();
+            Assert.True(EngineLoop.RunUntil(() => windows.IsOpened<PopupDeadWindow>(), 400));
+            Assert.True(Reborn(windows).IsInteractable());
         }
+
+        private static Button Reborn(WindowsManager windows) =>
+            windows.TopWindow(WindowLayersEnum.Popup).transform.Find("_buttonReborn").GetComponent<Button>();
     }
 }

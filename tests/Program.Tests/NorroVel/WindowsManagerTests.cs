@@ -1,7 +1,9 @@
+using System.Collections.Generic;
 using NorroVel.VContainer;
 using NorroVel.Windows;
 using UI.Popups;
 using UnityEngine;
+using UnityEngine.UI;
 using VContainer;
 using Xunit;
 
@@ -36,6 +38,21 @@ namespace Program.Tests.NorroVel
             Assert.True(EngineLoop.RunUntil(() => closedByCallback && !popup.IsShowing, 400));
             Assert.False(_windows.IsOpened<PopupShadow>());
             Assert.Same(popup, _windows.Open<PopupShadow>());
+        }
+
+        // A store's entries are priced one by one in PopupEditShop; the second item's OK counts as the first one's did.
+        [Fact]
+        public void The_store_price_popup_takes_a_second_item_in_the_same_session()
+        {
+            var priced = new List<(int count, int price)>();
+            for (int i = 1; i <= 2; i++)
+            {
+                var popup = _windows.Open<PopupEditShop>();
+                popup.Initialize((count, price) => priced.Add((count, price)), new Menu.Item { item_ID = 3001 }, 5, 100 * i, "Ann's store");
+                popup.transform.Find("buttonOk").GetComponent<Button>().OnPointerClick(null);
+                Assert.True(EngineLoop.RunUntil(() => priced.Count == i, 100));
+            }
+            Assert.Equal(new[] { (1, 100), (1, 200) }, priced);
         }
     }
 }
