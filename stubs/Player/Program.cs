@@ -128,7 +128,11 @@ namespace UnityPlayer
                     }
                     _waitText = rest;
                     _waitFrames = max;
-                    if (SeenInLog()) _waitFrames = 0;
+                    if (SeenInLog())
+                    {
+                        _waitFrames = 0;
+                        _waitText = null;
+                    }
                     break;
                 }
                 case "key":
