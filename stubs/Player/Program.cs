@@ -128,11 +128,7 @@ namespace UnityPlayer
                     }
                     _waitText = rest;
                     _waitFrames = max;
-                    if (SeenInLog())
-                    {
-                        _waitFrames = 0;
-                        _waitText = null;
-                    }
+                    SeenInLog();
                     break;
                 }
                 case "key":
@@ -215,7 +211,8 @@ namespace UnityPlayer
         private static string Unquote(string word)
             => word.Length >= 2 && word[0] == '"' && word[word.Length - 1] == '"' && word.IndexOf('"', 1) == word.Length - 1 ? word.Substring(1, word.Length - 2) : word;
 
-        // The lines logged since the last `until` matched: true and consumed when one holds the text.
+        // The lines logged since the last `until` matched: when one holds the text, they are consumed
+        // and the wait ends (true).
         private static bool SeenInLog()
         {
             lock (_log)
@@ -223,8 +220,10 @@ namespace UnityPlayer
                 int at = _log.FindIndex(l => l.Contains(_waitText, StringComparison.Ordinal));
                 if (at < 0) return false;
                 _log.RemoveRange(0, at + 1);
-                return true;
             }
+            _waitFrames = 0;
+            _waitText = null;
+            return true;
         }
 
         private static void Waited()
@@ -232,12 +231,7 @@ namespace UnityPlayer
             _waitFrames--;
             if (_waitText != null)
             {
-                if (SeenInLog())
-                {
-                    _waitFrames = 0;
-                    _waitText = null;
-                }
-                else if (_waitFrames == 0)
+                if (!SeenInLog() && _waitFrames == 0)
                 {
                     Console.WriteLine($"! until: gave up waiting for \"{_waitText}\"");
                     _waitText = null;
