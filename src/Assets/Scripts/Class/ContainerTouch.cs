@@ -30,7 +30,8 @@ namespace Assets.Scripts.Class
             foreach (var item in allButtons)
             {
                 // Reuses an existing EventTrigger so a single component holds every entry.
-                var eventTrigger = item.gameObject.GetComponent<EventTrigger>() ?? item.gameObject.AddComponent<EventTrigger>();
+                var eventTrigger = item.gameObject.GetComponent<EventTrigger>();
+                if (eventTrigger == null) eventTrigger = item.gameObject.AddComponent<EventTrigger>();
 
                 AddClickEvent(eventTrigger, item);
             }
