@@ -34,8 +34,8 @@ namespace Authentication
         }
 
         /// <summary>
-        /// Validates the persisted local login session. A failed validation clears
-        /// the session and allows the caller to show the authorization popup normally.
+        /// Validates the persisted local login session. A validation rejected by the server clears
+        /// the session; any failure allows the caller to show the authorization popup normally.
         /// </summary>
         public async UniTask<bool> TryRestoreSessionAsync()
         {
@@ -50,9 +50,17 @@ namespace Authentication
                 await _client.ValidateSessionAsync(sessionToken);
                 return true;
             }
-            catch
+            catch (AuthApiException exception) when (exception.StatusCode >= 400
+                && exception.StatusCode < 500
+                && exception.StatusCode != 429)
             {
                 _store.Clear();
+                return false;
+            }
+            catch (Exception exception)
+            {
+                // Transport failures and transient server errors keep the stored token.
+                UnityEngine.Debug.LogException(exception);
                 return false;
             }
         }

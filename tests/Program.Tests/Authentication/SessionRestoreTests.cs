@@ -61,6 +61,15 @@ namespace Program.Tests.Authentication
         }
 
         [Fact]
+        public void A_service_error_keeps_the_saved_token_and_shows_the_sign_in_popup()
+        {
+            using var server = new LocalAuthServer(_ => (503, "{}"));
+            _store.Save("saved");
+            Assert.False(Restore());
+            Assert.Equal("saved", PlayerPrefs.GetString(TokenKey));
+        }
+
+        [Fact]
         public void Without_a_saved_token_nothing_is_asked_of_the_service()
         {
             using var server = new LocalAuthServer(_ => (200, "{}"));
