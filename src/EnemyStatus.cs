@@ -273,9 +273,8 @@ public class EnemyStatus : MonoBehaviour, Game.StatusEffects.IStatusEffectTarget
         // The sign comes only from the effect type; the magnitude sign is dropped, so a negative
         // buff value still raises the stat.
         float signedMagnitude = (effectType == Game.StatusEffects.StatusEffectType.Debuff ? -1f : 1f) * Mathf.Abs(magnitude);
-        // Integer stats use floor, so a negative value rounds away from zero: -2.5 becomes -3
-        // while +2.5 becomes +2.
-        int intMagnitude = Mathf.FloorToInt(signedMagnitude);
+        // Integer stats truncate toward zero, so -2.5 becomes -2 and +2.5 becomes +2.
+        int intMagnitude = (int)signedMagnitude;
 
         switch (attribute)
         {
@@ -314,9 +313,8 @@ public class EnemyStatus : MonoBehaviour, Game.StatusEffects.IStatusEffectTarget
 
     private void RemoveStatModifier(AddAttribute attribute, float magnitude, Game.StatusEffects.StatusEffectType effectType)
     {
-        // Removal applies the opposite type with the same magnitude; because of floor rounding, a
-        // fractional value such as 2.5 adds 2 and then removes 3, so only whole values cancel
-        // exactly.
+        // Removal applies the opposite type with the same magnitude; because integer stats
+        // truncate toward zero, a fractional value such as 2.5 adds 2 and then removes 2.
         var inverse = effectType == Game.StatusEffects.StatusEffectType.Debuff
             ? Game.StatusEffects.StatusEffectType.Buff
             : Game.StatusEffects.StatusEffectType.Debuff;
