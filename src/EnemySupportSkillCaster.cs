@@ -109,6 +109,13 @@ public sealed class EnemySupportSkillCaster : MonoBehaviour
             return false;
         }
 
+        if (skill.supportActionType == SupportActionType.StatusEffect &&
+            !CanApplyOrRefreshStatusEffect(entry, skill, playerStatus, targetType))
+        {
+            LogEnemyDebuffResult(skill, playerStatus, false, "effect was blocked by refresh/stack rules or target has no controller");
+            return false;
+        }
+
         if (!_enemyController.TrySpendMpForSkill(skill.mpUse))
         {
             LogEnemyDebuffResult(skill, playerStatus, false, "failed to spend mp");
