@@ -36,15 +36,18 @@ namespace Game.EventSystem.PurrNet.CodeGen.Serializers
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static bool WriteDelta(global::PurrNet.Packing.BitPacker stream, GameEventSystem oldValue, GameEventSystem value)
         {
-            // Always writes a clear bit and reports no change, so the reader always copies
-            // oldValue, even after a switch between null and non-null.
-            return stream.WriteBit(false);
+            // Only a switch between null and non-null counts as a change; then the null flag follows.
+            bool changed = (oldValue == null) != (value == null);
+            stream.WriteBit(changed);
+            if (changed)
+                stream.WriteIsNull(value);
+            return changed;
         }
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static void ReadDelta(global::PurrNet.Packing.BitPacker stream, GameEventSystem oldValue, ref GameEventSystem value)
         {
-            // Kept symmetric with the general delta reader; with this writer the bit is always
-            // clear.
+            // Kept symmetric with the general delta reader; with this writer the bit is set only
+            // when the null state changes.
             if (stream.ReadBit() == true)
             {
                 if (stream.ReadIsNull<GameEventSystem>(ref value) == true)
