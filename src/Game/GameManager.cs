@@ -250,7 +250,7 @@ namespace Game
                 }
             }
 
-            if (!findSlot)
+            if (!findSlot && WarehouseItems.Take(wid).Count(w => w.item_id == 0) >= warehouseItem.ItemAmount)
             {
                 int count = 0;
                 for (int i = 0; i < warehouseItem.ItemAmount; i++)
@@ -266,7 +266,7 @@ namespace Game
                             break;
                         }
 
-                if (count >= item.item_amount)
+                if (count >= warehouseItem.ItemAmount)
                 {
                     findSlot = true;
                 }
