@@ -420,7 +420,7 @@ namespace Game
                 if (!SpawnDroppedItem(itemId, amount))
                     continue;
 
-                RemoveLocalBagItem(itemId, amount);
+                RemoveLocalBagItemAt(i, itemId, amount);
                 dropped++;
 
                 if (dropped >= maxDrops)
