@@ -63,10 +63,19 @@ namespace Game
 
         private void Start()
         {
-            OnLoadedEquipment();
+            OnEquipmentPlayerLoaded();
             // This handler also runs whenever equipment is reloaded, and it is removed in
             // OnDestroy.
-            E.EquipmentPlayerLoaded += OnLoadedEquipment;
+            E.EquipmentPlayerLoaded += OnEquipmentPlayerLoaded;
+        }
+
+        private void OnEquipmentPlayerLoaded()
+        {
+            if (SlotEquipmentItems == null)
+                return;
+
+            _playerStatus.statusEquip = new SumEquip();
+            OnLoadedEquipment();
         }
 
         /// <summary>
@@ -545,7 +554,7 @@ namespace Game
         protected override void OnDestroy()
         {
             // Unsubscribe so a destroyed component is not called on later loads.
-            E.EquipmentPlayerLoaded -= OnLoadedEquipment;
+            E.EquipmentPlayerLoaded -= OnEquipmentPlayerLoaded;
             base.OnDestroy();
         }
 
