@@ -82,7 +82,15 @@ namespace Game.Quest
             if (string.IsNullOrWhiteSpace(payload))
                 return false;
 
-            var snapshot = JsonConvert.DeserializeObject<QuestProgress>(payload);
+            QuestProgress snapshot;
+            try
+            {
+                snapshot = JsonConvert.DeserializeObject<QuestProgress>(payload);
+            }
+            catch (JsonException)
+            {
+                return false;
+            }
             if (snapshot?.QuestProgressData == null)
                 return false;
 
