@@ -162,6 +162,12 @@ namespace Game.StatusEffects
             if (_data == null || other == null)
                 return false;
 
+            if (!string.IsNullOrWhiteSpace(_data.effectId)
+                && !string.IsNullOrWhiteSpace(other.effectId))
+            {
+                return _data.effectId == other.effectId;
+            }
+
             if (!string.IsNullOrWhiteSpace(RuntimeId)
                 && RuntimeId == other.RuntimeId)
             {
