@@ -26,12 +26,12 @@ public class LocalNotificationManager : VContainer.Unity.IInitializable, IDispos
     private static readonly HashSet<int> REPEAT_IDS = new HashSet<int>()
     {
         401,402,403,
-        402,403,404,
-        403,404,405,
         404,405,406,
-        405,406,407,
-        406,407,408,
-        407,408,409
+        407,408,409,
+        410,411,412,
+        413,414,415,
+        416,417,418,
+        419,420,421
     };
     private const int PLANING_TIMEOUT_NEW_SESSION = 5;
     private Coroutine _planingCoroutine;
