@@ -73,6 +73,7 @@ public class DevelopController : MonoBehaviour
         List<TMP_Dropdown.OptionData> options = new List<TMP_Dropdown.OptionData>();
         foreach (var item in ItemData.AllItems())
         {
+            if (item == null) continue;
             // One option per item in AllItems order, e.g. "12 - Name".
             string text = $"{item.item_ID} - {item.item_Name}";
             options.Add(new TMP_Dropdown.OptionData(text));

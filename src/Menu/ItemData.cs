@@ -92,11 +92,11 @@ namespace Menu
         {
             if (_allList is {Count: > 0})
             {
-                return _allList.FirstOrDefault(item => item.item_ID == itemID);
+                return _allList.FirstOrDefault(item => item != null && item.item_ID == itemID);
             }
 
             _allList = item_equipment_set.Concat(item_usable_set).Concat(item_etc_set).Concat(item_recipe_set).Concat(item_gold).ToList();
-            return _allList.FirstOrDefault(item => item.item_ID == itemID);
+            return _allList.FirstOrDefault(item => item != null && item.item_ID == itemID);
         }
 
         private void RefreshAllItemParameters(bool cleanDescription)

@@ -72,7 +72,7 @@ namespace Game.Craft
         {
             // Uses the local bag view, so the list can disagree with what the server later
             // accepts.
-            return ItemsData.AllItems().Where(item => item.canBeCrafted && HasRequiredItems(item)).ToList();
+            return ItemsData.AllItems().Where(item => item != null && item.canBeCrafted && HasRequiredItems(item)).ToList();
         }
 
         public async UniTask<CraftResult> TryCraftAsync(int targetItemId)
