@@ -94,6 +94,31 @@ namespace Misc
 			UnregisterLocationSpawner();
 		}
 
+		private void OnEnable()
+		{
+			if (_respawnCoroutine == null && _respawnDeadlines != null && _respawnDeadlines.Count > 0)
+			{
+				Coroutine scheduler = StartCoroutine(RespawnScheduler());
+				// A scheduler whose deadlines were all due ends inside StartCoroutine; its handle is
+				// kept only while deadlines remain, so a finished one never blocks the next start.
+				if (_respawnDeadlines.Count > 0)
+				{
+					_respawnCoroutine = scheduler;
+				}
+			}
+		}
+
+		private void OnDisable()
+		{
+			// Deactivating the object stops coroutines but disabling the component does not, so the
+			// scheduler is stopped here either way and OnEnable starts it again.
+			if (_respawnCoroutine != null)
+			{
+				StopCoroutine(_respawnCoroutine);
+				_respawnCoroutine = null;
+			}
+		}
+
 		private bool CanSpawn()
 		{
 			if (!_serverAuthoritative)
