@@ -95,6 +95,11 @@ namespace NorroVel.DataManager.Order
         {
             // A data type with no matching case gives a null task, for example Binary on Server.
             IOrderTaskInfo task = _isSave ? BuildSave() : BuildLoad();
+            if (task == null)
+            {
+                throw new System.ArgumentOutOfRangeException(nameof(_dataType));
+            }
+
             _orderTaskCallback?.Invoke(_provider, task);
         }
 
