@@ -29,10 +29,11 @@ namespace NorroVel.DataManager.Order.Tasks
 
         /// <summary>
         /// Sets the cancel flag before the base cancel so the running request can see it and stop.
-        /// If Start has not run yet, ServerRequestControl may still be null here.
+        /// If Start has not run yet, the control object is created here and kept by PrepareServerStart.
         /// </summary>
         public override void CallCancel()
         {
+            ServerRequestControl ??= new ServerRequestControl();
             ServerRequestControl.ShouldCancel = true;
             base.CallCancel();
         }
