@@ -191,20 +191,24 @@ public class ResourcesProvider : ILoadStringSerializeProvider, ILoadSerializePro
     {
         LoadStringAsync(path, delegate (string s)
         {
-            // No null check here: a missing asset passes null text into DeserializeObject rather
-            // than short-circuiting to default as LoadJsonAsync(path) does.
-            onLoaded?.Invoke(JsonConvert.DeserializeObject<T>(s));
+            // A missing asset short-circuits to default, as LoadJsonAsync(path) does.
+            onLoaded?.Invoke(s == null ? default(T) : JsonConvert.DeserializeObject<T>(s));
         });
     }
 
     [Obsolete("Use LoadBinaryAsync<T>(string path) instead")]
     public void LoadBinaryAsync<T>(string path, Action<T> onLoaded)
     {
-        // Unlike the awaitable version, null bytes from a missing asset reach the MemoryStream
-        // constructor. A deserialize exception also escapes before onLoaded runs, so the callback
+        // As in the awaitable version, null bytes from a missing asset yield default. A deserialize
+        // exception escapes before onLoaded runs, so the callback
         // is never invoked in that case.
         LoadBytesAsync(path, delegate (byte[] bytes)
         {
+            if (bytes == null)
+            {
+                onLoaded?.Invoke(default(T));
+                return;
+            }
             MemoryStream stream = new MemoryStream(bytes);
             T result = default(T);
             try
