@@ -22,9 +22,8 @@ namespace NorroVel.DataManager.Provider
 
 		public ServerRequestParams(string url, ServerPathType urlType, string serviceId = "Default Service")
 		{
-			// Forward slashes are turned into backslashes here, so Url never holds a "/" when
-			// built through this constructor.
-			Url = url.Replace("/", "\\");
+			// The URL is stored as given when built through this constructor.
+			Url = url;
 			UrlType = urlType;
 			ServiceId = serviceId;
 		}
