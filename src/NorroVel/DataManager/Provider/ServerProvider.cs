@@ -269,7 +269,7 @@ namespace NorroVel.DataManager.Provider
                     return requestResult;
                 }
                 
-                if (requestControl.LastModifiedSaved >= lastUpdate)
+                if (lastUpdate != DateTime.MinValue && requestControl.LastModifiedSaved >= lastUpdate)
                 {
                     return requestResult;
                 }
@@ -497,7 +497,7 @@ namespace NorroVel.DataManager.Provider
                     yield break;
                 }
                 
-                if (requestControl.LastModifiedSaved >= lastUpdate)
+                if (lastUpdate != DateTime.MinValue && requestControl.LastModifiedSaved >= lastUpdate)
                 {
                     requestControl?.SetResultStatus(ResponseStatus.LastUpdateCanceled);
                     endCallback?.Invoke(requestResult);
