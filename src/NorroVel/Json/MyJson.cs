@@ -31,8 +31,8 @@ namespace NorroVel.Json
                 var serializer = new DataContractJsonSerializer(typeof(T));
                 serializer.WriteObject(stream, item);
 
-                // Decodes with the platform default encoding.
-                return Encoding.Default.GetString(stream.ToArray());
+                // Decodes with UTF-8, the encoding the serializer writes.
+                return Encoding.UTF8.GetString(stream.ToArray());
             }
         }
     }
