@@ -143,6 +143,8 @@ namespace NorroVel.Notifications
                                         Message = Message,
                                         RepeatIntervalType = RepeatIntervalType,
                                         RepeatInterval = RepeatInterval,
+                                        EndRepeatTime = EndRepeatTime,
+                                        InterruptionLevel = InterruptionLevel,
                                         Host = Host,
                                         TargetTime = TargetTime
                                     };
