@@ -45,7 +45,7 @@ namespace NorroVel.Screen
             TopOffset = StatusBarWrapper.BarHeight();
             // The safe area is used only when the status bar reports zero height.
             if (TopOffset == 0)
-                TopOffset += ScreenHeight - safeArea.yMax - safeArea.yMin;
+                TopOffset += ScreenHeight - safeArea.yMax;
         }
 
         public static float GetHeightBackForSattusBarAndroid()
