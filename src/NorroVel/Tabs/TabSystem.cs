@@ -24,6 +24,7 @@ namespace NorroVel.Tabs
         protected ATab<T> _nowTab;
         protected bool _animationActive;
         private float _defaultHeightOfBottomPanel;
+        private bool _panelHidden;
 
         protected virtual T FirstTab { get; }
 
@@ -169,8 +170,8 @@ namespace NorroVel.Tabs
             var oldTab = _nowTab;
             _nowTab = tab;
 
-            tab.Activate();
             oldTab?.Deactivate();
+            tab.Activate();
 
             _animationActive = true;
 
@@ -204,19 +205,22 @@ namespace NorroVel.Tabs
 
         public void ShowPanelFast()
         {
+            _panelHidden = false;
             _tabsPanel.SetAnchorPositionY(_defaultHeightOfBottomPanel);
             OnShowed();
         }
 
         /// <summary>
-        /// Stores the current Y before hiding so ShowPanelFast and ShowPanel can return the panel
+        /// Stores the current Y before hiding, unless already hidden, so ShowPanelFast and ShowPanel can return the panel
         /// there. The bar moves to its own height plus 33 units below the anchor, e.g. height 120
         /// gives Y -153.
         /// </summary>
         public void HidePanelFast()
         {
             float height = _tabsPanel.rect.height;
-            _defaultHeightOfBottomPanel = _tabsPanel.anchoredPosition.y;
+            if (!_panelHidden)
+                _defaultHeightOfBottomPanel = _tabsPanel.anchoredPosition.y;
+            _panelHidden = true;
             _tabsPanel.SetAnchorPositionY(-(height + 33f));
             OnHided();
         }
@@ -228,6 +232,7 @@ namespace NorroVel.Tabs
         {
             var seq = DOTween.Sequence();
 
+            _panelHidden = false;
             seq.Append(_tabsPanel.DOAnchorPosY(_defaultHeightOfBottomPanel, 0.2f));
             seq.AppendCallback(OnShowed);
 
@@ -239,7 +244,9 @@ namespace NorroVel.Tabs
             var seq = DOTween.Sequence();
             
             float height = _tabsPanel.rect.height;
-            _defaultHeightOfBottomPanel = _tabsPanel.anchoredPosition.y;
+            if (!_panelHidden)
+                _defaultHeightOfBottomPanel = _tabsPanel.anchoredPosition.y;
+            _panelHidden = true;
             seq.Append(_tabsPanel.DOAnchorPosY(-(height + 33f), 0.2f).SetEase(Ease.InCubic));
             seq.AppendCallback(OnHided);
 
