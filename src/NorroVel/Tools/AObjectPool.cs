@@ -118,6 +118,7 @@ namespace NorroVel.Tools
                 {
                     DestroyItem(deactiveItem);
                 }
+                _deactiveItems.Clear();
 
                 // Resetting the flag lets Initialize prefill DefaultSize items again.
                 _inited = false;
