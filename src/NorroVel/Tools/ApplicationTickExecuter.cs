@@ -23,6 +23,10 @@ namespace NorroVel.Tools
                 Instance = this;
                 DontDestroyOnLoad(gameObject);
             }
+            else if (Instance != this)
+            {
+                Object.Destroy(gameObject);
+            }
         }
 
         private void Update()
