@@ -147,7 +147,7 @@ namespace NorroVel.Tools.Extensions
         /// gives 0.
         /// </summary>
         public static float CutFloat(this string value) =>
-            float.TryParse(value.CutFloatString(), out float result) ? result : 0;
+            float.TryParse(value.CutFloatString(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float result) ? result : 0;
 
         /// <summary>
         /// Expects "key-value,key-value", so "1-10,2-20" gives {1:10, 2:20}. Malformed pairs,
