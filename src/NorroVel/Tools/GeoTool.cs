@@ -88,6 +88,10 @@ namespace NorroVel.Tools
                     }
                 }
             }
+            catch (JsonException)
+            {
+                // An unreadable body leaves the code unset, so the region fallback below is used.
+            }
             finally
             {
                 // Cleared even when parsing throws, so callers waiting on the flag are released.
