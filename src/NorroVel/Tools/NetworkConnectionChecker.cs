@@ -165,7 +165,9 @@ namespace NorroVel.Tools
                         }
                     }
 
-                    result = pingTask?.Result?.Status ?? IPStatus.Unknown;
+                    result = pingTask != null && pingTask.Status == TaskStatus.RanToCompletion
+                        ? pingTask.Result?.Status ?? IPStatus.Unknown
+                        : IPStatus.Unknown;
                     if (result == IPStatus.Success)
                     {
                         break;
