@@ -455,8 +455,9 @@ namespace NorroVel.Windows
 				return DOTween.Sequence();
 			}
 
-			BaseWindow window = _windows[windowPrefab.WindowLayersEnum]
-				.FirstOrDefault(w => w is T);
+			BaseWindow window = _windows.TryGetValue(windowPrefab.WindowLayersEnum, out Stack<BaseWindow> layerWindows)
+				? layerWindows.FirstOrDefault(w => w is T)
+				: null;
 			
 			if (window != null)
 			{
@@ -480,8 +481,9 @@ namespace NorroVel.Windows
 				return;
 			}
 			
-			BaseWindow window = _windows[windowPrefab.WindowLayersEnum]
-				.FirstOrDefault(w => w is T);
+			BaseWindow window = _windows.TryGetValue(windowPrefab.WindowLayersEnum, out Stack<BaseWindow> layerWindows)
+				? layerWindows.FirstOrDefault(w => w is T)
+				: null;
 
 			if (window == null)
 			{
@@ -518,6 +520,12 @@ namespace NorroVel.Windows
 			// from being shown as each one closes.
 			while (_windows[WindowLayersEnum.Popup].Count > 0)
 			{
+				if (_windows[WindowLayersEnum.Popup].Peek() == null)
+				{
+					_windows[WindowLayersEnum.Popup].Pop();
+					continue;
+				}
+
 				sequence.Join(CloseInner(_windows[WindowLayersEnum.Popup].Peek(), false));
 			}
 			
@@ -552,11 +560,18 @@ namespace NorroVel.Windows
 				showSequence.Complete(true);
 			}
 			
-			// CloseFast pops the top window every pass, so the stack shrinks until empty. Running
+			// Every pass pops the top window, directly when it is destroyed and otherwise through
+			// CloseFast, so the stack shrinks until empty. Running
 			// show and hide tweens are completed first so their callbacks do not act on windows
 			// already closed.
 			while (popupStack.Count > 0)
 			{
+				if (popupStack.Peek() == null)
+				{
+					popupStack.Pop();
+					continue;
+				}
+
 				CloseFast(popupStack.Peek());
 			}
 
@@ -582,6 +597,12 @@ namespace NorroVel.Windows
 
 			while (_windows[WindowLayersEnum.Fullscreen].Count > 0)
 			{
+				if (_windows[WindowLayersEnum.Fullscreen].Peek() == null)
+				{
+					_windows[WindowLayersEnum.Fullscreen].Pop();
+					continue;
+				}
+
 				sequence.Join(CloseInner(_windows[WindowLayersEnum.Fullscreen].Peek(), false));
 			}
 
@@ -606,6 +627,12 @@ namespace NorroVel.Windows
 			
 			while (_windows[WindowLayersEnum.Fullscreen].Count > 0)
 			{
+				if (_windows[WindowLayersEnum.Fullscreen].Peek() == null)
+				{
+					_windows[WindowLayersEnum.Fullscreen].Pop();
+					continue;
+				}
+
 				CloseFast(_windows[WindowLayersEnum.Fullscreen].Peek());
 			}
 
@@ -631,6 +658,12 @@ namespace NorroVel.Windows
 			
 			while(_windows.ContainsKey(windowLayersEnum) && _windows[windowLayersEnum].Count > 0)
 			{
+				if (_windows[windowLayersEnum].Peek() == null)
+				{
+					_windows[windowLayersEnum].Pop();
+					continue;
+				}
+
 				sequence.Join(CloseInner(_windows[windowLayersEnum].Peek(), false));
 			}
 				
@@ -660,6 +693,12 @@ namespace NorroVel.Windows
 			
 			while(_windows.ContainsKey(windowLayersEnum) && _windows[windowLayersEnum].Count > 0)
 			{
+				if (_windows[windowLayersEnum].Peek() == null)
+				{
+					_windows[windowLayersEnum].Pop();
+					continue;
+				}
+
 				CloseFast(_windows[windowLayersEnum].Peek());
 			}
 
@@ -725,12 +764,9 @@ namespace NorroVel.Windows
 				{
 					// For a window below the top, the new window is shown at once with no
 					// animation, because it is covered by the windows above it.
-					windows.Pop();
 					HideFast(replaceWindow);
 					DisposeWindow(replaceWindow);
 					OnCloseWindow?.Invoke(true);
-					
-					windows.Push(newWindow);
 					
 					newWindow.OnStartShow();
 					((IShowable)newWindow).Show();
@@ -745,9 +781,9 @@ namespace NorroVel.Windows
 		{
 			// An empty layer falls back to Open, which hides nothing and gives the window a fresh
 			// sorting order.
-			Stack<BaseWindow> windows = _windows[newWindow.WindowLayersEnum]; 
+			_windows.TryGetValue(newWindow.WindowLayersEnum, out Stack<BaseWindow> windows);
 			
-			if (windows.Count >= 1)
+			if (windows != null && windows.Count >= 1)
 			{
 				return Replace(windows.Peek(), newWindow);
 			}
@@ -913,10 +949,14 @@ namespace NorroVel.Windows
 					{
 						BaseWindow newTopWindow = windows.Peek();
 
-						// Reopening goes through Open, which returns early when newTopWindow is
-						// already on top, so no new sorting order or shadow change is applied to
-						// it here.
-						Open(newTopWindow, false);
+						// The new top is shown again directly with its existing sorting order, and
+						// the shadow is placed just under it, as in CloseInner.
+						ShowFast(newTopWindow);
+
+						if (UsesShadow(window.WindowLayersEnum))
+						{
+							ActivateShadow(window.WindowLayersEnum, true, true, newTopWindow.SortingOrder);
+						}
 
 						AdsManager.SetWindowsHidden(newTopWindow.IsShowBanner);
 					}
