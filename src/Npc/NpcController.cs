@@ -319,8 +319,8 @@ namespace Npc
                 case NpcType.SaveNpc:
                     break;
                 default:
-                    // Any type not listed here, such as Guard or Skipper, throws when clicked.
-                    throw new ArgumentOutOfRangeException();
+                    // Any type not listed here, such as Guard or Skipper, has no interaction of its own.
+                    break;
             }
         }
     }
