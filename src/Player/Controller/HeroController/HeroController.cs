@@ -1495,7 +1495,7 @@ namespace Player.Controller.HeroController
 
         private void HandleSkillUsage()
         {
-            _destinationDistance = thisTagret.GetDistanceTo(target);
+            _destinationDistance = GetDistance(FreePosSkill, transform.position);
             if (_destinationDistance < SkillRange)
             {
                 // CtrlAnimState == 0 is the enum's default value. It is treated like Move, as a
@@ -1527,6 +1527,12 @@ namespace Player.Controller.HeroController
             // A selected player who may not be attacked stops all approach and attack handling.
             if (IsPlayerTargetSelected() && !CanAttackPlayerTarget(target?.HeroIdentity))
             {
+                if (CtrlAnimState == ControlAnimationState.Move || CtrlAnimState == ControlAnimationState.WaitAttack)
+                {
+                    CtrlAnimState = ControlAnimationState.Idle;
+                }
+
+                _moveSpeed = 0;
                 return;
             }
 
