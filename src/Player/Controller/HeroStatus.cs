@@ -59,6 +59,17 @@ namespace Player.Controller
             WaitAndInitAsync(_cancellation.Token).Forget();
         }
 
+        private void OnEnable()
+        {
+            if (_cancellation != null || _isLobbySnapshotMode)
+            {
+                return;
+            }
+
+            _cancellation = new CancellationTokenSource();
+            WaitAndInitAsync(_cancellation.Token).Forget();
+        }
+
         /// <summary>
         /// Polls every Update until the manager, skill and status objects exist and skills are
         /// initialised, so no handler is subscribed against half-built state.
@@ -95,8 +106,11 @@ namespace Player.Controller
             avatar.texture = GameManager.I.HeroController.HeroImage;
             // The shared avatar material is copied so the threshold written by SetDelayForSkill
             // affects only this panel and not every user of the original material.
-            _iconMaterial = new Material(avatar.material);
-            avatar.material = _iconMaterial;
+            if (_iconMaterial == null)
+            {
+                _iconMaterial = new Material(avatar.material);
+                avatar.material = _iconMaterial;
+            }
 
             // Three events share one handler; each subscription here needs a matching removal in
             // OnDisable or the handler keeps firing on a destroyed view.
@@ -116,7 +130,7 @@ namespace Player.Controller
             RestoreBuff();
 
             // Penalty flags are polled rather than event driven; the loop stops with the same
-            // token that Awake created.
+            // token that started this binding.
             MonitorPenaltyAsync(token).Forget();
         }
 
@@ -169,8 +183,8 @@ namespace Player.Controller
         }
 
         /// <summary>
-        /// Binding is done only once from Awake, so after a disable and re-enable the panel stays
-        /// unbound and no longer updates.
+        /// Removes the handlers and stops the runtime binding; OnEnable binds again when the panel
+        /// is shown.
         /// </summary>
         private void OnDisable()
         {
