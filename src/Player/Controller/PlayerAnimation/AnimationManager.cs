@@ -119,10 +119,10 @@ namespace Player.Controller.PlayerAnimation
 
             // A pending state equal to the current delegate is skipped, so the same handler is not
             // invoked twice in a row.
-            if (_pendingAnimationState != null && _pendingAnimationState != _animationState)
+            var next = _pendingAnimationState;
+            _pendingAnimationState = null;
+            if (next != null && next != _animationState)
             {
-                var next = _pendingAnimationState;
-                _pendingAnimationState = null;
                 ApplyAnimationState(next);
             }
         }
