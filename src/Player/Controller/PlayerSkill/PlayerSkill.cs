@@ -1361,7 +1361,8 @@ namespace Player.Controller.PlayerSkill
             if (HasForcedSupportAttackIntent) return true;
 
             var combatTarget = _controller != null ? _controller.target ?? _controller.lastTarget : null;
-            return combatTarget?.HeroIdentity != null && combatTarget.HeroIdentity.IsFreelyAttackable;
+            return combatTarget?.EnemyIdentity != null ||
+                   (combatTarget?.HeroIdentity != null && combatTarget.HeroIdentity.IsFreelyAttackable);
         }
 
         public bool ShouldForceEnemySupportTargetForCurrentCast()
