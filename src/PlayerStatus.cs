@@ -36,6 +36,9 @@ public class PlayerStatus : MonoHelper, IDisposable, IStatusEffectTarget
     private double _lastRegenTimeSave;
     private double _lastRegenTime;
     private double _lastMpRegenTime;
+    private float _hpRegenCarry;
+    private float _mpRegenCarry;
+    private readonly System.Collections.Generic.Dictionary<AppliedStatusEffect, float> _appliedStatModifierValues = new System.Collections.Generic.Dictionary<AppliedStatusEffect, float>();
 
     [SerializeField] private StatusEffectController _statusEffectController;
     private bool _isRestoringStatusEffects;
@@ -108,16 +111,18 @@ public class PlayerStatus : MonoHelper, IDisposable, IStatusEffectTarget
                 float regenTime = hpRegenTimeCal > 0 ? hpRegenTimeCal : hpRegenTime;
                 // The amount is elapsed seconds divided by the regen time, floored later. With the
                 // 5 s delay and a regen time of 2, that is 2.5, which becomes 2 HP. The remainder
-                // is not carried over, because _lastRegenTime is reset on every pass.
-                var progress = 1.0f / Mathf.Max(0.1f, regenTime) * deltaTime;
+                // is carried into the next pass and cleared on a blocked pass.
+                var progress = _hpRegenCarry + 1.0f / Mathf.Max(0.1f, regenTime) * deltaTime;
                 if (statusCal.hp <= 0 || IsRegenBlockedByCombat() || statusCal.hp >= hpMax)
                 {
+                    _hpRegenCarry = 0f;
                     continue;
                 }
 
                 if (statusCal.hp < hpMax)
                 {
                     int regenAmount = Mathf.FloorToInt(progress);
+                    _hpRegenCarry = progress - regenAmount;
                     if (regenAmount > 0)
                     {
                         int hpBefore = statusCal.hp;
@@ -163,16 +168,18 @@ public class PlayerStatus : MonoHelper, IDisposable, IStatusEffectTarget
                 float regenTime = mpRegenTimeCal > 0 ? mpRegenTimeCal : mpRegenTime;
                 // This is the same rule as HP regen, but on a 2 s delay. With mpRegenTimeCal 0.5,
                 // each pass gives floor(2 / 0.5) = 4 MP.
-                var progress = 1.0f / Mathf.Max(0.1f, regenTime) * deltaTime;
+                var progress = _mpRegenCarry + 1.0f / Mathf.Max(0.1f, regenTime) * deltaTime;
                 // MP regen also stops while HP is zero, so a dead player regains no mana.
                 if (statusCal.hp <= 0 || IsRegenBlockedByCombat() || statusCal.mp >= mpMax)
                 {
+                    _mpRegenCarry = 0f;
                     continue;
                 }
 
                 if (statusCal.mp < mpMax)
                 {
                     int regenAmount = Mathf.FloorToInt(progress);
+                    _mpRegenCarry = progress - regenAmount;
                     if (regenAmount > 0)
                     {
                         int mpBefore = statusCal.mp;
@@ -335,8 +342,10 @@ public class PlayerStatus : MonoHelper, IDisposable, IStatusEffectTarget
             var statsBefore = CaptureStatsTraceSnapshot();
             CaptureVitalsSnapshot(out var hpBefore, out var mpBefore, out var hpMaxBefore, out var mpMaxBefore);
             // The value is worked out again from current base stats and stacks. RemoveStatusEffect
-            // repeats the same calculation, and that is the amount it subtracts.
+            // subtracts the amount recorded here.
             var value = ResolveStatModifierValue(effect);
+            _appliedStatModifierValues.TryGetValue(effect, out var appliedBefore);
+            _appliedStatModifierValues[effect] = appliedBefore + value;
             ApplyStatModifier(effect.Data.addAttribute, value, effect.Data.effectType);
             UpdateAttribute(notifyStatusUpdated: false, traceChanges: false);
             RestoreVitalsForNonResourceModifier(effect.Data.addAttribute, hpBefore, mpBefore, hpMaxBefore, mpMaxBefore);
@@ -373,7 +382,8 @@ public class PlayerStatus : MonoHelper, IDisposable, IStatusEffectTarget
         {
             var statsBefore = CaptureStatsTraceSnapshot();
             CaptureVitalsSnapshot(out var hpBefore, out var mpBefore, out var hpMaxBefore, out var mpMaxBefore);
-            var value = ResolveStatModifierValue(effect);
+            var value = _appliedStatModifierValues.TryGetValue(effect, out var appliedValue) ? appliedValue : ResolveStatModifierValue(effect);
+            _appliedStatModifierValues.Remove(effect);
             RemoveStatModifier(effect.Data.addAttribute, value, effect.Data.effectType);
             UpdateAttribute(notifyStatusUpdated: false, traceChanges: false);
             RestoreVitalsForNonResourceModifier(effect.Data.addAttribute, hpBefore, mpBefore, hpMaxBefore, mpMaxBefore);
@@ -624,12 +634,12 @@ public class PlayerStatus : MonoHelper, IDisposable, IStatusEffectTarget
     private void ApplyStatModifier(AddAttribute attribute, float magnitude, StatusEffectType effectType)
     {
         // A debuff always subtracts, whatever the sign of its magnitude. Integer stats take the
-        // floor of the signed value, so +2.5 adds 2 and -2.5 adds -3. Float stats take the exact
-        // value.
+        // floor of the magnitude with the sign applied, so +2.5 adds 2 and -2.5 adds -2. Float
+        // stats take the exact value.
         var sign = effectType == StatusEffectType.Debuff ? -1 : 1;
         var absoluteMagnitude = Mathf.Abs(magnitude);
         var signedMagnitude = sign * absoluteMagnitude;
-        var whole = Mathf.FloorToInt(signedMagnitude);
+        var whole = sign * Mathf.FloorToInt(absoluteMagnitude);
 
         switch (attribute)
         {

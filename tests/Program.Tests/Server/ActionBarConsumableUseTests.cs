@@ -164,6 +164,27 @@ namespace Program.Tests.Server
         }
 
         [Fact]
+        public void A_buff_of_a_fractional_value_leaves_the_stat_as_it_was_when_it_ends()
+        {
+            // The stat blocks the prefab's PlayerStatus carries.
+            var status = _hero.PlayerStatus;
+            status.status = new Attribute { lv = 1, atk = 10 };
+            status.statusAdd = new SubAttribute();
+            status.statusEquip = new SumEquip();
+            status.statusGrowth = new StatusGrowth();
+            status.spAttribute = new SpAttribute();
+            int before = status.statusAdd.atk;
+            Assert.True(status.StatusEffectController.TryApplyEffect(new StatusEffectData
+            {
+                effectId = "skill_92002", effectType = StatusEffectType.Buff, addAttribute = AddAttribute.atk, magnitude = 2.5f, duration = 60f
+            }));
+            Assert.Equal(before + 2, status.statusAdd.atk);
+
+            Assert.True(status.StatusEffectController.RemoveEffect("skill_92002"));
+            Assert.Equal(before, status.statusAdd.atk);
+        }
+
+        [Fact]
         public void An_escape_scroll_starts_a_cast_that_moves_the_hero_to_the_village_and_a_second_one_is_refused_meanwhile()
         {
             var village = new GameObject("Village").transform;
