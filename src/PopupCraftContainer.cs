@@ -199,8 +199,8 @@ public class PopupCraftContainer : Client.VContainer.MonoHelper
 
     /// <summary>
     /// Empty placeholders: the required count rounded down to a multiple of 4, but never fewer than
-    /// 12. For example, 18 needs gives 16 and 5 needs gives 12. gridEmpty is not cleared here, so
-    /// repeated SetView calls add more placeholders.
+    /// 12. For example, 18 needs gives 16 and 5 needs gives 12. gridEmpty is cleared beforehand by
+    /// ClearViewResources.
     /// </summary>
     private void SetViewEmpty()
     {
@@ -275,12 +275,14 @@ public class PopupCraftContainer : Client.VContainer.MonoHelper
     }
 
     /// <summary>
-    /// Only the resource grid is cleared; Destroy is deferred, so old children stay until the frame
-    /// ends.
+    /// The resource grid and the empty grid are cleared; Destroy is deferred, so old children stay
+    /// until the frame ends.
     /// </summary>
     private void ClearViewResources()
     {
         foreach (Transform child in grid.transform)
+            PurrNet.UnityProxy.Destroy(child.gameObject);
+        foreach (Transform child in gridEmpty.transform)
             PurrNet.UnityProxy.Destroy(child.gameObject);
     }
 
