@@ -31,10 +31,18 @@ namespace SaveData
             {
                 // Both lists are replaced together so bag and warehouse come from the same save.
                 var loadData = JsonConvert.DeserializeObject<BagProgress>(data.ToString());
+                if (loadData == null)
+                {
+                    BagProgress.InitializeDefault();
+                    await UniTask.Yield();
+                    return;
+                }
                 BagProgress.bagItem.Clear();
-                BagProgress.bagItem.AddRange(loadData.bagItem);
+                if (loadData.bagItem != null)
+                    BagProgress.bagItem.AddRange(loadData.bagItem);
                 BagProgress.warehouseItem.Clear();
-                BagProgress.warehouseItem.AddRange(loadData.warehouseItem);
+                if (loadData.warehouseItem != null)
+                    BagProgress.warehouseItem.AddRange(loadData.warehouseItem);
             }
 
             await UniTask.Yield();

@@ -32,8 +32,15 @@ namespace SaveData
                 // Copies only slotEquipment from the parsed object; other fields keep their
                 // current values.
                 var loadData = JsonConvert.DeserializeObject<SlotProgress>(data.ToString());
-                SlotProgress.slotEquipment.Clear();
-                SlotProgress.slotEquipment.AddRange(loadData.slotEquipment);
+                if (loadData?.slotEquipment == null)
+                {
+                    SlotProgress.InitializeDefault();
+                }
+                else
+                {
+                    SlotProgress.slotEquipment.Clear();
+                    SlotProgress.slotEquipment.AddRange(loadData.slotEquipment);
+                }
             }
 
             await UniTask.Yield();
