@@ -25,10 +25,16 @@ namespace SaveData
             else
             {
                 var parsed = JsonConvert.DeserializeObject<QuestProgress>(data.ToString());
-                QuestProgress.QuestProgressData.Clear();
-                // Assumes the saved data parses and holds a non-null list; otherwise this line
-                // throws.
-                QuestProgress.QuestProgressData.AddRange(parsed.QuestProgressData);
+                // Falls back to defaults when the saved data parses to null or holds no list.
+                if (parsed?.QuestProgressData == null)
+                {
+                    QuestProgress.InitializeDefault();
+                }
+                else
+                {
+                    QuestProgress.QuestProgressData.Clear();
+                    QuestProgress.QuestProgressData.AddRange(parsed.QuestProgressData);
+                }
             }
 
             await UniTask.Yield();
