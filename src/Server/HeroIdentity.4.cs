@@ -132,11 +132,17 @@ namespace Server
             var mpSeconds = Mathf.Max(0f, (float)(now - _lastServerMpRegenRequestTime));
             var hpAmount = CalculateRegenAmount(_playerStatus.hpRegenTimeCal, _playerStatus.hpRegenTime, hpSeconds);
             var mpAmount = CalculateRegenAmount(_playerStatus.mpRegenTimeCal, _playerStatus.mpRegenTime, mpSeconds);
-            // Both timestamps advance even when the floored amount is 0, so a fractional remainder
-            // is discarded rather than carried to the next tick; with a 2 s regen time and 1.5 s
-            // ticks, nothing is ever restored.
-            _lastServerHpRegenRequestTime = now;
-            _lastServerMpRegenRequestTime = now;
+            // Each timestamp advances only when its floored amount is above 0, so elapsed time
+            // keeps accumulating across ticks until at least one unit is restored.
+            if (hpAmount > 0)
+            {
+                _lastServerHpRegenRequestTime = now;
+            }
+
+            if (mpAmount > 0)
+            {
+                _lastServerMpRegenRequestTime = now;
+            }
             // Clamped to the maximum so regen never pushes HP or MP past their caps; a value
             // already above the cap is pulled down to it here.
             var resolvedHp = Mathf.Min(_playerStatus.hpMax, _playerStatus.statusCal.hp + hpAmount);
