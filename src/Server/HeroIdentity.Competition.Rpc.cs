@@ -70,7 +70,7 @@ namespace Server
             }
             else
             {
-                CharacterComponent component = Game.Player.Hero.Instance.ModelHost.GetComponent<CharacterComponent>();
+                CharacterComponent component = GetComponentInChildren<CharacterComponent>();
                 if (component != null)
                     component.PlayerLevel = playerLevel;
             }
