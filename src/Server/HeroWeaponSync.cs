@@ -657,6 +657,7 @@ namespace Server
                 this._equippedItemIds = new int[EquipmentSlotCount];
             }
 
+            equippedItemIds = (int[])equippedItemIds.Clone();
             System.Array.Clear(this._equippedItemIds, 0, this._equippedItemIds.Length);
 
             int copiedCount = UnityEngine.Mathf.Min(EquipmentSlotCount, equippedItemIds.Length);
