@@ -1133,16 +1133,12 @@ namespace Server
                     continue;
 
                 // Legacy swap path. A client may already have moved the items in its own bag
-                // before sending the equipment list. If the wanted item cannot be taken from the
-                // bag but the item now in the slot is already in the bag, the swap is treated as
-                // applied, and the old item is not added back. Without this, those requests would
-                // be rejected, or the old item would be duplicated.
+                // before sending the equipment list. The wanted item must still be taken from the
+                // bag, otherwise the request is rejected.
                 bool legacyBagAlreadyApplied = false;
                 if (wantedItemId > 0 && !BagInventoryHelper.RemoveItem(nextBag, wantedItemId, 1))
                 {
-                    // This only checks that the old item is present in the bag. The wanted item is
-                    // then equipped even though nothing was removed for it.
-                    legacyBagAlreadyApplied = IsLegacySwapBagAlreadyApplied(nextBag, slot.item_id);
+                    // Nothing was removed for the wanted item, so it cannot be equipped.
                     if (!legacyBagAlreadyApplied)
                     {
                         nextEquipment = null;
