@@ -256,7 +256,7 @@ namespace Server
                 return Reject("no_pending_step_reward", state, out result);
 
             var rewards = quest.Condition[conditionIndex]?.StepRewards;
-            // When a reward fails partway, the grants before it are not rolled back. The pending
+            // When a reward fails partway, the item grants before it are taken back. The pending
             // index stays set, so a retry grants the whole list again.
             if (!TryApplyRewards(player, rewards, out var reason))
                 return Reject(reason, state, out result);
@@ -477,6 +477,8 @@ namespace Server
             if (rewards == null || rewards.Count == 0)
                 return true;
 
+            var currencyTotal = 0;
+            var grantedItems = new List<QuestReward>();
             for (var i = 0; i < rewards.Count; i++)
             {
                 var reward = rewards[i];
@@ -488,11 +490,7 @@ namespace Server
                 // Reward id 4001 goes to the currency grant and skips the item lookup.
                 if (reward.IdReward == 4001)
                 {
-                    if (!_inventory.TryGrantCurrency(player, reward.CountReward))
-                    {
-                        reason = "currency_reward_rejected";
-                        return false;
-                    }
+                    currencyTotal += reward.CountReward;
                     continue;
                 }
 
@@ -501,12 +499,27 @@ namespace Server
                 var rewardItem = _itemsData != null ? _itemsData.Get_Item(reward.IdReward) : null;
                 if (!_inventory.TryGrantItem(player, rewardItem, reward.CountReward))
                 {
+                    RollbackItemRewards(player, grantedItems);
                     reason = "item_reward_rejected";
                     return false;
                 }
+                grantedItems.Add(reward);
+            }
+
+            if (currencyTotal > 0 && !_inventory.TryGrantCurrency(player, currencyTotal))
+            {
+                RollbackItemRewards(player, grantedItems);
+                reason = "currency_reward_rejected";
+                return false;
             }
 
             return true;
+        }
+
+        private void RollbackItemRewards(PlayerID player, List<QuestReward> grantedItems)
+        {
+            for (var i = grantedItems.Count - 1; i >= 0; i--)
+                _inventory.TryConsumeItem(player, grantedItems[i].IdReward, grantedItems[i].CountReward);
         }
 
         private bool TryGetState(PlayerID player, out ServerPlayerState state, out QuestProgress progress)

@@ -164,12 +164,18 @@ namespace Program.Tests.Server
             Assert.Equal("reward_not_ready", Reason(false, ClaimFinal(Hunt, Giver)));
 
             // The pelts are taken at the giver, who then owes the final reward.
-            Assert.True(_world.Container.Resolve<ServerInventoryService>().TryGrantItem(Ann, new Item { item_ID = Pelt }, 3));
+            var inventory = _world.Container.Resolve<ServerInventoryService>();
+            Assert.True(inventory.TryGrantItem(Ann, new Item { item_ID = Pelt }, 3));
             Assert.True(_quests.TryAdvanceQuestAtNpc(Ann, Giver, out _));
             Assert.False(_world.Bags.HasItem(Ann, Pelt, EquipmentType.Null));
             Assert.Equal("wrong_reward_npc", Reason(false, ClaimFinal(Hunt, Elder)));
 
+            // A full bag refuses the cloak, and the gold is not paid until the claim goes through.
+            var filler = new Item { item_ID = 3003, equipment_Type = EquipmentType.Armor };
+            while (inventory.TryGrantItem(Ann, filler, 1)) { }
             long before = Money;
+            Assert.Equal("item_reward_rejected", Reason(false, ClaimFinal(Hunt, Giver)));
+            Assert.True(inventory.TryConsumeItem(Ann, filler.item_ID, 1));
             Assert.True(ClaimFinal(Hunt, Giver).Accepted);
             Assert.Equal(before + 500, Money);
             Assert.True(_world.Bags.HasItem(Ann, Cloak, EquipmentType.Null));
