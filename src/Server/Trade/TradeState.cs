@@ -278,6 +278,8 @@ namespace Server.Trade
             for (int i = 0; i < value.Length && builder.Length < MAX_TITLE_LENGTH; i++)
             {
                 char ch = value[i];
+                if (char.IsHighSurrogate(ch) && builder.Length == MAX_TITLE_LENGTH - 1)
+                    break;
                 if (!char.IsControl(ch))
                     builder.Append(ch);
             }

@@ -125,6 +125,8 @@ namespace Program.Tests.Server
             Assert.True(PlayerTradeRules.TryDecodeTitleFromWire(wire, out var title));
             Assert.Equal("Мечи и щиты", title);
             Assert.Equal(32, PlayerTradeRules.NormalizeTitle(new string('x', 40)).Length);
+            // A cut that would split an emoji leaves it out whole.
+            Assert.Equal(Convert.ToBase64String(Encoding.UTF8.GetBytes(new string('x', 31))), PlayerTradeRules.EncodeTitleForWire(new string('x', 31) + "\U0001F600"));
 
             Assert.True(PlayerTradeRules.TryDecodeTitleFromWire(Convert.ToBase64String(new byte[128]), out _));
             Assert.False(PlayerTradeRules.TryDecodeTitleFromWire(Convert.ToBase64String(new byte[129]), out _));
