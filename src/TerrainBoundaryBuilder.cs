@@ -29,10 +29,15 @@ public class TerrainBoundaryBuilder : MonoBehaviour
         }
 
         // Removes the previous wall set so repeated calls do not stack duplicates. Destroy is
-        // deferred, so the old parent briefly exists alongside the new one.
+        // deferred in play mode, so the old parent briefly exists alongside the new one.
         Transform oldParent = transform.Find(WALL_PARENT_NAME);
         if (oldParent != null)
-            Destroy(oldParent.gameObject);
+        {
+            if (Application.isPlaying)
+                Destroy(oldParent.gameObject);
+            else
+                DestroyImmediate(oldParent.gameObject);
+        }
 
         GameObject wallObj = new GameObject(WALL_PARENT_NAME);
         wallObj.transform.SetParent(transform, false);
@@ -85,9 +90,9 @@ public class TerrainBoundaryBuilder : MonoBehaviour
         wall.name = "BoundaryWall_" + name;
         wall.transform.position = position;
         wall.transform.localScale = scale;
-        // Parenting with worldPositionStays false reinterprets position and scale as local values,
-        // which matches world space only when the parent chain has no offset or scale.
-        wall.transform.SetParent(parent, false);
+        // Parenting with worldPositionStays true keeps the world-space position and scale set above,
+        // whatever offset or scale the parent chain has.
+        wall.transform.SetParent(parent, true);
 
         if (debugMaterial != null)
             wall.GetComponent<Renderer>().sharedMaterial = debugMaterial;
