@@ -51,7 +51,10 @@ namespace UI.Item
             textureIcon.texture = Skill.skillIcon;
             // The prefab material is saved so the icon can return to it when the item requirement
             // is met again.
-            _defaultIconMaterial = textureIcon.material;
+            if (_defaultIconMaterial == null)
+            {
+                _defaultIconMaterial = textureIcon.material;
+            }
             skillHelpButton.onClick.AddListener(HintClick);
             SetLevelSkill();
             BindCursorHint();
