@@ -53,7 +53,7 @@ namespace UI.Item
             _iconSkill.uvRect = new Rect(0f, 0f, 1f, 1f);
             // A per-item copy of the material, so setting _BW_Threshold on one slot does not
             // change the other slots that share the source material.
-            _iconMaterial = new Material(_iconSkill.material);
+            _iconMaterial = new Material(_iconSkill.material == _disableSkill && _defaultIconMaterial != null ? _defaultIconMaterial : _iconSkill.material);
             _defaultIconMaterial = _iconMaterial;
             _iconSkill.material = _iconMaterial;
             GetSkillIndex();
