@@ -573,9 +573,9 @@ namespace UI.Item
                     // Sets the threshold to 1, which is the value the progress formula gives for a
                     // finished cooldown.
                     SetDelayForSkill(1f);
+                    _isRunning = false;
                     SetSkillCost();
                     UpdateItemRequirementVisual();
-                    _isRunning = false;
                     break;
                 }
 
