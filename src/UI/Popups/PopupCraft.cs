@@ -75,13 +75,16 @@ namespace UI.Popups
             // OnShowed is called from here, so the window counts as shown once its data is set.
             base.OnShowed();
             _craftItemList = craftItemList;
+            craftContainer.SetActive(false);
             listContainer.SetActive(true);
+            titleCraftShop.fontSize = 44;
             titleCraftShop.text = _craftItemList.CraftName.Translate();
             backButton.gameObject.SetActive(false);
             helpButton.gameObject.SetActive(true);
             popupCraftContainer.Initialize(CraftingManager, BagProgress);
-            // This listener is added on every Initialize and never removed here, so calling
-            // Initialize more than once adds it again.
+            // This listener is removed before it is added, so calling Initialize more than once
+            // keeps a single one.
+            backButton.onClick.RemoveListener(OnBackClick);
             backButton.onClick.AddListener(OnBackClick);
             // Clearing comes before both grids are filled; Destroy runs at the end of the frame,
             // so old children are still there for the rest of this frame.
