@@ -82,6 +82,10 @@ namespace UI.Popups
             _playerTradeEditListing = null;
             _playerTradeCart.Clear();
             _shopSetting = shopSetting;
+            if (_sellDictionary != null)
+            {
+                ConfigureMerchantSale();
+            }
         }
 
         public void InitializePlayerTrade(PlayerTradeMode mode)
@@ -158,6 +162,15 @@ namespace UI.Popups
                 ConfigurePlayerTradeSetup();
                 return;
             }
+
+            ConfigureMerchantSale();
+        }
+
+        private void ConfigureMerchantSale()
+        {
+            _sellDictionary.Clear();
+            _bagDictionary.Clear();
+            _playerTradePrices.Clear();
 
             var bagItems = GameManager.I.BagItems.Where(bag => bag.item_id > 0 && bag.item_amount > 0);
             foreach (var bag in bagItems)
@@ -328,7 +341,8 @@ namespace UI.Popups
 
                 for (var index = 0; index < listing.Entries.Length; index++)
                 {
-                    if (listing.Entries[index].ItemId == dropItem.item_id)
+                    if (listing.Entries[index].ItemId == dropItem.item_id &&
+                        (!_playerTradeCart.TryGetValue((ushort)index, out var picked) || picked < listing.Entries[index].Amount))
                     {
                         PromptPlayerTradeExecution((ushort)index);
                         return;
