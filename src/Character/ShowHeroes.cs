@@ -293,7 +293,7 @@ namespace Character
                 }
 
                 var spawnPosition = _heroPositions[i].position;
-                var instance = (HeroController)
+                var instance =
                     UnityProxy.InstantiateDirectly(resolvedPrefab, spawnPosition,
                         _heroPositions[i].rotation, _modelStage);
 

@@ -127,20 +127,20 @@ namespace Server
             {
                 this.CachePenaltyReferences();
                 HeroIdentity heroIdentity = this._heroIdentity;
-                bool ownerMissing = heroIdentity == null || !((NetworkIdentity)heroIdentity).owner.HasValue;
+                bool ownerMissing = heroIdentity == null || !heroIdentity.owner.HasValue;
                 if (ownerMissing)
                 {
                     return;
                 }
 
-                if (!this.TryBuildValidatedEquipmentSnapshot(equippedItemIds, ((NetworkIdentity)this._heroIdentity).owner.Value, out int[] validatedSnapshot))
+                if (!this.TryBuildValidatedEquipmentSnapshot(equippedItemIds, this._heroIdentity.owner.Value, out int[] validatedSnapshot))
                 {
                     return;
                 }
 
                 // The bag service must accept the snapshot before any stats or visuals change, so
                 // the hero never shows gear the inventory did not commit.
-                if (ServerBagSnapshotService.Current == null || !ServerBagSnapshotService.Current.TryApplyEquipmentSnapshot(((NetworkIdentity)this._heroIdentity).owner.Value, validatedSnapshot))
+                if (ServerBagSnapshotService.Current == null || !ServerBagSnapshotService.Current.TryApplyEquipmentSnapshot(this._heroIdentity.owner.Value, validatedSnapshot))
                 {
                     return;
                 }
@@ -291,8 +291,8 @@ namespace Server
             if (base.isServer)
             {
                 HeroIdentity heroIdentity = this._heroIdentity;
-                bool ownerPresent = heroIdentity != null && ((NetworkIdentity)heroIdentity).owner.HasValue;
-                if (ownerPresent && ServerBagSnapshotService.Current != null && ServerBagSnapshotService.Current.TryGetEquipmentItemIds(((NetworkIdentity)this._heroIdentity).owner.Value, this._spawnEquipmentItemIds))
+                bool ownerPresent = heroIdentity != null && heroIdentity.owner.HasValue;
+                if (ownerPresent && ServerBagSnapshotService.Current != null && ServerBagSnapshotService.Current.TryGetEquipmentItemIds(this._heroIdentity.owner.Value, this._spawnEquipmentItemIds))
                 {
                     this.ApplyAuthoritativeEquipmentSnapshot(this._spawnEquipmentItemIds);
                 }
@@ -478,7 +478,7 @@ namespace Server
         {
             this.CachePenaltyReferences();
             HeroIdentity heroIdentity = this._heroIdentity;
-            return heroIdentity != null && ((NetworkIdentity)heroIdentity).owner.HasValue && ((NetworkIdentity)this._heroIdentity).owner.Value == info.sender;
+            return heroIdentity != null && heroIdentity.owner.HasValue && this._heroIdentity.owner.Value == info.sender;
         }
 
         /// <summary>
@@ -740,10 +740,10 @@ namespace Server
             if (base.isServer)
             {
                 HeroIdentity heroIdentity = this._heroIdentity;
-                bool ownerPresent = heroIdentity != null && ((NetworkIdentity)heroIdentity).owner.HasValue;
+                bool ownerPresent = heroIdentity != null && heroIdentity.owner.HasValue;
                 if (ownerPresent)
                 {
-                    this.ApplyEquipmentPenaltyTargetRpc(((NetworkIdentity)this._heroIdentity).owner.Value, penaltyState.HasWeaponTypePenalty, penaltyState.GradePenaltyLevel);
+                    this.ApplyEquipmentPenaltyTargetRpc(this._heroIdentity.owner.Value, penaltyState.HasWeaponTypePenalty, penaltyState.GradePenaltyLevel);
                 }
             }
         }

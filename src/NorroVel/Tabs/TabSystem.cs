@@ -95,7 +95,7 @@ namespace NorroVel.Tabs
         public Tween HideNow()
         {
             if (_nowTab != null)
-                return ((IViewAnimator)_nowTab.PageAnimator).Hide();
+                return _nowTab.PageAnimator.Hide();
 
             return DOTween.Sequence();
         }
@@ -108,7 +108,7 @@ namespace NorroVel.Tabs
                 // Tabs are unlocked as the first step of the sequence, before the page animates
                 // in.
                 seq.AppendCallback(InitializeTabs);
-                seq.Append(((IViewAnimator)_nowTab.PageAnimator).Show());
+                seq.Append(_nowTab.PageAnimator.Show());
             }
 
             return seq;
