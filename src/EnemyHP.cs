@@ -328,7 +328,7 @@ public class EnemyHP : MonoHelper
 
             // Item id 4001 shows a min/max range derived from enemy level and grade instead of a
             // drop percentage.
-            if (drop.item_id == 4001)
+            if (drop.item_id == Game.Bag.BagInventoryHelper.CurrencyItemId)
             {
                 Assets.Script.Game.GameHelper.CalculateBaseAdenaRange(enemyStatus.LevelEnemy, enemyStatus.monsterGrade, out var minAdenaDrop, out var maxAdenaDrop);
                 itemInfo.Initialized(item, minAdenaDrop, maxAdenaDrop);

@@ -480,7 +480,7 @@ namespace Game
                 item.typeBottle = BottleType.Null;
             }
 
-            if(itemId== 4001)
+            if(itemId== BagInventoryHelper.CurrencyItemId)
                 E.OnChangeMoney();
 
             LogItemDrop(itemId, amount, GLogMessageType.Drop);
@@ -512,7 +512,7 @@ namespace Game
                 item.typeBottle = BottleType.Null;
             }
 
-            if (itemId == 4001)
+            if (itemId == BagInventoryHelper.CurrencyItemId)
                 E.OnChangeMoney();
 
             LogItemDrop(itemId, amount, GLogMessageType.Drop);
@@ -528,7 +528,7 @@ namespace Game
             // this.
             if (base.isServer && !base.isClient) return;
 
-            GameManager.I?.ApplyInventorySnapshot(payload, changeMoney: itemId == 4001, changeBag: false, changeWarehouse: false);
+            GameManager.I?.ApplyInventorySnapshot(payload, changeMoney: itemId == BagInventoryHelper.CurrencyItemId, changeBag: false, changeWarehouse: false);
             if (logDrop)
                 LogItemDrop(itemId, amount, GLogMessageType.Drop);
             QuestManager.ChangeQuestItem(true, itemId, amount);

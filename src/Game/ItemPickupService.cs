@@ -498,7 +498,7 @@ namespace Game
 
             // The server snapshot replaces local bag contents instead of adding the item again.
             // The flag is set only for item id 4001.
-            GameManager.I?.ApplyInventorySnapshot(payload, itemId == 4001, true, false);
+            GameManager.I?.ApplyInventorySnapshot(payload, itemId == BagInventoryHelper.CurrencyItemId, true, false);
             QuestManager.ChangeQuestItem(false, itemId, pickupAmount);
         }
 

@@ -115,11 +115,11 @@ namespace Helpers
 
         private void CreateCommandButtons()
         {
-            AddCommandButton(0, "Money +100", () => RequestDebugInventoryGrant(4001, 100));
-            AddCommandButton(1, "Money +1 000", () => RequestDebugInventoryGrant(4001, 1000));
-            AddCommandButton(2, "Money +10 000", () => RequestDebugInventoryGrant(4001, 10000));
-            AddCommandButton(3, "Money +100k", () => RequestDebugInventoryGrant(4001, 100000));
-            AddCommandButton(4, "Money +1kk", () => RequestDebugInventoryGrant(4001, 1000000));
+            AddCommandButton(0, "Money +100", () => RequestDebugInventoryGrant(Game.Bag.BagInventoryHelper.CurrencyItemId, 100));
+            AddCommandButton(1, "Money +1 000", () => RequestDebugInventoryGrant(Game.Bag.BagInventoryHelper.CurrencyItemId, 1000));
+            AddCommandButton(2, "Money +10 000", () => RequestDebugInventoryGrant(Game.Bag.BagInventoryHelper.CurrencyItemId, 10000));
+            AddCommandButton(3, "Money +100k", () => RequestDebugInventoryGrant(Game.Bag.BagInventoryHelper.CurrencyItemId, 100000));
+            AddCommandButton(4, "Money +1kk", () => RequestDebugInventoryGrant(Game.Bag.BagInventoryHelper.CurrencyItemId, 1000000));
             AddCommandButton(5, "EXP +100", () => RequestDebugProgressGrant(100, 0));
             AddCommandButton(6, "EXP +1 000", () => RequestDebugProgressGrant(1000, 0));
             AddCommandButton(7, "EXP +10 000", () => RequestDebugProgressGrant(10000, 0));

@@ -590,8 +590,8 @@ namespace Server
             }
 
             var itemsData = _gameManager != null ? _gameManager.ItemsData : Menu.ItemData.instance;
-            var item = itemId == 4001 ? null : itemsData?.Get_Item(itemId);
-            var applied = itemId == 4001
+            var item = itemId == Game.Bag.BagInventoryHelper.CurrencyItemId ? null : itemsData?.Get_Item(itemId);
+            var applied = itemId == Game.Bag.BagInventoryHelper.CurrencyItemId
                 ? ServerInventoryService.Current?.TryGrantCurrency(player, amount) == true
                 : item != null && (item.potion || item.bottle_Type != Game.Slot.Enum.BottleType.Null)
                     && ServerInventoryService.Current?.TryGrantItem(player, item, amount) == true;

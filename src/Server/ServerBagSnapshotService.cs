@@ -256,7 +256,7 @@ namespace Server
 
             // Price is only taken after both the currency check and the capacity check pass. A
             // zero total price removes nothing.
-            if (totalPrice > 0 && !BagInventoryHelper.RemoveItem(snapshot.Progress, 4001, totalPrice))
+            if (totalPrice > 0 && !BagInventoryHelper.RemoveItem(snapshot.Progress, BagInventoryHelper.CurrencyItemId, totalPrice))
             {
                 rejectionReason = "currency_remove_failed";
                 return false;

@@ -133,7 +133,7 @@ namespace Server
             }
 
             // 4001 is written to the log in the item id field for currency grants.
-            return LogResult(player, "inventory.grant_currency", 4001, amount,
+            return LogResult(player, "inventory.grant_currency", Game.Bag.BagInventoryHelper.CurrencyItemId, amount,
                 _bagSnapshots != null && _bagSnapshots.TryGrantCurrency(player, amount));
         }
 

@@ -488,7 +488,7 @@ namespace Server
                     continue;
 
                 // Reward id 4001 goes to the currency grant and skips the item lookup.
-                if (reward.IdReward == 4001)
+                if (reward.IdReward == Game.Bag.BagInventoryHelper.CurrencyItemId)
                 {
                     currencyTotal += reward.CountReward;
                     continue;

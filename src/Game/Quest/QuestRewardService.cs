@@ -118,7 +118,7 @@ namespace Game.Quest
                 return;
 
             // Handle currency rewards (e.g. Adena, id = 4001)
-            if (questReward.IdReward == 4001)
+            if (questReward.IdReward == Game.Bag.BagInventoryHelper.CurrencyItemId)
             {
                 _questInventoryService.AddMoney(questReward.CountReward);
 
@@ -267,7 +267,7 @@ namespace Game.Quest
                 if (reward == null || reward.IdReward <= 0 || reward.CountReward <= 0)
                     continue;
 
-                if (reward.IdReward == 4001)
+                if (reward.IdReward == Game.Bag.BagInventoryHelper.CurrencyItemId)
                 {
                     currencyTotal += reward.CountReward;
                     continue;

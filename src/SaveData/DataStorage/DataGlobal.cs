@@ -311,7 +311,7 @@ namespace SaveData.DataStorage
 
             // A new bag starts with one stack of item 4001 holding 1000000 before storage is
             // normalised.
-            bagItem.Add(new Bag { item_id = 4001, item_amount = 1000000 });
+            bagItem.Add(new Bag { item_id = BagInventoryHelper.CurrencyItemId, item_amount = 1000000 });
             BagInventoryHelper.EnsureBagStorage(this);
         }
 

@@ -152,7 +152,7 @@ namespace Server.Trade
             {
                 PlayerTradeEntry entry = source[i];
                 // Item 4001 is always refused here, like non-positive ids.
-                if (entry.ItemId <= 0 || entry.ItemId == 4001 ||
+                if (entry.ItemId <= 0 || entry.ItemId == BagInventoryHelper.CurrencyItemId ||
                     entry.Amount <= 0 || entry.Amount > MAX_ENTRY_AMOUNT ||
                     entry.UnitPrice <= 0 || entry.UnitPrice > MAX_UNIT_PRICE)
                 {

@@ -55,7 +55,7 @@ namespace UI.Item
             }
 
             // This currency id is paid from GameManager.Money instead of from bag items.
-            if (_teleport.IdCurrency == 4001)
+            if (_teleport.IdCurrency == BagInventoryHelper.CurrencyItemId)
             {
                 if (GameManager.I.Money >= this._teleport.Price)
                 {

@@ -816,7 +816,7 @@ namespace UI.Popups
                     var item = ItemsData.Get_Item(bag.item_id);
                     // Item 4001, equipped items, items unknown to the item data and items with a
                     // trade restriction are never offered in a player store.
-                    if (bag.item_id <= 0 || bag.item_amount <= 0 || bag.isEquip || bag.item_id == 4001 ||
+                    if (bag.item_id <= 0 || bag.item_amount <= 0 || bag.isEquip || bag.item_id == BagInventoryHelper.CurrencyItemId ||
                         item == null || item.tradeRestriction != ItemTradeRestriction.Tradable)
                     {
                         continue;
@@ -841,7 +841,7 @@ namespace UI.Popups
                 foreach (var bag in GameManager.I.BagItems)
                 {
                     var item = ItemsData.Get_Item(bag.item_id);
-                    if (bag.item_id <= 0 || bag.item_amount <= 0 || bag.isEquip || bag.item_id == 4001 ||
+                    if (bag.item_id <= 0 || bag.item_amount <= 0 || bag.isEquip || bag.item_id == BagInventoryHelper.CurrencyItemId ||
                         item == null || item.tradeRestriction != ItemTradeRestriction.Tradable ||
                         _bagDictionary.ContainsKey(bag.item_id))
                     {

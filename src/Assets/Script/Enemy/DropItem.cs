@@ -62,7 +62,7 @@ namespace Assets.Script.Enemy
         private void Start()
         {
             foreach (var drop in item_Drop_List)
-                if (drop.item_id == 4001)
+                if (drop.item_id == global::Game.Bag.BagInventoryHelper.CurrencyItemId)
                     goldItem.Add(drop);
                 else
                     dropItem.Add(drop);
