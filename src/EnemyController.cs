@@ -313,8 +313,8 @@ public class EnemyController : AController
         thisTagret = new Target(gameObject);
         _dropItem = GetComponent<DropItem>();
         // Full attack delay and full flinch meter at spawn, so the first swing waits a full cycle.
-        DelayAttack = 25f;
-        FlinchValue = 100f;
+        DelayAttack = StartDelayAttack;
+        FlinchValue = StartFlinchValue;
         fadeValue = 1f;
         alphaShader = Shader.Find("Transparent/Diffuse");
         spawnPoint = transform.position;
@@ -477,15 +477,15 @@ public class EnemyController : AController
     private float ResolveDedicatedTickInterval()
     {
         if (IsPatrolSimulationState())
-            return 0.2f;
+            return DedicatedPatrolTickInterval;
 
         if (IsMovingSimulationState())
-            return 0.2f;
+            return DedicatedMovementTickInterval;
 
         if (!IsCombatSimulationState())
-            return 0.25f;
+            return DedicatedIdleTickInterval;
 
-        return 0.1f;
+        return DedicatedCombatTickInterval;
     }
 
     private bool ShouldAdvanceDedicatedCombatAnimation()
@@ -589,7 +589,7 @@ public class EnemyController : AController
                 if (target != null)
                     RotateTowardsPosition(target.TargetPosition);
 
-                DelayAttack = 25f;
+                DelayAttack = StartDelayAttack;
 
                 AnimationManagerEnemy.AnimationHandle attackState = checkCritical 
                     ? new AnimationManagerEnemy.AnimationHandle(animationManager.CriticalAttack) 
@@ -1911,7 +1911,7 @@ public class EnemyController : AController
 
             if (_enemySupportSkillCaster.TryUseSupportSkill(entry))
             {
-                DelayAttack = 25f;
+                DelayAttack = StartDelayAttack;
                 animationManager.checkAttack = false;
                 ctrlAnimState = ControlAnimationState.WaitAttack;
                 return true;
@@ -2272,7 +2272,7 @@ public class EnemyController : AController
             if (ctrlAnimState != ControlAnimationState.Attack)
             {
                 ctrlAnimState = ControlAnimationState.TakeAtk;
-                FlinchValue = 100f;
+                FlinchValue = StartFlinchValue;
             }
         }
         else

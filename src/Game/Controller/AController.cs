@@ -40,8 +40,8 @@ namespace Game.Controller
         private static readonly int BaseColorPropertyId = Shader.PropertyToID("_BaseColor");
         private static readonly int ColorPropertyId = Shader.PropertyToID("_Color");
 
-        protected float DelayAttack = 25;
-        protected float FlinchValue = 100;
+        protected float DelayAttack = StartDelayAttack;
+        protected float FlinchValue = StartFlinchValue;
 
         public Target thisTagret;
         public Target target;

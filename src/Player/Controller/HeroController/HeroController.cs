@@ -384,7 +384,7 @@ namespace Player.Controller.HeroController
                 if (flinchValue <= 0)
                 {
                     didFlinch = true;
-                    flinchValue = 100;
+                    flinchValue = StartFlinchValue;
                 }
             }
 
@@ -491,7 +491,7 @@ namespace Player.Controller.HeroController
             if (flinchValue <= 0f)
             {
                 didFlinch = true;
-                flinchValue = 100f;
+                flinchValue = StartFlinchValue;
                 // Unlike enemy hits, a PvP flinch also breaks the current cast.
                 _playerSkill?.CastBreak();
             }
@@ -710,7 +710,7 @@ namespace Player.Controller.HeroController
             _delayAttack = 0;
             // The flinch meter is refilled so the first hit after respawn does not flinch from a
             // meter left over from before death.
-            flinchValue = 100;
+            flinchValue = StartFlinchValue;
             animationManager.oneCheckDeadReset = false;
             animationManager.Reborn();
             OnChangePlayerPosition?.Invoke(position);
@@ -3846,7 +3846,7 @@ namespace Player.Controller.HeroController
                 _destinationPosition = transform.position;
                 _gameManager = GetComponent<GameManager>();
                 thisTagret = new Target(gameObject);
-                flinchValue = 100;
+                flinchValue = StartFlinchValue;
                 _delayAttack = 100;
                 DeadSpawnPoint = GameObject.FindGameObjectWithTag("SpawnHero");
                 SetDefaultColor();
