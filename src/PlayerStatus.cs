@@ -112,7 +112,7 @@ public class PlayerStatus : MonoHelper, IDisposable, IStatusEffectTarget
                 // The amount is elapsed seconds divided by the regen time, floored later. With the
                 // 5 s delay and a regen time of 2, that is 2.5, which becomes 2 HP. The remainder
                 // is carried into the next pass and cleared on a blocked pass.
-                var progress = _hpRegenCarry + 1.0f / Mathf.Max(0.1f, regenTime) * deltaTime;
+                var progress = _hpRegenCarry + 1.0f / Mathf.Max(MinRegenTime, regenTime) * deltaTime;
                 if (statusCal.hp <= 0 || IsRegenBlockedByCombat() || statusCal.hp >= hpMax)
                 {
                     _hpRegenCarry = 0f;
@@ -168,7 +168,7 @@ public class PlayerStatus : MonoHelper, IDisposable, IStatusEffectTarget
                 float regenTime = mpRegenTimeCal > 0 ? mpRegenTimeCal : mpRegenTime;
                 // This is the same rule as HP regen, but on a 2 s delay. With mpRegenTimeCal 0.5,
                 // each pass gives floor(2 / 0.5) = 4 MP.
-                var progress = _mpRegenCarry + 1.0f / Mathf.Max(0.1f, regenTime) * deltaTime;
+                var progress = _mpRegenCarry + 1.0f / Mathf.Max(MinRegenTime, regenTime) * deltaTime;
                 // MP regen also stops while HP is zero, so a dead player regains no mana.
                 if (statusCal.hp <= 0 || IsRegenBlockedByCombat() || statusCal.mp >= mpMax)
                 {
@@ -1484,12 +1484,12 @@ public class PlayerStatus : MonoHelper, IDisposable, IStatusEffectTarget
 
     private float CalculateStatModifier(int currentValue, int referenceValue, float modifierPerPoint)
     {
-        var safeModifierPerPoint = Mathf.Max(0.01f, modifierPerPoint);
+        var safeModifierPerPoint = Mathf.Max(MinCharacterStatModifier, modifierPerPoint);
         // The modifier is modifierPerPoint raised to (stat - reference). With per-point 1.02, con
         // 30 and reference 25, that is 1.02^5 ≈ 1.104. One point below the reference gives ≈ 0.98.
         // Both the base and the result are held at 0.01 or more, so the modifier never reaches
         // zero.
-        return Mathf.Max(0.01f, Mathf.Pow(safeModifierPerPoint, currentValue - referenceValue));
+        return Mathf.Max(MinCharacterStatModifier, Mathf.Pow(safeModifierPerPoint, currentValue - referenceValue));
     }
 
     private float CalculateRegenTime(float baseRegenTime, int characterStatValue, int referenceValue, float regenModifierPerPoint)
@@ -1497,7 +1497,7 @@ public class PlayerStatus : MonoHelper, IDisposable, IStatusEffectTarget
         var statModifier = CalculateStatModifier(characterStatValue, referenceValue, regenModifierPerPoint);
         // A higher stat shortens the regen time. Base 10 s with a modifier of 1.104 gives about
         // 9.06 s, and the result never drops below 0.1 s.
-        return Mathf.Max(0.1f, baseRegenTime / statModifier);
+        return Mathf.Max(MinRegenTime, baseRegenTime / statModifier);
     }
 
     private float CalculateLevelModifier()
@@ -1966,13 +1966,13 @@ public class PlayerStatus : MonoHelper, IDisposable, IStatusEffectTarget
         // Offline catch-up grants one point per tick, and a tick lasts regenTime × 5 seconds. With
         // hpRegenTimeCal 2, a tick is 10 s, so 95 s away gives (int)9.5 = 9 HP. The result is
         // capped at hpMax.
-        var hpTicks = (int)((now - hpRegenStart) / (Mathf.Max(0.1f, safeHpRegenTime) * 5f));
+        var hpTicks = (int)((now - hpRegenStart) / (Mathf.Max(MinRegenTime, safeHpRegenTime) * 5f));
         var hpBefore = statusCal.hp;
         if (hpTicks > 0)
             statusCal.hp = Mathf.Min(statusCal.hp + hpTicks, hpMax);
 
         var mpRegenStart = System.Math.Max(PlayerStatusProgress.lastMpRegenTime, combatRegenLockedUntil);
-        var mpTicks = (int)((now - mpRegenStart) / (Mathf.Max(0.1f, safeMpRegenTime) * 5f));
+        var mpTicks = (int)((now - mpRegenStart) / (Mathf.Max(MinRegenTime, safeMpRegenTime) * 5f));
         var mpBefore = statusCal.mp;
         if (mpTicks > 0)
             statusCal.mp = Mathf.Min(statusCal.mp + mpTicks, mpMax);
