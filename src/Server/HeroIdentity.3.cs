@@ -49,7 +49,7 @@ namespace Server
                 {
                     return;
                 }
-                _playerStatus.GrantRespawnDamageProtection(2f);
+                _playerStatus.GrantRespawnDamageProtection(RESPAWN_DAMAGE_PROTECTION_SECONDS);
 
                 var restoredHp = Mathf.Max(1, _playerStatus.hpMax / 2);
                 var restoredMp = Mathf.Max(0, _playerStatus.mpMax / 2);

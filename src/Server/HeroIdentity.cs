@@ -223,14 +223,14 @@ namespace Server
             // Hitting a hero with positive karma never flags the attacker. Attacking a target that
             // is already flagged gives 30 seconds, attacking a peaceful one gives 15.
             if (!isServer || target == null || target == this || target.Karma > 0) return;
-            RefreshPvpFlag(target.PvpDisposition == PlayerPvpDisposition.Flagged ? 30 : 15);
+            RefreshPvpFlag(target.PvpDisposition == PlayerPvpDisposition.Flagged ? PlayerPvpRules.COMBAT_FLAG_SECONDS : PlayerPvpRules.NORMAL_FLAG_SECONDS);
         }
 
         internal void RegisterPvpAssistance(HeroIdentity target)
         {
             // Helping any attackable target (flagged or chaotic) flags the helper for 30 seconds.
             if (!isServer || target == null || target == this || !target.IsFreelyAttackable) return;
-            RefreshPvpFlag(30);
+            RefreshPvpFlag(PlayerPvpRules.COMBAT_FLAG_SECONDS);
         }
 
         void RefreshPvpFlag(int seconds)

@@ -569,7 +569,7 @@ namespace Player.Controller.HeroController
             _isCanDropItem = false;
             if (PlayerPvpRules.CanDropOnDeath(_heroIdentity.Karma, _heroIdentity.PkKills))
             {
-                _gameManager?.DropService?.TryDropItemsOnDeath(70f, 1, 10);
+                _gameManager?.DropService?.TryDropItemsOnDeath(PlayerPvpRules.PK_DROP_CHANCE_PERCENT, PlayerPvpRules.PK_DROP_ROUNDS, PlayerPvpRules.PK_DROP_MAX_ITEMS);
             }
         }
 
