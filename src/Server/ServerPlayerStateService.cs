@@ -182,12 +182,12 @@ namespace Server
     /// Heroes held by a pending combat logout count against the same 1024 limit as live heroes. For
     /// example, 1000 live heroes plus 24 pending logouts means the server is full.
     /// </summary>
-    internal bool HasServerHeroCapacity => HeroIdentity.ServerHeroCount + _combatLogouts.Count < 1024;
+    internal bool HasServerHeroCapacity => HeroIdentity.ServerHeroCount + _combatLogouts.Count < HeroIdentity.MAX_SERVER_HEROES;
     internal bool BeginCombatLogout(PlayerID player, int heroId)
     {
       // Rejects a second logout for the same hero and refuses to go past the 1024 tracked logouts
       // that the capacity check assumes.
-      if (heroId <= 0 || !TryGet(player, heroId, out _) || _combatLogouts.ContainsKey(heroId) || _combatLogouts.Count >= 1024)
+      if (heroId <= 0 || !TryGet(player, heroId, out _) || _combatLogouts.ContainsKey(heroId) || _combatLogouts.Count >= HeroIdentity.MAX_SERVER_HEROES)
         return false;
       _combatLogouts.Add(heroId, new CombatLogout { Player = player });
       return true;

@@ -30,13 +30,13 @@ namespace Game.Chat
         {
             // Chat text is capped at 240 encoded bytes, not 240 characters; a Cyrillic letter
             // takes two bytes, so about 120 Russian letters fit.
-            Utf8Codec.Write(packer, value.Value, 240);
+            Utf8Codec.Write(packer, value.Value, ChatProtocol.MAX_TEXT_UTF8_BYTES);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static void Read(this BitPacker packer, ref ChatWireText value)
         {
-            value = new ChatWireText(Utf8Codec.Read(packer, 240));
+            value = new ChatWireText(Utf8Codec.Read(packer, ChatProtocol.MAX_TEXT_UTF8_BYTES));
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -44,13 +44,13 @@ namespace Game.Chat
         {
             // Names get a tighter 128-byte cap; the reader must use the same limit or valid names
             // would be rejected on receipt.
-            Utf8Codec.Write(packer, value.Value, 128);
+            Utf8Codec.Write(packer, value.Value, ChatProtocol.MAX_NAME_UTF8_BYTES);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static void Read(this BitPacker packer, ref ChatWireName value)
         {
-            value = new ChatWireName(Utf8Codec.Read(packer, 128));
+            value = new ChatWireName(Utf8Codec.Read(packer, ChatProtocol.MAX_NAME_UTF8_BYTES));
         }
 
         private sealed class Utf8Codec

@@ -211,7 +211,7 @@ namespace Game.Content
                 if (networkPrefabs.autoGenerate ||
                     networkPrefabs.linkedNetworkPrefabs.Count != 0 ||
                     networkPrefabs.prefabs.Count == 0 ||
-                    networkPrefabs.prefabs.Count > 1024)
+                    networkPrefabs.prefabs.Count > WorldContent.MAX_NETWORK_PREFABS)
                 {
                     throw new InvalidDataException("Invalid world content network prefab table.");
                 }
@@ -350,8 +350,8 @@ namespace Game.Content
             var itemCount = items.item_equipment_set.Count +
                 items.item_usable_set.Count + items.item_etc_set.Count +
                 items.item_gold.Length + items.item_recipe_set.Count;
-            if (itemCount <= 0 || itemCount > 4096 ||
-                quests.questSetting.Count <= 0 || quests.questSetting.Count > 64)
+            if (itemCount <= 0 || itemCount > WorldContent.MAX_ITEMS ||
+                quests.questSetting.Count <= 0 || quests.questSetting.Count > WorldContent.MAX_QUESTS)
             {
                 throw new InvalidDataException(
                     "World content quest or item catalog exceeds its allowed bounds.");
@@ -359,7 +359,7 @@ namespace Game.Content
             foreach (var quest in quests.questSetting)
             {
                 if (quest?.Condition == null || quest.Condition.Count == 0 ||
-                    quest.Condition.Count > 32 || quest.Rewards?.Count > 8)
+                    quest.Condition.Count > WorldContent.MAX_QUEST_STEPS || quest.Rewards?.Count > WorldContent.MAX_QUEST_REWARDS)
                 {
                     throw new InvalidDataException("Invalid quest size in world content.");
                 }

@@ -34,7 +34,7 @@ namespace Server.Party
         /// </summary>
         public static float GetPartyBonus(int eligibleMemberCount)
         {
-            var clamped = Mathf.Clamp(eligibleMemberCount, 1, 8);
+            var clamped = Mathf.Clamp(eligibleMemberCount, 1, PartySessionRegistry.MAX_MEMBERS);
             return PARTY_BONUS_BY_MEMBER_COUNT[clamped];
         }
 

@@ -191,7 +191,7 @@ namespace Server.Trade
         /// </summary>
         public bool RequestTradeBatch(PlayerID owner, uint revision, PlayerTradeRequestEntry[] entries)
         {
-            if (!CanSendClientCommand() || revision == 0 || entries == null || entries.Length < 1 || entries.Length > 4)
+            if (!CanSendClientCommand() || revision == 0 || entries == null || entries.Length < 1 || entries.Length > PlayerTradeRules.MAX_ENTRIES)
                 return false;
             _isWaitingForTradeListing = true;
             Rpc.RequestTradeBatchServerRpc(owner, revision, entries, NextClientSequence());
@@ -472,7 +472,7 @@ namespace Server.Trade
                 return;
             // 1,000,000,000 is the cap on a single amount, checked before any price
             // multiplication.
-            if (sender == owner || amount <= 0 || amount > 1000000000 ||
+            if (sender == owner || amount <= 0 || amount > PlayerTradeRules.MAX_ENTRY_AMOUNT ||
                 !_stores.TryGetValue(owner, out var store))
             {
                 Reject(sender, PlayerTradeRejectReason.StoreUnavailable);
@@ -516,7 +516,7 @@ namespace Server.Trade
         {
             if (!ValidateRequest(sender, sequence))
                 return;
-            if (sender == owner || entries == null || entries.Length < 1 || entries.Length > 4 ||
+            if (sender == owner || entries == null || entries.Length < 1 || entries.Length > PlayerTradeRules.MAX_ENTRIES ||
                 !_stores.TryGetValue(owner, out var store) || revision != store.Revision ||
                 _playersInTrade.Contains(sender) || _playersInTrade.Contains(owner) ||
                 !IsWithinInteractionRange(sender, store))
@@ -858,7 +858,7 @@ namespace Server.Trade
             // Height is ignored. 0.25 is 0.5 squared, so horizontal drift of up to 0.5 units is
             // allowed.
             delta.y = 0;
-            return delta.sqrMagnitude <= 0.25f;
+            return delta.sqrMagnitude <= STORE_MOVEMENT_TOLERANCE * STORE_MOVEMENT_TOLERANCE;
         }
 
         /// <summary>

@@ -945,7 +945,7 @@ namespace UI.Popups
 
             var maxCount = _playerTradeMode == PlayerTradeMode.Sell
                 ? Mathf.Max(1, purchasable.ItemAmount)
-                : 1000000000;
+                : PlayerTradeRules.MAX_ENTRY_AMOUNT;
             var initialPrice = Mathf.Max(1, item.price);
             if (_playerTradePrices.TryGetValue(sourceEntryKey, out var existingPrice))
             {
@@ -999,7 +999,7 @@ namespace UI.Popups
             var hasExistingEntry = _sellDictionary.TryGetValue(key, out var existing);
             // A store holds at most 4 distinct entries; adding more to an existing entry is still
             // allowed.
-            if (!hasExistingEntry && _sellDictionary.Count >= 4)
+            if (!hasExistingEntry && _sellDictionary.Count >= PlayerTradeRules.MAX_ENTRIES)
             {
                 return;
             }
@@ -1015,14 +1015,14 @@ namespace UI.Popups
             }
             else
             {
-                count = Mathf.Clamp(count, 1, 1000000000);
+                count = Mathf.Clamp(count, 1, PlayerTradeRules.MAX_ENTRY_AMOUNT);
             }
 
             if (hasExistingEntry)
             {
                 // Caps each entry at 1,000,000,000 units; with 999,999,990 already listed, at most
                 // 10 more are accepted, and nothing is added once the cap is reached.
-                count = Mathf.Min(count, 1000000000 - existing.ItemAmount);
+                count = Mathf.Min(count, PlayerTradeRules.MAX_ENTRY_AMOUNT - existing.ItemAmount);
                 if (count <= 0)
                 {
                     return;

@@ -51,7 +51,7 @@ namespace Game.Core.Classes
         /// Shared hit buffer for the ground raycast. TryResolveGroundPosition uses it without
         /// locking, so it is only valid on the main thread, and hits beyond 32 are dropped.
         /// </summary>
-        private static readonly RaycastHit[] GROUND_RAYCAST_HITS = new RaycastHit[32];
+        private static readonly RaycastHit[] GROUND_RAYCAST_HITS = new RaycastHit[GROUND_RAYCAST_CAPACITY];
         /// <summary>
         /// Hidden helper that ticks both static lists from a single Update, instead of one Update
         /// per item.
