@@ -168,7 +168,7 @@ namespace Server.Trade
 
                 // Equipment sell entries may repeat an item id, but each must have an amount of
                 // exactly one.
-                if (definition.equipment_Type == 0 || mode != PlayerTradeMode.Sell)
+                if (definition.equipment_Type == Game.Slot.Enum.EquipmentType.Null || mode != PlayerTradeMode.Sell)
                 {
                     // Stackable entries and buy requests may list each item only once;
                     // equipment sales must have an amount of one.

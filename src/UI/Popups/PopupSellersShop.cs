@@ -435,7 +435,7 @@ namespace UI.Popups
         private bool IsNonStackableItem(int itemId)
         {
             var item = ItemsData.Get_Item(itemId);
-            return item != null && item.equipment_Type != 0;
+            return item != null && item.equipment_Type != Game.Slot.Enum.EquipmentType.Null;
         }
 
         private int FindAvailableBagEntryKey(int itemId)
@@ -822,7 +822,7 @@ namespace UI.Popups
                         continue;
                     }
 
-                    if (item.equipment_Type != 0)
+                    if (item.equipment_Type != Game.Slot.Enum.EquipmentType.Null)
                     {
                         _bagDictionary[GetNonStackableEntryKey(index)] = new SaleItem(bag);
                     }

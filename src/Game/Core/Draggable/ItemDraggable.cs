@@ -43,7 +43,7 @@ public class ItemDraggable : ADraggable
 		// Double clicks apply only to bottle items with stock in the bag; any other click shows
 		// the hint and clears the timer.
 		if (!(Window is PopupsBag) || !(Item is BagItem bagItem)
-		    || bagItem.item is not { item_amount: > 0 } || bagItem.item.typeBottle == 0)
+		    || bagItem.item is not { item_amount: > 0 } || bagItem.item.typeBottle == BottleType.Null)
 		{
 			ResetDoubleClickTimer();
 			base.OnShortClick(eventData);

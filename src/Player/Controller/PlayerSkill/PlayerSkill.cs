@@ -1931,7 +1931,7 @@ namespace Player.Controller.PlayerSkill
         private void HandleMainSkill(ActiveSkillSupport skill)
         {
             var skillId = skill.skillID;
-            if (skillId is 5001 or 5002)
+            if (IsEscapeScroll(skillId))
             {
                 // A spawned networked hero skips the local teleport here; the teleport is handled
                 // elsewhere.
