@@ -73,8 +73,7 @@ public static class AudioManager<TKey> where TKey : Enum
     {
         get
         {
-            bool soundsEnabled = AudioManagerHelper.Instance._sourcesOneSound[0].mute == false;
-            return soundsEnabled;
+            return AudioManagerHelper.Instance._sourcesOneSound[0].mute == false;
         }
         set
         {

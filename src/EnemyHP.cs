@@ -562,8 +562,7 @@ public class EnemyHP : MonoHelper
     {
         if (dev_status == null) return;
 
-        var gm = GameManager.I;
-        var hc = gm?.HeroController;
+        var hc = GameManager.I?.HeroController;
         // The value is -1 when there is no hero controller. Starting from int.MinValue forces the
         // first write.
         var hash = hc != null ? (int)hc.CtrlAnimState : -1;

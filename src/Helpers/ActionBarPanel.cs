@@ -429,8 +429,7 @@ namespace Helpers
         /// </summary>
         private void ApplyCtrlMode(bool enabled)
         {
-            var hero = Game.GameManager.I?.HeroController;
-            hero?.SetCtrlMode(enabled);
+            Game.GameManager.I?.HeroController?.SetCtrlMode(enabled);
 
             if (ctrlButton?.targetGraphic != null)
             {

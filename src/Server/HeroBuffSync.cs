@@ -23,8 +23,7 @@ namespace Server
         /// </summary>
         public BuffSnapshot Duplicate()
         {
-            var copy = this;
-            return copy;
+            return this;
         }
     }
 

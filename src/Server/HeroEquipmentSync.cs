@@ -23,8 +23,7 @@ namespace Server
         /// </summary>
         public EquipmentSnapshot Duplicate()
         {
-            var copy = this;
-            return copy;
+            return this;
         }
     }
 

@@ -139,8 +139,7 @@ namespace Server
             if (isServer)
             {
                 if (!owner.HasValue) return false;
-                var local = JsonConvert.SerializeObject(actionBar);
-                ApplyActionBarSave(owner.Value, local);
+                ApplyActionBarSave(owner.Value, JsonConvert.SerializeObject(actionBar));
                 return true;
             }
             if (!isOwner || networkManager == null || !networkManager.isClient || networkManager.isServer)

@@ -27,8 +27,7 @@ namespace Server
         /// </summary>
         public InventorySnapshot Duplicate()
         {
-            var copy = this;
-            return copy;
+            return this;
         }
     }
 

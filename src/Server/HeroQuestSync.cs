@@ -22,8 +22,7 @@ namespace Server
         /// </summary>
         public QuestSnapshot Duplicate()
         {
-            var copy = this;
-            return copy;
+            return this;
         }
     }
 

@@ -296,8 +296,7 @@ namespace Server
                                 request.HeroId,
                                 "spawn.position_resolved",
                                 $"location={request.Location} finalPosition={FormatPosition(position)} request={requestSequence}");
-                var tradeService = Server.Trade.PlayerTradeService.Current;
-                tradeService?.ResetLocalStoreStateFor(info.sender);
+                Server.Trade.PlayerTradeService.Current?.ResetLocalStoreStateFor(info.sender);
 
                 // The identity is looked up again here because the hero may have spawned while
                 // this request was awaiting.

@@ -64,8 +64,7 @@ namespace Sound
             // Day or night is read once at start, so the clip does not switch when the time of day
             // changes later.
             bool isDay = TOD_Sky.Instance.IsDay;
-            var clip = AudioGameManager.Instance.AudioHelper.GetClip(location, !isDay);
-            _audioSource.clip = clip;
+            _audioSource.clip = AudioGameManager.Instance.AudioHelper.GetClip(location, !isDay);
             _audioSource.Play();
         }
         

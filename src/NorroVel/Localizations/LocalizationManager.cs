@@ -201,8 +201,7 @@ namespace NorroVel.Localizations
 
         public static LocalizationLanguage GetSystemLanguageNative()
         {
-            var key = GetDeviceLanguage();
-            return GetLocalizationLanguage(key);
+            return GetLocalizationLanguage(GetDeviceLanguage());
         }
         
         public static string GetDeviceLanguage()

@@ -174,8 +174,7 @@ namespace Player.Camera
             // Обрабатываем вращение, если касание началось не по UI
             if (Input.GetMouseButton(0) && !_wasPointerOverUIOnTouchBegan)
             {
-                var currentTouch = Input.mousePosition;
-                _lastMousePosition = currentTouch;
+                _lastMousePosition = Input.mousePosition;
                 // Only counts as a drag after 15 pixels of travel, compared squared to avoid a
                 // square root.
                 if (!IsDraggingCamera && (Input.mousePosition - _mousePressPosition).sqrMagnitude > MOUSE_DRAG_THRESHOLD * MOUSE_DRAG_THRESHOLD)

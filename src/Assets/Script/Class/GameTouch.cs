@@ -203,11 +203,9 @@ namespace Assets.Script.Class
 
         private bool IsCanShowPopup()
         {
-            var shop = WindowsManager.IsOpened<PopupShop>();
-            if (shop) return false;
+            if (WindowsManager.IsOpened<PopupShop>()) return false;
 
-            var trade = WindowsManager.IsOpened<PopupSellersShop>();
-            if (trade) return false;
+            if (WindowsManager.IsOpened<PopupSellersShop>()) return false;
 
             return true;
         }

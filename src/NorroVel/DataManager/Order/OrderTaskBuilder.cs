@@ -156,12 +156,10 @@ namespace NorroVel.DataManager.Order
             switch (_dataType)
             {
                 case OrderTaskResultDataType.String:
-                    var cb = _callback as System.Action<string>;
-                    return new LoadStringTaskInfo(DM.Files, OrderTaskProvider.Files, _path, cb, _priority);
+                    return new LoadStringTaskInfo(DM.Files, OrderTaskProvider.Files, _path, _callback as System.Action<string>, _priority);
 
                 case OrderTaskResultDataType.Bytes:
-                    var cb1 = _callback as System.Action<byte[]>;
-                    return new LoadBytesTaskInfo(DM.Files, OrderTaskProvider.Files, _path, cb1, _priority);
+                    return new LoadBytesTaskInfo(DM.Files, OrderTaskProvider.Files, _path, _callback as System.Action<byte[]>, _priority);
 
                 case OrderTaskResultDataType.Json:
                     return new LoadJsonTaskInfo<T>(DM.Files, OrderTaskProvider.Files, _path, _callback, _priority);
@@ -179,12 +177,10 @@ namespace NorroVel.DataManager.Order
             switch (_dataType)
             {
                 case OrderTaskResultDataType.String:
-                    var cb = _callback as System.Action<string>;
-                    return new LoadStringTaskInfo(DM.Server, OrderTaskProvider.Server, _path, cb, _priority);
+                    return new LoadStringTaskInfo(DM.Server, OrderTaskProvider.Server, _path, _callback as System.Action<string>, _priority);
 
                 case OrderTaskResultDataType.Bytes:
-                    var cb1 = _callback as System.Action<byte[]>;
-                    return new LoadBytesTaskInfo(DM.Server, OrderTaskProvider.Server, _path, cb1, _priority);
+                    return new LoadBytesTaskInfo(DM.Server, OrderTaskProvider.Server, _path, _callback as System.Action<byte[]>, _priority);
 
                 case OrderTaskResultDataType.Json:
                     return new LoadJsonTaskInfo<T>(DM.Server, OrderTaskProvider.Server, _path, _callback,
@@ -203,15 +199,13 @@ namespace NorroVel.DataManager.Order
             switch (_dataType)
             {
                 case OrderTaskResultDataType.String:
-                    var cb = _callback as System.Action<string>;
-                    var stringTask = new LoadStringFromServerAllHostTaskInfo(DM.Server, _path, cb, _priority);
+                    var stringTask = new LoadStringFromServerAllHostTaskInfo(DM.Server, _path, _callback as System.Action<string>, _priority);
                     stringTask.SetServerParams(_serverRequestParams);
                     stringTask.SetServerControl(_serverRequestControl);
                     return stringTask;
 
                 case OrderTaskResultDataType.Bytes:
-                    var cb1 = _callback as System.Action<byte[]>;
-                    var bytesTask = new LoadBytesFromServerAllHostTaskInfo(DM.Server, _path, cb1, _priority);
+                    var bytesTask = new LoadBytesFromServerAllHostTaskInfo(DM.Server, _path, _callback as System.Action<byte[]>, _priority);
                     bytesTask.SetServerParams(_serverRequestParams);
                     bytesTask.SetServerControl(_serverRequestControl);
                     return bytesTask;
@@ -231,12 +225,10 @@ namespace NorroVel.DataManager.Order
             switch (_dataType)
             {
                 case OrderTaskResultDataType.String:
-                    var cb = _callback as System.Action<string>;
-                    return new LoadStringTaskInfo(DM.Streaming, OrderTaskProvider.StreamingAssets, _path, cb, _priority);
+                    return new LoadStringTaskInfo(DM.Streaming, OrderTaskProvider.StreamingAssets, _path, _callback as System.Action<string>, _priority);
 
                 case OrderTaskResultDataType.Bytes:
-                    var cb1 = _callback as System.Action<byte[]>;
-                    return new LoadBytesTaskInfo(DM.Streaming, OrderTaskProvider.StreamingAssets, _path, cb1,
+                    return new LoadBytesTaskInfo(DM.Streaming, OrderTaskProvider.StreamingAssets, _path, _callback as System.Action<byte[]>,
                         _priority);
 
                 case OrderTaskResultDataType.Json:
@@ -256,12 +248,10 @@ namespace NorroVel.DataManager.Order
             switch (_dataType)
             {
                 case OrderTaskResultDataType.String:
-                    var cb = _callback as System.Action<string>;
-                    return new LoadStringTaskInfo(DM.Resources, OrderTaskProvider.Resources, _path, cb, _priority);
+                    return new LoadStringTaskInfo(DM.Resources, OrderTaskProvider.Resources, _path, _callback as System.Action<string>, _priority);
 
                 case OrderTaskResultDataType.Bytes:
-                    var cb1 = _callback as System.Action<byte[]>;
-                    return new LoadBytesTaskInfo(DM.Resources, OrderTaskProvider.Resources, _path, cb1, _priority);
+                    return new LoadBytesTaskInfo(DM.Resources, OrderTaskProvider.Resources, _path, _callback as System.Action<byte[]>, _priority);
 
                 case OrderTaskResultDataType.Json:
                     return new LoadJsonTaskInfo<T>(DM.Resources, OrderTaskProvider.Resources, _path, _callback,

@@ -422,8 +422,7 @@ namespace NorroVel.DataManager.Provider
                 return result;
             }
             
-            var utcTime = lastUpdate.ToUniversalTime();
-            return utcTime;
+            return lastUpdate.ToUniversalTime();
         }
 
         #endregion

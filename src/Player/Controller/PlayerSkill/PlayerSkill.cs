@@ -870,8 +870,7 @@ namespace Player.Controller.PlayerSkill
                 if (runtimeSkill != null) return runtimeSkill;
             }
 
-            var databaseSkill = PlayerSkillData != null ? PlayerSkillData.FindSkill(skillId) : null;
-            return databaseSkill;
+            return PlayerSkillData != null ? PlayerSkillData.FindSkill(skillId) : null;
         }
 
         private bool HasReferencedSkill(int skillId)

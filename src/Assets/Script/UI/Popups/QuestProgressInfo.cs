@@ -152,8 +152,7 @@ namespace Assets.Script.UI.Popups
             if (itemId <= 0)
                 return null;
 
-            var item = ItemsData.Get_Item(itemId);
-            return item?.item_Img;
+            return ItemsData.Get_Item(itemId)?.item_Img;
         }
 
         private void SetButtons()
