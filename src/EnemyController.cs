@@ -3167,9 +3167,9 @@ public class EnemyController : AController
 
     private float GetDistance(Vector3 a, Vector3 b)
     {
-        Vector3 featA = new Vector3(a.x, 0, a.z);
-        Vector3 featB = new Vector3(b.x, 0, b.z);
-        return Vector3.Distance(featA, featB);
+        Vector3 flatA = new Vector3(a.x, 0, a.z);
+        Vector3 flatB = new Vector3(b.x, 0, b.z);
+        return Vector3.Distance(flatA, flatB);
     }
 
     private void OnDestroy()

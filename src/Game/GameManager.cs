@@ -217,7 +217,7 @@ namespace Game
                 }
 
             bool findSlot = false;
-            int wid = inventory[0].row * inventory[0].colum;
+            int warehouseSize = inventory[0].row * inventory[0].colum;
 
             if (item is null)
             {
@@ -226,7 +226,7 @@ namespace Game
 
             if (item.equipmentType == EquipmentType.Null)
             {
-                for (int i = 0; i < wid; i++)
+                for (int i = 0; i < warehouseSize; i++)
                     if (WarehouseItems[i].item_id == item.item_id)
                     {
                         WarehouseItems[i].item_amount += warehouseItem.ItemAmount;
@@ -236,7 +236,7 @@ namespace Game
 
                 if (!findSlot)
                 {
-                    for (int i = 0; i < wid; i++)
+                    for (int i = 0; i < warehouseSize; i++)
                         if (WarehouseItems[i].item_id == 0)
                         {
                             WarehouseItems[i].item_id = warehouseItem.ItemId;
@@ -250,11 +250,11 @@ namespace Game
                 }
             }
 
-            if (!findSlot && WarehouseItems.Take(wid).Count(w => w.item_id == 0) >= warehouseItem.ItemAmount)
+            if (!findSlot && WarehouseItems.Take(warehouseSize).Count(w => w.item_id == 0) >= warehouseItem.ItemAmount)
             {
                 int count = 0;
                 for (int i = 0; i < warehouseItem.ItemAmount; i++)
-                    for (int j = 0; j < wid; j++)
+                    for (int j = 0; j < warehouseSize; j++)
                         if (WarehouseItems[j].item_id == 0)
                         {
                             WarehouseItems[j].item_id = warehouseItem.ItemId;

@@ -453,15 +453,14 @@ namespace Game
 
             if (slot != null && slot.item_id != 0)
             {
-                // This holds the item id, not a position. It is kept so the item can be returned
-                // to the bag after the slot is cleared.
-                var index = slot.item_id;
+                // Kept so the item can be returned to the bag after the slot is cleared.
+                var equippedItemId = slot.item_id;
                 RemoveStatEquipmentToPlayer(ItemData.instance.Get_Item(slot.item_id), notifyStatusUpdated: false);
                 slot.item_id = 0;
-                _itemPickupService.Pickup_Item(ItemData.instance.Get_Item(index), 1);
+                _itemPickupService.Pickup_Item(ItemData.instance.Get_Item(equippedItemId), 1);
                 E.OnRemoteEquipItem();
                 RefreshEquipmentPenaltyStatus(notifyStatusUpdated: false);
-                _playerStatus.UpdateAttribute(true, $"UnequipItem itemId={index} type={itemType}", true);
+                _playerStatus.UpdateAttribute(true, $"UnequipItem itemId={equippedItemId} type={itemType}", true);
             }
         }
 

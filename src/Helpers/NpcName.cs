@@ -454,12 +454,11 @@ namespace Helpers
             if (text == null || _isDead || _isSelectionHighlighted)
                 return;
 
-            // Although the variable is named for the enemy, it holds the local player's level. A
-            // level of 0 or less means no player is loaded yet, so the colour is left as it is.
-            int enemyStatusLevel = GameManager.I.PlayerStatus.status.lv;
-            if (enemyStatus && enemyStatusLevel > 0)
+            // A level of 0 or less means no player is loaded yet, so the colour is left as it is.
+            int playerLevel = GameManager.I.PlayerStatus.status.lv;
+            if (enemyStatus && playerLevel > 0)
             {
-                var targetColor = Assets.Script.Game.GameHelper.GetMobNameColor(enemyStatusLevel, enemyStatus.LevelEnemy);
+                var targetColor = Assets.Script.Game.GameHelper.GetMobNameColor(playerLevel, enemyStatus.LevelEnemy);
                 // Keeps the current fade alpha, converted from a 0..1 float to a byte.
                 targetColor.a = (byte)(Mathf.Clamp01(text.color.a) * 255f);
                 text.color = targetColor;

@@ -91,7 +91,7 @@ public class SkillDraggable : ADraggable
         }
 
 		//패시브는 버린다.
-		if (Item is SkillItem skilleItem3 && skilleItem3.Type == SkillType.Passive)
+		if (Item is SkillItem draggedSkill && draggedSkill.Type == SkillType.Passive)
         {
             return false;
         }
