@@ -258,7 +258,7 @@ namespace Server
             var rewards = quest.Condition[conditionIndex]?.StepRewards;
             // When a reward fails partway, the item grants before it are taken back. The pending
             // index stays set, so a retry grants the whole list again.
-            if (!TryApplyRewards(player, rewards, out var reason))
+            if (!TryApplyRewards(_inventory, _itemsData, player, rewards, out var reason))
                 return Reject(reason, state, out result);
 
             // Clearing the pending index and setting ProgressCondition back to true lets the
@@ -295,7 +295,7 @@ namespace Server
             // Random quests grant exactly one entry picked on the server. A fresh list is built so
             // the catalog's shared list is left untouched.
             var rewards = quest.RandomRewards ? CreateServerRandomRewardList(quest.Rewards) : quest.Rewards;
-            if (!TryApplyRewards(player, rewards, out var reason))
+            if (!TryApplyRewards(_inventory, _itemsData, player, rewards, out var reason))
                 return Reject(reason, state, out result);
 
             data.IsComplete = true;
@@ -471,7 +471,7 @@ namespace Server
             }
         }
 
-        private bool TryApplyRewards(PlayerID player, IReadOnlyList<QuestReward> rewards, out string reason)
+        internal static bool TryApplyRewards(ServerInventoryService inventory, ItemData itemsData, PlayerID player, IReadOnlyList<QuestReward> rewards, out string reason)
         {
             reason = "accepted";
             if (rewards == null || rewards.Count == 0)
@@ -496,19 +496,19 @@ namespace Server
 
                 // A missing item table passes a null item to TryGrantItem, which decides whether
                 // that is rejected.
-                var rewardItem = _itemsData != null ? _itemsData.Get_Item(reward.IdReward) : null;
-                if (!_inventory.TryGrantItem(player, rewardItem, reward.CountReward))
+                var rewardItem = itemsData != null ? itemsData.Get_Item(reward.IdReward) : null;
+                if (!inventory.TryGrantItem(player, rewardItem, reward.CountReward))
                 {
-                    RollbackItemRewards(player, grantedItems);
+                    RollbackItemRewards(inventory, player, grantedItems);
                     reason = "item_reward_rejected";
                     return false;
                 }
                 grantedItems.Add(reward);
             }
 
-            if (currencyTotal > 0 && !_inventory.TryGrantCurrency(player, currencyTotal))
+            if (currencyTotal > 0 && !inventory.TryGrantCurrency(player, currencyTotal))
             {
-                RollbackItemRewards(player, grantedItems);
+                RollbackItemRewards(inventory, player, grantedItems);
                 reason = "currency_reward_rejected";
                 return false;
             }
@@ -516,10 +516,10 @@ namespace Server
             return true;
         }
 
-        private void RollbackItemRewards(PlayerID player, List<QuestReward> grantedItems)
+        private static void RollbackItemRewards(ServerInventoryService inventory, PlayerID player, List<QuestReward> grantedItems)
         {
             for (var i = grantedItems.Count - 1; i >= 0; i--)
-                _inventory.TryConsumeItem(player, grantedItems[i].IdReward, grantedItems[i].CountReward);
+                inventory.TryConsumeItem(player, grantedItems[i].IdReward, grantedItems[i].CountReward);
         }
 
         private bool TryGetState(PlayerID player, out ServerPlayerState state, out QuestProgress progress)

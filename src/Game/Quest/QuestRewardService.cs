@@ -259,36 +259,8 @@ namespace Game.Quest
 
             // Currency is granted after the items, and the items granted are taken back when a
             // later grant fails, so a rejected claim grants nothing.
-            int currencyTotal = 0;
-            var grantedItems = new List<QuestReward>();
-            for (int i = 0; i < rewards.Count; i++)
-            {
-                var reward = rewards[i];
-                if (reward == null || reward.IdReward <= 0 || reward.CountReward <= 0)
-                    continue;
-
-                if (reward.IdReward == Game.Bag.BagInventoryHelper.CurrencyItemId)
-                {
-                    currencyTotal += reward.CountReward;
-                    continue;
-                }
-
-                var item = ServerItemsData != null ? ServerItemsData.Get_Item(reward.IdReward) : null;
-                if (!inventoryService.TryGrantItem(player, item, reward.CountReward))
-                {
-                    RollbackItemRewards(inventoryService, player, grantedItems);
-                    reason = "item_reward_rejected";
-                    return false;
-                }
-                grantedItems.Add(reward);
-            }
-
-            if (currencyTotal > 0 && !inventoryService.TryGrantCurrency(player, currencyTotal))
-            {
-                RollbackItemRewards(inventoryService, player, grantedItems);
-                reason = "currency_reward_rejected";
+            if (!ServerQuestService.TryApplyRewards(inventoryService, ServerItemsData, player, rewards, out reason))
                 return false;
-            }
 
             if (!inventoryService.TryGetSnapshotPayload(player, out snapshotPayload))
             {
@@ -298,12 +270,6 @@ namespace Game.Quest
 
             ServerBagSnapshotService.Current?.TrySaveSnapshot(player, null);
             return true;
-        }
-
-        private static void RollbackItemRewards(ServerInventoryService inventoryService, PlayerID player, List<QuestReward> grantedItems)
-        {
-            for (int i = grantedItems.Count - 1; i >= 0; i--)
-                inventoryService.TryConsumeItem(player, grantedItems[i].IdReward, grantedItems[i].CountReward);
         }
 
         private static bool ValidateStepReward(QuestSetting quest, int conditionIndex, out string reason)
