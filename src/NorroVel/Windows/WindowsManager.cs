@@ -498,6 +498,17 @@ namespace NorroVel.Windows
 			CloseFastInner(window, true);
 		}
 
+		// A destroyed window on top is popped here, because CloseInner and CloseFastInner return
+		// at once for it without popping, and a close-all loop would never end.
+		private static bool PopDestroyedTop(Stack<BaseWindow> windows)
+		{
+			if (windows.Peek() != null)
+				return false;
+
+			windows.Pop();
+			return true;
+		}
+
 		public Sequence CloseAllPopUps(bool competeActiveShowCloseAnimation = true)
 		{
 			if (competeActiveShowCloseAnimation)
@@ -520,11 +531,8 @@ namespace NorroVel.Windows
 			// from being shown as each one closes.
 			while (_windows[WindowLayersEnum.Popup].Count > 0)
 			{
-				if (_windows[WindowLayersEnum.Popup].Peek() == null)
-				{
-					_windows[WindowLayersEnum.Popup].Pop();
+				if (PopDestroyedTop(_windows[WindowLayersEnum.Popup]))
 					continue;
-				}
 
 				sequence.Join(CloseInner(_windows[WindowLayersEnum.Popup].Peek(), false));
 			}
@@ -566,11 +574,8 @@ namespace NorroVel.Windows
 			// already closed.
 			while (popupStack.Count > 0)
 			{
-				if (popupStack.Peek() == null)
-				{
-					popupStack.Pop();
+				if (PopDestroyedTop(popupStack))
 					continue;
-				}
 
 				CloseFast(popupStack.Peek());
 			}
@@ -597,11 +602,8 @@ namespace NorroVel.Windows
 
 			while (_windows[WindowLayersEnum.Fullscreen].Count > 0)
 			{
-				if (_windows[WindowLayersEnum.Fullscreen].Peek() == null)
-				{
-					_windows[WindowLayersEnum.Fullscreen].Pop();
+				if (PopDestroyedTop(_windows[WindowLayersEnum.Fullscreen]))
 					continue;
-				}
 
 				sequence.Join(CloseInner(_windows[WindowLayersEnum.Fullscreen].Peek(), false));
 			}
@@ -627,11 +629,8 @@ namespace NorroVel.Windows
 			
 			while (_windows[WindowLayersEnum.Fullscreen].Count > 0)
 			{
-				if (_windows[WindowLayersEnum.Fullscreen].Peek() == null)
-				{
-					_windows[WindowLayersEnum.Fullscreen].Pop();
+				if (PopDestroyedTop(_windows[WindowLayersEnum.Fullscreen]))
 					continue;
-				}
 
 				CloseFast(_windows[WindowLayersEnum.Fullscreen].Peek());
 			}
@@ -658,11 +657,8 @@ namespace NorroVel.Windows
 			
 			while(_windows.ContainsKey(windowLayersEnum) && _windows[windowLayersEnum].Count > 0)
 			{
-				if (_windows[windowLayersEnum].Peek() == null)
-				{
-					_windows[windowLayersEnum].Pop();
+				if (PopDestroyedTop(_windows[windowLayersEnum]))
 					continue;
-				}
 
 				sequence.Join(CloseInner(_windows[windowLayersEnum].Peek(), false));
 			}
@@ -693,11 +689,8 @@ namespace NorroVel.Windows
 			
 			while(_windows.ContainsKey(windowLayersEnum) && _windows[windowLayersEnum].Count > 0)
 			{
-				if (_windows[windowLayersEnum].Peek() == null)
-				{
-					_windows[windowLayersEnum].Pop();
+				if (PopDestroyedTop(_windows[windowLayersEnum]))
 					continue;
-				}
 
 				CloseFast(_windows[windowLayersEnum].Peek());
 			}
