@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using Menu;
 using NorroVel.Localizations;
+using SaveData.DataStorage;
 using Server;
 using UI.Message;
 using UnityEngine;
@@ -226,21 +227,38 @@ namespace Game.Quest
                 return false;
             }
 
+            // The player's stored progress says which reward is owed, and a paid claim is marked
+            // in it as ServerQuestService marks it, so each reward is paid once.
+            QuestProgressData progress = null;
+            if (ServerPlayerStateService.Current != null && ServerPlayerStateService.Current.TryGet(player, out var state))
+                progress = state.Quest?.QuestProgressData?.Find(data => data != null && data.QuestId == questId);
+
             if (conditionIndex >= 0)
             {
-                if (!ValidateStepReward(quest, conditionIndex, out reason))
+                if (!ValidateStepReward(quest, progress, conditionIndex, out reason))
                     return false;
 
-                return TryApplyQuestRewardsOnServer(player, quest.Condition[conditionIndex].StepRewards, out reason, out snapshotPayload);
+                if (!TryApplyQuestRewardsOnServer(player, quest.Condition[conditionIndex].StepRewards, out reason, out snapshotPayload))
+                    return false;
+
+                progress.PendingStepRewardConditionIndex = -1;
+                progress.ProgressCondition = true;
+                return true;
             }
 
             var finalRewards = quest.RandomRewards
                 ? new List<QuestReward> { quest.Rewards[UnityEngine.Random.Range(0, quest.Rewards.Count)] }
                 : quest.Rewards;
-            if (!ValidateFinalReward(quest, out reason))
+            if (!ValidateFinalReward(quest, progress, out reason))
                 return false;
 
-            return TryApplyQuestRewardsOnServer(player, finalRewards, out reason, out snapshotPayload);
+            if (!TryApplyQuestRewardsOnServer(player, finalRewards, out reason, out snapshotPayload))
+                return false;
+
+            progress.IsComplete = true;
+            progress.IsRewarded = false;
+            progress.PendingStepRewardConditionIndex = -1;
+            return true;
         }
 
         private static bool TryApplyQuestRewardsOnServer(PlayerID player, IReadOnlyList<QuestReward> rewards, out string reason, out string snapshotPayload)
@@ -272,12 +290,18 @@ namespace Game.Quest
             return true;
         }
 
-        private static bool ValidateStepReward(QuestSetting quest, int conditionIndex, out string reason)
+        private static bool ValidateStepReward(QuestSetting quest, QuestProgressData progress, int conditionIndex, out string reason)
         {
             reason = "accepted";
             if (conditionIndex < 0 || conditionIndex >= quest.Condition.Count)
             {
                 reason = "invalid_condition";
+                return false;
+            }
+
+            if (progress == null || progress.PendingStepRewardConditionIndex != conditionIndex)
+            {
+                reason = "no_pending_step_reward";
                 return false;
             }
 
@@ -289,13 +313,19 @@ namespace Game.Quest
             return false;
         }
 
-        private static bool ValidateFinalReward(QuestSetting quest, out string reason)
+        private static bool ValidateFinalReward(QuestSetting quest, QuestProgressData progress, out string reason)
         {
             reason = "accepted";
             int lastConditionIndex = quest.Condition.Count - 1;
             if (quest.Condition[lastConditionIndex] == null)
             {
                 reason = "missing_final_condition";
+                return false;
+            }
+
+            if (progress == null || !progress.IsRewarded || progress.IsComplete)
+            {
+                reason = "reward_not_ready";
                 return false;
             }
 

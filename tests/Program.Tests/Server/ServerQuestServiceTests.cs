@@ -183,6 +183,26 @@ namespace Program.Tests.Server
             Assert.Equal("reward_not_ready", Reason(false, ClaimFinal(Hunt, Giver)));
         }
 
+        [Fact]
+        public void Without_the_quest_service_the_claim_rpc_pays_only_a_reward_the_progress_owes_and_once()
+        {
+            Assert.True(Start(Hunt).Accepted);
+            Kill(2);
+            QuestRewardService.ConfigureServerValidation(_world.Container.Resolve<QuestCatalog>(), _world.Container.Resolve<ItemData>());
+            _quests.Dispose();
+
+            long before = Money;
+            using (RPCContext.As(Ann))
+            {
+                QuestRewardService.Rpc.RequestValidateClaimQuestRewardServerRpc(1, Hunt, 1);
+                QuestRewardService.Rpc.RequestValidateClaimQuestRewardServerRpc(2, Hunt, 1);
+                QuestRewardService.Rpc.RequestValidateClaimQuestRewardServerRpc(3, Hunt, -1);
+            }
+            Assert.Equal(before + 100, Money);
+            Assert.False(_world.Bags.HasItem(Ann, Cloak, EquipmentType.Null));
+            Assert.Equal(-1, Progress(Hunt).PendingStepRewardConditionIndex);
+        }
+
         private QuestCommandResult ClaimStep(int questId, int index)
         {
             _quests.TryClaimStepReward(Ann, questId, index, out var result);
