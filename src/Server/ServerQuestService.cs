@@ -660,7 +660,7 @@ namespace Server
             }
         }
 
-        private static QuestProgressData Get(QuestProgress progress, int questId)
+        internal static QuestProgressData Get(QuestProgress progress, int questId)
         {
             if (progress?.QuestProgressData == null)
                 return null;

@@ -231,7 +231,7 @@ namespace Game.Quest
             // in it as ServerQuestService marks it, so each reward is paid once.
             QuestProgressData progress = null;
             if (ServerPlayerStateService.Current != null && ServerPlayerStateService.Current.TryGet(player, out var state))
-                progress = state.Quest?.QuestProgressData?.Find(data => data != null && data.QuestId == questId);
+                progress = ServerQuestService.Get(state.Quest, questId);
 
             if (conditionIndex >= 0)
             {
