@@ -34,6 +34,7 @@ namespace UnityPlayer
         private static string _waitText;
         private static Action _afterWait;
         private static GameObject _marker;
+        private static (string name, GameObject go) _picked;
 
         public static int Main(string[] args)
         {
@@ -410,36 +411,46 @@ namespace UnityPlayer
 
         private static bool OnScreen(Vector3 p) => p.z > 0f && p.x >= 0f && p.x <= Screen.width && p.y >= 0f && p.y <= Screen.height;
 
-        // The pointer on the nearest active object of that name that is on the screen, where it
-        // shows (its centre, else another point of its collider that no other collider covers),
-        // then a press.
+        // The pointer on the active object of that name that is on the screen, where it shows (its
+        // centre, else another point of its collider that no other collider covers), then a press:
+        // the one picked last under that name while it is still there, as a player clicks the same
+        // one again, else the nearest that shows, else the nearest.
         private static void Pick(string name)
         {
-            var points = ActiveObjects().Where(x => Named(x.go, name)).Select(x => VisiblePoint(x.go))
-                .Where(OnScreen).OrderBy(p => p.z).ToList();
+            var points = ActiveObjects().Where(x => Named(x.go, name)).Select(x => (x.go, v: VisiblePoint(x.go)))
+                .Where(x => OnScreen(x.v.p)).OrderBy(x => _picked.name == name && x.go == _picked.go ? 0 : 1)
+                .ThenBy(x => x.v.shows ? 0 : 1).ThenBy(x => x.v.p.z).ToList();
             if (points.Count == 0)
             {
                 Console.WriteLine("! pick: no active " + name + " on the screen");
                 return;
             }
-            Point(new Vector3(points[0].x, points[0].y, 0f), () => Press(0));
+            var go = points[0].go;
+            _picked = (name, go);
+            // Aimed again as the button goes down, at where it shows by then.
+            Point(new Vector3(points[0].v.p.x, points[0].v.p.y, 0f), () =>
+            {
+                var v = go != null ? VisiblePoint(go) : default;
+                if (v.shows) Input.SetMousePosition(new Vector3(v.p.x, v.p.y, 0f));
+                Press(0);
+            });
         }
 
-        private static Vector3 VisiblePoint(GameObject go)
+        private static (Vector3 p, bool shows) VisiblePoint(GameObject go)
         {
             var centre = ScreenPoint(go);
             var collider = go.GetComponentsInChildren<Collider>().FirstOrDefault(c => c.enabled && !c.isTrigger);
             var camera = Camera.main;
-            if (collider == null || camera == null || !OnScreen(centre)) return centre;
+            if (collider == null || camera == null || !OnScreen(centre)) return (centre, false);
             var b = collider.bounds;
             foreach (var (x, y) in new[] { (0f, 0f), (0f, 0.4f), (-0.4f, 0f), (0.4f, 0f), (0f, -0.4f), (-0.4f, 0.4f), (0.4f, 0.4f) })
             {
                 var p = camera.WorldToScreenPoint(b.center + new Vector3(b.extents.x * x, b.extents.y * y, 0f));
                 if (Physics.Raycast(camera.ScreenPointToRay(p), out var hit) && hit.collider != null
                     && hit.collider.transform.IsChildOf(go.transform))
-                    return p;
+                    return (p, true);
             }
-            return centre;
+            return (centre, false);
         }
 
         // The world position of each active object of that name, and its screen point.
